@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace ZenreVio
+{
+    /// <summary>
+    /// Picks which icon the advanced message box shows beside its text.
+    /// </summary>
+    public enum AdvMessageBoxIcon
+    {
+        Info,
+        Error,
+        Warning,
+        Question
+    }
+}

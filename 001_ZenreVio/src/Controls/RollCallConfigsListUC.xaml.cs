@@ -1,0 +1,418 @@
+using DAEIOBoard;
+using DAEIOBoard.BasicData;
+using HelperLibrary;
+using ZenreVio.Classes;
+using ZenreVio.Configurations;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using ZenreVio.ControlsEventArgs;
+using System.ComponentModel;
+using System.Diagnostics;
+
+namespace ZenreVio.Controls
+{
+    /// <summary>
+    /// Interaction logic for RollCallConfigsListUC.xaml
+    /// </summary>
+    public partial class RollCallConfigsListUC : BaseControl
+    {
+        List<FilterItem<Guid>> filters;
+
+        bool loadAgain = false;
+        readonly BackgroundWorker bwLoading;
+
+        /// <summary>
+        /// Null when the caller passed no roll call header; CreateOrReconfigureRollCall and the
+        /// custom set-up are then handed null.
+        /// </summary>
+        Guid? rollCallHeaderSys;
+        Guid? selectRollCallProfile;
+
+        public RollCallConfigsListUC()
+        {
+            InitializeComponent();
+
+            bwLoading = new BackgroundWorker();
+            bwLoading.DoWork += bwLoading_DoWork;
+            bwLoading.RunWorkerCompleted += bwLoading_RunWorkerCompleted;
+        }
+
+        public RollCallConfigsListUC(ControlEventArgs e)
+            : this()
+        {
+            ControlEventArgs = e;
+
+            // Only these two argument types carry the header or profile to preselect; any other
+            // type leaves both null.
+            if ((e as RollCallHeaderControlEventArgs) is RollCallHeaderControlEventArgs rce)
+            {
+                this.rollCallHeaderSys = rce.RollCallHeaderSys;
+                this.selectRollCallProfile = rce.RollCallProfileSys;
+            }
+            else if ((e as RollCallProfileControlEventArgs) is RollCallProfileControlEventArgs rpc)
+            {
+                this.selectRollCallProfile = rpc.RollCallProfileSys;
+            }
+        }
+
+        public override void OnShowingNewUserControl(ControlEventArgs newUserControlEventArgs)
+        {
+            base.OnShowingNewUserControl(newUserControlEventArgs);
+            // The worker is disposed when another control replaces this one; a load that is still
+            // running still finishes and raises its completed event.
+            bwLoading.Dispose();
+        }
+
+        private void LoadConfigs()
+        {
+            if (bwLoading.IsBusy)
+            {
+                // RunWorkerAsync throws while the worker is busy; the flag makes the running
+                // DoWork loop repeat the query instead.
+                loadAgain = true;
+                return;
+            }
+
+            bwLoading.RunWorkerAsync();
+        }
+
+        void bwLoading_DoWork(object sender, DoWorkEventArgs e)
+        {
+            // The loop runs again when LoadConfigs asked for a reload while this worker was busy,
+            // so the latest request is the one whose result is shown.
+            do
+            {
+                loadAgain = false;
+                e.Result = DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallViews>(DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(isActive: true)).OrderBy(x => x.RollCallViewName).ToList();
+            } while (loadAgain);
+        }
+
+        void bwLoading_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            try
+            {
+                FilterItem<Guid> selectedFilterItem = null;
+
+                dgFilters.Columns[0].Header = "   Roll Call Profiles";
+
+                filters = new List<FilterItem<Guid>>();
+                // When the query fails the list is left empty and only the error is shown;
+                // ItemsSource is not changed in that case.
+                if (e.Error == null)
+                {
+                    if (e.Result is List<BDRollCallViews> rollcallViews)
+                    {
+                        foreach (BDRollCallViews rollcallView in rollcallViews)
+                        {
+                            FilterItem<Guid> f = new FilterItem<Guid>
+                            {
+                                Sys = rollcallView.RollCallViewSys,
+                                Name = rollcallView.RollCallViewName,
+                            };
+
+                            // The profile passed in by the caller is selected again after every
+                            // load; when it is null or no longer active, the first row is selected
+                            // instead.
+                            if (f.Sys == selectRollCallProfile)
+                            {
+                                selectedFilterItem = f;
+                            }
+                            filters.Add(f);
+                        }
+                    }
+
+                    // The style is built before ItemsSource is set, so Items.Count inside it is
+                    // still the count from the earlier load (zero the first time).
+                    SetRollCallListStyle();
+
+                    dgFilters.Dispatcher.Invoke(() =>
+                    {
+                        dgFilters.ItemsSource = filters;
+                        dgFilters.UpdateLayout();
+
+                        var scrollbar = Functions.GetVisualChild<ScrollViewer>(dgFilters);
+                        // Handling RequestBringIntoView stops the scroll viewer from jumping when
+                        // a cell gets focus; scrolling happens only through the ScrollIntoView
+                        // call below.
+                        scrollbar.RequestBringIntoView += (s, args) =>
+                        {
+                            args.Handled = true;
+                        };
+                        if (scrollbar.ComputedVerticalScrollBarVisibility == Visibility.Visible)
+                        {
+                            // 18 is taken off the column when the vertical scroll bar shows, so
+                            // the star-width column does not run under the bar and bring up a
+                            // horizontal scroll.
+                            dgFilters.Columns[0].Width = dgFilters.Columns[0].Width.DisplayValue - 18;
+                        }
+
+                        if (selectedFilterItem is object)
+                        {
+                            dgFilters.SelectedItem = selectedFilterItem;
+                        }
+                        else
+                        {
+                            if (dgFilters.Items.Count > 0)
+                            {
+                                dgFilters.SelectedItem = dgFilters.Items[0];
+                            }
+                        }
+
+                        if (dgFilters.SelectedIndex >= 0)
+                        {
+                            // scroll to the specific item
+                            dgFilters.ScrollIntoView(dgFilters.SelectedItem);
+                            //requesting focus on the row
+                            if (dgFilters.ItemContainerGenerator.ContainerFromIndex(dgFilters.SelectedIndex) is DataGridRow row)
+                            {
+                                // Moving focus onto the row lets touch and keyboard input start
+                                // from the selected profile, so Return goes to Done right away.
+                                row.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                            }
+                        }
+
+                    });
+                }
+                else
+                {
+                    AdvMessageBox.Show(e.Error, "Error", AdvMessageBoxIcon.Error);
+                }
+            }
+
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
+            }
+
+        }
+
+        private void SetRollCallListStyle()
+        {
+            // adjust style
+            int itemChars = 4;
+            double hMargin = SystemParameters.PrimaryScreenWidth / (20 * itemChars);
+            double vMargin = hMargin;
+            Thickness rowMargin = new Thickness(hMargin, 0, hMargin, 0);
+
+            double borderThickness = vMargin / 4;
+            Thickness rowBorder = new Thickness(0, borderThickness, borderThickness, 0);
+
+            dgFilters.Margin = new Thickness(borderThickness, 0, 0, borderThickness);
+            dgFilters.Width = SystemParameters.PrimaryScreenWidth - borderThickness;
+
+            double dgHeight = 0.82 * SystemParameters.PrimaryScreenHeight - borderThickness;
+            double minRowHeight = 0.1394 * SystemParameters.PrimaryScreenHeight * 0.5;
+
+            // Grows to a full screen when every row plus the header row would not fit at the
+            // minimum height; the rows then share the grid height evenly. On a 1080-pixel-high,
+            // 1920-pixel-wide screen: hMargin 24, border 6, dgHeight about 880, minRowHeight about
+            // 75, so about 10 rows fit at minimum height.
+            if ((dgFilters.Items.Count + 1) * (minRowHeight + borderThickness) > dgHeight)
+            {
+                double numOfRows = Math.Floor(dgHeight / (minRowHeight + borderThickness));
+                // The 3.5 borders are held back from the height before it is split, so the divided
+                // rows stay slightly under the grid height rather than overflowing it.
+                minRowHeight = dgHeight - 3.5 * borderThickness;
+                minRowHeight = minRowHeight / numOfRows;
+            }
+
+            dgFilters.MinRowHeight = minRowHeight;
+            dgFilters.ColumnHeaderHeight = dgFilters.MinRowHeight;
+            dgFilters.FontSize = DASettings.StatusBoardFontSize;
+            dgFilters.ColumnHeaderHeight = dgFilters.MinRowHeight;
+
+            var cellStyle = new Style();
+            cellStyle.TargetType = typeof(DataGridCell);
+            var cellBorder = new Setter(DataGridCell.BorderThicknessProperty, rowBorder);
+            cellStyle.Setters.Add(cellBorder);
+            cellStyle.Setters.Add(new Setter(DataGridCell.BorderBrushProperty, Brushes.White));
+
+            var cellElementStyle = new Style();
+            cellElementStyle.Setters.Add(new Setter(TextBlock.TextWrappingProperty, TextWrapping.WrapWithOverflow));
+            cellElementStyle.Setters.Add(new Setter(FrameworkElement.MarginProperty, rowMargin));
+            cellElementStyle.Setters.Add(new Setter(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center));
+
+            this.colPrimary.CellStyle = cellStyle;
+            this.colPrimary.ElementStyle = cellElementStyle;
+
+        }
+
+        public IEnumerable<DataGridRow> GetDataGridRows(DataGrid grid)
+        {
+            var itemsSource = grid.ItemsSource;
+            // Rows are only returned for items that currently have a container; with
+            // virtualization, rows scrolled out of view are skipped.
+            if (null == itemsSource) yield break;
+            foreach (var item in itemsSource)
+            {
+                var row = grid.ItemContainerGenerator.ContainerFromItem(item) as DataGridRow;
+                if (null != row) yield return row;
+            }
+        }
+
+
+        private void RollCallConfigsListUC_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+
+                LoadConfigs();
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
+            }
+
+        }
+
+        /// <summary>
+        /// Handling this stops the whole window from bouncing when a touch pan goes past the end of
+        /// the list.
+        /// </summary>
+        private void dgFilters_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
+        {
+            e.Handled = true;
+        }
+
+        private void dgFilters_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
+        {
+            Control_ManipulationDelta(sender, e);
+        }
+
+
+
+        private void dgFilters_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                LoadConfig();
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
+            }
+        }
+
+        private void LoadConfig()
+        {
+            if (dgFilters.SelectedItem is FilterItem<Guid> filterItem)
+            {
+                // Builds a new roll call, or reconfigures the header passed in, from the chosen
+                // profile before the summary opens.
+                BDRollCallHeaders rollcallheader = Functions.CreateOrReconfigureRollCall(rollCallHeaderSys, filterItem.Sys);
+
+                // Goes up the chain of parent arguments to the nearest roll call view, so the
+                // summary opens under it and the back chain skips the profile list; if none is
+                // found, this list becomes the parent.
+                ControlEventArgs current = this.ControlEventArgs.ParentControlEventArgs;
+
+                while (current != null)
+                {
+                    if (current.View == Views.RollCall)
+                    {
+                        break;
+                    }
+
+                    current = current.ParentControlEventArgs;
+                }
+
+                LoadForm.LoadContainAreaUC(new RollCallHeaderControlEventArgs(Views.OpenRollCall, current ?? this.ControlEventArgs) { RollCallHeaderSys = rollcallheader.RollCallHeaderSys, ItemName = $"SUMMARY ({rollcallheader.RollCallNumber})" });
+            }
+        }
+
+        private void btnEditRollCallProfile_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (dgFilters.SelectedItem is FilterItem<Guid> filterItem)
+                {
+                    // The profile's default values are filled in before its details page opens, so
+                    // that page starts with them.
+                    Functions.FillDefaultRollCallProfileValues(filterItem.Sys);
+                    // A plain FilterItem copy is passed, so the details page never holds the
+                    // grid's row object.
+                    LoadForm.LoadContainAreaUC(new FilterItemControlEventArgs(Views.RollCallConfigDetails, ControlEventArgs) { FilterItem = new FilterItem() { Sys = filterItem.Sys, Name = filterItem.Name, IsChecked = filterItem.IsChecked } });
+                }
+                else
+                {
+                    AdvMessageBox.Show("Please select a roll call profile.", "Edit Roll Call Profile", AdvMessageBoxIcon.Info);
+                }
+            }
+
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
+            }
+        }
+
+        private void btnCustom_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+
+                // A custom set-up keeps the current header, if any, so that header is reconfigured
+                // rather than a new one made.
+                LoadForm.LoadContainAreaUC(new RollCallHeaderControlEventArgs(Views.NewRollCallConfig, ControlEventArgs) { RollCallHeaderSys = this.rollCallHeaderSys });
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
+            }
+        }
+
+        private void btnDone_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                // Both Done and Return go through here, so a missing selection gives a message;
+                // double-click calls LoadConfig directly and does nothing without a selection.
+                if (dgFilters.SelectedItem is FilterItem<Guid> filterItem)
+                {
+                    LoadConfig();
+                }
+                else
+                {
+                    AdvMessageBox.Show("Please select a roll call profile.", "Roll Call", AdvMessageBoxIcon.Info);
+                }
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
+            }
+        }
+
+        protected override void OnKeyUp(KeyEventArgs e)
+        {
+            try
+            {
+                base.OnKeyUp(e);
+
+                // Keys that a child control has already handled are not acted on again, so Return
+                // in such a control does not also press Done.
+                if (e.Handled) return;
+
+                switch (e.Key)
+                {
+                    case Key.Return:
+                        btnDone_Click(this, new RoutedEventArgs());
+                        break;
+                    default:
+                        return;
+                }
+                e.Handled = true;
+            }
+            catch (Exception ex)
+            {
+                // Errors from key handling are only traced, not shown to the user.
+                Trace.WriteLine(ex.ToStringRecursive());
+            }
+        }
+
+    }
+}

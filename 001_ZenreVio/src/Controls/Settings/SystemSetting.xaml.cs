@@ -1,0 +1,732 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+
+namespace ZenreVio.Controls.Settings
+{
+    /// <summary>
+    /// Interaction logic for SystemSetting.xaml
+    /// </summary>
+    public partial class SystemSetting : BaseControl
+    {
+        /// <summary>
+        /// Used only on the background thread in PopulateFacialIntegrationComboBox to fetch the
+        /// facial-recognition integrations.
+        /// </summary>
+        DAEvtaRio.DAIntegration _daIntegration = new DAEvtaRio.DAIntegration();
+
+        public SystemSetting()
+        {
+            InitializeComponent();
+            this.Loaded += SystemSetting_Loaded; ;
+            // Leaving the page writes the control values back to DASettings. If validation fails,
+            // for example when a password is required but blank, nothing is written.
+            this.Unloaded += SystemSetting_Unloaded; 
+        }
+
+        private void SystemSetting_Unloaded(object sender, RoutedEventArgs e)
+        {
+            ValidateAndSaveSettings();
+        }
+
+
+        /// <summary>
+        /// Sets the width right away so the first layout already uses it, then follows later
+        /// display changes, such as rotation or a resolution switch.
+        /// </summary>
+        public SystemSetting(ControlsEventArgs.ControlEventArgs e) : this()
+        {
+            this.ControlEventArgs = e;
+            SystemEvents_DisplaySettingsChanged(null, EventArgs.Empty);
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
+        }
+
+        /// <summary>
+        /// Stays false while LoadData fills the controls, so the ValueChanged handlers that check
+        /// it do not treat that filling as user edits.
+        /// </summary>
+        protected bool IsDataLoaded { get; set; } = false;
+
+
+        private void SystemSetting_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                SystemEvents_DisplaySettingsChanged(this, EventArgs.Empty);
+                LoadData();
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.WriteLine(HelperLibrary.ExceptionEx.ToStringRecursive(ex));
+            }
+        }
+
+        private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                // The width is changed only in landscape; in portrait it is left as it is. The
+                // Viewbox stretches uniformly, so this scales the whole page, e.g. a 1920-wide
+                // screen gives a width of 1382.4.
+                if (SystemParameters.PrimaryScreenWidth > SystemParameters.PrimaryScreenHeight)
+                {
+                    InputSettings.Width = SystemParameters.PrimaryScreenWidth * 0.72;
+                }
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void btnEnableAutoUpdate_ValueChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!(this.IsLoaded && IsDataLoaded))
+                {
+                    return;
+                }
+
+                // Saving first writes EnableAutoSynch from the switch, which the check further
+                // down relies on. If validation fails, the toggle is not applied.
+                if (!ValidateAndSaveSettings())
+                {
+                    return;
+                }
+
+                // Auto update is stored as on only while auto sync is also on.
+                DAEvtaRio.DASettings.EnableAutoUpdate = btnEnableAutoUpdate.Value && btnEnableAutoSync.Value;
+                HandleControls();
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+
+        private void btnEnableAutoSync_ValueChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!(this.IsLoaded && IsDataLoaded))
+                {
+                    return;
+                }
+
+                if (!ValidateAndSaveSettings())
+                {
+                    return;
+                }
+
+                DAEvtaRio.DASettings.EnableAutoUpdate = btnEnableAutoSync.Value && btnEnableAutoUpdate.Value;
+                HandleControls();
+
+                // Starts a sync at once when auto sync has just been turned on, unless one is
+                // already running.
+                if (DAEvtaRio.DASettings.EnableAutoSynch && !DAEvtaRio.DACommon.CurrentObject.SyncEngine.IsBusy)
+                {
+                    DAEvtaRio.DACommon.CurrentObject.SyncEngine.SynchronizeAsync(DAEvtaRio.SyncEngineRunMode.Default);
+                }
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void textBoxSyncPeriod_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                LoadForm.ShowKeypad(this.ControlEventArgs, "Sync Period (Seconds)", (int value) => { DAEvtaRio.DASettings.AutoSynchPeriodInSeconds = value; }, sender as TextBox, 10, 999);
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void textBoxInactivityTimeBeforeUpdateSeconds_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                // The keypad works in seconds but the setting is in milliseconds, e.g. 30 is
+                // stored as 30000.
+                LoadForm.ShowKeypad(this.ControlEventArgs, "Inactive Time (Seconds)", (int value) => { DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds = value * 1000; }, sender as TextBox, 10, 999);
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void btnEnableLog_ValueChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!(this.IsLoaded && IsDataLoaded))
+                {
+                    return;
+                }
+
+                DAEvtaRio.DASettings.EnableLog = btnEnableLog.Value;
+                EBOfflineData.InitLog(DAEvtaRio.DASettings.EnableLog);
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void textBoxConnectionCheckPeriod_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                // The keypad accepts 3 to 99 seconds. ValidateSettings raises anything below 3 to
+                // 3.
+                LoadForm.ShowKeypad(this.ControlEventArgs, "Reconnect After (Seconds)", (int value) => { DAEvtaRio.DASettings.ConnectionCheckPeriod = value; }, sender as TextBox, 3, 99);
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void btnEnableTouchScreenKeyboard_ValueChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!(this.IsLoaded && IsDataLoaded))
+                {
+                    return;
+                }
+
+                DAEvtaRio.DASettings.EnableTouchScreenKeyboard = btnEnableTouchScreenKeyboard.Value;
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void btnValidateUserLoginAgainstUserPINOnly_ValueChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!(this.IsLoaded && IsDataLoaded))
+                {
+                    return;
+                }
+
+                DAEvtaRio.DASettings.ValidateUserLoginAgainstUserPINOnly = btnValidateUserLoginAgainstUserPINOnly.Value;
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void btnRollCallStartPromptUser_ValueChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!(this.IsLoaded && IsDataLoaded))
+                {
+                    return;
+                }
+
+                DAEvtaRio.DASettings.PromptUserOnRollCallStartUp = btnRollCallStartPromptUser.Value;
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void btnBootStartup_ValueChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!(this.IsLoaded && IsDataLoaded))
+                {
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void btnShowTitleBar_ValueChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!(this.IsLoaded && IsDataLoaded))
+                {
+                    return;
+                }
+
+                DAEvtaRio.DASettings.ShowTitleBar = btnShowTitleBar.Value;
+
+                // Setting the same WindowState again has no effect, so when the title bar is
+                // hidden the window is set to Normal and then Maximized. This makes it maximize
+                // again with the borderless style.
+                Window window = Window.GetWindow(this);
+
+                if (DAEvtaRio.DASettings.ShowTitleBar)
+                {
+                    window.WindowStyle = System.Windows.WindowStyle.SingleBorderWindow;
+                }
+                else
+                {
+                    window.WindowStyle = System.Windows.WindowStyle.None;
+                    window.WindowState = System.Windows.WindowState.Normal;
+                    window.WindowState = System.Windows.WindowState.Maximized;
+                }
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        /// <summary>
+        /// Unlike most other handlers here, this one has no IsLoaded/IsDataLoaded check.
+        /// </summary>
+        private void btnRequireSettingsPassword_ValueChanged(object sender, EventArgs e)
+        {
+            DAEvtaRio.DASettings.RequireSettingsAdminPassword = btnRequireSettingsPassword.Value;
+            textBoxSettingsAdminPassword.IsEnabled = btnRequireSettingsPassword.Value;
+        }
+
+        private void textBoxSettingsAdminPassword_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                // A null result is stored as an empty string.
+                LoadForm.ShowKeyboard(this.ControlEventArgs, "Settings Password", (string value) => { DAEvtaRio.DASettings.SettingsAdminPassword = value ?? ""; }, sender as PasswordBox, true);
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void textBoxNumOfColumnsInMiniView_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                LoadForm.ShowKeypad(this.ControlEventArgs, "Columns in mini view", (int value) => { DAEvtaRio.DASettings.NumOfColumnsInMiniView = value; }, sender as TextBox, 1, 10);
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        /// <summary>
+        /// Brings enabled states and the derived switches into line with the current values. Call
+        /// it after any change that affects them.
+        /// </summary>
+        private void HandleControls()
+        {
+            textBoxSyncPeriod.IsEnabled = btnEnableAutoSync.Value;
+            textBoxInactivityTimeBeforeUpdateSeconds.IsEnabled = btnEnableAutoUpdate.Value;
+            textBoxSettingsAdminPassword.IsEnabled = btnRequireSettingsPassword.Value;
+
+            // Derived from the stored settings rather than the switch, so auto update shows as off
+            // whenever auto sync is off.
+            btnEnableAutoUpdate.Value = DAEvtaRio.DASettings.EnableAutoUpdate && DAEvtaRio.DASettings.EnableAutoSynch;
+            btnEnableAutoUpdate.IsEnabled = btnEnableAutoSync.Value;
+
+            comboBoxBatchSize.IsEnabled = btnEnableBatchSyncing.Value;
+
+            DAEvtaRio.BarcodeSetting barcodeSetting = DAEvtaRio.DASettings.BarcodeSetting;
+            // The barcode switch and the type check boxes follow whether a BarcodeSetting exists:
+            // a null setting turns both off.
+            btnEnableBarcodeRecognition.Value = this.BarcodeTypeTypes.IsEnabled = barcodeSetting != null;
+            // "== true" makes a missing setting show as unchecked.
+            CBBarcodePDF417.IsChecked = barcodeSetting?.RecognizePdf417 == true;
+            CBBarcodeQR.IsChecked = barcodeSetting?.RecognizeQR == true;
+        }
+
+        /// <summary>
+        /// Checks are run first and may rewrite the text boxes. Nothing is saved before LoadData
+        /// has run, so the empty initial controls cannot overwrite the stored settings.
+        /// </summary>
+        private bool ValidateAndSaveSettings(bool checkRequiredFields = true)
+        {
+            if (!ValidateSettings(checkRequiredFields))
+            {
+                return false;
+            }
+
+            if (!IsDataLoaded)
+            {
+                return false;
+            }
+
+            // Surrounding spaces are removed, e.g. " abc " is stored as "abc".
+            DAEvtaRio.DASettings.SettingsAdminPassword = this.textBoxSettingsAdminPassword.Password.Trim();
+
+            DAEvtaRio.DASettings.EnableAutoSynch = this.btnEnableAutoSync.Value;
+            DAEvtaRio.DASettings.EnableAutoUpdate = this.btnEnableAutoUpdate.Value && btnEnableAutoSync.Value;
+            DAEvtaRio.DASettings.EnableLog = this.btnEnableLog.Value;
+            DAEvtaRio.DASettings.ShowTitleBar = this.btnShowTitleBar.Value;
+            DAEvtaRio.DASettings.EnableTouchScreenKeyboard = this.btnEnableTouchScreenKeyboard.Value;
+            DAEvtaRio.DASettings.RequireSettingsAdminPassword = this.btnRequireSettingsPassword.Value;
+
+            int numericValue = 0;
+
+            // Text that does not parse as a number keeps the stored value instead of writing 0.
+            DAEvtaRio.DASettings.AutoSynchPeriodInSeconds = int.TryParse(this.textBoxSyncPeriod.Text.Trim(), out numericValue) ? numericValue : DAEvtaRio.DASettings.AutoSynchPeriodInSeconds;
+            // Converts seconds to milliseconds, e.g. "45" is stored as 45000.
+            DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds = int.TryParse(this.textBoxInactivityTimeBeforeUpdateSeconds.Text.Trim(), out numericValue) ? numericValue * 1000 : DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds;
+            DAEvtaRio.DASettings.ConnectionCheckPeriod = int.TryParse(this.textBoxConnectionCheckPeriod.Text.Trim(), out numericValue) ? numericValue : DAEvtaRio.DASettings.ConnectionCheckPeriod;
+            DAEvtaRio.DASettings.NumOfColumnsInMiniView = int.TryParse(this.textBoxNumOfColumnsInMiniView.Text.Trim(), out numericValue) ? numericValue : DAEvtaRio.DASettings.NumOfColumnsInMiniView;
+            DAEvtaRio.DASettings.ShowOpenKioskButton = this.btnShowOpenKioskButton.Value;
+
+            // With no integration selected, facial recognition is stored as off.
+            if (comboBoxFacialIntegration.SelectedIndex == -1)
+            {
+                DAEvtaRio.DASettings.FacialRecognitionIntegration = null;
+            }
+
+            // With neither barcode type checked, barcode recognition is stored as off.
+            if (CBBarcodePDF417.IsChecked == false && CBBarcodeQR.IsChecked == false)
+            {
+                DAEvtaRio.DASettings.BarcodeSetting = null;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Numeric fields are corrected in place rather than rejected: "5" becomes "10" for the
+        /// sync period and "12" becomes "10" for columns. The only check that can fail is the
+        /// required password.
+        /// </summary>
+        private bool ValidateSettings(bool checkRequiredFields = true)
+        {
+            int numericValue = 0;
+
+            if (!int.TryParse(this.textBoxSyncPeriod.Text.Trim(), out numericValue))
+            {
+                this.textBoxSyncPeriod.Text = DAEvtaRio.DASettings.AutoSynchPeriodInSeconds.ToString();
+            }
+            else if (numericValue < 10)
+            {
+                this.textBoxSyncPeriod.Text = "10";
+            }
+
+            if (!int.TryParse(this.textBoxInactivityTimeBeforeUpdateSeconds.Text.Trim(), out numericValue))
+            {
+                // Integer division drops the remainder, e.g. 45500 ms is shown as "45".
+                this.textBoxInactivityTimeBeforeUpdateSeconds.Text = (DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds / 1000).ToString();
+            }
+            else if (numericValue < 10 || numericValue > 999)
+            {
+                this.textBoxInactivityTimeBeforeUpdateSeconds.Text = (DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds / 1000).ToString();
+            }
+
+            if (!int.TryParse(this.textBoxNumOfColumnsInMiniView.Text.Trim(), out numericValue))
+            {
+                this.textBoxNumOfColumnsInMiniView.Text = DAEvtaRio.DASettings.NumOfColumnsInMiniView.ToString();
+            }
+            else if (numericValue < 1)
+            {
+                this.textBoxNumOfColumnsInMiniView.Text = "1";
+            }
+            else if (numericValue > 10)
+            {
+                this.textBoxNumOfColumnsInMiniView.Text = "10";
+            }
+
+            if (!int.TryParse(this.textBoxConnectionCheckPeriod.Text.Trim(), out numericValue))
+            {
+                this.textBoxConnectionCheckPeriod.Text = DAEvtaRio.DASettings.ConnectionCheckPeriod.ToString();
+            }
+            else if (numericValue < 3)
+            {
+                this.textBoxConnectionCheckPeriod.Text = "3";
+            }
+
+            if (!int.TryParse(this.textBoxSyncPeriod.Text.Trim(), out numericValue))
+            {
+                this.textBoxSyncPeriod.Text = DAEvtaRio.DASettings.AutoSynchPeriodInSeconds.ToString();
+            }
+            else if (numericValue < 10)
+            {
+                this.textBoxSyncPeriod.Text = "10";
+            }
+
+            // Fails only when a password is required and none, or only whitespace, has been
+            // entered.
+            if (checkRequiredFields && this.btnRequireSettingsPassword.Value)
+            {
+                if (string.IsNullOrWhiteSpace(this.textBoxSettingsAdminPassword.Password))
+                {
+                    AdvMessageBox.Show("You must either set or disable the password for Settings access.", "Info", AdvMessageBoxIcon.Info);
+                    SetElementFocus(this.textBoxSettingsAdminPassword);
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        private void SetElementFocus(PasswordBox passwordbox)
+        {
+            // Queued at Input priority so that focus is applied after the current handler,
+            // including the message box, has returned.
+            this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Input,
+                new Action(delegate ()
+                {
+                    passwordbox.Focus();
+                    passwordbox.SelectAll();
+                    System.Windows.Input.Keyboard.Focus(passwordbox);
+                }));
+        }
+
+        public void LoadData()
+        {
+            // The finally block sets this back to true even after an exception or the early
+            // return, so the handlers work again afterwards.
+            IsDataLoaded = false;
+
+            try
+            {
+                this.textBoxSyncPeriod.Text = DAEvtaRio.DASettings.AutoSynchPeriodInSeconds.ToString();
+                this.textBoxInactivityTimeBeforeUpdateSeconds.Text = (DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds / 1000).ToString();
+                this.textBoxConnectionCheckPeriod.Text = DAEvtaRio.DASettings.ConnectionCheckPeriod.ToString();
+                this.textBoxNumOfColumnsInMiniView.Text = DAEvtaRio.DASettings.NumOfColumnsInMiniView.ToString();
+                this.textBoxSettingsAdminPassword.Password = DAEvtaRio.DASettings.SettingsAdminPassword;
+
+                btnEnableAutoSync.Value = DAEvtaRio.DASettings.EnableAutoSynch;
+                btnEnableAutoUpdate.Value = DAEvtaRio.DASettings.EnableAutoUpdate && DAEvtaRio.DASettings.EnableAutoSynch;
+                btnEnableLog.Value = DAEvtaRio.DASettings.EnableLog;
+                btnShowTitleBar.Value = DAEvtaRio.DASettings.ShowTitleBar;
+                btnEnableTouchScreenKeyboard.Value = DAEvtaRio.DASettings.EnableTouchScreenKeyboard;
+                btnRequireSettingsPassword.Value = DAEvtaRio.DASettings.RequireSettingsAdminPassword;
+                btnValidateUserLoginAgainstUserPINOnly.Value = DAEvtaRio.DASettings.ValidateUserLoginAgainstUserPINOnly;
+                btnRollCallStartPromptUser.Value = DAEvtaRio.DASettings.PromptUserOnRollCallStartUp;
+                btnShowOpenKioskButton.Value = DAEvtaRio.DASettings.ShowOpenKioskButton;
+
+                btnEnableBatchSyncing.Value = DAEvtaRio.DASettings.EnableBatchSync;
+                // The switch and the combo box are both enabled only while an integration is
+                // stored.
+                btnEnableFacialRecognition.Value = comboBoxFacialIntegration.IsEnabled = DAEvtaRio.DASettings.FacialRecognitionIntegration != null;
+
+                // Runs after the switches are set, because both it and the batch-size selection
+                // read their values.
+                HandleControls();
+                SetComboBoxBatchSizeTextAndItems();
+                // The list fills asynchronously, so the combo box may still be empty for a moment
+                // after LoadData returns.
+                PopulateFacialIntegrationComboBox();
+                return;
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+            finally
+            {
+                IsDataLoaded = true;
+            }
+        }
+
+        private void btnShowOpenKioskButton_ValueChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!(this.IsLoaded && IsDataLoaded))
+                {
+                    return;
+                }
+
+                DAEvtaRio.DASettings.ShowOpenKioskButton = btnShowOpenKioskButton.Value;
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void comboBoxBatchSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            try
+            {
+                if (comboBoxBatchSize.SelectedItem != null)
+                {
+                    int batchSize;
+                    // Only the first word is parsed, e.g. "25 (poor internet)" gives 25.
+                    if (int.TryParse(comboBoxBatchSize.SelectedItem.ToString().Split()[0], out batchSize))
+                    {
+                        DAEvtaRio.DASettings.BatchSize = batchSize; ;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void btnEnableBatchSyncing_ValueChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                // Clearing the selection when batching is turned off raises SelectionChanged with
+                // no selected item, so BatchSize keeps its last value.
+                DAEvtaRio.DASettings.EnableBatchSync = btnEnableBatchSyncing.Value;
+                HandleControls();
+                SetComboBoxBatchSizeTextAndItems();
+            }
+            catch (Exception ex)
+            {
+                AdvMessageBox.Show(ex);
+            }
+        }
+
+        private void SetComboBoxBatchSizeTextAndItems()
+        {
+            if (comboBoxBatchSize.Items.Count == 0)
+            {
+                AddBatchSizeCombobxItem();
+            }
+
+            // -1 shows no batch size while batching is off.
+            comboBoxBatchSize.SelectedIndex = btnEnableBatchSyncing.Value ? GetSelectedBatchSizeIndex() : -1;
+        }
+
+        private int GetSelectedBatchSizeIndex()
+        {
+            // A stored 0 selects the first item, "25 (poor internet)".
+            if (DAEvtaRio.DASettings.BatchSize == 0)
+                return 0;
+
+            for (int i = 0; i < comboBoxBatchSize.Items.Count; i++)
+            {
+                // The first item that starts with the number wins, e.g. 100 matches "100" before
+                // "1000". With no match the result is -1 and nothing is selected.
+                if (comboBoxBatchSize.Items[i].ToString().Trim().StartsWith(DAEvtaRio.DASettings.BatchSize.ToString()))
+                {
+                    return i;
+                }
+            }
+
+            return -1;
+        }
+
+        private void AddBatchSizeCombobxItem()
+        {
+            comboBoxBatchSize.Items.Add("25 (poor internet)");
+            comboBoxBatchSize.Items.Add("50");
+            comboBoxBatchSize.Items.Add("100");
+            comboBoxBatchSize.Items.Add("200");
+            comboBoxBatchSize.Items.Add("300");
+            comboBoxBatchSize.Items.Add("400");
+            comboBoxBatchSize.Items.Add("500");
+            comboBoxBatchSize.Items.Add("1000");
+            comboBoxBatchSize.Items.Add("1300 (good internet)");
+        }
+
+        private void btnEnableFacialRecognition_ValueChanged(object sender, EventArgs e)
+        {
+            comboBoxFacialIntegration.IsEnabled = btnEnableFacialRecognition.Value;
+
+            if (btnEnableFacialRecognition.Value == false)
+            {
+                // Clearing the selection raises SelectionChanged with no selected item. That
+                // handler ignores it, so the setting stays null.
+                comboBoxFacialIntegration.SelectedIndex = -1;
+                DAEvtaRio.DASettings.FacialRecognitionIntegration = null;
+            }
+        }
+
+        private void comboBoxFacialIntegration_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            DAEvtaRio.IntegrationSetting selectedItem = comboBoxFacialIntegration.SelectedItem as DAEvtaRio.IntegrationSetting;
+            // A cleared selection leaves the setting unchanged. Clearing is done by the toggle and
+            // by the save.
+            if (selectedItem != null)
+            {
+                DAEvtaRio.DASettings.FacialRecognitionIntegration = selectedItem;
+            }
+        }
+
+        private void PopulateFacialIntegrationComboBox()
+        {
+            // Cleared here but refilled only when the worker finishes. BackgroundWorker raises
+            // RunWorkerCompleted on the UI thread, so the controls can be changed there.
+            comboBoxFacialIntegration.Items.Clear();
+            List<DAEvtaRio.IntegrationSetting> availableIntegrations = new List<DAEvtaRio.IntegrationSetting>();
+            System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
+            worker.DoWork += delegate (object sender1, System.ComponentModel.DoWorkEventArgs e1)
+                {
+                    availableIntegrations = _daIntegration.GetFacialRecognitionIntegrations();
+                };
+            worker.RunWorkerCompleted += delegate (object sender2, System.ComponentModel.RunWorkerCompletedEventArgs e2)
+            {
+                // If the fetch throws, the list stays empty and the configuration hint is shown.
+                if (availableIntegrations.Count == 0)
+                {
+                    ConfigureIntegrationHint.Visibility = Visibility.Visible;
+                }
+                foreach (var integration in availableIntegrations)
+                {
+                    comboBoxFacialIntegration.Items.Add(integration);
+                }
+
+                // Matched on Sys. If no integration is stored or it is not in the list, the index
+                // is -1 and nothing is selected.
+                var index = availableIntegrations.FindIndex((x) => x.Sys == DAEvtaRio.DASettings.FacialRecognitionIntegration?.Sys);
+
+                // A match raises SelectionChanged, which stores the freshly fetched item in
+                // DASettings.
+                comboBoxFacialIntegration.SelectedIndex = index;
+            };
+            worker.RunWorkerAsync();
+        }
+
+        private void Hyperlink_Click(object sender, RoutedEventArgs e)
+        {
+            // Opens the address with the shell, normally in the default browser.
+            System.Diagnostics.Process.Start(DAEvtaRio.DASettings.WebServiceAddress + "/Administration/AccessIntegration.aspx");
+        }
+
+        private void btnEnableBarcodeRecognition_ValueChanged(object sender, EventArgs e)
+        {
+            BarcodeTypeTypes.IsEnabled = btnEnableBarcodeRecognition.Value;
+
+            if (btnEnableBarcodeRecognition.Value == false)
+            {
+                DAEvtaRio.DASettings.BarcodeSetting = null;
+            }
+        }
+
+        private void BarcodeType_Changed(object sender, RoutedEventArgs e)
+        {
+            // The existing setting is updated if there is one; otherwise a new one is created.
+            DAEvtaRio.BarcodeSetting barcodeSetting = DAEvtaRio.DASettings.BarcodeSetting ?? new DAEvtaRio.BarcodeSetting();
+            // An indeterminate (null) check state counts as unchecked.
+            barcodeSetting.RecognizePdf417 = CBBarcodePDF417.IsChecked.GetValueOrDefault();
+            barcodeSetting.RecognizeQR = CBBarcodeQR.IsChecked.GetValueOrDefault();
+
+            // With no type left checked the setting is stored as null, which turns barcode
+            // recognition off.
+            if (!barcodeSetting.RecognizePdf417 && !barcodeSetting.RecognizeQR)
+            {
+                barcodeSetting = null;
+            }
+            DAEvtaRio.DASettings.BarcodeSetting = barcodeSetting;
+        }
+    }
+}

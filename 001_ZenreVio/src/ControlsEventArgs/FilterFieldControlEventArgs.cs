@@ -1,0 +1,65 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using DAEIOBoard.BasicData;
+using DAEIOBoard;
+using DAEIOBoard.Models;
+using static DAEIOBoard.BasicData.BDGlobalVariables;
+using static DAEIOBoard.BasicData.BDMultiLanguage;
+using static EBOfflineData.BDOfflineGlobalVariables;
+using static GlobalLibrary.GlobalVariables;
+using ZenreVio.Controls;
+using static ZenreVio.Controls.LastScan;
+using static HelperLibrary.ExceptionExtensions;
+using static GlobalLibrary.GlobalVariables.ActionType;
+using GlobalLibrary;
+using static GlobalLibrary.DateTimeEx;
+using HelperLibrary;
+
+//Helper
+using static DAEIOBoard.DailyData.DailyLog;
+using static HelperLibrary.SayIt;
+using static System.Windows.MessageBoxResult;
+using static System.Windows.MessageBoxImage;
+using System.Media;
+using static DAEIOBoard.Controls.MessageBoxCustom;
+using ZenreVio.Strings;
+
+namespace ZenreVio.ControlsEventArgs
+{
+    /// <summary>
+    /// Navigation data for a view that shows one filter field; the field picks the caption.
+    /// </summary>
+    public class FilterFieldControlEventArgs : ControlEventArgs
+    {
+
+
+        #region Constructors
+
+        public FilterFieldControlEventArgs(Views view, ControlEventArgs parentControlEventArgs = null) : base(view, parentControlEventArgs)
+        {
+
+
+        }
+
+        #endregion
+
+        #region Properties
+
+        public FilterFields FilterField { get; set; }
+
+
+        #endregion
+
+        #region Overridables
+
+        public override string ItemName
+        {
+            // None falls back to the base caption; any other field's name is turned into display
+            // text and upper-cased.
+            get => FilterField != FilterFields.None ? FilterField.ToString().GetText().ToUpper() : base.ItemName;
+            set => base.ItemName = value;
+        }
+        #endregion
+    }
+}

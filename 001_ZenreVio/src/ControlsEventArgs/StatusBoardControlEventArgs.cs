@@ -1,0 +1,67 @@
+using System;
+using GlobalLibrary;
+using DAEIOBoard;
+using static DAEIOBoard.BasicData.BDMultiLanguage;
+using static DAEIOBoard.BasicData.BDGlobalVariables;
+using static HelperLibrary.ExceptionExtensions;
+using System.Windows;
+using System.Windows.Controls;
+using static DAEIOBoard.DailyData.DailyLog;
+using ZenreVio.Controls;
+using static DAEIOBoard.TerminalSetting.TerminalSettings;
+using static GlobalLibrary.GlobalVariables;
+using static GlobalLibrary.GlobalVariables.DailyLogType;
+using static ZenreVio.Controls.LastScan;
+using static GlobalLibrary.DateTimeEx;
+using ZenreVio.Strings;
+using static System.Windows.MessageBoxResult;
+using static System.Windows.MessageBoxImage;
+using static EBOfflineData.BDOfflineGlobalVariables;
+using EBOfflineData;
+
+namespace ZenreVio.ControlsEventArgs
+{
+    /// <summary>
+    /// Navigation data for the status board, whose caption shows the active group or filter state.
+    /// </summary>
+    public class StatusBoardControlEventArgs : ControlEventArgs
+    {
+        #region Constructors
+        public StatusBoardControlEventArgs(Views view, ControlEventArgs parentControlEventArgs = null) : base(view, parentControlEventArgs)
+        {
+        
+        }
+        #endregion
+        #region Properties
+
+
+        public string GroupName { get; set; }
+        #endregion
+        #region Overridables
+
+        /// <summary>
+        /// Priority order: a named group wins, then any active filter, then the base caption.
+        /// </summary>
+        public override string ItemName 
+        { 
+            get
+            {
+                if (!string.IsNullOrWhiteSpace(GroupName))
+                {
+                    return GroupName.ToUpper();
+                }
+                else if (StatusBoardFilterValues.HasFilters)
+                { 
+                    return "FILTER APPLIED";
+                }
+                else
+                {
+                    return base.ItemName;
+                }
+            }
+            set => base.ItemName = value;
+
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,41 @@
+using GlobalLibrary;
+using DAEIOBoard;
+using static DAEIOBoard.BasicData.BDMultiLanguage;
+using static DAEIOBoard.BasicData.BDGlobalVariables;
+using static HelperLibrary.ExceptionExtensions;
+using System.Windows;
+using System.Windows.Controls;
+using static DAEIOBoard.DailyData.DailyLog;
+using ZenreVio.Controls;
+using static DAEIOBoard.TerminalSetting.TerminalSettings;
+using static GlobalLibrary.GlobalVariables;
+using static GlobalLibrary.GlobalVariables.DailyLogType;
+using static ZenreVio.Controls.LastScan;
+using static GlobalLibrary.DateTimeEx;
+using static System.Windows.MessageBoxResult;
+using static System.Windows.MessageBoxImage;
+using DAEIOBoard.BasicData;
+using ZenreVio.Strings;
+
+namespace ZenreVio.ControlsEventArgs
+{
+    /// <summary>
+    /// Navigation data for a view showing one user's status record.
+    /// </summary>
+    public class UserStatusControlEventArgs : ControlEventArgs
+    {
+        #region Constructors
+        public UserStatusControlEventArgs(Views view, ControlEventArgs parentControlEventArgs = null) : base(view, parentControlEventArgs)
+        {
+        }
+        #endregion
+        #region Properties
+
+
+        public BDUsersStatuses User { get; set; }
+        #endregion
+        #region Overridables
+
+        #endregion
+    }
+}
