@@ -366,17 +366,20 @@ namespace ZenreVio
 
                 PhoneNumbers.PhoneNumber phoneNumber;
 				PhoneNumbers.PhoneNumberUtil phoneUtil = PhoneNumbers.PhoneNumberUtil.GetInstance();
+				// A number without an international prefix is read as a local number of this
+				// machine's region.
+				string defaultRegion = System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName;
 
                 // The "00" international prefix is rewritten as "+" before parsing. Example: "0044
                 // 20..." is parsed as "+4420...".
                 if (strUnformatted.StartsWith("00"))
 				{
 					strUnformatted = "+" + strUnformatted.Substring(2);
-					phoneNumber = phoneUtil.Parse(strUnformatted);
+					phoneNumber = phoneUtil.Parse(strUnformatted, defaultRegion);
 				}
 				else
 				{
-					phoneNumber = phoneUtil.Parse(str);
+					phoneNumber = phoneUtil.Parse(str, defaultRegion);
 				}
 
 				switch (format)
@@ -505,7 +508,7 @@ namespace ZenreVio
             }
 			else
 			{
-                var userTypes = DACommon.CurrentObject.DALocal.LoadSQL<BDUserTypes>(DACommon.CurrentObject.DALocal.GetUserTypesQuery(HealthCare: DASettings.HealthCare)).Select(x => x.UserTypeSys).ToList();
+                var userTypes = DACommon.CurrentObject.DALocal.LoadSQL<BDUserTypes>(DACommon.CurrentObject.DALocal.GetUserTypesQuery(healthCare: DASettings.HealthCare)).Select(x => x.UserTypeSys).ToList();
                 if (EBOfflineData.CustomRollCallProfileValues.UserTypes.Count > 0)
                 {
                     // Chosen user types are narrowed to those that exist for the current
@@ -590,7 +593,7 @@ namespace ZenreVio
 				header.FilterSettingsChanged = true;
                 queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallHeadersQuery(header));
 
-				var details = DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallDetails>(DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(rollCallHeaderSys: rollCallHeaderSys, sortColumns: "DisplayOrder"));
+				var details = DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallDetails>(DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(rollCallHeaderSys: rollCallHeaderSys, sortClause: "DisplayOrder"));
 
 				// Every existing detail is first marked inactive. Users still matching are
 				// switched back on and renumbered below, so people who no longer match stay stored
@@ -634,15 +637,15 @@ namespace ZenreVio
                     queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.Group, rcView.FilterGroupSys.Value, Guid.NewGuid()));
                 }
 
-				// None and Full are skipped because they are not single user types. Each remaining
+				// UNKNOWN and All are skipped because they are not single user types. Each remaining
 				// flag is matched to UserTypes by enum name, so the two enums must keep matching
 				// member names or Enum.Parse throws.
 				foreach (UserTypeBitLegendModes userType in Enum.GetValues(typeof(UserTypeBitLegendModes)))
 				{
 					switch (userType)
 					{
-						case UserTypeBitLegendModes.None:
-						case UserTypeBitLegendModes.Full:
+						case UserTypeBitLegendModes.UNKNOWN:
+						case UserTypeBitLegendModes.All:
 							continue;
 					}
 
@@ -654,7 +657,7 @@ namespace ZenreVio
 
                 foreach (BDRollCallViewFilters rcViewFilter in rcViewFilters)
                 {
-                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, rcViewFilter.RollCallFilterTypeSys, rcViewFilter.EntitySys, Guid.NewGuid()));
+                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)rcViewFilter.RollCallFilterType, rcViewFilter.EntitySys, Guid.NewGuid()));
                 }
             }
 			else
@@ -763,7 +766,7 @@ namespace ZenreVio
 					MainWindow.GetInstance.SetTextMessage($"Card Scanner - User PIN not found", GlobalData.NotPresentColor, messageType: StatusBarMessageType.BadgeSwipe);
 				return null;
             }
-            Trace.WriteLine($"[OpenRollCallProfile]: {statuses.FirstOrDefault().GetFullName()} found.");
+            Trace.WriteLine($"[OpenRollCallProfile]: {statuses.FirstOrDefault().FormatFullName()} found.");
 
             var headers = DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallHeaders>(DACommon.CurrentObject.DALocal.GetLastActiveRollCallHeadersQuery(null, null, null, null, null, false, checkDateStarted: true, orderBy: "DateCreated DESC"));
             BDRollCallHeaders header = headers.FirstOrDefault();
@@ -799,9 +802,9 @@ namespace ZenreVio
             }
 			
 			if (!string.IsNullOrWhiteSpace(userID))
-                MainWindow.GetInstance.SetTextMessage($"Card Scanner - {statuses.FirstOrDefault().GetFullName()} with user ID {userID} is present", GlobalData.PresentColor, messageType: StatusBarMessageType.BadgeSwipe);
+                MainWindow.GetInstance.SetTextMessage($"Card Scanner - {statuses.FirstOrDefault().FormatFullName()} with user ID {userID} is present", GlobalData.PresentColor, messageType: StatusBarMessageType.BadgeSwipe);
             else if (!string.IsNullOrWhiteSpace(userPin))
-                MainWindow.GetInstance.SetTextMessage($"Card Scanner - {statuses.FirstOrDefault().GetFullName()} is present", GlobalData.PresentColor, messageType: StatusBarMessageType.BadgeSwipe);
+                MainWindow.GetInstance.SetTextMessage($"Card Scanner - {statuses.FirstOrDefault().FormatFullName()} is present", GlobalData.PresentColor, messageType: StatusBarMessageType.BadgeSwipe);
 
             var details = DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallDetails>(
                 DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(null, header.RollCallHeaderSys, currentValue: true));
@@ -938,7 +941,7 @@ namespace ZenreVio
             // both places.
             queries.Add(DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(rollCallViewSys, null, null, true));
             queries.Add(DACommon.CurrentObject.DALocal.GetRollCallViewFiltersQuery(null, rollCallViewSys));
-            queries.Add(DACommon.CurrentObject.DALocal.GetUserTypesQuery(HealthCare: DASettings.HealthCare));
+            queries.Add(DACommon.CurrentObject.DALocal.GetUserTypesQuery(healthCare: DASettings.HealthCare));
 			queries.Add(DACommon.CurrentObject.DALocal.GetLocationsQuery());
             queries.Add(DACommon.CurrentObject.DALocal.GetStatusTypesQuery(EntityVisibilityMode: 1));
             queries.Add(DACommon.CurrentObject.DALocal.GetStatusesQuery(EntityVisibilityMode: 1));
@@ -1016,10 +1019,10 @@ namespace ZenreVio
             {
                 EBOfflineData.DefaultRollCallProfileValues.FontColor = ConvertToColor(rcView.FontColor);
             }
-            if (rcView.UserTypeBitLegendMode != UserTypeBitLegendModes.None && rcView.UserTypeBitLegendMode != UserTypeBitLegendModes.Full)
+            if (rcView.UserTypeBitLegendMode != UserTypeBitLegendModes.UNKNOWN && rcView.UserTypeBitLegendMode != UserTypeBitLegendModes.All)
             {
                 // A user type is selected when all of its legend bits are inside the profile's
-                // mode. None and Full leave the list empty, which means all types.
+                // mode. UNKNOWN and All leave the list empty, which means all types.
                 foreach (var u in userTypes.Where(x => (x.UserTypeBitLegendMode & rcView.UserTypeBitLegendMode) == x.UserTypeBitLegendMode))
                 {
                     EBOfflineData.DefaultRollCallProfileValues.UserTypes.Add(new BDItem<int>() { Sys = u.UserTypeSys, Name = u.UserTypeName });
@@ -1028,15 +1031,15 @@ namespace ZenreVio
 
             // The inner join drops filter entries whose entity no longer exists in the lookup
             // tables.
-            EBOfflineData.DefaultRollCallProfileValues.StatusLocations.AddRange(rcViewFilters.Join(locations, x => x.EntitySys, y => y.Sys, (x, y) => new { x, y })
-                .Where(c => c.x.RollCallFilterType == RollCallFilterTypes.StatusLocation).Select(c => new BDItem<int>() { Sys = c.x.EntitySys, Name = c.y.Name }));
-            EBOfflineData.DefaultRollCallProfileValues.OrganizationLocations.AddRange(rcViewFilters.Join(orgLocations, x => x.EntitySys, y => y.Sys, (x, y) => new { x, y })
+            EBOfflineData.DefaultRollCallProfileValues.StatusLocations.AddRange(rcViewFilters.Join(locations, x => x.EntitySys, y => y.LocationSys, (x, y) => new { x, y })
+                .Where(c => c.x.RollCallFilterType == RollCallFilterTypes.StatusLocation).Select(c => new BDItem<int>() { Sys = c.x.EntitySys, Name = c.y.LocationName }));
+            EBOfflineData.DefaultRollCallProfileValues.OrganizationLocations.AddRange(rcViewFilters.Join(orgLocations, x => x.EntitySys, y => y.LocationSys, (x, y) => new { x, y })
                 .Where(c => c.x.RollCallFilterType == RollCallFilterTypes.UserLocation)
-                .Select(c => new BDItem<int>() { Sys = c.x.EntitySys, Name = c.y.Name }));
-            EBOfflineData.DefaultRollCallProfileValues.Statuses.AddRange(rcViewFilters.Join(statuses, x => x.EntitySys, y => y.Sys, (x, y) => new { x, y })
-                .Where(c => c.x.RollCallFilterType == RollCallFilterTypes.Status).Select(c => new BDItem<int>() { Sys = c.x.EntitySys, Name = c.y.Name }));
-            EBOfflineData.DefaultRollCallProfileValues.StatusTypes.AddRange(rcViewFilters.Join(statusTypes, x => x.EntitySys, y => y.Sys, (x, y) => new { x, y })
-                .Where(c => c.x.RollCallFilterType == RollCallFilterTypes.StatusType).Select(c => new BDItem<int>() { Sys = c.x.EntitySys, Name = c.y.Name }));
+                .Select(c => new BDItem<int>() { Sys = c.x.EntitySys, Name = c.y.LocationName }));
+            EBOfflineData.DefaultRollCallProfileValues.Statuses.AddRange(rcViewFilters.Join(statuses, x => x.EntitySys, y => y.StatusSys, (x, y) => new { x, y })
+                .Where(c => c.x.RollCallFilterType == RollCallFilterTypes.Status).Select(c => new BDItem<int>() { Sys = c.x.EntitySys, Name = c.y.Status }));
+            EBOfflineData.DefaultRollCallProfileValues.StatusTypes.AddRange(rcViewFilters.Join(statusTypes, x => x.EntitySys, y => y.StatusTypeSys, (x, y) => new { x, y })
+                .Where(c => c.x.RollCallFilterType == RollCallFilterTypes.StatusType).Select(c => new BDItem<int>() { Sys = c.x.EntitySys, Name = c.y.StatusTypeName }));
 
             EBOfflineData.DefaultRollCallProfileValues.BuildBaseImage();
         }
@@ -1048,7 +1051,7 @@ namespace ZenreVio
 		/// </summary>
 		public static bool SaveDefaultRollCallProfile(ControlEventArgs currentControlEventArgs)
 		{
-			var userTypeBitLegendMode = UserTypeBitLegendModes.None;
+			var userTypeBitLegendMode = UserTypeBitLegendModes.UNKNOWN;
 			var rollCallAction = RollCallActions.None;
             List<BDRollCallHeaders> rcHeaders = null;
             var queries = new List<string>();
@@ -1076,19 +1079,19 @@ namespace ZenreVio
 			{
 				foreach (BDItem<int> u in EBOfflineData.DefaultRollCallProfileValues.UserTypes)
 				{
-					// Each user type id maps to one legend flag: 1 Employees, 2 Members, 3 Guests.
-					// Other ids add nothing. An empty selection means Full.
+					// Each user type id maps to one legend flag: 1 Staff, 2 Visitor, 3 Patient.
+					// Other ids add nothing. An empty selection means All.
 					if (u.Sys == 1)
-						userTypeBitLegendMode |= UserTypeBitLegendModes.Employees;
+						userTypeBitLegendMode |= UserTypeBitLegendModes.Staff;
 					else if (u.Sys == 3)
-						userTypeBitLegendMode |= UserTypeBitLegendModes.Guests;
+						userTypeBitLegendMode |= UserTypeBitLegendModes.Patient;
 					else if (u.Sys == 2)
-						userTypeBitLegendMode |= UserTypeBitLegendModes.Members;
+						userTypeBitLegendMode |= UserTypeBitLegendModes.Visitor;
 				}
 			}
 			else
 			{
-				userTypeBitLegendMode = UserTypeBitLegendModes.Full;
+				userTypeBitLegendMode = UserTypeBitLegendModes.All;
             }
             #endregion
 
@@ -1102,7 +1105,7 @@ namespace ZenreVio
 			if (DASettings.LastUsedRollCallProfile == EBOfflineData.DefaultRollCallProfileValues.RollCallViewSys)
 			{
 				rcHeaders = DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallHeaders>(
-					DACommon.CurrentObject.DALocal.GetLastActiveRollCallHeadersQuery(null, null, null, null, null, new bool?(false), checkDateStarted: true, completed: 1, orderBy: "DateCreated DESC"));
+					DACommon.CurrentObject.DALocal.GetLastActiveRollCallHeadersQuery(null, null, null, null, null, new bool?(false), checkDateStarted: true, top: 1, orderBy: "DateCreated DESC"));
 				if (rcHeaders.Count > 0)
 				{
 					if (rollCallAction == RollCallActions.None && currentControlEventArgs.HasParentView(Views.OpenRollCall))
@@ -1145,7 +1148,7 @@ namespace ZenreVio
 			queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallViewsQuery(DASettings.OrganizationSys, EBOfflineData.DefaultRollCallProfileValues.ViewName, DateTime.Now,
 				DASettings.UserSys, DateTime.Now, DASettings.UserSys, EBOfflineData.DefaultRollCallProfileValues.RollCallViewSys, EBOfflineData.DefaultRollCallProfileValues.ViewFontSize,
 				EBOfflineData.DefaultRollCallProfileValues.FontColor.ToHexColor().Replace("#", ""), EBOfflineData.DefaultRollCallProfileValues.GroupSys, EBOfflineData.DefaultRollCallProfileValues.NumOfColumns,
-				EBOfflineData.DefaultRollCallProfileValues.ChangeGroup, true, true, null, (int)userTypeBitLegendMode, false, EBOfflineData.DefaultRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstLastNames));
+				EBOfflineData.DefaultRollCallProfileValues.ChangeGroup, true, true, null, (int)userTypeBitLegendMode, false, EBOfflineData.DefaultRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstNameLastName));
 
 			// Filters are replaced as a whole. Group and user types are saved on the view row
 			// itself, not as view filters.

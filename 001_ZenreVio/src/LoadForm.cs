@@ -1,12 +1,12 @@
-using DAEvtaRio;
-using DAEvtaRio.BasicData;
+using DAEIOBoard;
+using DAEIOBoard.BasicData;
 using ZenreVio.Controls;
 using ZenreVio.ControlsEventArgs;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Automation;
 using System.Windows.Controls;
-using static DAEvtaRio.DACommon;
+using static DAEIOBoard.DACommon;
 
 namespace ZenreVio
 {
@@ -185,7 +185,7 @@ namespace ZenreVio
                     break;
 
                 case Views.RollCallProfiles:
-                    ctrl = new RollCallConfigsUC(e);
+                    ctrl = new RollCallConfigsListUC(e);
                     break;
 
                 case Views.RollCallConfigDetails:
@@ -201,7 +201,7 @@ namespace ZenreVio
                     break;
 
                 case Views.RollCallMiniViewFilterGroup:
-                    ctrl = new RollCallMiniViewFilterGroupUC(e);
+                    ctrl = new RollCallMiniViewChangeGroupUC(e);
                     break;
 
                 case Views.Keypad:
@@ -315,13 +315,13 @@ namespace ZenreVio
             if (header == null)
                 return;
 
-            var details = DAEvtaRio.DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallDetails>(
-                            DAEvtaRio.DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(
-                                contactSys: contactSys, getHistory: true)).FirstOrDefault();
+            var details = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallDetails>(
+                            DAEIOBoard.DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(
+                                contactSys: contactSys, factive: true)).FirstOrDefault();
 
-            var userStatus = DAEvtaRio.DACommon.CurrentObject.DALocal.LoadSQL<BDUsersStatuses>(
-                            DAEvtaRio.DACommon.CurrentObject.DALocal.GetUsersStatusesQuery(
-                                sys: contactSys)).FirstOrDefault();
+            var userStatus = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<BDUsersStatuses>(
+                            DAEIOBoard.DACommon.CurrentObject.DALocal.GetUsersStatusesQuery(
+                                contactSys: contactSys)).FirstOrDefault();
             // details and userStatus come from FirstOrDefault and may be null; only the header is
             // checked above, so a contact with a header but no details or status row throws here
             // or when the item name is built.

@@ -56,6 +56,11 @@ namespace ZenreVio
         /// FaceMuster and FaceRegistration are the face-based mustering screens.
         /// </summary>
         FaceMuster,
-        FaceRegistration
+        FaceRegistration,
+        /// <summary>
+        /// No screen, for a view that is not known, such as the parent of a screen opened with
+        /// none.
+        /// </summary>
+        None
     }
 }

@@ -20,7 +20,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using ZenreVio.ProcessNodes;
 using EioboardAppUtilityService;
 using EioboardAppUtilityClientService;
 
@@ -366,7 +365,7 @@ namespace ZenreVio
                 {
                     if (DASettings.ValidateUserLoginAgainstUserPINOnly)
                     {
-                        Functions.OpenRollCallProfile(pin: userID, doCheckUserIDNeeded: true, isUserPINEntered: true);
+                        Functions.OpenRollCallProfile(userPin: userID, changeRollCallValue: true, rollCallValue: true);
                     }
                     else
                     {
@@ -530,7 +529,7 @@ namespace ZenreVio
                     if (DASettings.ValidateUserLoginAgainstUserPINOnly)
                     {
                         SetTextMessage("Keyboard Wedge - User PIN entered");
-                        Functions.OpenRollCallProfile(pin: userID, doCheckUserIDNeeded: true, isUserPINEntered: true);
+                        Functions.OpenRollCallProfile(userPin: userID, changeRollCallValue: true, rollCallValue: true);
                     }
                     else
                     {
@@ -982,7 +981,7 @@ namespace ZenreVio
                         Dispatcher.BeginInvoke(new Action(() =>
                         {
                             var rollCall = DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallViews>(
-                                    DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(rollCallViewSys: DASettings.DefaultRollCallProfile)).FirstOrDefault();
+                                    DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(rollCallProfileSys: DASettings.DefaultRollCallProfile)).FirstOrDefault();
 
                             if (rollCall != null)
                             {

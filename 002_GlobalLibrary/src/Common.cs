@@ -8,7 +8,9 @@ namespace GlobalLibrary
 		/// <summary>Last name, first name orders</summary>
 		LastNameFirstName,
 		/// <summary>First name, last name order</summary>
-		FirstNameLastName
+		FirstNameLastName,
+		/// <summary>No mode given; names are sorted last name first</summary>
+		None
 	}
 
 	/// <summary>Is an enumerator that specifies the type of user.</summary>

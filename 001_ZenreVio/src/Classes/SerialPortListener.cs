@@ -1,7 +1,6 @@
 using DAEIOBoard;
 using ZenreVio.Classes;
 using HelperLibrary;
-using HelperLibrary.UI;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -167,13 +166,13 @@ namespace ZenreVio.Classes
             // Display all errors
             if (e.Message.Contains("WinIOError") || e.Message.Contains("The semaphore timeout period has expired."))
                 MainWindow.GetInstance.SetTextMessage($"{e.Com.PortName}: {e.Message.Substring(0, Math.Min(75, e.Message.Length))}",
-                                          System.Windows.Media.Colors.Red,StatusBarMessageType:StatusBarMessageType.Other);
+                                          System.Windows.Media.Colors.Red,messageType:StatusBarMessageType.Other);
             if (e.Message.Contains("Exception") && !string.IsNullOrEmpty(DASettings.Com1Port) && DASettings.Com1Port.Contains(e.Com.PortName))
                 MainWindow.GetInstance.SetTextMessage($"{e.Com.PortName}: {e.Message.Substring(0, Math.Min(75, e.Message.Length))}",
-                                         System.Windows.Media.Colors.Red, StatusBarMessageType: StatusBarMessageType.Other);
+                                         System.Windows.Media.Colors.Red, messageType: StatusBarMessageType.Other);
             else if(e.Message.Contains("Exception"))
                 MainWindow.GetInstance.SetTextMessage($"{e.Com.PortName}: {e.Message.Substring(0, Math.Min(75, e.Message.Length))}",
-                                        System.Windows.Media.Colors.Red, StatusBarMessageType: StatusBarMessageType.Other);
+                                        System.Windows.Media.Colors.Red, messageType: StatusBarMessageType.Other);
             
             // Messages are also shown while the last sync is within AutoSynchPeriodInSeconds. With
             // a 300-second period and a sync at 10:00:00, that lasts until 10:05:00.
@@ -182,7 +181,7 @@ namespace ZenreVio.Classes
                 if (DASettings.LastSynchDate.Value.AddSeconds(DASettings.AutoSynchPeriodInSeconds) > DateTime.Now)
                    // Display log message
                     MainWindow.GetInstance.SetTextMessage($"{e.Com.PortName}: {e.Message.Substring(0, Math.Min(75, e.Message.Length))}",
-                                        StatusBarMessageType: StatusBarMessageType.Other);
+                                        messageType: StatusBarMessageType.Other);
 
             }
         }
@@ -224,10 +223,10 @@ namespace ZenreVio.Classes
             if (UserIDList.Count == 0)
                MainWindow.GetInstance.SetTextMessage(String.Format("Card Scanner - could not parse {0}'s received data to get the user Id",
                                                  (e.Com as System.IO.Ports.SerialPort).PortName), 
-                                                 System.Windows.Media.Colors.Yellow, StatusBarMessageType: StatusBarMessageType.Other);
+                                                 System.Windows.Media.Colors.Yellow, messageType: StatusBarMessageType.Other);
             else
                 MainWindow.GetInstance.SetTextMessage("Card Scanner - User ID: " + UserIDList.ToString(", "),
-                                                StatusBarMessageType: StatusBarMessageType.Other);
+                                                messageType: StatusBarMessageType.Other);
 
 
             foreach (var v in e.UserID)
@@ -271,9 +270,9 @@ namespace ZenreVio.Classes
                                 // The setting decides whether the card value is matched as a PIN
                                 // or as a user ID.
                                 if (DASettings.ValidateUserLoginAgainstUserPINOnly)
-                                    Functions.OpenRollCallProfile(userPin: userID);
+                                    Functions.OpenRollCallProfile(userPin: userID, changeRollCallValue: true, rollCallValue: true);
                                 else
-                                    Functions.OpenRollCallProfile(userId: userID);
+                                    Functions.OpenRollCallProfile(null, userID, true, true);
                             });
                         }
                 }
@@ -329,14 +328,14 @@ namespace ZenreVio.Classes
                     return;
                 }
                 else
-                    if ((coms.Com1 != null && coms.Com1.ComOption != SerialPortLibrary.COMM_Option.none) ||
-                        (coms.Com2 != null && coms.Com2.ComOption != SerialPortLibrary.COMM_Option.none))
+                    if ((coms.Com1 != null && coms.Com1.ComOption != GlobalLibrary.ComOptions.None) ||
+                        (coms.Com2 != null && coms.Com2.ComOption != GlobalLibrary.ComOptions.None))
                     Init();
             }
             else
             {
                 MainWindow.GetInstance.SetTextMessage(string.Format("USB Event Recieved - No Serial Ports Available. Reattach the Reader. "),
-                                                                    color: System.Windows.Media.Colors.Red,StatusBarMessageType:StatusBarMessageType.Other);
+                                                                    color: System.Windows.Media.Colors.Red,messageType:StatusBarMessageType.Other);
             }
             (sender as ManagementEventWatcher).Start();
         }
@@ -444,7 +443,7 @@ namespace ZenreVio.Classes
                         try
                         {
                             MainWindow.GetInstance.SetTextMessage(String.Format("Resetting USB Connections...    "),
-                                                                   color: System.Windows.Media.Colors.Yellow ,StatusBarMessageType:StatusBarMessageType.Other);
+                                                                   color: System.Windows.Media.Colors.Yellow ,messageType:StatusBarMessageType.Other);
                             Init();
                         }
                         catch (ManagementException err)

@@ -1,7 +1,8 @@
 namespace ZenreVio.Classes
 {
     /// <summary>
-    /// BadgeSwipe marks status-bar messages raised by a badge swipe; everything else uses Other.
+    /// BadgeSwipe marks status-bar messages raised by a badge swipe and Error marks errors, which
+    /// are shown at once; everything else uses Other.
     /// </summary>
-    public enum StatusBarMessageType { BadgeSwipe, Other }
+    public enum StatusBarMessageType { BadgeSwipe, Other, Error }
 }

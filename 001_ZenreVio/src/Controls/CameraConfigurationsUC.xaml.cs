@@ -33,8 +33,8 @@ namespace ZenreVio.Controls
         private void LoadData()
         {
             PopulateCameraDropdown();
-            BtnRememberLastCamera.Value = DAEvtaRio.DASettings.RememberLastUsed;
-            BtnShowCameraToggleInPip.Value = DAEvtaRio.DASettings.ShowCameraToggleInPip;
+            BtnRememberLastCamera.Value = DAEIOBoard.DASettings.RememberLastUsed;
+            BtnShowCameraToggleInPip.Value = DAEIOBoard.DASettings.ShowCameraToggleInPip;
         }
 
         private void PopulateCameraDropdown()
@@ -48,7 +48,7 @@ namespace ZenreVio.Controls
 
                 // DefaultCamera stores a position in this list, so a change in device order
                 // selects a different camera. A stored index past the end leaves nothing selected.
-                if(i == DAEvtaRio.DASettings.DefaultCamera)
+                if(i == DAEIOBoard.DASettings.DefaultCamera)
                 {
                     CBAvailableCameras.SelectedIndex = i;   
                 }
@@ -66,7 +66,7 @@ namespace ZenreVio.Controls
                 return;
             }
 
-            DAEvtaRio.DASettings.DefaultCamera = comboBox.SelectedIndex;
+            DAEIOBoard.DASettings.DefaultCamera = comboBox.SelectedIndex;
         }
 
         private void SwitchButton_Click(object sender, RoutedEventArgs e)
@@ -77,11 +77,11 @@ namespace ZenreVio.Controls
             // saved.
             if (button.Name == "BtnRememberLastCamera")
             {
-                DAEvtaRio.DASettings.RememberLastUsed = button.Value;
+                DAEIOBoard.DASettings.RememberLastUsed = button.Value;
             }
             else if (button.Name == "BtnShowCameraToggleInPip")
             {
-                DAEvtaRio.DASettings.ShowCameraToggleInPip = button.Value;
+                DAEIOBoard.DASettings.ShowCameraToggleInPip = button.Value;
             }
         }
     }

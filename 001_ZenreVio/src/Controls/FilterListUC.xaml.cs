@@ -6,8 +6,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DAEvtaRio;
-using DAEvtaRio.BasicData;
+using DAEIOBoard;
+using DAEIOBoard.BasicData;
 using ZenreVio.Classes;
 using ZenreVio.ControlsEventArgs;
 using GlobalLibrary;
@@ -455,9 +455,9 @@ namespace ZenreVio.Controls
                         this.listItems = DACommon.CurrentObject.DALocal.LoadSQL<BDLocation>(DACommon.CurrentObject.DALocal.GetLocationsQuery())
                         .Select(x => new FilterItem()
                         {
-                            Sys = x.OrganizationLocationSys,
+                            Sys = x.LocationSys,
                             Name = x.LocationName,
-                            IsChecked = orgLocations.Count(s => s.Sys == x.OrganizationLocationSys) > 0,
+                            IsChecked = orgLocations.Count(s => s.Sys == x.LocationSys) > 0,
                         })
                         .ToList();
                         break;
@@ -469,9 +469,9 @@ namespace ZenreVio.Controls
                         this.listItems = DACommon.CurrentObject.DALocal.LoadSQL<BDLocation>(DACommon.CurrentObject.DALocal.GetLocationsQuery())
                         .Select(x => new FilterItem()
                         {
-                            Sys = x.OrganizationLocationSys,
+                            Sys = x.LocationSys,
                             Name = x.LocationName,
-                            IsChecked = statusLocations.Count(s => s.Sys == x.OrganizationLocationSys) > 0,
+                            IsChecked = statusLocations.Count(s => s.Sys == x.LocationSys) > 0,
                         })
                         .ToList();
                         break;
@@ -525,17 +525,17 @@ namespace ZenreVio.Controls
                             // guests are shown.
                             if ((ControlEventArgs.View != Views.StatusBoardFilter) || (DASettings.ShowGuests || item.Sys != 2))
                             {
-                                // A null, None or All mode lists every type; otherwise types 1, 2
-                                // and 3 are listed only when the matching Employees, Visitors or
-                                // Contractors flag is set. Types with other Sys values always pass
+                                // A null, UNKNOWN or All mode lists every type; otherwise types 1, 2
+                                // and 3 are listed only when the matching Staff, Visitor or
+                                // Patient flag is set. Types with other Sys values always pass
                                 // this check.
                                 if ((ControlEventArgs.View != Views.RollCallMiniView) ||
                                     !mode.HasValue ||
-                                    mode.Value == UserTypeBitLegendModes.None ||
+                                    mode.Value == UserTypeBitLegendModes.UNKNOWN ||
                                      mode.Value == UserTypeBitLegendModes.All ||
-                                    ((((mode.Value & UserTypeBitLegendModes.Employees) == UserTypeBitLegendModes.Employees) || item.Sys != 1) &&
-                                   (((mode.Value & UserTypeBitLegendModes.Visitors) == UserTypeBitLegendModes.Visitors) || item.Sys != 2) &&
-                                    (((mode.Value & UserTypeBitLegendModes.Contractors) == UserTypeBitLegendModes.Contractors) || item.Sys != 3)))
+                                    ((((mode.Value & UserTypeBitLegendModes.Staff) == UserTypeBitLegendModes.Staff) || item.Sys != 1) &&
+                                   (((mode.Value & UserTypeBitLegendModes.Visitor) == UserTypeBitLegendModes.Visitor) || item.Sys != 2) &&
+                                    (((mode.Value & UserTypeBitLegendModes.Patient) == UserTypeBitLegendModes.Patient) || item.Sys != 3)))
                                 {
                                     this.listItems.Add(new FilterItem()
                                     {

@@ -161,7 +161,7 @@ namespace ZenreVio.Controls
             }
 
             // Find the input device in database values:
-            _selectedPreviousDevice = _devices.FirstOrDefault(d => d.Sys == DASettings.InputSelectedModule);
+            _selectedPreviousDevice = _devices.FirstOrDefault(d => d.DeviceSys == DASettings.InputSelectedModule);
             // Stored device values are shown only when no keyboard value is pending, so an edit in
             // progress is not overwritten on reload.
             if (String.IsNullOrEmpty(_deviceNameFromKeyboard)
@@ -255,9 +255,9 @@ namespace ZenreVio.Controls
                 return;
             }
 
-            _selectedPreviousDevice = _devices.FirstOrDefault(d => d.Sys == this.SelectedDeviceSys);
+            _selectedPreviousDevice = _devices.FirstOrDefault(d => d.DeviceSys == this.SelectedDeviceSys);
             txtName.Text = _selectedPreviousDevice?.DeviceName;
-            txtIpAddress.Text = _selectedPreviousDevice?.IpAddress;
+            txtIpAddress.Text = _selectedPreviousDevice?.IPAddress;
             txtPort.Text = _selectedPreviousDevice?.Port.ToString();
             txtName.IsEnabled = false;
             txtPort.IsEnabled = false;
@@ -330,7 +330,7 @@ namespace ZenreVio.Controls
                 // Selecting the new device must come before SaveSettings, because SaveSettings
                 // takes the module id from the combo's selection.
                 this.LoadComboBoxes(device.DeviceSys);
-                this.SaveSettings(port, device.Name, ipAddressTrimmed);
+                this.SaveSettings(port, device.DeviceName, ipAddressTrimmed);
                 Configurator.ReConfigure();
             }
         }
@@ -563,9 +563,9 @@ namespace ZenreVio.Controls
         /// </summary>
         private void ResetValues()
         {
-            cmbInputInputModule.SelectedValue = _selectedPreviousDevice?.Sys;
+            cmbInputInputModule.SelectedValue = _selectedPreviousDevice?.DeviceSys;
             txtName.Text = _selectedPreviousDevice?.DeviceName;
-            txtIpAddress.Text = _selectedPreviousDevice?.IpAddress;
+            txtIpAddress.Text = _selectedPreviousDevice?.IPAddress;
             txtPort.Text = _selectedPreviousDevice?.Port.ToString();
             txtName.IsEnabled = false;
             txtPort.IsEnabled = false;

@@ -7,8 +7,8 @@ using Microsoft.Win32;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
 using ZenreVio.ControlsEventArgs;
-using DAEvtaRio;
-using DAEvtaRio.BasicData;
+using DAEIOBoard;
+using DAEIOBoard.BasicData;
 using ZenreVio.Classes;
 
 namespace ZenreVio.Controls
@@ -253,7 +253,7 @@ namespace ZenreVio.Controls
                 return;
             }
 
-            _selectedPreviousDevice = _devices.FirstOrDefault(d => d.Sys == DASettings.InputSelectedModule);
+            _selectedPreviousDevice = _devices.FirstOrDefault(d => d.DeviceSys == DASettings.InputSelectedModule);
             // The port is -1 when no device has the selected Sys.
             DASettings.InputSelectedPort = _selectedPreviousDevice?.Port ?? -1;
             DASettings.InputSelectedDeviceName = _selectedPreviousDevice?.DeviceName;

@@ -1,6 +1,5 @@
-using DAEvtaRio;
+using DAEIOBoard;
 using ZenreVio.Classes;
-using ZenreVio.Classes.CustomMenuItems;
 using ZenreVio.Controls.Facial;
 using ZenreVio.Services;
 using ZenreVio.Services.Facial.Safr;
@@ -323,14 +322,14 @@ namespace ZenreVio.Controls
                 if (Functions.OpenRollCallProfile(face.ContactSys) != null)
                 {
                     // Get user roll call info
-                    var sqlDetails = DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(contactSys: face.ContactSys, singlePersonMode: true);
-                    var details = DACommon.CurrentObject.DALocal.LoadSQL<BasicData.BDRollCallDetails>(sqlDetails).FirstOrDefault();
+                    var sqlDetails = DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(contactSys: face.ContactSys, factive: true);
+                    var details = DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDRollCallDetails>(sqlDetails).FirstOrDefault();
 
                     if (details != null)
                     {
                         // Get user status
                         string sqlStatus = DACommon.CurrentObject.DALocal.GetUsersStatusesQuery(contactSys: face.ContactSys);
-                        details.UserStatus = DACommon.CurrentObject.DALocal.LoadSQL<BasicData.BDUsersStatuses>(sqlStatus)
+                        details.UserStatus = DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDUsersStatuses>(sqlStatus)
                             .FirstOrDefault();
 
                         // People already present are skipped, so repeated detections do not
@@ -353,7 +352,7 @@ namespace ZenreVio.Controls
 
                                 Functions.UpdateUserGroupAccordingToDefaultRollCallView(details.ContactSys);
 
-                                MainWindow.GetInstance.SetTextMessage($"Facial Recognition - {details.UserStatus.GetFullName()}",
+                                MainWindow.GetInstance.SetTextMessage($"Facial Recognition - {details.UserStatus.FormatFullName()}",
                                     GlobalData.PresentColor, false, StatusBarMessageType.BadgeSwipe);
 
                                 if (DASettings.EnableAutoSynch)
@@ -385,9 +384,9 @@ namespace ZenreVio.Controls
                     // The barcode value is treated as a PIN or a user ID depending on the login
                     // validation setting.
                     if (DASettings.ValidateUserLoginAgainstUserPINOnly)
-                        Functions.OpenRollCallProfile(validatePIN: true, pin: userId);
+                        Functions.OpenRollCallProfile(userPin: userId, changeRollCallValue: true, rollCallValue: true);
                     else
-                        Functions.OpenRollCallProfile(validateUserId: true, userId: userId);
+                        Functions.OpenRollCallProfile(null, userId, true, true);
                 }
 
             });

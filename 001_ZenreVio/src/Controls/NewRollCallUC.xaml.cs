@@ -1,6 +1,5 @@
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
-using ZenreVio.BasicData;
 using ZenreVio.ControlsEventArgs;
 using GlobalLibrary;
 using HelperLibrary;
@@ -95,7 +94,7 @@ namespace ZenreVio.Controls
 
                             switch (filter.RollCallFilterType)
                             {
-                                case RollCallFilterTypes.GroupFilter:
+                                case RollCallFilterTypes.Group:
                                     // Each lookup table is loaded only when the first filter of
                                     // its kind is met, and at most once per call. A filter type
                                     // with no rows costs no query.
@@ -114,7 +113,7 @@ namespace ZenreVio.Controls
                                         }
                                     }
                                     break;
-                                case RollCallFilterTypes.StatusTypeFilter:
+                                case RollCallFilterTypes.StatusType:
                                     if (statusTypes == null)
                                     {
                                         statusTypes = DACommon.CurrentObject.DALocal.LoadSQL<BDStatusTypes>(DACommon.CurrentObject.DALocal.GetStatusTypesQuery(null, 1));
@@ -127,7 +126,7 @@ namespace ZenreVio.Controls
                                         }
                                     }
                                     break;
-                                case RollCallFilterTypes.StatusFilter:
+                                case RollCallFilterTypes.Status:
                                     if (statuses == null)
                                     {
                                         statuses = DACommon.CurrentObject.DALocal.LoadSQL<BDStatus>(DACommon.CurrentObject.DALocal.GetStatusesQuery(null, 1));
@@ -136,40 +135,40 @@ namespace ZenreVio.Controls
                                         BDStatus status = statuses.FirstOrDefault(x => x.StatusSys == filter.EntitySys);
                                         if (status != null)
                                         {
-                                            EBOfflineData.CustomRollCallProfileValues.Statuses.Add(new DAEIOBoard.BasicData.BDItem<int>() { Sys = filter.EntitySys, Name = status.Name });
+                                            EBOfflineData.CustomRollCallProfileValues.Statuses.Add(new DAEIOBoard.BasicData.BDItem<int>() { Sys = filter.EntitySys, Name = status.Status });
                                         }
                                     }
                                     break;
-                                case RollCallFilterTypes.StatusLocationFilter:
+                                case RollCallFilterTypes.StatusLocation:
                                     if (locations == null)
                                     {
                                         locations = DACommon.CurrentObject.DALocal.LoadSQL<BDLocation>(DACommon.CurrentObject.DALocal.GetLocationsQuery());
                                     }
                                     {
                                         // Status location filters are matched on
-                                        // OrganizationLocationSys, the same key used for
-                                        // organization location filters.
-                                        BDLocation location = locations.FirstOrDefault(x => x.OrganizationLocationSys == filter.EntitySys);
+                                        // LocationSys, the same key used for organization
+                                        // location filters.
+                                        BDLocation location = locations.FirstOrDefault(x => x.LocationSys == filter.EntitySys);
                                         if (location != null)
                                         {
-                                            EBOfflineData.CustomRollCallProfileValues.StatusLocations.Add(new DAEIOBoard.BasicData.BDItem<int>() { Sys = filter.EntitySys, Name = location.Name });
+                                            EBOfflineData.CustomRollCallProfileValues.StatusLocations.Add(new DAEIOBoard.BasicData.BDItem<int>() { Sys = filter.EntitySys, Name = location.LocationName });
                                         }
                                     }
                                     break;
-                                case RollCallFilterTypes.OrganizationLocationFilter:
+                                case RollCallFilterTypes.UserLocation:
                                     if (organizationLocations == null)
                                     {
                                         organizationLocations = DACommon.CurrentObject.DALocal.LoadSQL<BDLocation>(DACommon.CurrentObject.DALocal.GetLocationsQuery());
                                     }
                                     {
-                                        BDLocation location = organizationLocations.FirstOrDefault(x => x.OrganizationLocationSys == filter.EntitySys);
+                                        BDLocation location = organizationLocations.FirstOrDefault(x => x.LocationSys == filter.EntitySys);
                                         if (location != null)
                                         {
-                                            EBOfflineData.CustomRollCallProfileValues.OrganizationLocations.Add(new DAEIOBoard.BasicData.BDItem<int>() { Sys = filter.EntitySys, Name = location.Name });
+                                            EBOfflineData.CustomRollCallProfileValues.OrganizationLocations.Add(new DAEIOBoard.BasicData.BDItem<int>() { Sys = filter.EntitySys, Name = location.LocationName });
                                         }
                                     }
                                     break;
-                                case RollCallFilterTypes.UserTypeFilter:
+                                case RollCallFilterTypes.UserType:
                                     if (usersTypes == null)
                                     {
                                         usersTypes = DACommon.CurrentObject.DALocal.LoadSQL<BDUserTypes>(DACommon.CurrentObject.DALocal.GetUserTypesQuery(null, DASettings.HealthCare, null));
@@ -222,7 +221,7 @@ namespace ZenreVio.Controls
             // Read from the default profile, not the custom one that Init fills from the header,
             // and written back to the default profile by btnSortOrder_Click. The sort order loaded
             // from the header therefore does not drive this toggle.
-            sortOrderValue = EBOfflineData.DefaultRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstNameThenLastName;
+            sortOrderValue = EBOfflineData.DefaultRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstNameLastName;
             txtSortOrder.Text = sortOrderValue ? "First Name, Last Name" : "Last Name, First Name";
 
 
@@ -397,12 +396,12 @@ namespace ZenreVio.Controls
                 if (sortOrderValue)
                 {
                     txtSortOrder.Text = "First Name, Last Name";
-                    EBOfflineData.DefaultRollCallProfileValues.SortOrder = UserNameSortOrderModes.FirstNameThenLastName;
+                    EBOfflineData.DefaultRollCallProfileValues.SortOrder = UserNameSortOrderModes.FirstNameLastName;
                 }
                 else
                 {
                     txtSortOrder.Text = "Last Name, First Name";
-                    EBOfflineData.DefaultRollCallProfileValues.SortOrder = UserNameSortOrderModes.LastNameThenFirstName;
+                    EBOfflineData.DefaultRollCallProfileValues.SortOrder = UserNameSortOrderModes.LastNameFirstName;
                 }
             }
             catch (Exception ex)

@@ -1,5 +1,5 @@
-using DAEvtaRio;
-using DAEvtaRio.BasicData;
+using DAEIOBoard;
+using DAEIOBoard.BasicData;
 using ZenreVio.ControlsEventArgs;
 using GlobalLibrary;
 using HelperLibrary;
@@ -103,9 +103,9 @@ namespace ZenreVio.Controls
         // Cleared before querying, so a request that arrives during this pass sets it again and
         // forces one more pass with fresh data.
         loadAgain = false;
-        rcProfilesCount = (DACommon.CurrentObject!.DALocal!.LoadSQL<BDRollCallViews>(DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(null, InProfile: true))).Count;
+        rcProfilesCount = (DACommon.CurrentObject!.DALocal!.LoadSQL<BDRollCallViews>(DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(null, active: true))).Count;
 
-        rcHeader = DACommon.CurrentObject!.DALocal!.LoadSQL<BDRollCallHeaders>(DACommon.CurrentObject.DALocal.GetRollCallHeadersQuery(rollcallHeaderSys, IncludeFetchRollCallDetails: true)).FirstOrDefault();
+        rcHeader = DACommon.CurrentObject!.DALocal!.LoadSQL<BDRollCallHeaders>(DACommon.CurrentObject.DALocal.GetRollCallHeadersQuery(rollcallHeaderSys, currentValue: true)).FirstOrDefault();
         rcDetails = DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallDetails>(DACommon.CurrentObject!.DALocal!.GetRollCallDetailsQuery(null, rollcallHeaderSys, null, true));
 
         //---
@@ -123,7 +123,7 @@ namespace ZenreVio.Controls
 
         // A missing header falls back to last name then first name; LoadRollCallInfo then leaves
         // the screen because rcHeader is null.
-        if (rcHeader != null && rcHeader.SortOrderMode == UserNameSortOrderModes.FirstNameThenLastName)
+        if (rcHeader != null && rcHeader.SortOrderMode == UserNameSortOrderModes.FirstNameLastName)
           rcDetails = rcDetails.OrderBy(x => x.UserStatus != null ? x.UserStatus.FirstName : "").ThenBy(x => x.UserStatus != null ? x.UserStatus.LastName : "").ToList();
         else
           rcDetails = rcDetails.OrderBy(x => x.UserStatus != null ? x.UserStatus.LastName : "").ThenBy(x => x.UserStatus != null ? x.UserStatus.FirstName : "").ToList();

@@ -4,8 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ZenreVio.ControlsEventArgs;
-using DAEvtaRio;
-using DAEvtaRio.BasicData;
+using DAEIOBoard;
+using DAEIOBoard.BasicData;
 using GlobalLibrary;
 using HelperLibrary;
 
@@ -132,9 +132,9 @@ namespace ZenreVio.Controls
                 txtOrganizationLocation.Text = Functions.FormatLabelFilter(EBOfflineData.DefaultRollCallProfileValues.OrganizationLocations, 3, "All");
                 txtUserTypes.Text = Functions.FormatLabelFilter(EBOfflineData.DefaultRollCallProfileValues.UserTypes, 3, "All");
 
-                // Any sort mode other than FirstNameLastNameSort shows as, and is saved as, last
+                // Any sort mode other than FirstNameLastName shows as, and is saved as, last
                 // name first.
-                sortOrderValue = EBOfflineData.DefaultRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstNameLastNameSort;
+                sortOrderValue = EBOfflineData.DefaultRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstNameLastName;
                 txtSortOrder.Text = sortOrderValue ? "First Name, Last Name" : "Last Name, First Name";
             }
             catch (Exception ex)
@@ -208,7 +208,7 @@ namespace ZenreVio.Controls
             EBOfflineData.DefaultRollCallProfileValues.NumOfColumns = Convert.ToInt32(txtNoOfColumns.Text);
             // The name is trimmed, and a null Text is treated as empty.
             EBOfflineData.DefaultRollCallProfileValues.ViewName = (txtName.Text ?? "").Trim();
-            EBOfflineData.DefaultRollCallProfileValues.SortOrder = sortOrderValue ? UserNameSortOrderModes.FirstNameLastNameSort : UserNameSortOrderModes.LastNameFirstNameSort;
+            EBOfflineData.DefaultRollCallProfileValues.SortOrder = sortOrderValue ? UserNameSortOrderModes.FirstNameLastName : UserNameSortOrderModes.LastNameFirstName;
         }
 
         private void ScrollViewer_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
@@ -453,12 +453,12 @@ namespace ZenreVio.Controls
                 if (sortOrderValue)
                 {
                     txtSortOrder.Text = "First Name, Last Name";
-                    EBOfflineData.DefaultRollCallProfileValues.SortOrder = UserNameSortOrderModes.FirstNameLastNameSort;
+                    EBOfflineData.DefaultRollCallProfileValues.SortOrder = UserNameSortOrderModes.FirstNameLastName;
                 }
                 else
                 {
                     txtSortOrder.Text = "Last Name, First Name";
-                    EBOfflineData.DefaultRollCallProfileValues.SortOrder = UserNameSortOrderModes.LastNameFirstNameSort;
+                    EBOfflineData.DefaultRollCallProfileValues.SortOrder = UserNameSortOrderModes.LastNameFirstName;
                 }
             }
             catch (Exception ex)

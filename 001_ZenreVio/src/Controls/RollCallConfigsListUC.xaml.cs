@@ -2,7 +2,6 @@ using DAEIOBoard;
 using DAEIOBoard.BasicData;
 using HelperLibrary;
 using ZenreVio.Classes;
-using ZenreVio.Configurations;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -89,7 +88,7 @@ namespace ZenreVio.Controls
             do
             {
                 loadAgain = false;
-                e.Result = DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallViews>(DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(isActive: true)).OrderBy(x => x.RollCallViewName).ToList();
+                e.Result = DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallViews>(DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(active: true)).OrderBy(x => x.RollCallViewName).ToList();
             } while (loadAgain);
         }
 

@@ -5,8 +5,6 @@ using ZenreVio.ControlsEventArgs;
 using GlobalLibrary;
 using HelperLibrary;
 using Microsoft.Win32;
-using Controls = System.Windows.Controls;
-using ZenreVio.EBOfflineDataAccess;
 using System.Linq;
 using System.Diagnostics;
 
@@ -238,7 +236,7 @@ namespace ZenreVio.Controls
                     delegate (string value)
                     {
                         SetName(value);
-                    }, sender as Controls.TextBox);
+                    }, sender as System.Windows.Controls.TextBox);
             }
             catch (Exception ex)
             {

@@ -1,10 +1,8 @@
-using DAEvtaRio;
-using DAEvtaRio.BasicData;
-using DbHelperLibrary;
-using EBOfflineData;
+using DAEIOBoard;
+using DAEIOBoard.BasicData;
+using static ZenreVio.EBOfflineData;
 using GlobalLibrary;
 using HelperLibrary;
-using Synchronization;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -45,7 +43,7 @@ namespace ZenreVio.Controls
 
             // This subscription is removed in OnShowingNewUserControl. Without that, a replaced
             // control would keep reloading on every sync.
-            DAEvtaRio.DACommon.CurrentObject.SyncEngine.SynchronizationCompleted += SyncEngine_SynchronizationCompleted;
+            DAEIOBoard.DACommon.CurrentObject.SyncEngine.SynchronizationCompleted += SyncEngine_SynchronizationCompleted;
 
             // Set to Collapse so ScrollViewer can look right on load.
             this.Dispatcher.Invoke(() =>
@@ -100,7 +98,7 @@ namespace ZenreVio.Controls
         {
             base.OnShowingNewUserControl(newUserControlEventArgs);
 
-            DAEvtaRio.DACommon.CurrentObject.SyncEngine.SynchronizationCompleted -= SyncEngine_SynchronizationCompleted;
+            DAEIOBoard.DACommon.CurrentObject.SyncEngine.SynchronizationCompleted -= SyncEngine_SynchronizationCompleted;
             bwLoading.Dispose();
         }
 

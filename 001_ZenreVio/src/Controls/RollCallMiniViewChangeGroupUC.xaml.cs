@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
-using DAEvtaRio;
-using HelperLibrary.Constants;
+using DAEIOBoard;
 using ZenreVio.ControlsEventArgs;
 
 namespace ZenreVio.Controls

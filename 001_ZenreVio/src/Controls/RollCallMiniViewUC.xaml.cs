@@ -21,9 +21,7 @@ using Microsoft.Win32;
 using System.Reflection.Emit;
 using EioboardAppUtilityService;
 using System.Diagnostics.Eventing.Reader;
-using DAEIOBoard.DataModels;
 using System.Linq.Expressions;
-using EbInstaller.Common;
 
 namespace ZenreVio.Controls
 {
@@ -36,7 +34,7 @@ namespace ZenreVio.Controls
         private bool firstRefresh = true;
         private BDRollCallViews rcView;
         private List<BDRollCallViewFilters> rcViewFilters;
-        private UserTypeBitLegendModes userTypeBitLegend = UserTypeBitLegendModes.User | UserTypeBitLegendModes.Invitee | UserTypeBitLegendModes.Administrator;
+        private UserTypeBitLegendModes userTypeBitLegend = UserTypeBitLegendModes.Staff | UserTypeBitLegendModes.Visitor | UserTypeBitLegendModes.Patient;
         private bool switchDGView = false;
         private int? filterGroupSys = null;
         private List<DataGridTextColumn> autoSizeColumns = new List<DataGridTextColumn>();
@@ -145,13 +143,13 @@ namespace ZenreVio.Controls
                      userTypeBitLegend = rcView.UserTypeBitLegendMode;
                  }
 
-                var lstUserStatusFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.UserStatusSys select x.EntitySys).ToList();
-                var lstContactClassFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.IsContactFilter select x.EntitySys).ToList();
-                var lstDeviceFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.SelectedDeviceFilter select x.EntitySys).ToList();
+                var lstUserStatusFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.StatusLocation select x.EntitySys).ToList();
+                var lstContactClassFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.Status select x.EntitySys).ToList();
+                var lstDeviceFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.StatusType select x.EntitySys).ToList();
                 var sortOrder = Global.FormatUserNameSortOrderColumns(rh.SortOrderMode);
 
                 int userTypeBitLegendValue = (int)userTypeBitLegend;
-                var lstContactTypeFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.ContactTypeFilter select x.EntitySys).ToList();
+                var lstContactTypeFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.UserLocation select x.EntitySys).ToList();
 
                 var ds = DACommon.CurrentObject.DALocal.LoadSQL(
                     DACommon.CurrentObject.DALocal.GetUsersStatusesQuery(null, null, null,

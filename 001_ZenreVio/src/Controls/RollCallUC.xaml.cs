@@ -105,15 +105,15 @@ namespace ZenreVio.Controls
             // load.
             this.rcDetails.Clear();
 
-            this.rcProfilesCount = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDRollCallViews>(DAEIOBoard.DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(offline: true)).Count;
+            this.rcProfilesCount = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDRollCallViews>(DAEIOBoard.DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(active: true)).Count;
 
             // Takes only the newest header by DateCreated. FirstOrDefault yields null when no roll
             // call is active.
-            this.rcHeader = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDRollCallHeaders>(DAEIOBoard.DACommon.CurrentObject.DALocal.GetLastActiveRollCallHeadersQuery(top: 1, sortClause: "DateCreated DESC")).FirstOrDefault();
+            this.rcHeader = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDRollCallHeaders>(DAEIOBoard.DACommon.CurrentObject.DALocal.GetLastActiveRollCallHeadersQuery(top: 1, orderBy: "DateCreated DESC")).FirstOrDefault();
             if (this.rcHeader != null)
             {
                 rcDetails = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDRollCallDetails>(
-                    DAEIOBoard.DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(rollCallHeaderSys: this.rcHeader.RollCallHeaderSys, offline: true, sortClause: "DisplayOrder"));
+                    DAEIOBoard.DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(rollCallHeaderSys: this.rcHeader.RollCallHeaderSys, currentValue: true, sortClause: "DisplayOrder"));
             }
         }
 

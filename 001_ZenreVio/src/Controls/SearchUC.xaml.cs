@@ -138,7 +138,7 @@ namespace ZenreVio.Controls
             {
                 SetName();
 
-                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.StatusTypeSys });
+                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.StatusType });
             }
             catch (Exception ex)
             {
@@ -152,7 +152,7 @@ namespace ZenreVio.Controls
             {
                 SetName();
 
-                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.StatusSys });
+                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.Status });
             }
             catch (Exception ex)
             {
@@ -166,7 +166,7 @@ namespace ZenreVio.Controls
             {
                 SetName();
 
-                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.Groups });
+                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.Group });
             }
             catch (Exception ex)
             {
@@ -180,7 +180,7 @@ namespace ZenreVio.Controls
             {
                 SetName();
 
-                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.StatusLocationSys });
+                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.StatusLocation });
             }
             catch (Exception ex)
             {
@@ -194,7 +194,7 @@ namespace ZenreVio.Controls
             {
                 SetName();
 
-                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.OrganizationLocationSys });
+                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.OrganizationLocation });
             }
             catch (Exception ex)
             {
@@ -208,7 +208,7 @@ namespace ZenreVio.Controls
             {
                 SetName();
 
-                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.RoleSys });
+                LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = GlobalLibrary.FilterFields.UserType });
             }
             catch (Exception ex)
             {

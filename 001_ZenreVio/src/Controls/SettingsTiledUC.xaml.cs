@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using Microsoft.Win32;
-using DAEvtaRio;
+using DAEIOBoard;
 using ZenreVio.ControlsEventArgs;
 
 namespace ZenreVio.Controls

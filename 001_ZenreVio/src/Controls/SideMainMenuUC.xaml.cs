@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.ServiceModel;
 using System.Diagnostics;
-using DAEvtaRio;
+using DAEIOBoard;
 using ZenreVio.ControlsEventArgs;
 
 namespace ZenreVio.Controls

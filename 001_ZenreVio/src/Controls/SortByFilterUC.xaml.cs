@@ -26,7 +26,7 @@ namespace ZenreVio.Controls
                 // Stores the choice in the shared profile values and goes one step back at once,
                 // so there is no confirm step; the other button does the same with the reversed
                 // order.
-                EBOfflineData.CustomRollCallProfileValues.SortOrder = UserNameSortOrderModes.FirstLastNameOrder;
+                EBOfflineData.CustomRollCallProfileValues.SortOrder = UserNameSortOrderModes.FirstNameLastName;
                 MainWindow.BackBreadCrumb(1);
             }
             catch (Exception ex)
@@ -39,7 +39,7 @@ namespace ZenreVio.Controls
         {
             try
             {
-                EBOfflineData.CustomRollCallProfileValues.SortOrder = UserNameSortOrderModes.LastFirstNameOrder;
+                EBOfflineData.CustomRollCallProfileValues.SortOrder = UserNameSortOrderModes.LastNameFirstName;
                 MainWindow.BackBreadCrumb(1);
             }
             catch (Exception ex)

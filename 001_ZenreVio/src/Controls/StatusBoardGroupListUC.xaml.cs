@@ -6,8 +6,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using DAEvtaRio;
-using DAEvtaRio.BasicData;
+using DAEIOBoard;
+using DAEIOBoard.BasicData;
 using ZenreVio.ControlsEventArgs;
 using HelperLibrary;
 

@@ -1,6 +1,5 @@
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
-using DAEIOBoard.BLL;
 using ZenreVio.Classes;
 using ZenreVio.ControlsEventArgs;
 using GlobalLibrary;
@@ -141,7 +140,7 @@ namespace ZenreVio.Controls
                         }
                     }
 
-                    if (rollCallView != null && rollCallView.UserTypeBitLegendMode != UserTypeBitLegendModes.None && rollCallView.UserTypeBitLegendMode != UserTypeBitLegendModes.All)
+                    if (rollCallView != null && rollCallView.UserTypeBitLegendMode != UserTypeBitLegendModes.UNKNOWN && rollCallView.UserTypeBitLegendMode != UserTypeBitLegendModes.All)
                     {
                         // A user type is kept only when all of its legend bits are also set in the
                         // view's mode. With a view mode of 0110, a type of 0010 is kept and 0011
@@ -222,9 +221,9 @@ namespace ZenreVio.Controls
                 // that ignores DefaultView.Sort.
                 if (MainWindow.ShowMiniView && sd != null)
                 {
-                    // A sort on ReturningInDateTime is not applied here; it is only applied
+                    // A sort on DateReturning is not applied here; it is only applied
                     // through the full view's collection view.
-                    if (sd.Value.PropertyName != "ReturningInDateTime")
+                    if (sd.Value.PropertyName != "DateReturning")
                     {
                         dtUserStatus.DefaultView.Sort = sd.Value.PropertyName + " " + (sd.Value.Direction == ListSortDirection.Ascending ? "asc" : "desc");
                         dtUserStatus = dtUserStatus.DefaultView.ToTable();

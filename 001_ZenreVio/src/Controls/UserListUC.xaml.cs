@@ -1,5 +1,5 @@
-using DAEvtaRio;
-using DAEvtaRio.BasicData;
+using DAEIOBoard;
+using DAEIOBoard.BasicData;
 using GlobalLibrary;
 using System;
 using System.Collections.Generic;
@@ -70,7 +70,7 @@ namespace ZenreVio.Controls
                 this.loadAgain = false;
                 e.Result = DACommon.CurrentObject.DALocal.LoadSQL<BDUsersStatuses>(
                     DACommon.CurrentObject.DALocal.GetUsersStatusesQuery(
-                        userActive: new List<int> { 1 }, sortOrderColumns: Global.FormatUserNameSortOrderColumns(UserNameSortOrderModes.FirstLastName)));
+                        userActive: new List<int> { 1 }, sortOrderMode: Global.FormatUserNameSortOrderColumns(UserNameSortOrderModes.FirstNameLastName)));
             } while (this.loadAgain);
         }
 
@@ -220,7 +220,7 @@ namespace ZenreVio.Controls
 
                     // currentDetailsIndex must be a valid index into rcDetails.
                     var currentUserFullName = rcDetails[currentDetailsIndex].UserStatus.FormatFullName(this.rcHeader.SortOrderMode);
-                    LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.RollCallDataControlEventArgs(ZenreVio.ControlsEventArgs.Views.ContactInfo, ControlEventArgs.ParentControlEventArgs ?? ControlEventArgs)
+                    LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.RollCallDataControlEventArgs(Views.ContactInfo, ControlEventArgs.ParentControlEventArgs ?? ControlEventArgs)
                     { Header = this.rcHeader, Details = this.rcDetails, CurrentDetailsIndex = this.currentDetailsIndex, ItemName = currentUserFullName });
                 }
             }

@@ -3,27 +3,16 @@ using System.Windows;
 using System.Windows.Controls;
 using DAEIOBoard.BasicData;
 using DAEIOBoard;
-using DAEIOBoard.Models;
-using static DAEIOBoard.BasicData.BDGlobalVariables;
 using static DAEIOBoard.BasicData.BDMultiLanguage;
-using static EBOfflineData.BDOfflineGlobalVariables;
-using static GlobalLibrary.GlobalVariables;
 using ZenreVio.Controls;
-using static ZenreVio.Controls.LastScan;
 using static HelperLibrary.ExceptionExtensions;
-using static GlobalLibrary.GlobalVariables.ActionType;
 using GlobalLibrary;
-using static GlobalLibrary.DateTimeEx;
 using HelperLibrary;
 
 //Helper
-using static DAEIOBoard.DailyData.DailyLog;
-using static HelperLibrary.SayIt;
 using static System.Windows.MessageBoxResult;
 using static System.Windows.MessageBoxImage;
 using System.Media;
-using static DAEIOBoard.Controls.MessageBoxCustom;
-using ZenreVio.Strings;
 
 namespace ZenreVio.ControlsEventArgs
 {

@@ -1,14 +1,10 @@
 using DAEIOBoard.BasicData;
 using DAEIOBoard;
 using static DAEIOBoard.BasicData.BDMultiLanguage;
-using static DAEIOBoard.BasicData.BDGlobalVariables;
 using static HelperLibrary.ExceptionExtensions;
 using System.Windows;
 using System.Windows.Controls;
-using static DAEIOBoard.TerminalSetting.TerminalSettings;
-using ZenreVio.HelperClasses;
 using GlobalLibrary;
-using static GlobalLibrary.GlobalVariables;
 using ZenreVio.Classes;
 
 namespace ZenreVio.ControlsEventArgs

@@ -2,15 +2,10 @@ using System;
 using DAEIOBoard.BasicData;
 using DAEIOBoard;
 using static DAEIOBoard.BasicData.BDMultiLanguage;
-using static DAEIOBoard.BasicData.BDGlobalVariables;
 using static HelperLibrary.ExceptionExtensions;
 using System.Windows;
 using System.Windows.Controls;
 using ZenreVio.Controls;
-using static GlobalLibrary.GlobalVariables.DailyLogType;
-using static ZenreVio.Controls.LastScan;
-using static GlobalLibrary.GlobalVariables;
-using ZenreVio.HelperClasses;
 
 namespace ZenreVio.ControlsEventArgs
 {

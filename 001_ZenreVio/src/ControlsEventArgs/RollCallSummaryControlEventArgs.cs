@@ -1,20 +1,12 @@
 using GlobalLibrary;
 using DAEIOBoard;
 using static DAEIOBoard.BasicData.BDMultiLanguage;
-using static DAEIOBoard.BasicData.BDGlobalVariables;
 using static HelperLibrary.ExceptionExtensions;
 using System.Windows;
 using System.Windows.Controls;
-using static DAEIOBoard.DailyData.DailyLog;
 using ZenreVio.Controls;
-using static DAEIOBoard.TerminalSetting.TerminalSettings;
-using static GlobalLibrary.GlobalVariables;
-using static GlobalLibrary.GlobalVariables.DailyLogType;
-using static ZenreVio.Controls.LastScan;
-using static GlobalLibrary.DateTimeEx;
 using static System.Windows.MessageBoxResult;
 using static System.Windows.MessageBoxImage;
-using ZenreVio.Strings;
 
 namespace ZenreVio.ControlsEventArgs
 {

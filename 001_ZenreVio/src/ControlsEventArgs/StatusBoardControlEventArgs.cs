@@ -2,22 +2,13 @@ using System;
 using GlobalLibrary;
 using DAEIOBoard;
 using static DAEIOBoard.BasicData.BDMultiLanguage;
-using static DAEIOBoard.BasicData.BDGlobalVariables;
 using static HelperLibrary.ExceptionExtensions;
 using System.Windows;
 using System.Windows.Controls;
-using static DAEIOBoard.DailyData.DailyLog;
 using ZenreVio.Controls;
-using static DAEIOBoard.TerminalSetting.TerminalSettings;
-using static GlobalLibrary.GlobalVariables;
-using static GlobalLibrary.GlobalVariables.DailyLogType;
-using static ZenreVio.Controls.LastScan;
-using static GlobalLibrary.DateTimeEx;
-using ZenreVio.Strings;
 using static System.Windows.MessageBoxResult;
 using static System.Windows.MessageBoxImage;
-using static EBOfflineData.BDOfflineGlobalVariables;
-using EBOfflineData;
+using static ZenreVio.EBOfflineData;
 
 namespace ZenreVio.ControlsEventArgs
 {

@@ -182,7 +182,7 @@ namespace ZenreVio.Controls.Settings
                             // instead.
                             if (antecedent.IsFaulted)
                             {
-                                AdvMessageBox.Show(antecedent.Exception.InnerExceptions.FirstOrDefault(), "Error", AdvMessageBoxIcon.Error, allowMoveToMainWindow: false);
+                                AdvMessageBox.Show(antecedent.Exception.InnerExceptions.FirstOrDefault(), "Error", AdvMessageBoxIcon.Error, suppressError: false);
                             }
                             else if (antecedent.Result)
                             {

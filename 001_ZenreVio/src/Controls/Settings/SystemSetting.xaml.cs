@@ -16,7 +16,7 @@ namespace ZenreVio.Controls.Settings
         /// Used only on the background thread in PopulateFacialIntegrationComboBox to fetch the
         /// facial-recognition integrations.
         /// </summary>
-        DAEvtaRio.DAIntegration _daIntegration = new DAEvtaRio.DAIntegration();
+        DAEIOBoard.DAIntegration _daIntegration = new DAEIOBoard.DAIntegration();
 
         public SystemSetting()
         {
@@ -99,7 +99,7 @@ namespace ZenreVio.Controls.Settings
                 }
 
                 // Auto update is stored as on only while auto sync is also on.
-                DAEvtaRio.DASettings.EnableAutoUpdate = btnEnableAutoUpdate.Value && btnEnableAutoSync.Value;
+                DAEIOBoard.DASettings.EnableAutoUpdate = btnEnableAutoUpdate.Value && btnEnableAutoSync.Value;
                 HandleControls();
             }
             catch (Exception ex)
@@ -123,14 +123,14 @@ namespace ZenreVio.Controls.Settings
                     return;
                 }
 
-                DAEvtaRio.DASettings.EnableAutoUpdate = btnEnableAutoSync.Value && btnEnableAutoUpdate.Value;
+                DAEIOBoard.DASettings.EnableAutoUpdate = btnEnableAutoSync.Value && btnEnableAutoUpdate.Value;
                 HandleControls();
 
                 // Starts a sync at once when auto sync has just been turned on, unless one is
                 // already running.
-                if (DAEvtaRio.DASettings.EnableAutoSynch && !DAEvtaRio.DACommon.CurrentObject.SyncEngine.IsBusy)
+                if (DAEIOBoard.DASettings.EnableAutoSynch && !DAEIOBoard.DACommon.CurrentObject.SyncEngine.IsBusy)
                 {
-                    DAEvtaRio.DACommon.CurrentObject.SyncEngine.SynchronizeAsync(DAEvtaRio.SyncEngineRunMode.Default);
+                    DAEIOBoard.DACommon.CurrentObject.SyncEngine.SynchronizeAsync(DAEIOBoard.SyncEngineRunMode.Default);
                 }
             }
             catch (Exception ex)
@@ -143,7 +143,7 @@ namespace ZenreVio.Controls.Settings
         {
             try
             {
-                LoadForm.ShowKeypad(this.ControlEventArgs, "Sync Period (Seconds)", (int value) => { DAEvtaRio.DASettings.AutoSynchPeriodInSeconds = value; }, sender as TextBox, 10, 999);
+                LoadForm.ShowKeypad(this.ControlEventArgs, "Sync Period (Seconds)", (int value) => { DAEIOBoard.DASettings.AutoSynchPeriodInSeconds = value; }, sender as TextBox, 10, 999);
             }
             catch (Exception ex)
             {
@@ -157,7 +157,7 @@ namespace ZenreVio.Controls.Settings
             {
                 // The keypad works in seconds but the setting is in milliseconds, e.g. 30 is
                 // stored as 30000.
-                LoadForm.ShowKeypad(this.ControlEventArgs, "Inactive Time (Seconds)", (int value) => { DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds = value * 1000; }, sender as TextBox, 10, 999);
+                LoadForm.ShowKeypad(this.ControlEventArgs, "Inactive Time (Seconds)", (int value) => { DAEIOBoard.DASettings.AutoUpdateInactivityTimeInMilliseconds = value * 1000; }, sender as TextBox, 10, 999);
             }
             catch (Exception ex)
             {
@@ -174,8 +174,8 @@ namespace ZenreVio.Controls.Settings
                     return;
                 }
 
-                DAEvtaRio.DASettings.EnableLog = btnEnableLog.Value;
-                EBOfflineData.InitLog(DAEvtaRio.DASettings.EnableLog);
+                DAEIOBoard.DASettings.EnableLog = btnEnableLog.Value;
+                EBOfflineData.InitLog(DAEIOBoard.DASettings.EnableLog);
             }
             catch (Exception ex)
             {
@@ -189,7 +189,7 @@ namespace ZenreVio.Controls.Settings
             {
                 // The keypad accepts 3 to 99 seconds. ValidateSettings raises anything below 3 to
                 // 3.
-                LoadForm.ShowKeypad(this.ControlEventArgs, "Reconnect After (Seconds)", (int value) => { DAEvtaRio.DASettings.ConnectionCheckPeriod = value; }, sender as TextBox, 3, 99);
+                LoadForm.ShowKeypad(this.ControlEventArgs, "Reconnect After (Seconds)", (int value) => { DAEIOBoard.DASettings.ConnectionCheckPeriod = value; }, sender as TextBox, 3, 99);
             }
             catch (Exception ex)
             {
@@ -206,7 +206,7 @@ namespace ZenreVio.Controls.Settings
                     return;
                 }
 
-                DAEvtaRio.DASettings.EnableTouchScreenKeyboard = btnEnableTouchScreenKeyboard.Value;
+                DAEIOBoard.DASettings.EnableTouchScreenKeyboard = btnEnableTouchScreenKeyboard.Value;
             }
             catch (Exception ex)
             {
@@ -223,7 +223,7 @@ namespace ZenreVio.Controls.Settings
                     return;
                 }
 
-                DAEvtaRio.DASettings.ValidateUserLoginAgainstUserPINOnly = btnValidateUserLoginAgainstUserPINOnly.Value;
+                DAEIOBoard.DASettings.ValidateUserLoginAgainstUserPINOnly = btnValidateUserLoginAgainstUserPINOnly.Value;
             }
             catch (Exception ex)
             {
@@ -240,7 +240,7 @@ namespace ZenreVio.Controls.Settings
                     return;
                 }
 
-                DAEvtaRio.DASettings.PromptUserOnRollCallStartUp = btnRollCallStartPromptUser.Value;
+                DAEIOBoard.DASettings.PromptUserOnRollCallStartUp = btnRollCallStartPromptUser.Value;
             }
             catch (Exception ex)
             {
@@ -272,14 +272,14 @@ namespace ZenreVio.Controls.Settings
                     return;
                 }
 
-                DAEvtaRio.DASettings.ShowTitleBar = btnShowTitleBar.Value;
+                DAEIOBoard.DASettings.ShowTitleBar = btnShowTitleBar.Value;
 
                 // Setting the same WindowState again has no effect, so when the title bar is
                 // hidden the window is set to Normal and then Maximized. This makes it maximize
                 // again with the borderless style.
                 Window window = Window.GetWindow(this);
 
-                if (DAEvtaRio.DASettings.ShowTitleBar)
+                if (DAEIOBoard.DASettings.ShowTitleBar)
                 {
                     window.WindowStyle = System.Windows.WindowStyle.SingleBorderWindow;
                 }
@@ -301,7 +301,7 @@ namespace ZenreVio.Controls.Settings
         /// </summary>
         private void btnRequireSettingsPassword_ValueChanged(object sender, EventArgs e)
         {
-            DAEvtaRio.DASettings.RequireSettingsAdminPassword = btnRequireSettingsPassword.Value;
+            DAEIOBoard.DASettings.RequireSettingsAdminPassword = btnRequireSettingsPassword.Value;
             textBoxSettingsAdminPassword.IsEnabled = btnRequireSettingsPassword.Value;
         }
 
@@ -310,7 +310,7 @@ namespace ZenreVio.Controls.Settings
             try
             {
                 // A null result is stored as an empty string.
-                LoadForm.ShowKeyboard(this.ControlEventArgs, "Settings Password", (string value) => { DAEvtaRio.DASettings.SettingsAdminPassword = value ?? ""; }, sender as PasswordBox, true);
+                LoadForm.ShowKeyboard(this.ControlEventArgs, "Settings Password", (string value) => { DAEIOBoard.DASettings.SettingsAdminPassword = value ?? ""; }, sender as PasswordBox, true);
             }
             catch (Exception ex)
             {
@@ -322,7 +322,7 @@ namespace ZenreVio.Controls.Settings
         {
             try
             {
-                LoadForm.ShowKeypad(this.ControlEventArgs, "Columns in mini view", (int value) => { DAEvtaRio.DASettings.NumOfColumnsInMiniView = value; }, sender as TextBox, 1, 10);
+                LoadForm.ShowKeypad(this.ControlEventArgs, "Columns in mini view", (int value) => { DAEIOBoard.DASettings.NumOfColumnsInMiniView = value; }, sender as TextBox, 1, 10);
             }
             catch (Exception ex)
             {
@@ -342,12 +342,12 @@ namespace ZenreVio.Controls.Settings
 
             // Derived from the stored settings rather than the switch, so auto update shows as off
             // whenever auto sync is off.
-            btnEnableAutoUpdate.Value = DAEvtaRio.DASettings.EnableAutoUpdate && DAEvtaRio.DASettings.EnableAutoSynch;
+            btnEnableAutoUpdate.Value = DAEIOBoard.DASettings.EnableAutoUpdate && DAEIOBoard.DASettings.EnableAutoSynch;
             btnEnableAutoUpdate.IsEnabled = btnEnableAutoSync.Value;
 
             comboBoxBatchSize.IsEnabled = btnEnableBatchSyncing.Value;
 
-            DAEvtaRio.BarcodeSetting barcodeSetting = DAEvtaRio.DASettings.BarcodeSetting;
+            DAEIOBoard.BarcodeSetting barcodeSetting = DAEIOBoard.DASettings.BarcodeSetting;
             // The barcode switch and the type check boxes follow whether a BarcodeSetting exists:
             // a null setting turns both off.
             btnEnableBarcodeRecognition.Value = this.BarcodeTypeTypes.IsEnabled = barcodeSetting != null;
@@ -373,35 +373,35 @@ namespace ZenreVio.Controls.Settings
             }
 
             // Surrounding spaces are removed, e.g. " abc " is stored as "abc".
-            DAEvtaRio.DASettings.SettingsAdminPassword = this.textBoxSettingsAdminPassword.Password.Trim();
+            DAEIOBoard.DASettings.SettingsAdminPassword = this.textBoxSettingsAdminPassword.Password.Trim();
 
-            DAEvtaRio.DASettings.EnableAutoSynch = this.btnEnableAutoSync.Value;
-            DAEvtaRio.DASettings.EnableAutoUpdate = this.btnEnableAutoUpdate.Value && btnEnableAutoSync.Value;
-            DAEvtaRio.DASettings.EnableLog = this.btnEnableLog.Value;
-            DAEvtaRio.DASettings.ShowTitleBar = this.btnShowTitleBar.Value;
-            DAEvtaRio.DASettings.EnableTouchScreenKeyboard = this.btnEnableTouchScreenKeyboard.Value;
-            DAEvtaRio.DASettings.RequireSettingsAdminPassword = this.btnRequireSettingsPassword.Value;
+            DAEIOBoard.DASettings.EnableAutoSynch = this.btnEnableAutoSync.Value;
+            DAEIOBoard.DASettings.EnableAutoUpdate = this.btnEnableAutoUpdate.Value && btnEnableAutoSync.Value;
+            DAEIOBoard.DASettings.EnableLog = this.btnEnableLog.Value;
+            DAEIOBoard.DASettings.ShowTitleBar = this.btnShowTitleBar.Value;
+            DAEIOBoard.DASettings.EnableTouchScreenKeyboard = this.btnEnableTouchScreenKeyboard.Value;
+            DAEIOBoard.DASettings.RequireSettingsAdminPassword = this.btnRequireSettingsPassword.Value;
 
             int numericValue = 0;
 
             // Text that does not parse as a number keeps the stored value instead of writing 0.
-            DAEvtaRio.DASettings.AutoSynchPeriodInSeconds = int.TryParse(this.textBoxSyncPeriod.Text.Trim(), out numericValue) ? numericValue : DAEvtaRio.DASettings.AutoSynchPeriodInSeconds;
+            DAEIOBoard.DASettings.AutoSynchPeriodInSeconds = int.TryParse(this.textBoxSyncPeriod.Text.Trim(), out numericValue) ? numericValue : DAEIOBoard.DASettings.AutoSynchPeriodInSeconds;
             // Converts seconds to milliseconds, e.g. "45" is stored as 45000.
-            DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds = int.TryParse(this.textBoxInactivityTimeBeforeUpdateSeconds.Text.Trim(), out numericValue) ? numericValue * 1000 : DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds;
-            DAEvtaRio.DASettings.ConnectionCheckPeriod = int.TryParse(this.textBoxConnectionCheckPeriod.Text.Trim(), out numericValue) ? numericValue : DAEvtaRio.DASettings.ConnectionCheckPeriod;
-            DAEvtaRio.DASettings.NumOfColumnsInMiniView = int.TryParse(this.textBoxNumOfColumnsInMiniView.Text.Trim(), out numericValue) ? numericValue : DAEvtaRio.DASettings.NumOfColumnsInMiniView;
-            DAEvtaRio.DASettings.ShowOpenKioskButton = this.btnShowOpenKioskButton.Value;
+            DAEIOBoard.DASettings.AutoUpdateInactivityTimeInMilliseconds = int.TryParse(this.textBoxInactivityTimeBeforeUpdateSeconds.Text.Trim(), out numericValue) ? numericValue * 1000 : DAEIOBoard.DASettings.AutoUpdateInactivityTimeInMilliseconds;
+            DAEIOBoard.DASettings.ConnectionCheckPeriod = int.TryParse(this.textBoxConnectionCheckPeriod.Text.Trim(), out numericValue) ? numericValue : DAEIOBoard.DASettings.ConnectionCheckPeriod;
+            DAEIOBoard.DASettings.NumOfColumnsInMiniView = int.TryParse(this.textBoxNumOfColumnsInMiniView.Text.Trim(), out numericValue) ? numericValue : DAEIOBoard.DASettings.NumOfColumnsInMiniView;
+            DAEIOBoard.DASettings.ShowOpenKioskButton = this.btnShowOpenKioskButton.Value;
 
             // With no integration selected, facial recognition is stored as off.
             if (comboBoxFacialIntegration.SelectedIndex == -1)
             {
-                DAEvtaRio.DASettings.FacialRecognitionIntegration = null;
+                DAEIOBoard.DASettings.FacialRecognitionIntegration = null;
             }
 
             // With neither barcode type checked, barcode recognition is stored as off.
             if (CBBarcodePDF417.IsChecked == false && CBBarcodeQR.IsChecked == false)
             {
-                DAEvtaRio.DASettings.BarcodeSetting = null;
+                DAEIOBoard.DASettings.BarcodeSetting = null;
             }
 
             return true;
@@ -418,7 +418,7 @@ namespace ZenreVio.Controls.Settings
 
             if (!int.TryParse(this.textBoxSyncPeriod.Text.Trim(), out numericValue))
             {
-                this.textBoxSyncPeriod.Text = DAEvtaRio.DASettings.AutoSynchPeriodInSeconds.ToString();
+                this.textBoxSyncPeriod.Text = DAEIOBoard.DASettings.AutoSynchPeriodInSeconds.ToString();
             }
             else if (numericValue < 10)
             {
@@ -428,16 +428,16 @@ namespace ZenreVio.Controls.Settings
             if (!int.TryParse(this.textBoxInactivityTimeBeforeUpdateSeconds.Text.Trim(), out numericValue))
             {
                 // Integer division drops the remainder, e.g. 45500 ms is shown as "45".
-                this.textBoxInactivityTimeBeforeUpdateSeconds.Text = (DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds / 1000).ToString();
+                this.textBoxInactivityTimeBeforeUpdateSeconds.Text = (DAEIOBoard.DASettings.AutoUpdateInactivityTimeInMilliseconds / 1000).ToString();
             }
             else if (numericValue < 10 || numericValue > 999)
             {
-                this.textBoxInactivityTimeBeforeUpdateSeconds.Text = (DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds / 1000).ToString();
+                this.textBoxInactivityTimeBeforeUpdateSeconds.Text = (DAEIOBoard.DASettings.AutoUpdateInactivityTimeInMilliseconds / 1000).ToString();
             }
 
             if (!int.TryParse(this.textBoxNumOfColumnsInMiniView.Text.Trim(), out numericValue))
             {
-                this.textBoxNumOfColumnsInMiniView.Text = DAEvtaRio.DASettings.NumOfColumnsInMiniView.ToString();
+                this.textBoxNumOfColumnsInMiniView.Text = DAEIOBoard.DASettings.NumOfColumnsInMiniView.ToString();
             }
             else if (numericValue < 1)
             {
@@ -450,7 +450,7 @@ namespace ZenreVio.Controls.Settings
 
             if (!int.TryParse(this.textBoxConnectionCheckPeriod.Text.Trim(), out numericValue))
             {
-                this.textBoxConnectionCheckPeriod.Text = DAEvtaRio.DASettings.ConnectionCheckPeriod.ToString();
+                this.textBoxConnectionCheckPeriod.Text = DAEIOBoard.DASettings.ConnectionCheckPeriod.ToString();
             }
             else if (numericValue < 3)
             {
@@ -459,7 +459,7 @@ namespace ZenreVio.Controls.Settings
 
             if (!int.TryParse(this.textBoxSyncPeriod.Text.Trim(), out numericValue))
             {
-                this.textBoxSyncPeriod.Text = DAEvtaRio.DASettings.AutoSynchPeriodInSeconds.ToString();
+                this.textBoxSyncPeriod.Text = DAEIOBoard.DASettings.AutoSynchPeriodInSeconds.ToString();
             }
             else if (numericValue < 10)
             {
@@ -502,26 +502,26 @@ namespace ZenreVio.Controls.Settings
 
             try
             {
-                this.textBoxSyncPeriod.Text = DAEvtaRio.DASettings.AutoSynchPeriodInSeconds.ToString();
-                this.textBoxInactivityTimeBeforeUpdateSeconds.Text = (DAEvtaRio.DASettings.AutoUpdateInactivityTimeInMilliseconds / 1000).ToString();
-                this.textBoxConnectionCheckPeriod.Text = DAEvtaRio.DASettings.ConnectionCheckPeriod.ToString();
-                this.textBoxNumOfColumnsInMiniView.Text = DAEvtaRio.DASettings.NumOfColumnsInMiniView.ToString();
-                this.textBoxSettingsAdminPassword.Password = DAEvtaRio.DASettings.SettingsAdminPassword;
+                this.textBoxSyncPeriod.Text = DAEIOBoard.DASettings.AutoSynchPeriodInSeconds.ToString();
+                this.textBoxInactivityTimeBeforeUpdateSeconds.Text = (DAEIOBoard.DASettings.AutoUpdateInactivityTimeInMilliseconds / 1000).ToString();
+                this.textBoxConnectionCheckPeriod.Text = DAEIOBoard.DASettings.ConnectionCheckPeriod.ToString();
+                this.textBoxNumOfColumnsInMiniView.Text = DAEIOBoard.DASettings.NumOfColumnsInMiniView.ToString();
+                this.textBoxSettingsAdminPassword.Password = DAEIOBoard.DASettings.SettingsAdminPassword;
 
-                btnEnableAutoSync.Value = DAEvtaRio.DASettings.EnableAutoSynch;
-                btnEnableAutoUpdate.Value = DAEvtaRio.DASettings.EnableAutoUpdate && DAEvtaRio.DASettings.EnableAutoSynch;
-                btnEnableLog.Value = DAEvtaRio.DASettings.EnableLog;
-                btnShowTitleBar.Value = DAEvtaRio.DASettings.ShowTitleBar;
-                btnEnableTouchScreenKeyboard.Value = DAEvtaRio.DASettings.EnableTouchScreenKeyboard;
-                btnRequireSettingsPassword.Value = DAEvtaRio.DASettings.RequireSettingsAdminPassword;
-                btnValidateUserLoginAgainstUserPINOnly.Value = DAEvtaRio.DASettings.ValidateUserLoginAgainstUserPINOnly;
-                btnRollCallStartPromptUser.Value = DAEvtaRio.DASettings.PromptUserOnRollCallStartUp;
-                btnShowOpenKioskButton.Value = DAEvtaRio.DASettings.ShowOpenKioskButton;
+                btnEnableAutoSync.Value = DAEIOBoard.DASettings.EnableAutoSynch;
+                btnEnableAutoUpdate.Value = DAEIOBoard.DASettings.EnableAutoUpdate && DAEIOBoard.DASettings.EnableAutoSynch;
+                btnEnableLog.Value = DAEIOBoard.DASettings.EnableLog;
+                btnShowTitleBar.Value = DAEIOBoard.DASettings.ShowTitleBar;
+                btnEnableTouchScreenKeyboard.Value = DAEIOBoard.DASettings.EnableTouchScreenKeyboard;
+                btnRequireSettingsPassword.Value = DAEIOBoard.DASettings.RequireSettingsAdminPassword;
+                btnValidateUserLoginAgainstUserPINOnly.Value = DAEIOBoard.DASettings.ValidateUserLoginAgainstUserPINOnly;
+                btnRollCallStartPromptUser.Value = DAEIOBoard.DASettings.PromptUserOnRollCallStartUp;
+                btnShowOpenKioskButton.Value = DAEIOBoard.DASettings.ShowOpenKioskButton;
 
-                btnEnableBatchSyncing.Value = DAEvtaRio.DASettings.EnableBatchSync;
+                btnEnableBatchSyncing.Value = DAEIOBoard.DASettings.EnableBatchSync;
                 // The switch and the combo box are both enabled only while an integration is
                 // stored.
-                btnEnableFacialRecognition.Value = comboBoxFacialIntegration.IsEnabled = DAEvtaRio.DASettings.FacialRecognitionIntegration != null;
+                btnEnableFacialRecognition.Value = comboBoxFacialIntegration.IsEnabled = DAEIOBoard.DASettings.FacialRecognitionIntegration != null;
 
                 // Runs after the switches are set, because both it and the batch-size selection
                 // read their values.
@@ -551,7 +551,7 @@ namespace ZenreVio.Controls.Settings
                     return;
                 }
 
-                DAEvtaRio.DASettings.ShowOpenKioskButton = btnShowOpenKioskButton.Value;
+                DAEIOBoard.DASettings.ShowOpenKioskButton = btnShowOpenKioskButton.Value;
             }
             catch (Exception ex)
             {
@@ -569,7 +569,7 @@ namespace ZenreVio.Controls.Settings
                     // Only the first word is parsed, e.g. "25 (poor internet)" gives 25.
                     if (int.TryParse(comboBoxBatchSize.SelectedItem.ToString().Split()[0], out batchSize))
                     {
-                        DAEvtaRio.DASettings.BatchSize = batchSize; ;
+                        DAEIOBoard.DASettings.BatchSize = batchSize; ;
                     }
                 }
             }
@@ -585,7 +585,7 @@ namespace ZenreVio.Controls.Settings
             {
                 // Clearing the selection when batching is turned off raises SelectionChanged with
                 // no selected item, so BatchSize keeps its last value.
-                DAEvtaRio.DASettings.EnableBatchSync = btnEnableBatchSyncing.Value;
+                DAEIOBoard.DASettings.EnableBatchSync = btnEnableBatchSyncing.Value;
                 HandleControls();
                 SetComboBoxBatchSizeTextAndItems();
             }
@@ -609,14 +609,14 @@ namespace ZenreVio.Controls.Settings
         private int GetSelectedBatchSizeIndex()
         {
             // A stored 0 selects the first item, "25 (poor internet)".
-            if (DAEvtaRio.DASettings.BatchSize == 0)
+            if (DAEIOBoard.DASettings.BatchSize == 0)
                 return 0;
 
             for (int i = 0; i < comboBoxBatchSize.Items.Count; i++)
             {
                 // The first item that starts with the number wins, e.g. 100 matches "100" before
                 // "1000". With no match the result is -1 and nothing is selected.
-                if (comboBoxBatchSize.Items[i].ToString().Trim().StartsWith(DAEvtaRio.DASettings.BatchSize.ToString()))
+                if (comboBoxBatchSize.Items[i].ToString().Trim().StartsWith(DAEIOBoard.DASettings.BatchSize.ToString()))
                 {
                     return i;
                 }
@@ -647,18 +647,18 @@ namespace ZenreVio.Controls.Settings
                 // Clearing the selection raises SelectionChanged with no selected item. That
                 // handler ignores it, so the setting stays null.
                 comboBoxFacialIntegration.SelectedIndex = -1;
-                DAEvtaRio.DASettings.FacialRecognitionIntegration = null;
+                DAEIOBoard.DASettings.FacialRecognitionIntegration = null;
             }
         }
 
         private void comboBoxFacialIntegration_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            DAEvtaRio.IntegrationSetting selectedItem = comboBoxFacialIntegration.SelectedItem as DAEvtaRio.IntegrationSetting;
+            DAEIOBoard.IntegrationSetting selectedItem = comboBoxFacialIntegration.SelectedItem as DAEIOBoard.IntegrationSetting;
             // A cleared selection leaves the setting unchanged. Clearing is done by the toggle and
             // by the save.
             if (selectedItem != null)
             {
-                DAEvtaRio.DASettings.FacialRecognitionIntegration = selectedItem;
+                DAEIOBoard.DASettings.FacialRecognitionIntegration = selectedItem;
             }
         }
 
@@ -667,7 +667,7 @@ namespace ZenreVio.Controls.Settings
             // Cleared here but refilled only when the worker finishes. BackgroundWorker raises
             // RunWorkerCompleted on the UI thread, so the controls can be changed there.
             comboBoxFacialIntegration.Items.Clear();
-            List<DAEvtaRio.IntegrationSetting> availableIntegrations = new List<DAEvtaRio.IntegrationSetting>();
+            List<DAEIOBoard.IntegrationSetting> availableIntegrations = new List<DAEIOBoard.IntegrationSetting>();
             System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
             worker.DoWork += delegate (object sender1, System.ComponentModel.DoWorkEventArgs e1)
                 {
@@ -687,7 +687,7 @@ namespace ZenreVio.Controls.Settings
 
                 // Matched on Sys. If no integration is stored or it is not in the list, the index
                 // is -1 and nothing is selected.
-                var index = availableIntegrations.FindIndex((x) => x.Sys == DAEvtaRio.DASettings.FacialRecognitionIntegration?.Sys);
+                var index = availableIntegrations.FindIndex((x) => x.Sys == DAEIOBoard.DASettings.FacialRecognitionIntegration?.Sys);
 
                 // A match raises SelectionChanged, which stores the freshly fetched item in
                 // DASettings.
@@ -699,7 +699,7 @@ namespace ZenreVio.Controls.Settings
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             // Opens the address with the shell, normally in the default browser.
-            System.Diagnostics.Process.Start(DAEvtaRio.DASettings.WebServiceAddress + "/Administration/AccessIntegration.aspx");
+            System.Diagnostics.Process.Start(DAEIOBoard.DASettings.WebServiceAddress + "/Administration/AccessIntegration.aspx");
         }
 
         private void btnEnableBarcodeRecognition_ValueChanged(object sender, EventArgs e)
@@ -708,14 +708,14 @@ namespace ZenreVio.Controls.Settings
 
             if (btnEnableBarcodeRecognition.Value == false)
             {
-                DAEvtaRio.DASettings.BarcodeSetting = null;
+                DAEIOBoard.DASettings.BarcodeSetting = null;
             }
         }
 
         private void BarcodeType_Changed(object sender, RoutedEventArgs e)
         {
             // The existing setting is updated if there is one; otherwise a new one is created.
-            DAEvtaRio.BarcodeSetting barcodeSetting = DAEvtaRio.DASettings.BarcodeSetting ?? new DAEvtaRio.BarcodeSetting();
+            DAEIOBoard.BarcodeSetting barcodeSetting = DAEIOBoard.DASettings.BarcodeSetting ?? new DAEIOBoard.BarcodeSetting();
             // An indeterminate (null) check state counts as unchecked.
             barcodeSetting.RecognizePdf417 = CBBarcodePDF417.IsChecked.GetValueOrDefault();
             barcodeSetting.RecognizeQR = CBBarcodeQR.IsChecked.GetValueOrDefault();
@@ -726,7 +726,7 @@ namespace ZenreVio.Controls.Settings
             {
                 barcodeSetting = null;
             }
-            DAEvtaRio.DASettings.BarcodeSetting = barcodeSetting;
+            DAEIOBoard.DASettings.BarcodeSetting = barcodeSetting;
         }
     }
 }
