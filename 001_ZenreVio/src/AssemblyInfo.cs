@@ -14,6 +14,10 @@ using System.Security;
 [assembly: AssemblyCopyright("Copyright © Example Author 2008-2016")]
 [assembly: AssemblyTrademark("")]
 [assembly: AssemblyCulture("")]
+// The program's version: the splash text, LocalDBVersion and the auto update's CurrentVersion
+// (Application.ProductVersion) are read from it.
+[assembly: AssemblyVersion("1.0.0.0")]
+[assembly: AssemblyFileVersion("1.0.0.0")]
 [assembly: SecurityTransparent]
 
 [assembly: NeutralResourcesLanguage("en-US", UltimateResourceFallbackLocation.MainAssembly)]

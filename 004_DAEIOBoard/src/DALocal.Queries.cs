@@ -110,7 +110,8 @@ namespace DAEIOBoard
         /// no restriction on that field.
         /// With rollCallHeaderSys only the people of that roll call are returned, with their mark
         /// in it; otherwise RollCallValue is the mark in the newest active roll call (null when
-        /// the person is not in it). The mark is also returned in the RollCallStatus column.
+        /// the person is not in it). The mark is also returned as 1, 0 or null in the
+        /// RollCallStatus column, which the roll call mini view reads as "1" and "0".
         /// userFirstLastName is split on spaces and commas, and every piece must appear, without
         /// regard to case, in the first or the last name. userExtension must appear in Ext as
         /// typed. userTypeBitLegendMode keeps the user types whose legend bits all lie inside it
@@ -186,7 +187,7 @@ namespace DAEIOBoard
                 ? "TRIM(IFNULL(u.FirstName, '') || ' ' || IFNULL(u.LastName, ''))"
                 : "CASE WHEN IFNULL(u.FirstName, '') = '' THEN IFNULL(u.LastName, '') WHEN IFNULL(u.LastName, '') = '' THEN u.FirstName ELSE u.LastName || ', ' || u.FirstName END";
 
-            string select = "SELECT " + table.SelectList("u") + ", d.RollCallValue AS RollCallValue, d.RollCallValue AS RollCallStatus, " + name + " AS Name" +
+            string select = "SELECT " + table.SelectList("u") + ", d.RollCallValue AS RollCallValue, CAST(d.RollCallValue AS INTEGER) AS RollCallStatus, " + name + " AS Name" +
                 " FROM UsersStatuses u" + join + Where(where) + OrderBy(sortOrderMode, table, "u", "Name", "RollCallValue", "RollCallStatus");
             sql.Append(select);
             return RegisterQuery<BDUsersStatuses>(sql);

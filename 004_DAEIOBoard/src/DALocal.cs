@@ -114,7 +114,8 @@ namespace DAEIOBoard
 
         /// <summary>
         /// Creates every missing table. On existing files (isNewDBFiles false) it also adds the
-        /// columns that a table lacks, keeping the rows. Finally the fixed roll call marks are
+        /// columns that a table lacks, keeping the rows, and has the next sync receive that table
+        /// again from the start. Finally the fixed roll call marks and relay inputs are
         /// stored. Progress is reported through UpgradeDBProgressChanged.
         /// </summary>
         public void ExecuteDBUpgradeScript(bool isNewDBFiles)
@@ -144,13 +145,23 @@ namespace DAEIOBoard
                             }
                         }
 
+                        bool columnsAdded = false;
                         for (int c = 0; c < table.Columns.Length; c++)
                         {
                             if (!existing.Contains(table.Columns[c]))
                             {
                                 RunNonQuery(cn, tr, "ALTER TABLE " + table.Name + " ADD COLUMN " + table.Columns[c] + " " +
                                     DATable.SqlType(table.Properties[c].PropertyType), null);
+                                columnsAdded = true;
                             }
+                        }
+
+                        // The rows received before lack the new columns, so the next sync
+                        // receives this table again from the start.
+                        if (columnsAdded)
+                        {
+                            RunSql(cn, tr, CreateSyncVersionsSql, null);
+                            RunSql(cn, tr, "DELETE FROM SyncVersions WHERE TableName = @name", Value("name", table.Name));
                         }
                     }
 
@@ -160,6 +171,10 @@ namespace DAEIOBoard
                 // The possible roll call marks.
                 RunNonQuery(cn, tr, "INSERT OR IGNORE INTO RollCallStatuses (RollCallValue, RollCallStatusName) VALUES " +
                     "(1, 'Present'), (0, 'Not Present'), (NULL, 'Unknown')", null);
+
+                // The relay inputs the Actions page offers; input N is read from the module's relay{N}State.
+                RunNonQuery(cn, tr, "INSERT OR IGNORE INTO Inputs (Sys, Name) VALUES " +
+                    "(1, 'Input 1'), (2, 'Input 2'), (3, 'Input 3'), (4, 'Input 4')", null);
 
                 tr.Commit();
             }

@@ -281,6 +281,11 @@ namespace ZenreVio.Controls
                         else
                         {
                             IsEnabled = true;
+                            // Re-enables the input that btnContinue_Click disabled, so the user
+                            // can enter another code or cancel.
+                            textBoxInput.IsEnabled = true;
+                            SubmitButtons.IsEnabled = true;
+                            Keypad.IsEnabled = true;
                             // Cancels the increment from the worker's finally block, so an expired
                             // trial does not count as a try.
                             tryCount--;

@@ -49,7 +49,9 @@ namespace ZenreVio.Controls
             chkHideMustered.Visibility = ToVisibility(settings.MusterCheckBoxesVisible);
             chkGroupByMustered.Visibility = ToVisibility(settings.MusterCheckBoxesVisible);
             chkStatusColor.Visibility = ToVisibility(settings.StatusCheckBoxVisible);
-            btnCamera.Visibility = ToVisibility(settings.CameraIconVisible);
+            // The camera window musters by face or by barcode, so the icon needs one of them on.
+            btnCamera.Visibility = ToVisibility(settings.CameraIconVisible &&
+                (DASettings.FacialRecognitionIntegration != null || DASettings.BarcodeSetting != null));
 
             chkMiniView.IsChecked = MainWindow.ShowMiniView;
             chkHideMustered.IsChecked = DASettings.RollCallHideMustered;
@@ -115,15 +117,16 @@ namespace ZenreVio.Controls
         }
 
         /// <summary>
-        /// The roll call list opens its own filter with the summary it left in HelperInfo; any
-        /// other screen opens the status board filter.
+        /// The roll call list opens its own filter with the summary it left in HelperInfo, and the
+        /// roll call mini view opens it as "Find Person/People"; any other screen opens the status
+        /// board filter.
         /// </summary>
         private void btnFilter_Click(object sender, RoutedEventArgs e)
         {
             try
             {
                 var current = MainWindow.CurrentControlEventArgs;
-                if (current.View == Views.RollCallList)
+                if (current.View == Views.RollCallList || current.View == Views.RollCallMiniView)
                 {
                     LoadForm.LoadContainAreaUC(new RollCallSummaryControlEventArgs(Views.RollCallListFilter, current) { Summary = current.HelperInfo });
                 }

@@ -498,7 +498,7 @@ namespace ZenreVio.Controls
                         // In the roll-call mini view the user types shown follow the legend mode
                         // of the default roll-call profile's view; with no default profile or no
                         // view row the mode stays null and every type is listed.
-                        if (ControlEventArgs.View == Views.RollCallMiniView)
+                        if (ControlEventArgs.HasParentView(Views.RollCallMiniView))
                         {
                             var rollCallViews = DASettings.DefaultRollCallProfile != null ?
                                 DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallViews>(DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(DASettings.DefaultRollCallProfile, null, null, true)).FirstOrDefault() : null;
@@ -523,13 +523,13 @@ namespace ZenreVio.Controls
                         {
                             // On the board filter, the user type with Sys 2 is only offered when
                             // guests are shown.
-                            if ((ControlEventArgs.View != Views.StatusBoardFilter) || (DASettings.ShowGuests || item.Sys != 2))
+                            if (!ControlEventArgs.HasParentView(Views.StatusBoardFilter) || (DASettings.ShowGuests || item.Sys != 2))
                             {
                                 // A null, UNKNOWN or All mode lists every type; otherwise types 1, 2
                                 // and 3 are listed only when the matching Staff, Visitor or
                                 // Patient flag is set. Types with other Sys values always pass
                                 // this check.
-                                if ((ControlEventArgs.View != Views.RollCallMiniView) ||
+                                if (!ControlEventArgs.HasParentView(Views.RollCallMiniView) ||
                                     !mode.HasValue ||
                                     mode.Value == UserTypeBitLegendModes.UNKNOWN ||
                                      mode.Value == UserTypeBitLegendModes.All ||

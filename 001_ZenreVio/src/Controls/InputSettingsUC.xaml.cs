@@ -118,6 +118,7 @@ namespace ZenreVio.Controls
                         {
                             DASettings.InputEnableLockMessage = butn.Value;
                             textBoxMessage.IsEnabled = chkShowMessage.Value;
+                            textBoxMessage.IsReadOnly = !chkShowMessage.Value;
                             break;
                         }
 

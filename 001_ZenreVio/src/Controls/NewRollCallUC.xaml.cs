@@ -218,10 +218,10 @@ namespace ZenreVio.Controls
             this.txtOrganizationLocation.Text = text == "All" ? "All Organization Locations" : text;
             text = Functions.FormatLabelFilter(EBOfflineData.CustomRollCallProfileValues.UserTypes, 3, "All");
             this.txtUserType.Text = text == "All" ? "All User Types" : text;
-            // Read from the default profile, not the custom one that Init fills from the header,
-            // and written back to the default profile by btnSortOrder_Click. The sort order loaded
-            // from the header therefore does not drive this toggle.
-            sortOrderValue = EBOfflineData.DefaultRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstNameLastName;
+            // Read from the custom values that Init fills from the header and that
+            // CreateOrReconfigureRollCall sorts the roll call by; btnSortOrder_Click writes back
+            // to them.
+            sortOrderValue = EBOfflineData.CustomRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstNameLastName;
             txtSortOrder.Text = sortOrderValue ? "First Name, Last Name" : "Last Name, First Name";
 
 
@@ -390,18 +390,18 @@ namespace ZenreVio.Controls
         {
             try
             {
-                // A two-state toggle. Each tap flips the label and the default profile's sort
-                // order together, so the two stay in step.
+                // A two-state toggle. Each tap flips the label and the custom sort order
+                // together, so the two stay in step.
                 sortOrderValue = !sortOrderValue;
                 if (sortOrderValue)
                 {
                     txtSortOrder.Text = "First Name, Last Name";
-                    EBOfflineData.DefaultRollCallProfileValues.SortOrder = UserNameSortOrderModes.FirstNameLastName;
+                    EBOfflineData.CustomRollCallProfileValues.SortOrder = UserNameSortOrderModes.FirstNameLastName;
                 }
                 else
                 {
                     txtSortOrder.Text = "Last Name, First Name";
-                    EBOfflineData.DefaultRollCallProfileValues.SortOrder = UserNameSortOrderModes.LastNameFirstName;
+                    EBOfflineData.CustomRollCallProfileValues.SortOrder = UserNameSortOrderModes.LastNameFirstName;
                 }
             }
             catch (Exception ex)

@@ -356,9 +356,8 @@ namespace ZenreVio.Controls
 
         private void btnDone_Click(object sender, RoutedEventArgs e)
         {
+            // Save goes back to the profile list itself; a failed save stays here.
             Save();
-
-            MainWindow.BackBreadCrumb();
         }
 
         bool Save(bool goToNextScreen = true)

@@ -55,6 +55,8 @@ namespace ZenreVio.Controls
         public RollCallListUC(ControlEventArgs e) : this()
         {
             e.BreadCrumbSettings.FilterVisible = true;
+            // The camera window stays open on this screen (MusterPip.CloseIfUserMovedToOtherScreen).
+            e.BreadCrumbSettings.CameraIconVisible = true;
             ControlEventArgs = e;
 
             if (e is RollCallHeaderControlEventArgs rollCallArgs)
@@ -143,7 +145,7 @@ namespace ZenreVio.Controls
                     DACommon.CurrentObject.DALocal.GetRollCallHeadersQuery(rollcallHeaderSys))?.FirstOrDefault();
 
                 rcDetails = DACommon.CurrentObject.DALocal.LoadSQL(
-                    DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(rollCallHeaderSys: rollcallHeaderSys));
+                    DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(rollCallHeaderSys: rollcallHeaderSys, currentValue: true));
 
                 // A status is attached to the first detail with the same ContactSys. Statuses with
                 // no matching detail are dropped. Details without a status keep a null UserStatus,

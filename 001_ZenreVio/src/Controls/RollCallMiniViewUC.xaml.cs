@@ -80,6 +80,10 @@ namespace ZenreVio.Controls
 
         public RollCallMiniViewUC(ControlEventArgs e) : this()
         {
+            // The board's tools: search and "Find Person/People" (filter), the hide/group-by
+            // mustered check boxes, and the camera window that musters by face or barcode.
+            e.BreadCrumbSettings.SearchVisible = e.BreadCrumbSettings.FilterVisible = true;
+            e.BreadCrumbSettings.MusterCheckBoxesVisible = e.BreadCrumbSettings.CameraIconVisible = true;
             ControlEventArgs = e;
             if (e is RollCallViewControlEventArgs)
             {

@@ -57,6 +57,8 @@ namespace ZenreVio.Controls
 
         public RollCallProfileUC(ControlEventArgs e) : this()
         {
+            // The camera window stays open on this screen (MusterPip.CloseIfUserMovedToOtherScreen).
+            e.BreadCrumbSettings.CameraIconVisible = true;
             this.ControlEventArgs = e;
             // The handler is run once directly and then subscribed. SystemEvents is static, so the
             // subscription keeps this control alive until OnShowingNewUserControl removes it.

@@ -157,11 +157,12 @@ namespace ZenreVio.Controls
                     if (EBOfflineData.StatusBoardFilterValues.UserTypes.Count > 0)
                     {
                         // The chosen user types are narrowed to those still allowed. When none
-                        // remain, the stored filter is cleared and the breadcrumb is refreshed on
-                        // the UI thread.
+                        // remain, the stored filter is cleared, every allowed type is shown, and
+                        // the breadcrumb is refreshed on the UI thread.
                         uts = EBOfflineData.StatusBoardFilterValues.UserTypes.Select(x => x.Sys).Intersect(uts).ToList();
                         if (uts.Count == 0)
                         {
+                            uts = userTypes.Select(x => x.UserTypeSys).ToList();
                             EBOfflineData.StatusBoardFilterValues.UserTypes.Clear();
                             Dispatcher.Invoke(MainWindow.RefeshBreadCrumb);
                         }

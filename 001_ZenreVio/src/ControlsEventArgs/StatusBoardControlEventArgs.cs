@@ -50,7 +50,14 @@ namespace ZenreVio.ControlsEventArgs
                     return base.ItemName;
                 }
             }
-            set => base.ItemName = value;
+            set
+            {
+                // MainWindow.AddBreadCrumbItems writes the shown caption back in upper case. The
+                // group and filter captions are worked out on each read, so only the plain
+                // caption is kept; a stored "FILTER APPLIED" would outlast a cleared filter.
+                if (string.IsNullOrWhiteSpace(GroupName) && !StatusBoardFilterValues.HasFilters)
+                    base.ItemName = value;
+            }
 
         }
         #endregion

@@ -7,7 +7,7 @@ namespace DAEIOBoard.BasicData
 {
     /// <summary>
     /// A person on the status board: contact, user, current status, locations, groups and the mark
-    /// in the relevant roll call (RollCallValue; the same value is also returned in the
+    /// in the relevant roll call (RollCallValue; the same value is also returned as 1 or 0 in the
     /// RollCallStatus column of the query's table).
     /// </summary>
     public class BDUsersStatuses

@@ -64,7 +64,7 @@ namespace ZenreVio.Tests.DataLayer
         }
 
         /// <summary>What the sync engine would have pulled from the server: lookups and five people.</summary>
-        private static void StartWithData()
+        internal static void StartWithData()
         {
             StartLikeApp();
             DASettings.OrganizationSys = 5;
@@ -88,7 +88,7 @@ namespace ZenreVio.Tests.DataLayer
         }
 
         /// <summary>Functions.SaveDefaultRollCallProfile: the profile row, then its filters replaced as a whole, in one batch.</summary>
-        private static void SaveProfile(Guid viewSys, string name, int? groupSys, UserTypeBitLegendModes legend, UserNameSortOrderModes sortOrder, params (RollCallFilterTypes type, int sys)[] filters)
+        internal static void SaveProfile(Guid viewSys, string name, int? groupSys, UserTypeBitLegendModes legend, UserNameSortOrderModes sortOrder, params (RollCallFilterTypes type, int sys)[] filters)
         {
             var queries = new List<string>();
             queries.Add(Local.InsertUpdateRollCallViewsQuery(DASettings.OrganizationSys, name, DateTime.Now, DASettings.UserSys, DateTime.Now, DASettings.UserSys,
@@ -100,7 +100,7 @@ namespace ZenreVio.Tests.DataLayer
         }
 
         /// <summary>Functions.CreateOrReconfigureRollCall for a saved profile and a header Guid that does not resolve: a new roll call.</summary>
-        private static BDRollCallHeaders CreateRollCall(Guid? rollCallHeaderSys, Guid profile)
+        internal static BDRollCallHeaders CreateRollCall(Guid? rollCallHeaderSys, Guid profile)
         {
             var queries = new List<string>();
             BDRollCallViews rcView = Local.LoadSQL<BDRollCallViews>(Local.GetRollCallViewsQuery(profile, null, null, true))?.FirstOrDefault();
@@ -138,10 +138,10 @@ namespace ZenreVio.Tests.DataLayer
             return Local.LoadSQL<BDRollCallHeaders>(Local.GetRollCallHeadersQuery(rollCallHeaderSys, null, null, null, null, null, true))?.FirstOrDefault();
         }
 
-        /// <summary>RollCallListUC: all details of the roll call, each with the first status row of the same person.</summary>
-        private static List<BDRollCallDetails> LoadRollCallList(Guid rollCallHeaderSys)
+        /// <summary>RollCallListUC: the details still in the roll call, each with the first status row of the same person.</summary>
+        internal static List<BDRollCallDetails> LoadRollCallList(Guid rollCallHeaderSys)
         {
-            List<BDRollCallDetails> rcDetails = Local.LoadSQL(Local.GetRollCallDetailsQuery(rollCallHeaderSys: rollCallHeaderSys));
+            List<BDRollCallDetails> rcDetails = Local.LoadSQL(Local.GetRollCallDetailsQuery(rollCallHeaderSys: rollCallHeaderSys, currentValue: true));
             foreach (BDUsersStatuses u in Local.LoadSQL(Local.GetUsersStatusesQuery(rollCallHeaderSys: rollCallHeaderSys)))
             {
                 var d = rcDetails.FirstOrDefault(x => x.ContactSys == u.ContactSys);
@@ -316,10 +316,11 @@ namespace ZenreVio.Tests.DataLayer
             Assert.Equal(new[] { 1, 2 }, bobStatus.GroupSysCollection);
             Assert.False(bobStatus.SyncRequired);
 
-            // The status board sees the marks of the active roll call in RollCallStatus.
+            // The status board sees the marks of the active roll call in RollCallStatus, which the
+            // mini view reads as "1" and "0".
             DataSet ds = Local.LoadSQL(Local.GetUsersStatusesQuery(sortOrderMode: "LastName, FirstName"));
-            Assert.Equal(new object[] { true, DBNull.Value, false, true, DBNull.Value },
-                ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["RollCallStatus"]));
+            Assert.Equal(new[] { "1", "", "0", "1", "" },
+                ds.Tables[0].Rows.Cast<DataRow>().Select(r => r["RollCallStatus"].ToString()));
         }
 
         [Fact]

@@ -53,5 +53,64 @@ namespace ZenreVio.Tests.Devices
                 module.Stop();
             }
         }
+
+        [Fact]
+        public void ModuleChange_Reconnects_AndStoppedListener_StartsAgain()
+        {
+            var moduleA = new TcpListener(IPAddress.Loopback, 0);
+            var moduleB = new TcpListener(IPAddress.Loopback, 0);
+            moduleA.Start();
+            moduleB.Start();
+            var statuses = new BlockingCollection<bool>();
+            System.Action<int> reConfigure = port =>
+            {
+                // As Configurator.ReConfigure after InputSettingsUC/InputConfigurationsUC save the module.
+                SocketServer.CloseAllSockets();
+                SocketServer.SetupServer("127.0.0.1", port, (state) => { }, (showStatus) => statuses.Add(showStatus));
+            };
+            System.Func<TcpListener, TcpClient> accept = module =>
+            {
+                var connection = module.AcceptTcpClientAsync();
+                Assert.True(connection.Wait(10000), "The listener did not connect to the module.");
+                return connection.Result;
+            };
+            try
+            {
+                reConfigure(((IPEndPoint)moduleA.LocalEndpoint).Port);
+                using (TcpClient first = accept(moduleA))
+                {
+                    Assert.True(statuses.TryTake(out bool status, 5000));
+                    Assert.False(status);
+
+                    // Another module is chosen: the old connection is closed on purpose, not reported lost.
+                    reConfigure(((IPEndPoint)moduleB.LocalEndpoint).Port);
+                    using (TcpClient second = accept(moduleB))
+                    {
+                        Assert.True(statuses.TryTake(out status, 5000));
+                        Assert.False(status);
+                        first.ReceiveTimeout = 5000;
+                        Assert.Equal(0, first.GetStream().Read(new byte[1], 0, 1));
+
+                        // "None" is chosen (Configurator.StopChecking), then a module again.
+                        SocketServer.CloseAllSockets();
+                        SocketServer.StopTimmer();
+                        reConfigure(((IPEndPoint)moduleA.LocalEndpoint).Port);
+                        using (TcpClient third = accept(moduleA))
+                        {
+                            Assert.True(statuses.TryTake(out status, 5000));
+                            Assert.False(status);
+                            Assert.Empty(statuses.ToArray());
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                SocketServer.CloseAllSockets();
+                SocketServer.StopTimmer();
+                moduleA.Stop();
+                moduleB.Stop();
+            }
+        }
     }
 }

@@ -163,7 +163,7 @@ namespace ZenreVio.Tests.Sync
             queries.Add(Local.InsertUpdateRollCallFiltersQuery(headerSys, (int)RollCallFilterTypes.StatusType, 1, Guid.NewGuid()));
             Local.ExecuteNonQuery(queries, true);
 
-            // Anna is marked present (RollCallProfileUC) and moved to the mustered group (Functions.UpdateUserGroupAccordingToDefaultRollCallView).
+            // Anna is marked present (RollCallProfileUC) and moved to the mustered group and status location (Functions.UpdateUserGroupAccordingToDefaultRollCallView).
             BDRollCallDetails anna = Local.LoadSQL(Local.GetRollCallDetailsQuery(rollCallHeaderSys: headerSys, contactSys: 1)).Single();
             anna.RollCallValue = true;
             anna.Timestamp = DateTime.Now;
@@ -171,6 +171,7 @@ namespace ZenreVio.Tests.Sync
             anna.DateUpdated = DateTime.Now;
             Local.ExecuteNonQuery(Local.InsertUpdateRollCallDetailsQuery(anna), false);
             Local.ExecuteNonQuery(Local.UpdateUserGroupQuery(1, 3, true, true), false);
+            Local.ExecuteNonQuery(Local.UpdateUserLocationQuery(1, 2, true, true), false);
             Assert.Null(Sync(SyncEngineRunMode.LocalToServerOnly));
             Assert.DoesNotContain(Local.LoadSQL(Local.GetRollCallDetailsQuery(rollCallHeaderSys: headerSys)), x => x.SyncRequired);
 
@@ -197,7 +198,7 @@ namespace ZenreVio.Tests.Sync
             BDRollCallFilters filter = Local.LoadSQL(Local.GetRollCallFiltersQuery(rollCallHeaderSys: headerSys)).Single();
             Assert.Equal((newFilter, RollCallFilterTypes.Group, 3), (filter.RollCallFilterSys, filter.RollCallFilterType, filter.EntitySys));
             BDUsersStatuses moved = Local.LoadSQL(Local.GetUsersStatusesQuery(contactSys: 1)).Single();
-            Assert.Equal(("3", "Mustered", "In"), (moved.GroupSysList, moved.GroupList, moved.Status));
+            Assert.Equal(("3", "Mustered", "In", 2, "Assembly Point A"), (moved.GroupSysList, moved.GroupList, moved.Status, moved.LocationSys, moved.LocationName));
             Assert.Equal(5, Local.LoadSQL(Local.GetUsersStatusesQuery(userActive: new List<int> { 1 })).Count);
         }
 

@@ -699,7 +699,7 @@ namespace ZenreVio.Controls.Settings
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             // Opens the address with the shell, normally in the default browser.
-            System.Diagnostics.Process.Start(DAEIOBoard.DASettings.WebServiceAddress + "/Administration/AccessIntegration.aspx");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(DAEIOBoard.DASettings.WebServiceAddress + "/Administration/AccessIntegration.aspx") { UseShellExecute = true });
         }
 
         private void btnEnableBarcodeRecognition_ValueChanged(object sender, EventArgs e)
