@@ -72,8 +72,6 @@ namespace GlobalLibrary
 	/// <summary>The format of a text value</summary>
 	public enum StringDataFormats
 	{
-		/// <summary>Plain text</summary>
-		None = 0,
 		/// <summary>Phone number</summary>
 		PhoneNumber = 1
 	}

@@ -8,7 +8,7 @@ namespace GlobalLibrary
 	public static class Global
 	{
 		/// <summary>The program's folder in the user's local application data folder</summary>
-		private static string DataPath
+		public static string DataPath
 		{
 			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZenreVio"); }
 		}

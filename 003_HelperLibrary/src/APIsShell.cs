@@ -1,5 +1,3 @@
-using System;
-
 namespace System.Runtime.InteropServices.APIs
 {
     /// <summary>

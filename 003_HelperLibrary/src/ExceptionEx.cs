@@ -69,7 +69,7 @@ namespace HelperLibrary
         /// </summary>
         public static string PrintExceptionRec(this Exception ex)
         {
-            return AdvMessageBox.PrintExceptionRec(ex);
+            return ex.ToStringRecursive();
         }
     }
 
@@ -84,11 +84,6 @@ namespace HelperLibrary
         /// </summary>
         public static string PrintExceptionRec(Exception ex)
         {
-            if (ex == null)
-            {
-                return "";
-            }
-
             return ex.ToStringRecursive();
         }
     }

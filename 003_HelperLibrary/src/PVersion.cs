@@ -9,7 +9,7 @@ namespace HelperLibrary
     /// The leading dot-separated numbers are compared one by one; a missing number counts as 0,
     /// so "2.4" equals "2.4.0.0". Anything after the numbers is ignored.
     /// </summary>
-    public class PVersion : IComparable<PVersion>
+    public class PVersion
     {
         private readonly int[] parts;
 
@@ -60,7 +60,7 @@ namespace HelperLibrary
             return list.ToArray();
         }
 
-        public int CompareTo(PVersion other)
+        private int CompareTo(PVersion other)
         {
             if (other is null)
             {

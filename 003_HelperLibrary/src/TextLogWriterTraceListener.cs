@@ -78,17 +78,6 @@ namespace HelperLibrary
             WriteText(message, true);
         }
 
-        public override void Flush()
-        {
-            lock (sync)
-            {
-                if (writer != null)
-                {
-                    writer.Flush();
-                }
-            }
-        }
-
         public override void Close()
         {
             lock (sync)

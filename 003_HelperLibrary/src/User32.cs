@@ -11,18 +11,7 @@ namespace HelperLibrary
         /// <summary>How ShowWindow shows the window (Win32 SW_* values).</summary>
         public enum ShowWindowFlags
         {
-            Hide = 0,
-            ShowNormal = 1,
-            ShowMinimized = 2,
-            Maximize = 3,
-            ShowNoActivate = 4,
-            Show = 5,
-            Minimize = 6,
-            ShowMinNoActive = 7,
-            ShowNA = 8,
-            Restore = 9,
-            ShowDefault = 10,
-            ForceMinimize = 11
+            Maximize = 3
         }
 
         [DllImport("user32.dll")]

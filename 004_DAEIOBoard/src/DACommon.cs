@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using GlobalLibrary;
 
 namespace DAEIOBoard
 {
@@ -8,7 +8,7 @@ namespace DAEIOBoard
     {
         private static readonly Lazy<DACommon> currentObject = new Lazy<DACommon>(() => new DACommon());
 
-        private static string dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZenreVio");
+        private static string dataFolder = Global.DataPath;
 
         private DACommon()
         {

@@ -27,15 +27,12 @@ namespace DAEIOBoard
         /// <summary>The parameter values and row type of each built SQL string instance.</summary>
         private static readonly ConditionalWeakTable<string, BuiltQuery> builtQueries = new ConditionalWeakTable<string, BuiltQuery>();
 
-        private readonly string connectionString;
-
         /// <summary>
-        /// With a null or empty connection string the database file in DACommon.DataFolder is
-        /// used, looked up again on every call.
+        /// Every caller passes null: the database is always the file in DACommon.DataFolder,
+        /// looked up again on every call.
         /// </summary>
         public DALocal(string connectionString)
         {
-            this.connectionString = connectionString;
         }
 
         /// <summary>Raised while ExecuteDBUpgradeScript runs, with a percentage and a message.</summary>
@@ -49,9 +46,6 @@ namespace DAEIOBoard
 
         private string GetConnectionString(SqliteOpenMode mode)
         {
-            if (!string.IsNullOrEmpty(connectionString))
-                return connectionString;
-
             return new SqliteConnectionStringBuilder
             {
                 DataSource = DBFilePath,
@@ -129,7 +123,7 @@ namespace DAEIOBoard
                 for (int i = 0; i < Tables.Length; i++)
                 {
                     DATable table = Tables[i];
-                    RunNonQuery(cn, tr, CreateTableSql(table), null);
+                    RunSql(cn, tr, CreateTableSql(table), null);
 
                     if (!isNewDBFiles)
                     {
@@ -150,7 +144,7 @@ namespace DAEIOBoard
                         {
                             if (!existing.Contains(table.Columns[c]))
                             {
-                                RunNonQuery(cn, tr, "ALTER TABLE " + table.Name + " ADD COLUMN " + table.Columns[c] + " " +
+                                RunSql(cn, tr, "ALTER TABLE " + table.Name + " ADD COLUMN " + table.Columns[c] + " " +
                                     DATable.SqlType(table.Properties[c].PropertyType), null);
                                 columnsAdded = true;
                             }
@@ -169,11 +163,11 @@ namespace DAEIOBoard
                 }
 
                 // The possible roll call marks.
-                RunNonQuery(cn, tr, "INSERT OR IGNORE INTO RollCallStatuses (RollCallValue, RollCallStatusName) VALUES " +
+                RunSql(cn, tr, "INSERT OR IGNORE INTO RollCallStatuses (RollCallValue, RollCallStatusName) VALUES " +
                     "(1, 'Present'), (0, 'Not Present'), (NULL, 'Unknown')", null);
 
                 // The relay inputs the Actions page offers; input N is read from the module's relay{N}State.
-                RunNonQuery(cn, tr, "INSERT OR IGNORE INTO Inputs (Sys, Name) VALUES " +
+                RunSql(cn, tr, "INSERT OR IGNORE INTO Inputs (Sys, Name) VALUES " +
                     "(1, 'Input 1'), (2, 'Input 2'), (3, 'Input 3'), (4, 'Input 4')", null);
 
                 tr.Commit();
@@ -214,7 +208,10 @@ namespace DAEIOBoard
                     foreach (string sql in sqls)
                     {
                         if (!string.IsNullOrWhiteSpace(sql))
-                            RunNonQuery(cn, tr, sql, GetBuiltQuery(sql));
+                        {
+                            using (var cmd = CreateCommand(cn, tr, sql, GetBuiltQuery(sql)))
+                                cmd.ExecuteNonQuery();
+                        }
                     }
                     tr?.Commit();
                 }
@@ -346,14 +343,6 @@ namespace DAEIOBoard
                     return typeof(string);
                 default:
                     return null;
-            }
-        }
-
-        private static void RunNonQuery(SqliteConnection cn, SqliteTransaction tr, string sql, BuiltQuery built)
-        {
-            using (var cmd = CreateCommand(cn, tr, sql, built))
-            {
-                cmd.ExecuteNonQuery();
             }
         }
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 
@@ -23,18 +22,13 @@ namespace DAEIOBoard
         {
             return query?.Sql;
         }
-
-        public override string ToString()
-        {
-            return Sql;
-        }
     }
 
     /// <summary>
     /// The rows read by DALocal.LoadSQL. It is the list of typed rows and also keeps the table
     /// they were read from, reachable through Tables or by converting the result to a DataSet.
     /// </summary>
-    public class DAQueryResult<T> : List<T>, IDisposable
+    public class DAQueryResult<T> : List<T>
     {
         internal DAQueryResult(DataSet dataSet, IEnumerable<T> rows) : base(rows)
         {
@@ -52,11 +46,6 @@ namespace DAEIOBoard
         public static implicit operator DataSet(DAQueryResult<T> result)
         {
             return result?.DataSet;
-        }
-
-        public void Dispose()
-        {
-            DataSet?.Dispose();
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using GlobalLibrary;
@@ -61,22 +60,29 @@ namespace DAEIOBoard
             }
         }
 
-        private static T Get<T>(T defaultValue, [CallerMemberName] string name = null)
+        /// <summary>The stored value, read with serializer when one is given.</summary>
+        private static T Get<T>(T defaultValue, JsonSerializer serializer = null, [CallerMemberName] string name = null)
         {
             lock (sync)
             {
                 JToken token = Values[name];
                 if (token == null)
                     return defaultValue;
-                return token.Type == JTokenType.Null ? default(T) : token.ToObject<T>();
+                if (token.Type == JTokenType.Null)
+                    return default(T);
+                return serializer == null ? token.ToObject<T>() : token.ToObject<T>(serializer);
             }
         }
 
-        private static void Set<T>(T value, [CallerMemberName] string name = null)
+        /// <summary>Stores the value, written with serializer when one is given, and saves the file.</summary>
+        private static void Set<T>(T value, JsonSerializer serializer = null, [CallerMemberName] string name = null)
         {
             lock (sync)
             {
-                Values[name] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+                if (value == null)
+                    Values[name] = JValue.CreateNull();
+                else
+                    Values[name] = serializer == null ? JToken.FromObject(value) : JToken.FromObject(value, serializer);
                 Save();
             }
         }
@@ -266,27 +272,7 @@ namespace DAEIOBoard
         public static BarcodeSetting BarcodeSetting { get => Get<BarcodeSetting>(null); set => Set(value); }
 
         /// <summary>The face recognition service's settings, stored with their concrete type; null turns it off.</summary>
-        public static IntegrationSetting FacialRecognitionIntegration
-        {
-            get
-            {
-                lock (sync)
-                {
-                    JToken token = Values[nameof(FacialRecognitionIntegration)];
-                    if (token == null || token.Type == JTokenType.Null)
-                        return null;
-                    return token.ToObject<IntegrationSetting>(typedSerializer);
-                }
-            }
-            set
-            {
-                lock (sync)
-                {
-                    Values[nameof(FacialRecognitionIntegration)] = value == null ? JValue.CreateNull() : JToken.FromObject(value, typedSerializer);
-                    Save();
-                }
-            }
-        }
+        public static IntegrationSetting FacialRecognitionIntegration { get => Get<IntegrationSetting>(null, typedSerializer); set => Set(value, typedSerializer); }
 
         #endregion
     }

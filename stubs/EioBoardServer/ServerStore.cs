@@ -31,7 +31,7 @@ namespace EioBoardServer
                 using (SqliteConnection connection = Open())
                 {
                     Execute(connection, null,
-                        "CREATE TABLE IF NOT EXISTS Organizations (OrganizationSys INTEGER PRIMARY KEY, Name TEXT, HealthCare INTEGER NOT NULL, " +
+                        "CREATE TABLE IF NOT EXISTS Organizations (OrganizationSys INTEGER PRIMARY KEY, HealthCare INTEGER NOT NULL, " +
                         "DefaultRollCallProfile TEXT, RollCallHideMustered INTEGER NOT NULL, RollCallGroupByMustered INTEGER NOT NULL);" +
                         "CREATE TABLE IF NOT EXISTS Accounts (UserSys INTEGER PRIMARY KEY, OrganizationSys INTEGER NOT NULL, UserName TEXT NOT NULL, Password TEXT NOT NULL);" +
                         "CREATE TABLE IF NOT EXISTS TableKeys (TableName TEXT PRIMARY KEY, KeyColumns TEXT NOT NULL);" +
@@ -133,7 +133,7 @@ namespace EioBoardServer
 
             using (SqliteCommand command = connection.CreateCommand())
             {
-                command.CommandText = "SELECT Name, HealthCare, DefaultRollCallProfile, RollCallHideMustered, RollCallGroupByMustered FROM Organizations WHERE OrganizationSys = @organizationSys";
+                command.CommandText = "SELECT HealthCare, DefaultRollCallProfile, RollCallHideMustered, RollCallGroupByMustered FROM Organizations WHERE OrganizationSys = @organizationSys";
                 command.Parameters.AddWithValue("@organizationSys", organizationSys.Value);
                 using (SqliteDataReader reader = command.ExecuteReader())
                 {
@@ -142,11 +142,10 @@ namespace EioBoardServer
                     {
                         ["UserSys"] = userSys,
                         ["OrganizationSys"] = organizationSys.Value,
-                        ["OrganizationName"] = reader.IsDBNull(0) ? null : reader.GetString(0),
-                        ["HealthCare"] = reader.GetInt64(1) != 0,
-                        ["DefaultRollCallProfile"] = reader.IsDBNull(2) ? null : reader.GetString(2),
-                        ["RollCallHideMustered"] = reader.GetInt64(3) != 0,
-                        ["RollCallGroupByMustered"] = reader.GetInt64(4) != 0,
+                        ["HealthCare"] = reader.GetInt64(0) != 0,
+                        ["DefaultRollCallProfile"] = reader.IsDBNull(1) ? null : reader.GetString(1),
+                        ["RollCallHideMustered"] = reader.GetInt64(2) != 0,
+                        ["RollCallGroupByMustered"] = reader.GetInt64(3) != 0,
                         // Minutes east of UTC of this server's clock.
                         ["ServerTimeZoneOffset"] = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes
                     };
@@ -360,12 +359,11 @@ namespace EioBoardServer
                 {
                     int organizationSys = (int)organization["OrganizationSys"];
                     Execute(connection, transaction,
-                        "INSERT INTO Organizations (OrganizationSys, Name, HealthCare, DefaultRollCallProfile, RollCallHideMustered, RollCallGroupByMustered) " +
-                        "VALUES (@organizationSys, @name, @healthCare, @defaultRollCallProfile, @rollCallHideMustered, @rollCallGroupByMustered)",
+                        "INSERT INTO Organizations (OrganizationSys, HealthCare, DefaultRollCallProfile, RollCallHideMustered, RollCallGroupByMustered) " +
+                        "VALUES (@organizationSys, @healthCare, @defaultRollCallProfile, @rollCallHideMustered, @rollCallGroupByMustered)",
                         new Dictionary<string, object>
                         {
                             ["@organizationSys"] = organizationSys,
-                            ["@name"] = (string)organization["Name"],
                             ["@healthCare"] = (bool?)organization["HealthCare"] ?? false,
                             ["@defaultRollCallProfile"] = (string)organization["DefaultRollCallProfile"],
                             ["@rollCallHideMustered"] = (bool?)organization["RollCallHideMustered"] ?? false,

@@ -6,7 +6,7 @@ namespace Microsoft.Xaml.Behaviors
 {
     public abstract class Behavior<T> : DependencyObject where T : DependencyObject
     {
-        protected T AssociatedObject { get; private set; }
+        protected T AssociatedObject { get; }
 
         protected virtual void OnAttached()
         {

@@ -24,11 +24,6 @@ namespace DAEIOBoard.BasicData
         {
             return System.HashCode.Combine(Sys, Name);
         }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     /// <summary>A row that a picker shows by its key and name.</summary>

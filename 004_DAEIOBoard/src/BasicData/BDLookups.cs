@@ -9,11 +9,6 @@ namespace DAEIOBoard.BasicData
         public int GroupSys { get; set; }
 
         public string Name { get; set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     /// <summary>
