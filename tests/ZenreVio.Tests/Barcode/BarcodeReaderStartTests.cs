@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using DAEIOBoard;
 using Xunit;
 using ZenreVio.Services;
@@ -12,21 +11,11 @@ namespace ZenreVio.Tests.Barcode
     /// The settings file is kept in a temporary data folder.
     /// </summary>
     [Collection("DASettings")]
-    public class BarcodeReaderStartTests : IDisposable
+    public class BarcodeReaderStartTests : DataFolderTest
     {
-        private readonly string savedDataFolder = DACommon.DataFolder;
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "ZenreVio.Tests.Barcode." + Guid.NewGuid().ToString("N"));
-
         public BarcodeReaderStartTests()
+            : base("Barcode")
         {
-            DACommon.DataFolder = dataFolder;
-        }
-
-        public void Dispose()
-        {
-            DACommon.DataFolder = savedDataFolder;
-            if (Directory.Exists(dataFolder))
-                Directory.Delete(dataFolder, true);
         }
 
         [Fact]
@@ -51,5 +40,6 @@ namespace ZenreVio.Tests.Barcode
             // A failed attempt is not remembered as applied: the next start refuses again.
             Assert.Throws<InvalidOperationException>(() => new BarcodeReader());
         }
+
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
-using System.IO;
 using System.Linq;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
@@ -16,27 +15,11 @@ namespace ZenreVio.Tests.DataLayer
     /// arguments and order that App.xaml.cs, Functions.cs and the screens use.
     /// </summary>
     [Collection("DASettings")]
-    public class LocalDatabaseTests : IDisposable
+    public class LocalDatabaseTests : DataFolderTest
     {
-        private readonly string savedDataFolder = DACommon.DataFolder;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "ZenreVio.Tests.DataLayer." + Guid.NewGuid().ToString("N"));
-
-        private static DALocal Local
-        {
-            get { return DACommon.CurrentObject.DALocal; }
-        }
-
         public LocalDatabaseTests()
+            : base("DataLayer")
         {
-            DACommon.DataFolder = folder;
-        }
-
-        public void Dispose()
-        {
-            DACommon.DataFolder = savedDataFolder;
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
         }
 
         /// <summary>App.xaml.cs startup: remove, create, test, upgrade, then store the version. Returns CreateDBFiles' answer.</summary>
@@ -427,7 +410,6 @@ namespace ZenreVio.Tests.DataLayer
             Assert.Equal((3, "Faces", "u", "p", "d"), (safr.Sys, safr.Name, safr.UserName, safr.Password, safr.Directory));
 
             DASettings.BarcodeSetting = null;
-            DACommon.DataFolder = folder;
             Assert.Null(DASettings.BarcodeSetting);
         }
     }

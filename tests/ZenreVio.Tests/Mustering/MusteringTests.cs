@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
@@ -16,28 +15,12 @@ namespace ZenreVio.Tests.Mustering
     /// the data-layer calls of Functions.OpenRollCallProfile, MusterPip and RollCallMiniViewUC.
     /// </summary>
     [Collection("DASettings")]
-    public class MusteringTests : IDisposable
+    public class MusteringTests : DataFolderTest
     {
-        private readonly string savedDataFolder = DACommon.DataFolder;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "ZenreVio.Tests.Mustering." + Guid.NewGuid().ToString("N"));
-
-        private static DALocal Local
-        {
-            get { return DACommon.CurrentObject.DALocal; }
-        }
-
         public MusteringTests()
+            : base("Mustering")
         {
-            DACommon.DataFolder = folder;
             Db.StartWithData();
-        }
-
-        public void Dispose()
-        {
-            DACommon.DataFolder = savedDataFolder;
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
         }
 
         /// <summary>Functions.OpenRollCallProfile without its status text, sync and refresh.</summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
@@ -16,28 +15,12 @@ namespace ZenreVio.Tests.RollCall
     /// starting by a chosen user, through the calls that the roll call screens and Functions.cs make.
     /// </summary>
     [Collection("DASettings")]
-    public class RollCallTests : IDisposable
+    public class RollCallTests : DataFolderTest
     {
-        private readonly string savedDataFolder = DACommon.DataFolder;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "ZenreVio.Tests.RollCall." + Guid.NewGuid().ToString("N"));
-
-        private static DALocal Local
-        {
-            get { return DACommon.CurrentObject.DALocal; }
-        }
-
         public RollCallTests()
+            : base("RollCall")
         {
-            DACommon.DataFolder = folder;
             Db.StartWithData();
-        }
-
-        public void Dispose()
-        {
-            DACommon.DataFolder = savedDataFolder;
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
         }
 
         /// <summary>Functions.CreateOrReconfigureRollCall, both branches, with EBOfflineData.CustomRollCallProfileValues as custom.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
@@ -12,29 +11,13 @@ namespace ZenreVio.Tests.Settings
     /// fresh local database, through the same queries, arguments and order as the screens.
     /// </summary>
     [Collection("DASettings")]
-    public class InputDevicesTests : IDisposable
+    public class InputDevicesTests : DataFolderTest
     {
-        private readonly string savedDataFolder = DACommon.DataFolder;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "ZenreVio.Tests.Settings." + Guid.NewGuid().ToString("N"));
-
-        private static DALocal Local
-        {
-            get { return DACommon.CurrentObject.DALocal; }
-        }
-
         public InputDevicesTests()
+            : base("Settings")
         {
-            DACommon.DataFolder = folder;
             Local.CreateDBFiles();
             Local.ExecuteDBUpgradeScript(true);
-        }
-
-        public void Dispose()
-        {
-            DACommon.DataFolder = savedDataFolder;
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
         }
 
         [Fact]

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
-using Microsoft.AspNetCore.Builder;
 using Xunit;
 
 namespace ZenreVio.Tests.Startup
@@ -16,35 +15,17 @@ namespace ZenreVio.Tests.Startup
     /// connection settings are already made, against the server stand-in on a loopback port.
     /// </summary>
     [Collection("DASettings")]
-    public class StartupTests : IDisposable
+    public class StartupTests : DataFolderTest
     {
-        private readonly string savedDataFolder = DACommon.DataFolder;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "ZenreVio.Tests.Startup." + Guid.NewGuid().ToString("N"));
-        private readonly WebApplication server;
-
-        private static DALocal Local
-        {
-            get { return DACommon.CurrentObject.DALocal; }
-        }
-
         public StartupTests()
+            : base("Startup")
         {
-            server = EioBoardServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--Database", Path.Combine(folder, "server", "EioBoardServer.db") });
-            server.StartAsync().GetAwaiter().GetResult();
+            StartServer();
             DACommon.DataFolder = Path.Combine(folder, "kiosk");
-            DASettings.WebServiceAddress = server.Urls.First();
+            DASettings.WebServiceAddress = address;
             DASettings.AdminUserName = "admin";
             DASettings.AdminPassword = "admin";
             DASettings.OrganizationSys = 1;
-        }
-
-        public void Dispose()
-        {
-            server.StopAsync().GetAwaiter().GetResult();
-            DACommon.DataFolder = savedDataFolder;
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
         }
 
         /// <summary>
@@ -133,5 +114,6 @@ namespace ZenreVio.Tests.Startup
             Assert.Equal("Chloe", FirstNameOf(3));
             Assert.Equal(5, Local.LoadSQL(Local.GetUsersStatusesQuery(userActive: new List<int> { 1 })).Count);
         }
+
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
@@ -18,19 +17,11 @@ namespace ZenreVio.Tests.StatusBoard
     /// DataLayer/LocalDatabaseTests.
     /// </summary>
     [Collection("DASettings")]
-    public class StatusBoardTests : IDisposable
+    public class StatusBoardTests : DataFolderTest
     {
-        private readonly string savedDataFolder = DACommon.DataFolder;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "ZenreVio.Tests.StatusBoard." + Guid.NewGuid().ToString("N"));
-
-        private static DALocal Local
-        {
-            get { return DACommon.CurrentObject.DALocal; }
-        }
-
         public StatusBoardTests()
+            : base("StatusBoard")
         {
-            DACommon.DataFolder = folder;
             Local.CreateDBFiles();
             Local.TestConnection();
             Local.ExecuteDBUpgradeScript(true);
@@ -49,14 +40,6 @@ namespace ZenreVio.Tests.StatusBoard
                 "(4, 504, 'P4', 1, 'Pat', 'Patient', '', 201, 101, 'Away', 'FF0000', 11, 12, '', 3, 0, 0, 0), " +
                 "(5, 505, 'E5', 1, 'Eve', 'Stone', '', 200, 100, 'In Office', '00FF00', 10, 13, '2', 1, 0, 0, 0)"
             }, true);
-        }
-
-        public void Dispose()
-        {
-            DACommon.DataFolder = savedDataFolder;
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
         }
 
         /// <summary>StatusBoardUC.bwLoading_DoWork for the users list and search views.</summary>

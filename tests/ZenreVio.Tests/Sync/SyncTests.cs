@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -11,7 +10,6 @@ using System.Threading.Tasks;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
 using GlobalLibrary;
-using Microsoft.AspNetCore.Builder;
 using Xunit;
 
 namespace ZenreVio.Tests.Sync
@@ -22,72 +20,15 @@ namespace ZenreVio.Tests.Sync
     /// folder, made the way App.xaml.cs makes it at startup.
     /// </summary>
     [Collection("DASettings")]
-    public class SyncTests : IDisposable
+    public class SyncTests : DataFolderTest
     {
         private static readonly Guid DefaultProfile = new Guid("7d2a4c1e-5b3f-4e8a-9c61-0f2b8d4e6a10");
 
-        private readonly string savedDataFolder = DACommon.DataFolder;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "ZenreVio.Tests.Sync." + Guid.NewGuid().ToString("N"));
-        private readonly WebApplication server;
-        private readonly string address;
-
-        private static DALocal Local
-        {
-            get { return DACommon.CurrentObject.DALocal; }
-        }
-
-        private static SyncEngine Engine
-        {
-            get { return DACommon.CurrentObject.SyncEngine; }
-        }
-
         public SyncTests()
+            : base("Sync")
         {
-            server = EioBoardServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--Database", Path.Combine(folder, "server", "EioBoardServer.db") });
-            server.StartAsync().GetAwaiter().GetResult();
-            address = server.Urls.First();
+            StartServer();
             UseFreshLocalDatabase("kiosk1");
-        }
-
-        public void Dispose()
-        {
-            server.StopAsync().GetAwaiter().GetResult();
-            DACommon.DataFolder = savedDataFolder;
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-        }
-
-        /// <summary>A new data folder with a new local database and the connection settings of the settings page.</summary>
-        private void UseFreshLocalDatabase(string name)
-        {
-            DACommon.DataFolder = Path.Combine(folder, name);
-            Assert.True(Local.CreateDBFiles());
-            Local.TestConnection();
-            Local.ExecuteDBUpgradeScript(true);
-            DASettings.WebServiceAddress = address;
-            DASettings.AdminUserName = "admin";
-            DASettings.AdminPassword = "admin";
-        }
-
-        /// <summary>Starts a sync as the program does and waits for SynchronizationCompleted; returns its error.</summary>
-        private static Exception Sync(SyncEngineRunMode mode)
-        {
-            var done = new TaskCompletionSource<RunWorkerCompletedEventArgs>();
-            RunWorkerCompletedEventHandler handler = (sender, e) => done.TrySetResult(e);
-            Engine.SynchronizationCompleted += handler;
-            try
-            {
-                Engine.SynchronizeAsync(mode);
-                Assert.True(Engine.IsBusy);
-                Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), "The sync did not complete.");
-                Assert.False(Engine.IsBusy);
-                return done.Task.Result.Error;
-            }
-            finally
-            {
-                Engine.SynchronizationCompleted -= handler;
-            }
         }
 
         [Fact]
@@ -253,5 +194,6 @@ namespace ZenreVio.Tests.Sync
             DASettings.WebServiceAddress = closed;
             Assert.True(DAServer.IsConnectionLostException(Sync(SyncEngineRunMode.ScheduledAutoSync)));
         }
+
     }
 }

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
 using HelperLibrary;
-using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -20,74 +19,11 @@ namespace ZenreVio.Tests.SyncJobs
     /// a loopback port, with the local database in a temporary data folder.
     /// </summary>
     [Collection("DASettings")]
-    public class SyncJobsTests : IDisposable
+    public class SyncJobsTests : DataFolderTest
     {
-        private readonly string savedDataFolder = DACommon.DataFolder;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "ZenreVio.Tests.SyncJobs." + Guid.NewGuid().ToString("N"));
-        private WebApplication server;
-        private string address;
-
-        private static DALocal Local
+        public SyncJobsTests()
+            : base("SyncJobs")
         {
-            get { return DACommon.CurrentObject.DALocal; }
-        }
-
-        private static SyncEngine Engine
-        {
-            get { return DACommon.CurrentObject.SyncEngine; }
-        }
-
-        public void Dispose()
-        {
-            server?.StopAsync().GetAwaiter().GetResult();
-            DACommon.DataFolder = savedDataFolder;
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-        }
-
-        /// <summary>Starts the stand-in, seeded from its own data file changed by <paramref name="changeSeed"/>.</summary>
-        private void StartServer(Action<JObject> changeSeed = null)
-        {
-            string serverFolder = Path.Combine(folder, "server");
-            Directory.CreateDirectory(serverFolder);
-            JObject seed = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "EioBoardServer.seed.json")));
-            changeSeed?.Invoke(seed);
-            string seedFile = Path.Combine(serverFolder, "seed.json");
-            File.WriteAllText(seedFile, seed.ToString());
-            server = EioBoardServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--Database", Path.Combine(serverFolder, "EioBoardServer.db"), "--SeedFile", seedFile });
-            server.StartAsync().GetAwaiter().GetResult();
-            address = server.Urls.First();
-        }
-
-        /// <summary>A new local database, made as App.OnStartup makes it, with the connection settings saved.</summary>
-        private void UseFreshLocalDatabase(string name)
-        {
-            DACommon.DataFolder = Path.Combine(folder, name);
-            Assert.True(Local.CreateDBFiles());
-            Local.TestConnection();
-            Local.ExecuteDBUpgradeScript(true);
-            DASettings.WebServiceAddress = address;
-            DASettings.AdminUserName = "admin";
-            DASettings.AdminPassword = "admin";
-        }
-
-        /// <summary>Starts a sync as the program does and waits for SynchronizationCompleted; returns its error.</summary>
-        private static Exception Sync(SyncEngineRunMode mode)
-        {
-            var done = new TaskCompletionSource<RunWorkerCompletedEventArgs>();
-            RunWorkerCompletedEventHandler handler = (sender, e) => done.TrySetResult(e);
-            Engine.SynchronizationCompleted += handler;
-            try
-            {
-                Engine.SynchronizeAsync(mode);
-                Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), "The sync did not complete.");
-                return done.Task.Result.Error;
-            }
-            finally
-            {
-                Engine.SynchronizationCompleted -= handler;
-            }
         }
 
         [Fact]
@@ -193,5 +129,6 @@ namespace ZenreVio.Tests.SyncJobs
                 Assert.Equal(("3", "Mustered"), (moved.GroupSysList, moved.GroupList));
             }
         }
+
     }
 }
