@@ -288,6 +288,7 @@ namespace ZenreVio
         MainWindow()
             : base()
         {
+            instance = this;
             InitializeComponent();
 
             timerLastMessage = new DispatcherTimer();
