@@ -187,10 +187,6 @@ namespace ZenreVio
         }
         protected override void OnStartup(StartupEventArgs e)
         {
-            //To configure Prism or Windows Runtime applications using an Application object, create a derived Application class 
-            //and override the OnStartup method to call the Initialize method of the Configurator object.
-            ConsumerConfiguration.Configurator.Configure();
-
             //excludes multiple instances of the application
             bool createdNew = false;
             bool isNewDBFiles = false;
@@ -330,6 +326,8 @@ namespace ZenreVio
                                     };
                                 this.MainWindow = instance; // MUST be set before calling Show
                                 instance.Show();
+                                // The relay is set up only after the checks pass and the main window it reports to is shown.
+                                ConsumerConfiguration.Configurator.Configure();
                                 // From here on, sync errors are no longer logged by App, including
                                 // errors from a sync started above that is still running.
                                 DAEIOBoard.DACommon.CurrentObject.SyncEngine.SynchronizationCompleted -= SyncEngine_SynchronizationCompleted;
