@@ -201,7 +201,7 @@ namespace ZenreVio
                     break;
 
                 case Views.RollCallMiniViewFilterGroup:
-                    ctrl = new RollCallMiniViewChangeGroupUC(e);
+                    ctrl = new RollCallMiniViewFilterGroupUC(e);
                     break;
 
                 case Views.Keypad:
