@@ -58,6 +58,13 @@ namespace ZenreVio.Controls
             {
                 this.selectRollCallProfile = rpc.RollCallProfileSys;
             }
+
+            // Opened from Settings the list only edits profiles: Done and Custom are hidden, and
+            // double-click and Return create no roll call.
+            if (e.View == Views.RollCallProfiles)
+            {
+                btnCustom.Visibility = btnDone.Visibility = Visibility.Collapsed;
+            }
         }
 
         public override void OnShowingNewUserControl(ControlEventArgs newUserControlEventArgs)
@@ -290,6 +297,7 @@ namespace ZenreVio.Controls
         {
             try
             {
+                if (ControlEventArgs.View == Views.RollCallProfiles) return;
                 LoadConfig();
             }
             catch (Exception ex)
@@ -369,6 +377,7 @@ namespace ZenreVio.Controls
         {
             try
             {
+                if (ControlEventArgs.View == Views.RollCallProfiles) return;
                 // Both Done and Return go through here, so a missing selection gives a message;
                 // double-click calls LoadConfig directly and does nothing without a selection.
                 if (dgFilters.SelectedItem is FilterItem<Guid> filterItem)
