@@ -62,6 +62,7 @@ namespace ZenreVio.Controls
                 {
                     DAEIOBoard.DASettings.Com2Baud = runTimeBaudRate;
                 }
+                MainWindow.GetInstance.RefreshComms();
                 // Saves first and only then steps back one breadcrumb, so the parent page reloads
                 // with the new value.
                 MainWindow.BackBreadCrumb(1);

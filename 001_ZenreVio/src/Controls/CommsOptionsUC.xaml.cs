@@ -81,6 +81,7 @@ namespace ZenreVio.Controls
                 {
                     DAEIOBoard.DASettings.Com2Option = comOptions;
                 }
+                MainWindow.GetInstance.RefreshComms();
                 MainWindow.BackBreadCrumb(1);
             }
             catch (Exception ex)
