@@ -60,29 +60,16 @@ namespace HelperLibrary
     }
 
     /// <summary>
-    /// Exception extensions, also imported with "using static HelperLibrary.ExceptionExtensions".
-    /// </summary>
-    public static class ExceptionExtensions
-    {
-        /// <summary>
-        /// Same text as ToStringRecursive; a null exception gives an empty string.
-        /// </summary>
-        public static string PrintExceptionRec(this Exception ex)
-        {
-            return ex.ToStringRecursive();
-        }
-    }
-
-    /// <summary>
     /// The library side of the message box: only turns exceptions into text. The window that
     /// shows them is the application's own AdvMessageBox.
     /// </summary>
     public static class AdvMessageBox
     {
         /// <summary>
-        /// Returns the recursive text of the exception, or an empty string for null.
+        /// Returns the recursive text of the exception, or an empty string for null. Also called
+        /// as ex.PrintExceptionRec().
         /// </summary>
-        public static string PrintExceptionRec(Exception ex)
+        public static string PrintExceptionRec(this Exception ex)
         {
             return ex.ToStringRecursive();
         }

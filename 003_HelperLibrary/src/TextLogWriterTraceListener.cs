@@ -137,10 +137,6 @@ namespace HelperLibrary
             {
                 sb.Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture)).Append(' ');
             }
-            if ((TraceOutputOptions & TraceOptions.ProcessId) != 0)
-            {
-                sb.Append("[P").Append(Environment.ProcessId).Append("] ");
-            }
             if ((TraceOutputOptions & TraceOptions.ThreadId) != 0)
             {
                 sb.Append("[T").Append(Environment.CurrentManagedThreadId).Append("] ");

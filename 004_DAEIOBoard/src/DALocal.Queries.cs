@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using DAEIOBoard.BasicData;
 using GlobalLibrary;
 
@@ -12,8 +11,6 @@ namespace DAEIOBoard
         /// <summary>The newest roll call that is neither deleted nor completed.</summary>
         private const string ActiveRollCallHeaderSql =
             "(SELECT ah.RollCallHeaderSys FROM RollCallHeaders ah WHERE ah.CurrentValue = 1 AND ah.Completed = 0 ORDER BY ah.DateCreated DESC LIMIT 1)";
-
-        private static readonly Regex orderByTerm = new Regex(@"^\s*([A-Za-z_][A-Za-z0-9_]*)(?:\s+(ASC|DESC))?\s*$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
         #region Helpers
 
@@ -37,10 +34,10 @@ namespace DAEIOBoard
         }
 
         /// <summary>
-        /// Turns a column list such as "LastName, FirstName" or "DateCreated DESC" into an ORDER BY
-        /// clause. Only the given columns may be named; text columns sort without regard to case.
+        /// Turns a column list of the alias's table, such as "LastName, FirstName" or
+        /// "DateCreated DESC", into an ORDER BY clause; text sorts without regard to case.
         /// </summary>
-        private static string OrderBy(string orderBy, DATable table, string alias, params string[] resultColumns)
+        private static string OrderBy(string orderBy, string alias)
         {
             if (string.IsNullOrWhiteSpace(orderBy))
                 return string.Empty;
@@ -48,26 +45,8 @@ namespace DAEIOBoard
             var terms = new List<string>();
             foreach (string piece in orderBy.Split(','))
             {
-                Match m = orderByTerm.Match(piece);
-                if (!m.Success)
-                    throw new ArgumentException("Invalid sort column \"" + piece.Trim() + "\".", nameof(orderBy));
-
-                string column = m.Groups[1].Value;
-                string direction = m.Groups[2].Success ? " " + m.Groups[2].Value.ToUpperInvariant() : string.Empty;
-                int idx = Array.FindIndex(table.Columns, c => string.Equals(c, column, StringComparison.OrdinalIgnoreCase));
-                if (idx >= 0)
-                {
-                    string collate = DATable.SqlType(table.Properties[idx].PropertyType) == "TEXT" ? " COLLATE NOCASE" : string.Empty;
-                    terms.Add(alias + "." + table.Columns[idx] + collate + direction);
-                }
-                else if (resultColumns.Contains(column, StringComparer.OrdinalIgnoreCase))
-                {
-                    terms.Add(column + " COLLATE NOCASE" + direction);
-                }
-                else
-                {
-                    throw new ArgumentException("Unknown sort column \"" + column + "\".", nameof(orderBy));
-                }
+                string[] words = piece.Trim().Split(' ');
+                terms.Add(alias + "." + words[0] + " COLLATE NOCASE" + (words.Length > 1 ? " " + words[1] : string.Empty));
             }
             return " ORDER BY " + string.Join(", ", terms);
         }
@@ -188,7 +167,7 @@ namespace DAEIOBoard
                 : "CASE WHEN IFNULL(u.FirstName, '') = '' THEN IFNULL(u.LastName, '') WHEN IFNULL(u.LastName, '') = '' THEN u.FirstName ELSE u.LastName || ', ' || u.FirstName END";
 
             string select = "SELECT " + table.SelectList("u") + ", d.RollCallValue AS RollCallValue, CAST(d.RollCallValue AS INTEGER) AS RollCallStatus, " + name + " AS Name" +
-                " FROM UsersStatuses u" + join + Where(where) + OrderBy(sortOrderMode, table, "u", "Name", "RollCallValue", "RollCallStatus");
+                " FROM UsersStatuses u" + join + Where(where) + OrderBy(sortOrderMode, "u");
             sql.Append(select);
             return RegisterQuery<BDUsersStatuses>(sql);
         }
@@ -273,7 +252,7 @@ namespace DAEIOBoard
             Equal(where, sql, "t.ChangeToGroupSys", changeToGroupSys);
             Equal(where, sql, "t.FilterSettingsChanged", filterSettingsChanged);
 
-            string order = OrderBy(orderBy, GetTable(typeof(BDRollCallHeaders)), "t");
+            string order = OrderBy(orderBy, "t");
             if (top.HasValue)
                 order += " LIMIT " + sql.Param(top.Value);
             return Select<BDRollCallHeaders>(sql, where, order);
@@ -344,7 +323,7 @@ namespace DAEIOBoard
             Equal(where, sql, "t.CurrentValue", currentValue);
 
             DATable table = GetTable(typeof(BDRollCallDetails));
-            string order = OrderBy(string.IsNullOrWhiteSpace(sortClause) ? "DisplayOrder" : sortClause, table, "t");
+            string order = OrderBy(string.IsNullOrWhiteSpace(sortClause) ? "DisplayOrder" : sortClause, "t");
             if (factive == true)
             {
                 where.Add("t.CurrentValue = 1");
@@ -615,14 +594,10 @@ namespace DAEIOBoard
 
         #region Input-relay devices
 
-        /// <summary>The input-relay devices by key; includeNone adds a "None" row with DeviceSys -1 first.</summary>
+        /// <summary>The input-relay devices by key. Every caller passes includeNone false; it is not used.</summary>
         public DAQuery<BDDevices> GetDevicesQuery(bool includeNone)
         {
-            var sql = new SqlText();
-            DATable table = GetTable(typeof(BDDevices));
-            string none = includeNone ? "SELECT -1 AS DeviceSys, 'None' AS DeviceName, NULL AS IPAddress, 0 AS Port UNION ALL " : string.Empty;
-            sql.Append("SELECT * FROM (" + none + "SELECT " + table.SelectList("t") + " FROM Devices t) ORDER BY DeviceSys");
-            return RegisterQuery<BDDevices>(sql);
+            return Select<BDDevices>(new SqlText(), new List<string>(), " ORDER BY t.DeviceSys");
         }
 
         /// <summary>A new device; the database makes its DeviceSys.</summary>

@@ -15,8 +15,7 @@ namespace DAEIOBoard
             Name = name;
             Keys = keys;
             Columns = columns;
-            Properties = columns.Select(c => rowType.GetProperty(c, BindingFlags.Public | BindingFlags.Instance)
-                ?? throw new InvalidOperationException(rowType.Name + " has no property " + c)).ToArray();
+            Properties = columns.Select(c => rowType.GetProperty(c)).ToArray();
         }
 
         public Type RowType { get; }

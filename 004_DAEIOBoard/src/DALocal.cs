@@ -163,12 +163,14 @@ namespace DAEIOBoard
                 }
 
                 // The possible roll call marks.
-                RunSql(cn, tr, "INSERT OR IGNORE INTO RollCallStatuses (RollCallValue, RollCallStatusName) VALUES " +
-                    "(1, 'Present'), (0, 'Not Present'), (NULL, 'Unknown')", null);
+                foreach (var mark in new Dictionary<string, object> { ["Present"] = 1, ["Not Present"] = 0, ["Unknown"] = null })
+                    RunSql(cn, tr, "INSERT OR IGNORE INTO RollCallStatuses (RollCallValue, RollCallStatusName) VALUES (@value, @name)",
+                        new Dictionary<string, object> { ["value"] = mark.Value, ["name"] = mark.Key });
 
                 // The relay inputs the Actions page offers; input N is read from the module's relay{N}State.
-                RunSql(cn, tr, "INSERT OR IGNORE INTO Inputs (Sys, Name) VALUES " +
-                    "(1, 'Input 1'), (2, 'Input 2'), (3, 'Input 3'), (4, 'Input 4')", null);
+                for (int n = 1; n <= 4; n++)
+                    RunSql(cn, tr, "INSERT OR IGNORE INTO Inputs (Sys, Name) VALUES (@sys, @name)",
+                        new Dictionary<string, object> { ["sys"] = n, ["name"] = "Input " + n });
 
                 tr.Commit();
             }

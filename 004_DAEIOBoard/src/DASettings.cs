@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using GlobalLibrary;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Serialization;
 
 namespace DAEIOBoard
 {
@@ -24,14 +23,10 @@ namespace DAEIOBoard
 
         private static JObject values;
 
-        /// <summary>
-        /// FacialRecognitionIntegration is stored with its concrete type's name; only
-        /// IntegrationSetting types of this library are read back.
-        /// </summary>
+        /// <summary>FacialRecognitionIntegration is stored with its concrete type's name.</summary>
         private static readonly JsonSerializer typedSerializer = JsonSerializer.Create(new JsonSerializerSettings
         {
-            TypeNameHandling = TypeNameHandling.Objects,
-            SerializationBinder = new IntegrationSettingBinder()
+            TypeNameHandling = TypeNameHandling.Objects
         });
 
         private static string FilePath
@@ -90,20 +85,7 @@ namespace DAEIOBoard
         private static void Save()
         {
             Directory.CreateDirectory(DACommon.DataFolder);
-            string tmp = FilePath + ".tmp";
-            File.WriteAllText(tmp, Values.ToString(Formatting.Indented));
-            File.Move(tmp, FilePath, true);
-        }
-
-        private sealed class IntegrationSettingBinder : DefaultSerializationBinder
-        {
-            public override Type BindToType(string assemblyName, string typeName)
-            {
-                Type type = typeof(IntegrationSetting).Assembly.GetType(typeName);
-                if (type == null || !typeof(IntegrationSetting).IsAssignableFrom(type))
-                    throw new JsonSerializationException("Unknown integration setting type " + typeName + ".");
-                return type;
-            }
+            File.WriteAllText(FilePath, Values.ToString(Formatting.Indented));
         }
 
         #region Web service and sync

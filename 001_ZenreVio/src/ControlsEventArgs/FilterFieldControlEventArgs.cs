@@ -5,7 +5,6 @@ using DAEIOBoard.BasicData;
 using DAEIOBoard;
 using static DAEIOBoard.BasicData.BDMultiLanguage;
 using ZenreVio.Controls;
-using static HelperLibrary.ExceptionExtensions;
 using GlobalLibrary;
 using HelperLibrary;
 

@@ -1,7 +1,6 @@
 using DAEIOBoard.BasicData;
 using DAEIOBoard;
 using static DAEIOBoard.BasicData.BDMultiLanguage;
-using static HelperLibrary.ExceptionExtensions;
 using System.Windows;
 using System.Windows.Controls;
 using GlobalLibrary;

@@ -2,7 +2,6 @@ using System;
 using DAEIOBoard.BasicData;
 using DAEIOBoard;
 using static DAEIOBoard.BasicData.BDMultiLanguage;
-using static HelperLibrary.ExceptionExtensions;
 using System.Windows;
 using System.Windows.Controls;
 using ZenreVio.Controls;

@@ -1,7 +1,6 @@
 using GlobalLibrary;
 using DAEIOBoard;
 using static DAEIOBoard.BasicData.BDMultiLanguage;
-using static HelperLibrary.ExceptionExtensions;
 using System.Windows;
 using System.Windows.Controls;
 using ZenreVio.Controls;

@@ -35,21 +35,11 @@ namespace DAEIOBoard
 
         /// <summary>
         /// True when the server accepts the user name and password, false when it refuses them.
-        /// With updateSettings the account's organisation settings are stored in DASettings, as a
-        /// sync does.
+        /// Every caller passes updateSettings false; it is not used.
         /// </summary>
         public static bool TestAuthentication(string server, string userName, string password, bool updateSettings)
         {
-            JToken login = Authenticate(server, userName, password);
-            if (login.Type == JTokenType.Null)
-            {
-                return false;
-            }
-            if (updateSettings)
-            {
-                DASettings.ApplyServerSettings(login);
-            }
-            return true;
+            return Authenticate(server, userName, password).Type != JTokenType.Null;
         }
 
         /// <summary>
