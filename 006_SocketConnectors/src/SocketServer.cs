@@ -2,143 +2,117 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace SocketConnectors
 {
     /// <summary>
-    /// Keeps a TCP connection to the network input-relay module. The module sends its state as
-    /// one JSON object per line, e.g. {"relay1State":1,"relay2State":0}; every relay{N}State value
-    /// goes to the state callback. The status callback gets true when the module cannot be reached
-    /// or the connection is lost, and false once it is connected again. A timer reconnects.
+    /// Listens for the network input-relay module, which connects in and sends its state as one
+    /// JSON object per line, e.g. {"relay1State":1,"relay2State":0}; every relay{N}State value
+    /// goes to the state callback. The status callback gets true while no module is connected
+    /// (or when the listener cannot start) and false once one is.
     /// </summary>
     public static class SocketServer
     {
-        /// <summary>
-        /// How often the timer checks the connection and reconnects.
-        /// </summary>
-        private const int ReconnectPeriodMilliseconds = 5000;
-        private const int ConnectTimeoutMilliseconds = 3000;
-
         private static readonly object _lock = new object();
         private static readonly Regex RelayStateKey = new Regex(@"^relay\d+State$");
-        private static Timer timer;
-        private static string deviceIpAddress;
-        private static int devicePort;
+        private static readonly List<TcpClient> clients = new List<TcpClient>();
+        private static TcpListener listener;
         private static Action<Dictionary<string, int>> inputStatesCallback;
         private static Action<bool> showStatusCallback;
-        private static TcpClient client;
-        private static bool connecting;
-        private static bool? lastShowStatus;
 
         /// <summary>
-        /// Connects to the module at ipAddress:port now and on every timer tick while not
-        /// connected.
+        /// Listens on ipAddress:port and accepts the module's connections.
         /// </summary>
         public static void SetupServer(string ipAddress, int port, Action<Dictionary<string, int>> onInputStates, Action<bool> onShowStatus)
         {
+            TcpListener newListener = null;
             lock (_lock)
             {
-                deviceIpAddress = ipAddress;
-                devicePort = port;
                 inputStatesCallback = onInputStates;
                 showStatusCallback = onShowStatus;
-                lastShowStatus = null;
-                if (timer == null)
+                try
                 {
-                    timer = new Timer(Timer_Tick);
+                    newListener = new TcpListener(IPAddress.Parse(ipAddress), port);
+                    newListener.Start();
+                    listener = newListener;
                 }
-                timer.Change(0, ReconnectPeriodMilliseconds);
+                catch (Exception ex)
+                {
+                    Trace.WriteLine(String.Format("[SocketServer]: cannot listen on {0}:{1}: {2}", ipAddress, port, ex.GetBaseException().Message));
+                    newListener = null;
+                }
+            }
+            onShowStatus?.Invoke(true);
+            if (newListener != null)
+            {
+                new Thread(() => AcceptConnections(newListener)) { IsBackground = true, Name = "SocketServer" }.Start();
             }
         }
 
         /// <summary>
-        /// Closes the connection without reporting it as lost.
+        /// Stops the listener and closes the accepted connections without reporting them as lost.
         /// </summary>
         public static void CloseAllSockets()
         {
             lock (_lock)
             {
-                if (client != null)
-                {
-                    client.Close();
-                    client = null;
-                }
+                StopTimmer();
+                clients.ForEach(client => client.Close());
+                clients.Clear();
             }
         }
 
         /// <summary>
-        /// Stops reconnecting.
+        /// Stops accepting the module's connections.
         /// </summary>
         public static void StopTimmer()
         {
             lock (_lock)
             {
-                if (timer != null)
-                {
-                    timer.Dispose();
-                    timer = null;
-                }
+                listener?.Stop();
+                listener = null;
             }
         }
 
-        private static void Timer_Tick(object state)
+        private static void AcceptConnections(TcpListener current)
         {
-            string ipAddress;
-            int port;
-            lock (_lock)
+            while (true)
             {
-                if (client != null || connecting || timer == null)
+                TcpClient connection;
+                try
                 {
+                    connection = current.AcceptTcpClient();
+                }
+                catch (Exception ex)
+                {
+                    // Stopping the listener ends the wait with an exception too.
+                    Trace.WriteLine("[SocketServer]: " + ex.GetBaseException().Message);
                     return;
                 }
-                connecting = true;
-                ipAddress = deviceIpAddress;
-                port = devicePort;
-            }
-
-            var newClient = new TcpClient();
-            bool connected = false;
-            try
-            {
-                connected = newClient.ConnectAsync(ipAddress, port).Wait(ConnectTimeoutMilliseconds);
-            }
-            catch (Exception ex)
-            {
-                Trace.WriteLine(String.Format("[SocketServer]: cannot connect to {0}:{1}: {2}", ipAddress, port, ex.GetBaseException().Message));
-            }
-
-            Action report;
-            bool current = false;
-            lock (_lock)
-            {
-                connecting = false;
-                // A Setup or Stop while connecting makes this attempt stale.
-                bool stale = timer == null || ipAddress != deviceIpAddress || port != devicePort;
-                if (!connected || stale)
+                Action<bool> report = null;
+                lock (_lock)
                 {
-                    newClient.Close();
-                    report = stale ? null : StatusReport(true);
+                    if (listener != current)
+                    {
+                        connection.Close();
+                        return;
+                    }
+                    clients.Add(connection);
+                    if (clients.Count == 1)
+                    {
+                        report = showStatusCallback;
+                    }
                 }
-                else
-                {
-                    client = newClient;
-                    current = true;
-                    report = StatusReport(false);
-                }
+                report?.Invoke(false);
+                new Thread(() => ReadStates(connection)) { IsBackground = true, Name = "SocketServer" }.Start();
             }
-            report?.Invoke();
-            if (!current)
-            {
-                return;
-            }
-
-            var reader = new Thread(() => ReadStates(newClient)) { IsBackground = true, Name = "SocketServer" };
-            reader.Start();
         }
 
         private static void ReadStates(TcpClient connection)
@@ -167,7 +141,7 @@ namespace SocketConnectors
                         Action<Dictionary<string, int>> callback;
                         lock (_lock)
                         {
-                            if (client != connection)
+                            if (!clients.Contains(connection))
                             {
                                 return;
                             }
@@ -182,19 +156,20 @@ namespace SocketConnectors
                 Trace.WriteLine("[SocketServer]: " + ex.GetBaseException().Message);
             }
 
-            Action report = null;
+            Action<bool> report = null;
             lock (_lock)
             {
-                // Only a connection that is still current was lost; a closed one was closed on
-                // purpose.
-                if (client == connection)
+                // Only a connection still in the list was lost; CloseAllSockets empties the list.
+                if (clients.Remove(connection))
                 {
-                    client.Close();
-                    client = null;
-                    report = StatusReport(true);
+                    connection.Close();
+                    if (clients.Count == 0)
+                    {
+                        report = showStatusCallback;
+                    }
                 }
             }
-            report?.Invoke();
+            report?.Invoke(true);
         }
 
         /// <summary>
@@ -203,34 +178,14 @@ namespace SocketConnectors
         private static Dictionary<string, int> ParseStates(string line)
         {
             var states = new Dictionary<string, int>();
-            using (JsonDocument document = JsonDocument.Parse(line))
+            foreach (JProperty property in JObject.Parse(line).Properties())
             {
-                foreach (JsonProperty property in document.RootElement.EnumerateObject())
+                if (RelayStateKey.IsMatch(property.Name) && property.Value.Type == JTokenType.Integer)
                 {
-                    if (RelayStateKey.IsMatch(property.Name)
-                        && property.Value.ValueKind == JsonValueKind.Number
-                        && property.Value.TryGetInt32(out int value))
-                    {
-                        states[property.Name] = value;
-                    }
+                    states[property.Name] = property.Value.Value<int>();
                 }
             }
             return states;
-        }
-
-        /// <summary>
-        /// Called under the lock. Returns the call that tells the status callback about a change
-        /// (null when nothing changed), to be made once the lock is released.
-        /// </summary>
-        private static Action StatusReport(bool showStatus)
-        {
-            if (lastShowStatus == showStatus)
-            {
-                return null;
-            }
-            lastShowStatus = showStatus;
-            Action<bool> callback = showStatusCallback;
-            return () => callback?.Invoke(showStatus);
         }
     }
 }
