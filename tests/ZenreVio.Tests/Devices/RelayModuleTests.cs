@@ -57,7 +57,7 @@ namespace ZenreVio.Tests.Devices
         }
 
         [Fact]
-        public void CloseAllSockets_ClosesModule_SetupServerListensAgainOnSamePort()
+        public void CloseAllSockets_ClosesModuleAndListener_SetupServerListensAgainOnSamePort()
         {
             int port = FreePort();
             try
@@ -72,6 +72,7 @@ namespace ZenreVio.Tests.Devices
                     module.ReceiveTimeout = 5000;
                     Assert.Equal(0, module.GetStream().Read(new byte[1], 0, 1));
                 }
+                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
 
                 SocketServer.SetupServer("127.0.0.1", port, state => { }, statuses.Add);
                 // Only the new listener's status: the connection closed on purpose was not reported as lost.
