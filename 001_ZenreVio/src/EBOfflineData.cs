@@ -75,8 +75,8 @@ namespace ZenreVio
                           System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(4)));
                 }
 
-                traceListener.Enabled = enabled;
                 if (!enabled) Trace.WriteLine("************** Trace Listener Stopped **************");
+                traceListener.Enabled = enabled;
             }
             catch (Exception ex)
             {

@@ -393,12 +393,21 @@ namespace DAEIOBoard
             return UpsertQuery(detail);
         }
 
-        /// <summary>Clears the marks and timestamps of everyone in the roll call and flags the changed rows for sync.</summary>
+        /// <summary>
+        /// Clears the marks and timestamps of everyone in the roll call while it is active and not
+        /// completed, and flags the changed rows for sync; a completed or deleted roll call keeps
+        /// its marks. Its people's GroupChanged is cleared too; a move still to be sent keeps it
+        /// until the sync engine has sent it.
+        /// </summary>
         public string ClearUsersRollCallStatusQuery(Guid rollCallHeaderSys)
         {
             var sql = new SqlText();
-            return Statement(sql, "UPDATE RollCallDetails SET RollCallValue = NULL, Timestamp = NULL, SyncRequired = 1, DateUpdated = " + sql.Param(DateTime.Now) +
-                " WHERE RollCallHeaderSys = " + sql.Param(rollCallHeaderSys) + " AND (RollCallValue IS NOT NULL OR Timestamp IS NOT NULL)");
+            string h = sql.Param(rollCallHeaderSys);
+            string active = " AND EXISTS (SELECT 1 FROM RollCallHeaders WHERE RollCallHeaderSys = " + h + " AND CurrentValue = 1 AND Completed = 0)";
+            return Statement(sql, "UPDATE UsersStatuses SET GroupChanged = 0 WHERE IFNULL(SyncRequired, 0) = 0" + active +
+                " AND ContactSys IN (SELECT ContactSys FROM RollCallDetails WHERE RollCallHeaderSys = " + h + "); " +
+                "UPDATE RollCallDetails SET RollCallValue = NULL, Timestamp = NULL, SyncRequired = 1, DateUpdated = " + sql.Param(DateTime.Now) +
+                " WHERE RollCallHeaderSys = " + h + " AND (RollCallValue IS NOT NULL OR Timestamp IS NOT NULL)" + active);
         }
 
         #endregion

@@ -11,9 +11,8 @@ namespace DAEIOBoard
     /// <summary>
     /// The program's settings, kept in one JSON file (Settings.json) in DACommon.DataFolder. Every
     /// change is written to the file at once. A setting missing from the file has its default.
-    /// OrganizationSys, UserSys, HealthCare, DefaultRollCallProfile, ServerTimeZoneOffSet,
-    /// LastSynchDate, RollCallHideMustered and RollCallGroupByMustered are written by the sync
-    /// engine from what the server returns.
+    /// OrganizationSys, UserSys, HealthCare, DefaultRollCallProfile, ServerTimeZoneOffSet and
+    /// LastSynchDate are written by the sync engine from what the server returns.
     /// </summary>
     public static partial class DASettings
     {
@@ -255,7 +254,8 @@ namespace DAEIOBoard
 
         public static string InputLockMessage { get => Get(""); set => Set(value); }
 
-        public static bool InputLocked { get => Get(false); set => Set(value); }
+        /// <summary>Held for this run only, not in the file: the program starts unlocked.</summary>
+        public static bool InputLocked { get; set; }
 
         #endregion
 

@@ -32,7 +32,7 @@ namespace EioBoardServer
                 {
                     Execute(connection, null,
                         "CREATE TABLE IF NOT EXISTS Organizations (OrganizationSys INTEGER PRIMARY KEY, HealthCare INTEGER NOT NULL, " +
-                        "DefaultRollCallProfile TEXT, RollCallHideMustered INTEGER NOT NULL, RollCallGroupByMustered INTEGER NOT NULL);" +
+                        "DefaultRollCallProfile TEXT);" +
                         "CREATE TABLE IF NOT EXISTS Accounts (UserSys INTEGER PRIMARY KEY, OrganizationSys INTEGER NOT NULL, UserName TEXT NOT NULL, Password TEXT NOT NULL);" +
                         "CREATE TABLE IF NOT EXISTS TableKeys (TableName TEXT PRIMARY KEY, KeyColumns TEXT NOT NULL);" +
                         "CREATE TABLE IF NOT EXISTS Rows (TableName TEXT NOT NULL, OrganizationSys INTEGER NOT NULL, RowKey TEXT NOT NULL, " +
@@ -133,7 +133,7 @@ namespace EioBoardServer
 
             using (SqliteCommand command = connection.CreateCommand())
             {
-                command.CommandText = "SELECT HealthCare, DefaultRollCallProfile, RollCallHideMustered, RollCallGroupByMustered FROM Organizations WHERE OrganizationSys = @organizationSys";
+                command.CommandText = "SELECT HealthCare, DefaultRollCallProfile FROM Organizations WHERE OrganizationSys = @organizationSys";
                 command.Parameters.AddWithValue("@organizationSys", organizationSys.Value);
                 using (SqliteDataReader reader = command.ExecuteReader())
                 {
@@ -144,8 +144,6 @@ namespace EioBoardServer
                         ["OrganizationSys"] = organizationSys.Value,
                         ["HealthCare"] = reader.GetInt64(0) != 0,
                         ["DefaultRollCallProfile"] = reader.IsDBNull(1) ? null : reader.GetString(1),
-                        ["RollCallHideMustered"] = reader.GetInt64(2) != 0,
-                        ["RollCallGroupByMustered"] = reader.GetInt64(3) != 0,
                         // Minutes east of UTC of this server's clock.
                         ["ServerTimeZoneOffset"] = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalMinutes
                     };
@@ -359,15 +357,13 @@ namespace EioBoardServer
                 {
                     int organizationSys = (int)organization["OrganizationSys"];
                     Execute(connection, transaction,
-                        "INSERT INTO Organizations (OrganizationSys, HealthCare, DefaultRollCallProfile, RollCallHideMustered, RollCallGroupByMustered) " +
-                        "VALUES (@organizationSys, @healthCare, @defaultRollCallProfile, @rollCallHideMustered, @rollCallGroupByMustered)",
+                        "INSERT INTO Organizations (OrganizationSys, HealthCare, DefaultRollCallProfile) " +
+                        "VALUES (@organizationSys, @healthCare, @defaultRollCallProfile)",
                         new Dictionary<string, object>
                         {
                             ["@organizationSys"] = organizationSys,
                             ["@healthCare"] = (bool?)organization["HealthCare"] ?? false,
-                            ["@defaultRollCallProfile"] = (string)organization["DefaultRollCallProfile"],
-                            ["@rollCallHideMustered"] = (bool?)organization["RollCallHideMustered"] ?? false,
-                            ["@rollCallGroupByMustered"] = (bool?)organization["RollCallGroupByMustered"] ?? false
+                            ["@defaultRollCallProfile"] = (string)organization["DefaultRollCallProfile"]
                         });
 
                     foreach (JObject account in ((JArray)organization["Accounts"]).Cast<JObject>())

@@ -80,7 +80,7 @@ namespace DAEIOBoard.BasicData
         /// <summary>The display name, in the order of the query's name sort.</summary>
         public string Name { get; set; }
 
-        /// <summary>Set when the group was changed on this device and is still to be sent.</summary>
+        /// <summary>Set when this device moved the person on "present"; the move is sent, and the flag stays until the roll call's marks are cleared.</summary>
         public bool GroupChanged { get; set; }
 
         /// <summary>Set when the status location was changed on this device and is still to be sent.</summary>

@@ -17,8 +17,16 @@ namespace DAEIOBoard
         /// </summary>
         private const long SyncSending = 2;
 
-        /// <summary>Columns that only say what this device still has to send; they are never sent.</summary>
+        /// <summary>
+        /// Columns that say what this device still has to send; they are never sent. GroupChanged
+        /// also tells the roll call screens who was moved on "present": a received row leaves it,
+        /// a send keeps it while the person holds a mark in the active roll call, and
+        /// ClearUsersRollCallStatusQuery clears it.
+        /// </summary>
         internal static readonly string[] SyncFlagColumns = { "SyncRequired", "GroupChanged", "LocationChanged" };
+
+        private const string GroupChangedSent = "GroupChanged AND EXISTS (SELECT 1 FROM RollCallDetails d WHERE d.ContactSys = UsersStatuses.ContactSys " +
+            "AND d.RollCallValue IS NOT NULL AND d.RollCallHeaderSys = " + ActiveRollCallHeaderSql + ")";
 
         private const string CreateSyncVersionsSql = "CREATE TABLE IF NOT EXISTS SyncVersions (TableName TEXT PRIMARY KEY, Version INTEGER NOT NULL)";
 
@@ -92,7 +100,7 @@ namespace DAEIOBoard
             {
                 foreach (DATable table in tables.Where(IsFlagged))
                 {
-                    string flags = string.Join(", ", SyncFlagColumns.Where(c => table.Columns.Contains(c)).Select(c => c + " = 0"));
+                    string flags = string.Join(", ", SyncFlagColumns.Where(c => table.Columns.Contains(c)).Select(c => c + " = " + (c == "GroupChanged" ? GroupChangedSent : "0")));
                     RunSql(cn, tr, "UPDATE " + table.Name + " SET " + flags + " WHERE SyncRequired = @sending", Value("sending", SyncSending));
                 }
                 tr.Commit();
@@ -157,7 +165,7 @@ namespace DAEIOBoard
                             values[column] = ToDbValue(DataTableExtensions.ConvertValue((token as JValue)?.Value, table.Properties[i].PropertyType));
                     }
 
-                    string sets = string.Join(", ", values.Keys.Where(c => !table.Keys.Contains(c)).Select(c => c + " = @" + c));
+                    string sets = string.Join(", ", values.Keys.Where(c => !table.Keys.Contains(c) && c != "GroupChanged").Select(c => c + " = @" + c));
                     int updated = sets.Length == 0 ? 0 : RunSql(cn, tr, "UPDATE " + table.Name + " SET " + sets + " WHERE " + keyWhere + notFlagged, values);
                     if (updated == 0)
                     {

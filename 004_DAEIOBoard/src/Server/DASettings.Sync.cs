@@ -15,8 +15,6 @@ namespace DAEIOBoard
             UserSys = login.Value<int>("UserSys");
             HealthCare = login.Value<bool>("HealthCare");
             DefaultRollCallProfile = login["DefaultRollCallProfile"]?.ToObject<Guid?>();
-            RollCallHideMustered = login.Value<bool>("RollCallHideMustered");
-            RollCallGroupByMustered = login.Value<bool>("RollCallGroupByMustered");
             ServerTimeZoneOffSet = login.Value<int?>("ServerTimeZoneOffset");
             if (ServerTimeZoneOffSet != null)
                 DACommon.CurrentObject.DAServer.ServerTimeZoneOffset = new TimeSpan(0, ServerTimeZoneOffSet.Value, 0);

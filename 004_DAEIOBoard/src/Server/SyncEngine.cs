@@ -43,6 +43,7 @@ namespace DAEIOBoard
 
         private readonly object gate = new object();
         private bool isBusy;
+        private SyncEngineRunMode? pending;
         private List<BDVersions> serverVersions;
 
         /// <summary>Progress of a run: a percentage and a message as UserState.</summary>
@@ -51,7 +52,7 @@ namespace DAEIOBoard
         /// <summary>Raised when a run ends; Error is what made it fail, null when it succeeded.</summary>
         public event RunWorkerCompletedEventHandler SynchronizationCompleted;
 
-        /// <summary>True from the moment a run is started until it has ended.</summary>
+        /// <summary>True from the moment a run is started until it and the runs asked for meanwhile have ended.</summary>
         public bool IsBusy
         {
             get
@@ -95,18 +96,27 @@ namespace DAEIOBoard
         }
 
         /// <summary>
-        /// Starts a run on a worker and returns at once, with IsBusy set. Does nothing while a
-        /// run is going on.
+        /// Starts a run on a worker and returns at once, with IsBusy set. While a run is going
+        /// on, one more run follows it, of the widest mode asked for meanwhile.
         /// </summary>
         public void SynchronizeAsync(SyncEngineRunMode mode)
         {
             lock (gate)
             {
                 if (isBusy)
+                {
+                    if (pending == null || Scope(mode) > Scope(pending.Value))
+                        pending = mode;
                     return;
+                }
                 isBusy = true;
             }
             Task.Run(() => Run(mode));
+        }
+
+        private static int Scope(SyncEngineRunMode mode)
+        {
+            return mode == SyncEngineRunMode.FullLoadRequired ? 3 : mode == SyncEngineRunMode.Full ? 2 : mode == SyncEngineRunMode.LocalToServerOnly ? 0 : 1;
         }
 
         private void Run(SyncEngineRunMode mode)
@@ -121,11 +131,16 @@ namespace DAEIOBoard
                 error = ex;
             }
 
+            SyncEngineRunMode? next;
             lock (gate)
             {
-                isBusy = false;
+                next = pending;
+                pending = null;
+                isBusy = next != null;
             }
             SynchronizationCompleted?.Invoke(this, new RunWorkerCompletedEventArgs(null, error, false));
+            if (next != null)
+                Task.Run(() => Run(next.Value));
         }
 
         private void Synchronize(SyncEngineRunMode mode)

@@ -412,5 +412,42 @@ namespace ZenreVio.Tests.DataLayer
             DASettings.BarcodeSetting = null;
             Assert.Null(DASettings.BarcodeSetting);
         }
+
+        [Fact]
+        public void CompleteAndDelete_KeepTheMarks()
+        {
+            StartWithData();
+            Guid profile = Guid.NewGuid();
+            SaveProfile(profile, "Staff", null, UserTypeBitLegendModes.Staff, UserNameSortOrderModes.LastNameFirstName);
+            foreach (bool complete in new[] { true, false })
+            {
+                BDRollCallHeaders rc = CreateRollCall(null, profile);
+                CheckIn("A1", null, true);
+                // Functions.MarkRollCallsAsComplete, then Functions.DeleteRollCalls.
+                rc = Local.LoadSQL(Local.GetRollCallHeadersQuery(rc.RollCallHeaderSys)).Single();
+                if (complete)
+                    rc.Completed = true;
+                else
+                    rc.CurrentValue = false;
+                Local.ExecuteNonQuery(new List<string>() { Local.InsertUpdateRollCallHeadersQuery(rc), Local.ClearUsersRollCallStatusQuery(rc.RollCallHeaderSys) }, false);
+                Assert.True(Local.LoadSQL(Local.GetRollCallDetailsQuery(rollCallHeaderSys: rc.RollCallHeaderSys, contactSys: 1)).Single().RollCallValue);
+            }
+        }
+
+        [Fact]
+        public void InputLocked_IsNotStoredForTheNextRun()
+        {
+            DASettings.InputLocked = true;
+            try
+            {
+                // The settings file outlives the run: a restart must come up unlocked.
+                DASettings.InputEnableLockMessage = true;
+                Assert.DoesNotContain("InputLocked", System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "Settings.json")));
+            }
+            finally
+            {
+                DASettings.InputLocked = false;
+            }
+        }
     }
 }

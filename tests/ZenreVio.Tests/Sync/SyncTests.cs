@@ -34,6 +34,8 @@ namespace ZenreVio.Tests.Sync
         [Fact]
         public void First_full_load_fills_the_local_tables_the_organisation_settings_and_the_server_versions()
         {
+            // The user's choices in the top bar (BreadCrumbControl) are left alone.
+            DASettings.RollCallHideMustered = true;
             var progress = new List<int>();
             ProgressChangedEventHandler onProgress = (sender, e) => progress.Add(e.ProgressPercentage);
             Engine.ProgressChanged += onProgress;
@@ -52,8 +54,7 @@ namespace ZenreVio.Tests.Sync
             Assert.Equal(100, DASettings.UserSys);
             Assert.False(DASettings.HealthCare);
             Assert.Equal(DefaultProfile, DASettings.DefaultRollCallProfile);
-            Assert.True(DASettings.RollCallGroupByMustered);
-            Assert.False(DASettings.RollCallHideMustered);
+            Assert.Equal((true, false), (DASettings.RollCallHideMustered, DASettings.RollCallGroupByMustered));
             Assert.NotNull(DASettings.ServerTimeZoneOffSet);
             Assert.NotNull(DASettings.LastSynchDate);
             Assert.Equal((address, "admin", "admin"), (Engine.CurrentServer, Engine.CurrentUsername, Engine.CurrentPassword));
@@ -193,6 +194,27 @@ namespace ZenreVio.Tests.Sync
             // A sync that cannot reach the server ends with an error MainWindow takes as disconnected.
             DASettings.WebServiceAddress = closed;
             Assert.True(DAServer.IsConnectionLostException(Sync(SyncEngineRunMode.ScheduledAutoSync)));
+        }
+
+        [Fact]
+        public void MovedOnPresent_StaysMovedAfterTheSync_UntilTheMarksAreCleared()
+        {
+            Assert.Null(Sync(SyncEngineRunMode.FullLoadRequired));
+            BDRollCallHeaders header = DataLayer.LocalDatabaseTests.CreateRollCall(null, DefaultProfile);
+            // Anna, outside the profile's group, checks in present and is moved to it (Functions.OpenRollCallProfile).
+            Local.ExecuteNonQuery(new List<string> { Local.InsertUpdateRollCallDetailsQuery(header.RollCallHeaderSys, 1, true, 1, DateTime.Now, DateTime.Now,
+                Guid.NewGuid(), true, DateTime.Now, true, true, false), Local.UpdateUserGroupQuery(1, 3, true, true) }, false);
+            Assert.Null(Sync(SyncEngineRunMode.Default));
+
+            // RollCallMiniViewUC.CopyUserValues shows GroupChanged in yellow; the move is sent once.
+            Func<IEnumerable<object>> moved = () => Local.LoadSQL(Local.GetUsersStatusesQuery(sortOrderMode: "LastName, FirstName")).Tables[0].Rows
+                .Cast<System.Data.DataRow>().Where(r => Convert.ToBoolean(r["GroupChanged"])).Select(r => r["ContactSys"]);
+            Assert.Equal(new object[] { 1 }, moved());
+            Assert.False(Local.LoadSQL(Local.GetUsersStatusesQuery(contactSys: 1)).Single().SyncRequired);
+
+            // Functions.ClearRollCalls
+            Local.ExecuteNonQuery(Local.ClearUsersRollCallStatusQuery(header.RollCallHeaderSys), false);
+            Assert.Empty(moved());
         }
 
     }

@@ -96,29 +96,26 @@ namespace ZenreVio.Tests.SyncJobs
             Assert.True(DAServer.IsConnectionLostException(Record.Exception(() => DAServer.TestConnection(DASettings.WebServiceAddress))));
 
             // The connection check finds the server again and auto sync resumes; Ben is moved
-            // while that sync runs, and his own sync is refused because one is going on.
+            // while that sync runs; his requests make one more run, busy all along.
             DASettings.WebServiceAddress = address;
             Assert.True(DAServer.TestConnection(DASettings.WebServiceAddress));
-            var done = new TaskCompletionSource<RunWorkerCompletedEventArgs>();
-            int completions = 0;
-            RunWorkerCompletedEventHandler handler = (sender, e) => { System.Threading.Interlocked.Increment(ref completions); done.TrySetResult(e); };
+            var done = new TaskCompletionSource<bool>();
+            var ends = new List<(Exception, bool)>();
+            RunWorkerCompletedEventHandler handler = (sender, e) => { lock (ends) { ends.Add((e.Error, Engine.IsBusy)); if (ends.Count == 2) done.TrySetResult(true); } };
             Engine.SynchronizationCompleted += handler;
             try
             {
                 Engine.SynchronizeAsync(SyncEngineRunMode.ScheduledAutoSync);
                 Local.ExecuteNonQuery(Local.UpdateUserGroupQuery(2, 3, true, true), false);
                 Engine.SynchronizeAsync(SyncEngineRunMode.LocalToServerOnly);
-                Assert.Null((await done.Task.WaitAsync(TimeSpan.FromSeconds(60))).Error);
+                Engine.SynchronizeAsync(SyncEngineRunMode.LocalToServerOnly);
+                await done.Task.WaitAsync(TimeSpan.FromSeconds(60));
             }
             finally
             {
                 Engine.SynchronizationCompleted -= handler;
             }
-            Assert.Equal(1, completions);
-            Assert.False(Engine.IsBusy);
-
-            // The next sync sends what is still waiting.
-            Assert.Null(Sync(SyncEngineRunMode.LocalToServerOnly));
+            Assert.Equal(new (Exception, bool)[] { (null, true), (null, false) }, ends);
 
             // A second kiosk receives both moves.
             UseFreshLocalDatabase("kiosk2");
