@@ -33,22 +33,6 @@ namespace HelperLibrary
             get { return arrayLock; }
         }
 
-        public int Count
-        {
-            get
-            {
-                arrayLock.EnterReadLock();
-                try
-                {
-                    return items.Count;
-                }
-                finally
-                {
-                    arrayLock.ExitReadLock();
-                }
-            }
-        }
-
         /// <summary>The key and value at the index, in key order.</summary>
         public KeyValuePair<TKey, TValue> this[int index]
         {

@@ -19,7 +19,7 @@ namespace ZenreVio.Tests.Barcode
         }
 
         [Fact]
-        public void Reader_refuses_when_barcode_recognition_is_off()
+        public void Reader_BarcodeRecognitionOff_Refuses()
         {
             // The settings screen stores null when no barcode type is checked.
             DASettings.BarcodeSetting = null;
@@ -29,7 +29,7 @@ namespace ZenreVio.Tests.Barcode
         }
 
         [Fact]
-        public void Reader_stops_at_the_licence_check_when_the_licence_resource_is_absent()
+        public void Reader_LicenceResourceAbsent_StopsAtLicenceCheck()
         {
             DASettings.BarcodeSetting = new BarcodeSetting { RecognizePdf417 = true, RecognizeQR = true };
 

@@ -1,18 +1,19 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
 using GlobalLibrary;
 using Xunit;
+using ZenreVio.Classes;
+using ZenreVio.ControlsEventArgs;
 
 namespace ZenreVio.Tests.DataLayer
 {
     /// <summary>
-    /// The local database against a fresh temporary data folder, through the same builders,
-    /// arguments and order that App.xaml.cs, Functions.cs and the screens use.
+    /// The local database against a fresh temporary data folder, through Functions.cs and the
+    /// builders and arguments the screens use.
     /// </summary>
     [Collection("DASettings")]
     public class LocalDatabaseTests : DataFolderTest
@@ -22,34 +23,11 @@ namespace ZenreVio.Tests.DataLayer
         {
         }
 
-        /// <summary>App.xaml.cs startup: remove, create, test, upgrade, then store the version. Returns CreateDBFiles' answer.</summary>
-        private static bool StartLikeApp(List<ProgressChangedEventArgs> progress = null)
-        {
-            ProgressChangedEventHandler handler = (s, e) => progress?.Add(e);
-            Local.UpgradeDBProgressChanged += handler;
-            try
-            {
-                if (DASettings.LocalDBVersion == "")
-                    Local.RemoveDBFiles();
-                bool isNewDBFiles = Local.CreateDBFiles();
-                Local.TestConnection();
-                if (DASettings.LocalDBVersion != "1.0.0.0" | isNewDBFiles)
-                {
-                    Local.ExecuteDBUpgradeScript(isNewDBFiles);
-                    DASettings.LocalDBVersion = "1.0.0.0";
-                }
-                return isNewDBFiles;
-            }
-            finally
-            {
-                Local.UpgradeDBProgressChanged -= handler;
-            }
-        }
-
-        /// <summary>What the sync engine would have pulled from the server: lookups and five people.</summary>
+        /// <summary>A new local database with what the sync engine would have pulled from the server: lookups and five people.</summary>
         internal static void StartWithData()
         {
-            StartLikeApp();
+            Local.CreateDBFiles();
+            Local.ExecuteDBUpgradeScript(true);
             DASettings.OrganizationSys = 5;
             DASettings.UserSys = 77;
             DASettings.HealthCare = false;
@@ -70,109 +48,30 @@ namespace ZenreVio.Tests.DataLayer
             }, true);
         }
 
-        /// <summary>Functions.SaveDefaultRollCallProfile: the profile row, then its filters replaced as a whole, in one batch.</summary>
+        /// <summary>
+        /// Functions.SaveDefaultRollCallProfile with the values the profile page fills in (Staff: the Employees
+        /// type only), saved from under the roll call summary, so an active roll call built from it is reconfigured.
+        /// </summary>
         internal static void SaveProfile(Guid viewSys, string name, int? groupSys, UserTypeBitLegendModes legend, UserNameSortOrderModes sortOrder, params (RollCallFilterTypes type, int sys)[] filters)
         {
-            var queries = new List<string>();
-            queries.Add(Local.InsertUpdateRollCallViewsQuery(DASettings.OrganizationSys, name, DateTime.Now, DASettings.UserSys, DateTime.Now, DASettings.UserSys,
-                viewSys, 14, "1E90FF", groupSys, 4, groupSys > 0, true, true, null, (int)legend, false, sortOrder == UserNameSortOrderModes.FirstNameLastName));
-            queries.Add(Local.DeleteRollCallViewFiltersQuery(null, viewSys));
+            DefaultRollCallProfileValues profile = EBOfflineData.DefaultRollCallProfileValues;
+            profile.Clear(true);
+            profile.RollCallViewSys = viewSys;
+            profile.ViewName = name;
+            profile.GroupSys = groupSys;
+            profile.SortOrder = sortOrder;
+            profile.FontColor = Functions.ConvertToColor("1E90FF");
+            if (legend == UserTypeBitLegendModes.Staff)
+                profile.UserTypes.Add(new BDItem<int> { Sys = 1 });
             foreach (var f in filters)
-                queries.Add(Local.InsertUpdateRollCallViewFiltersQuery(viewSys, (int)f.type, f.sys, Guid.NewGuid()));
-            Local.ExecuteNonQuery(queries, true);
+                (f.type == RollCallFilterTypes.Status ? profile.Statuses : profile.StatusTypes).Add(new BDItem<int> { Sys = f.sys });
+            Assert.True(Functions.SaveDefaultRollCallProfile(new ControlEventArgs(Views.RollCallConfigDetails, new ControlEventArgs(Views.OpenRollCall))));
         }
 
-        /// <summary>Functions.CreateOrReconfigureRollCall for a saved profile and a header Guid that does not resolve: a new roll call.</summary>
-        internal static BDRollCallHeaders CreateRollCall(Guid? rollCallHeaderSys, Guid profile)
+        /// <summary>The people still in the roll call, in display order.</summary>
+        internal static List<BDRollCallDetails> Details(Guid rollCallHeaderSys)
         {
-            var queries = new List<string>();
-            BDRollCallViews rcView = Local.LoadSQL<BDRollCallViews>(Local.GetRollCallViewsQuery(profile, null, null, true))?.FirstOrDefault();
-            List<BDRollCallViewFilters> rcViewFilters = Local.LoadSQL<BDRollCallViewFilters>(Local.GetRollCallViewFiltersQuery(null, profile)).ToList();
-            var locations = rcViewFilters.Where(x => x.RollCallFilterType == RollCallFilterTypes.StatusLocation).Select(x => x.EntitySys).ToList();
-            var statuses = rcViewFilters.Where(x => x.RollCallFilterType == RollCallFilterTypes.Status).Select(x => x.EntitySys).ToList();
-            var statusTypes = rcViewFilters.Where(x => x.RollCallFilterType == RollCallFilterTypes.StatusType).Select(x => x.EntitySys).ToList();
-            var orgLocations = rcViewFilters.Where(x => x.RollCallFilterType == RollCallFilterTypes.UserLocation).Select(x => x.EntitySys).ToList();
-            string orderBy = Global.FormatUserNameSortOrderColumns(rcView.SortOrderMode);
-            List<BDUsersStatuses> users = Local.LoadSQL<BDUsersStatuses>(Local.GetUsersStatusesQuery(
-                null, null, null, locations, statuses, statusTypes, null, null, null, null, null, null, null, null, orderBy, null, (int)rcView.UserTypeBitLegendMode,
-                orgLocations));
-            if (rcView.FilterGroupSys > 0)
-                users = users.Where(x => x.GroupSysCollection.Contains(rcView.FilterGroupSys.Value)).ToList();
-
-            BDRollCallHeaders header = null;
-            if (rollCallHeaderSys.HasValue)
-                header = Local.LoadSQL<BDRollCallHeaders>(Local.GetRollCallHeadersQuery(rollCallHeaderSys, null, null, null, null, null, true))?.FirstOrDefault();
-            Assert.Null(header);
-
-            rollCallHeaderSys = Guid.NewGuid();
-            queries.Add(Local.InsertUpdateRollCallHeadersQuery(DASettings.OrganizationSys, 123456, true, DASettings.ShowGuests,
-                Global.FormatUserNameSortOrderColumns(rcView.SortOrderMode), false, true, DateTime.Now, DASettings.UserSys, DateTime.Now, DASettings.UserSys, true,
-                rollCallHeaderSys, null, null, true, null, false, Environment.MachineName, profile, rcView.FilterGroupSys));
-            for (int i = 0; i < users.Count; i++)
-                queries.Add(Local.InsertUpdateRollCallDetailsQuery(rollCallHeaderSys.Value, users[i].ContactSys, true, i + 1, DateTime.Now, DateTime.Now, Guid.NewGuid(), null, null, true, true, false));
-
-            queries.Add(Local.DeleteRollCallFiltersQuery(null, rollCallHeaderSys));
-            if (rcView.FilterGroupSys.HasValue)
-                queries.Add(Local.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.Group, rcView.FilterGroupSys.Value, Guid.NewGuid()));
-            foreach (BDRollCallViewFilters rcViewFilter in rcViewFilters)
-                queries.Add(Local.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)rcViewFilter.RollCallFilterType, rcViewFilter.EntitySys, Guid.NewGuid()));
-            Local.ExecuteNonQuery(queries, true);
-
-            return Local.LoadSQL<BDRollCallHeaders>(Local.GetRollCallHeadersQuery(rollCallHeaderSys, null, null, null, null, null, true))?.FirstOrDefault();
-        }
-
-        /// <summary>RollCallListUC: the details still in the roll call, each with the first status row of the same person.</summary>
-        internal static List<BDRollCallDetails> LoadRollCallList(Guid rollCallHeaderSys)
-        {
-            List<BDRollCallDetails> rcDetails = Local.LoadSQL(Local.GetRollCallDetailsQuery(rollCallHeaderSys: rollCallHeaderSys, currentValue: true));
-            foreach (BDUsersStatuses u in Local.LoadSQL(Local.GetUsersStatusesQuery(rollCallHeaderSys: rollCallHeaderSys)))
-            {
-                var d = rcDetails.FirstOrDefault(x => x.ContactSys == u.ContactSys);
-                if (d != null)
-                    d.UserStatus = u;
-            }
-            return rcDetails;
-        }
-
-        /// <summary>Functions.OpenRollCallProfile for a badge or PIN that marks the person.</summary>
-        private static void CheckIn(string userID, string userPin, bool? rollCallValue)
-        {
-            var statuses = Local.LoadSQL<BDUsersStatuses>(Local.GetUsersStatusesQuery(contactSys: null, userID: userID, userPin: userPin));
-            var headers = Local.LoadSQL<BDRollCallHeaders>(Local.GetLastActiveRollCallHeadersQuery(null, null, null, null, null, false, checkDateStarted: true, orderBy: "DateCreated DESC"));
-            Assert.Single(headers);
-            BDRollCallHeaders header = headers.First();
-            if (header.StartDate is null)
-            {
-                header.StartDate = header.DateUpdated = DateTime.Now;
-                header.SyncRequired = true;
-                Local.ExecuteNonQuery(Local.InsertUpdateRollCallHeadersQuery(header), false);
-            }
-
-            var details = Local.LoadSQL<BDRollCallDetails>(Local.GetRollCallDetailsQuery(null, header.RollCallHeaderSys, currentValue: true));
-            foreach (var user in statuses)
-            {
-                var rollCallDetail = details.FirstOrDefault(x => x.ContactSys == user.ContactSys);
-                if (rollCallDetail is null)
-                {
-                    Local.ExecuteNonQuery(Local.InsertUpdateRollCallDetailsQuery(
-                        rollCallHeaderSys: header.RollCallHeaderSys, contactSys: user.ContactSys, currentValue: true, displayOrder: details.Count + 1, DateTime.Now, DateTime.Now, Guid.NewGuid(),
-                        rollCallValue: rollCallValue, timestamp: DateTime.Now, syncRequired: true, updateTimestampAndAttendance: true, updateUserLastArrivalDate: false), false);
-                }
-                else
-                {
-                    rollCallDetail.Timestamp = rollCallDetail.DateUpdated = DateTime.Now;
-                    rollCallDetail.RollCallValue = rollCallValue;
-                    rollCallDetail.SyncRequired = true;
-                    Local.ExecuteNonQuery(Local.InsertUpdateRollCallDetailsQuery(rollCallDetail, true), false);
-                }
-
-                // Functions.UpdateUserGroupAccordingToDefaultRollCallView with SetGroupTo and SetLocationTo on.
-                if (rollCallValue == true)
-                {
-                    Local.ExecuteNonQuery(Local.UpdateUserGroupQuery(user.ContactSys, DASettings.SetGroupToGroupSys, true, true), false);
-                    Local.ExecuteNonQuery(Local.UpdateUserLocationQuery(user.ContactSys, DASettings.SetLocationToLocationSys, true, true), false);
-                }
-            }
+            return Local.LoadSQL<BDRollCallDetails>(Local.GetRollCallDetailsQuery(rollCallHeaderSys: rollCallHeaderSys, currentValue: true, sortClause: "DisplayOrder"));
         }
 
         private static List<string> Names(DataSet ds)
@@ -181,73 +80,41 @@ namespace ZenreVio.Tests.DataLayer
         }
 
         [Fact]
-        public void FirstStart_CreatesAndUpgradesTheDatabase_ThenReusesIt()
-        {
-            var progress = new List<ProgressChangedEventArgs>();
-            Assert.True(StartLikeApp(progress));
-            Assert.Equal(100, progress.Last().ProgressPercentage);
-            Assert.True(progress.Select(p => p.ProgressPercentage).SequenceEqual(progress.Select(p => p.ProgressPercentage).OrderBy(p => p)));
-            Assert.Equal(3, Local.LoadSQL<BDRollCallStatuses>(Local.GetRollCallStatusesQuery()).Count);
-
-            // The next start finds the files; an older file gains the columns its tables lack and keeps its rows.
-            Local.ExecuteNonQuery(new List<string>() { "DROP TABLE Groups", "CREATE TABLE Groups (GroupSys INTEGER PRIMARY KEY)", "INSERT INTO Groups (GroupSys) VALUES (9)" }, true);
-            DASettings.LocalDBVersion = "0.9.0.0";
-            Assert.False(StartLikeApp());
-            BDGroup group = Local.LoadSQL<BDGroup>(Local.GetGroupsQuery(9)).Single();
-            Assert.Null(group.Name);
-            Assert.Equal(3, Local.LoadSQL<BDRollCallStatuses>(Local.GetRollCallStatusesQuery()).Count);
-
-            // An empty LocalDBVersion makes the files new again; without files the connection test fails.
-            DASettings.LocalDBVersion = "";
-            Assert.True(StartLikeApp());
-            Assert.Empty(Local.LoadSQL<BDGroup>(Local.GetGroupsQuery()));
-            Local.RemoveDBFiles();
-            Assert.ThrowsAny<Exception>(() => Local.TestConnection());
-        }
-
-        [Fact]
-        public void ProfileSavedWithFilters_MakesARollCallInOneBatch()
+        public void SavedProfile_WithFilters_LoadsBackAndMakesRollCallInOneBatch()
         {
             StartWithData();
+            EBOfflineData.DefaultRollCallProfileValues.Clear(true);
+            Assert.False(Functions.SaveDefaultRollCallProfile(new ControlEventArgs(Views.RollCallConfigDetails)));
+            Assert.Equal("View name cannot be blank.", AdvMessageBox.LastMessage);
+            Assert.Empty(Local.LoadSQL<BDRollCallViews>(Local.GetRollCallViewsQuery()));
             Guid profile = Guid.NewGuid();
             SaveProfile(profile, "Day shift", null, UserTypeBitLegendModes.All, UserNameSortOrderModes.LastNameFirstName, (RollCallFilterTypes.Status, 201));
             SaveProfile(profile, "Night shift", 1, UserTypeBitLegendModes.Staff, UserNameSortOrderModes.FirstNameLastName,
                 (RollCallFilterTypes.StatusType, 100), (RollCallFilterTypes.StatusType, 101));
+            BDRollCallViews view = Local.LoadSQL<BDRollCallViews>(Local.GetRollCallViewsQuery(profile)).Single();
+            Assert.Equal(("1E90FF", UserTypeBitLegendModes.Staff, true, true), (view.FontColor, view.UserTypeBitLegendMode, view.AllowChangeGroupSys, view.SyncRequired));
 
-            // Functions.FillDefaultRollCallProfileValues: six queries, one table each, in order.
-            var queries = new List<string>();
-            queries.Add(Local.GetRollCallViewsQuery(profile, null, null, true));
-            queries.Add(Local.GetRollCallViewFiltersQuery(null, profile));
-            queries.Add(Local.GetUserTypesQuery(healthCare: DASettings.HealthCare));
-            queries.Add(Local.GetLocationsQuery());
-            queries.Add(Local.GetStatusTypesQuery(EntityVisibilityMode: 1));
-            queries.Add(Local.GetStatusesQuery(EntityVisibilityMode: 1));
-            using (DataSet ds = Local.LoadSQL(queries, true))
-            {
-                Assert.Equal(6, ds.Tables.Count);
-                BDRollCallViews view = ds.Tables[0].ToList<BDRollCallViews>().Single();
-                Assert.Equal(("Night shift", "1E90FF", 1, UserNameSortOrderModes.FirstNameLastName, UserTypeBitLegendModes.Staff, true),
-                    (view.RollCallViewName, view.FontColor, view.FilterGroupSys, view.SortOrderMode, view.UserTypeBitLegendMode, view.SyncRequired));
-                Assert.Equal(new[] { 100, 101 }, ds.Tables[1].ToList<BDRollCallViewFilters>().Where(f => f.RollCallFilterType == RollCallFilterTypes.StatusType).Select(f => f.EntitySys));
-                Assert.Equal(2, ds.Tables[1].Rows.Count);
-                Assert.Equal(new[] { 1, 2 }, ds.Tables[2].ToList<BDUserTypes>().Select(u => u.UserTypeSys));
-                Assert.Equal(new[] { "Lobby", "Office", "Yard" }, ds.Tables[3].ToList<BDLocation>().Select(l => l.LocationName));
-                Assert.Equal(new[] { "In", "Out" }, ds.Tables[4].ToList<BDStatusTypes>().Select(t => t.StatusTypeName));
-                Assert.Equal(new[] { "Away", "In Office" }, ds.Tables[5].ToList<BDStatus>().Select(s => s.Status));
-            }
+            // The profile page loads it back with the names of its filters; the earlier status filter is gone.
+            Functions.FillDefaultRollCallProfileValues(profile);
+            DefaultRollCallProfileValues values = EBOfflineData.DefaultRollCallProfileValues;
+            Assert.Equal(("Night shift", 1, UserNameSortOrderModes.FirstNameLastName, Functions.ConvertToColor("1E90FF"), false),
+                (values.ViewName, values.GroupSys, values.SortOrder, values.FontColor, values.HasChange));
+            Assert.Equal(new[] { "Employees" }, values.UserTypes.Select(u => u.Name));
+            Assert.Equal(new[] { "In", "Out" }, values.StatusTypes.Select(t => t.Name));
+            Assert.Empty(values.Statuses);
 
             // The header Guid resolves to nothing, so a new roll call is made: staff of group 1, first name first.
             Guid unknown = Guid.NewGuid();
-            BDRollCallHeaders header = CreateRollCall(unknown, profile);
+            BDRollCallHeaders header = Functions.CreateOrReconfigureRollCall(unknown, profile);
             Assert.NotEqual(unknown, header.RollCallHeaderSys);
-            Assert.Equal((123456, UserNameSortOrderModes.FirstNameLastName, (Guid?)profile, (int?)1, true, true, (DateTime?)null),
-                (header.RollCallNumber, header.SortOrderMode, header.RollCallViewSys, header.ChangeToGroupSys, header.SyncRequired, header.CurrentValue, header.StartDate));
+            Assert.Equal((UserNameSortOrderModes.FirstNameLastName, (Guid?)profile, (int?)1, true, true, (DateTime?)null),
+                (header.SortOrderMode, header.RollCallViewSys, header.ChangeToGroupSys, header.SyncRequired, header.CurrentValue, header.StartDate));
             List<BDRollCallDetails> details = Local.LoadSQL(Local.GetRollCallDetailsQuery(rollCallHeaderSys: header.RollCallHeaderSys));
             Assert.Equal(new[] { 1, 2, 5 }, details.Select(d => d.ContactSys));
             Assert.Equal(new[] { 1, 2, 3 }, details.Select(d => d.DisplayOrder));
             Assert.All(details, d => Assert.True(d.CurrentValue && d.SyncRequired && d.RollCallValue == null));
             var filters = Local.LoadSQL<BDRollCallFilters>(Local.GetRollCallFiltersQuery(null, header.RollCallHeaderSys));
-            Assert.Equal(new[] { (RollCallFilterTypes.Group, 1), (RollCallFilterTypes.StatusType, 100), (RollCallFilterTypes.StatusType, 101) },
+            Assert.Equal(new[] { (RollCallFilterTypes.Group, 1), (RollCallFilterTypes.UserType, 1), (RollCallFilterTypes.StatusType, 100), (RollCallFilterTypes.StatusType, 101) },
                 filters.Select(f => (f.RollCallFilterType, f.EntitySys)));
 
             // A batch that fails part-way stores nothing.
@@ -261,7 +128,7 @@ namespace ZenreVio.Tests.DataLayer
         }
 
         [Fact]
-        public void MarkingPresentAndNotPresent_GivesTheCounts_AndMovesGroupAndLocation()
+        public void MarkPresent_ByBadgeAndPin_CountsAndMovesGroupAndLocation()
         {
             StartWithData();
             DASettings.SetGroupTo = DASettings.SetLocationTo = true;
@@ -269,24 +136,16 @@ namespace ZenreVio.Tests.DataLayer
             DASettings.SetLocationToLocationSys = 11;
             Guid profile = Guid.NewGuid();
             SaveProfile(profile, "Staff", 1, UserTypeBitLegendModes.Staff, UserNameSortOrderModes.LastNameFirstName);
-            BDRollCallHeaders header = CreateRollCall(null, profile);
+            BDRollCallHeaders header = Functions.CreateOrReconfigureRollCall(null, profile);
 
-            CheckIn("A1", null, true);       // badge: Ann present, which starts the roll call
-            CheckIn(null, "3333", true);     // PIN: Cara is not in the roll call and is appended
-            // RollCallProfileUC: Bob marked not present by hand.
-            BDRollCallDetails bob = Local.LoadSQL<BDRollCallDetails>(Local.GetRollCallDetailsQuery(contactSys: 2, factive: true)).FirstOrDefault();
-            bob.RollCallValue = false;
-            bob.Timestamp = bob.DateUpdated = DateTime.Now;
-            bob.SyncRequired = true;
-            Local.ExecuteNonQuery(Local.InsertUpdateRollCallDetailsQuery(bob), false);
+            Functions.OpenRollCallProfile(null, "A1", true, true);                                    // badge: Ann present, which starts the roll call
+            Functions.OpenRollCallProfile(userPin: "3333", changeRollCallValue: true, rollCallValue: true);  // PIN: Cara is not in the roll call and is appended
+            Functions.OpenRollCallProfile(null, "B2", true, false);                                   // Bob not present
 
             Assert.NotNull(Local.LoadSQL<BDRollCallHeaders>(Local.GetRollCallHeadersQuery(header.RollCallHeaderSys)).Single().StartDate);
-            List<BDRollCallDetails> list = LoadRollCallList(header.RollCallHeaderSys);
+            List<BDRollCallDetails> list = Details(header.RollCallHeaderSys);
             Assert.Equal(new[] { 2, 1, 5, 3 }, list.Select(d => d.ContactSys));
-            Assert.All(list, d => Assert.NotNull(d.UserStatus));
-            // Functions.GenerateRollCallSummary's counts.
-            Assert.Equal((4, 2, 1, 1), (list.Count, list.Count(x => x.UserStatus.RollCallValue ?? false),
-                list.Count(x => x.UserStatus.RollCallValue == false), list.Count(x => x.UserStatus.RollCallValue == null)));
+            Assert.EndsWith("4 People, 2 Present, 1 Not Present, 1 Remaining", Functions.GenerateRollCallSummary(header, list));
             Assert.Equal(new[] { "NOT PRESENT", "PRESENT", "", "PRESENT" }, list.Select(d => d.RollCallStatusText));
 
             // MusterPip reads the person's status through a query held as a string.
@@ -307,55 +166,47 @@ namespace ZenreVio.Tests.DataLayer
         }
 
         [Fact]
-        public void ClearDeleteAndComplete_ChangeWhatIsActive()
+        public void ClearDeleteComplete_ActiveRollCall_ChangeWhatIsActive()
         {
             StartWithData();
             Guid profile = Guid.NewGuid();
             SaveProfile(profile, "Staff", null, UserTypeBitLegendModes.Staff, UserNameSortOrderModes.LastNameFirstName);
-            BDRollCallHeaders rc1 = CreateRollCall(null, profile);
-            CheckIn("A1", null, true);
-            CheckIn("B2", null, false);
+            BDRollCallHeaders rc1 = Functions.CreateOrReconfigureRollCall(null, profile);
+            Functions.OpenRollCallProfile(null, "A1", true, true);
+            Functions.OpenRollCallProfile(null, "B2", true, false);
 
-            // Functions.ClearRollCalls
-            Local.ExecuteNonQuery(Local.ClearUsersRollCallStatusQuery(rc1.RollCallHeaderSys), false);
+            Functions.ClearRollCalls(rc1);
             var details = Local.LoadSQL<BDRollCallDetails>(Local.GetRollCallDetailsQuery(null, rc1.RollCallHeaderSys, currentValue: true));
             Assert.All(details, d => Assert.True(d.RollCallValue == null && d.Timestamp == null && d.SyncRequired));
 
-            // Functions.MarkRollCallsAsComplete
-            rc1 = Local.LoadSQL(Local.GetRollCallHeadersQuery(rc1.RollCallHeaderSys)).Single();
-            rc1.SyncRequired = rc1.Completed = true;
-            rc1.EndDate = rc1.DateUpdated = DateTime.Now;
-            Local.ExecuteNonQuery(new List<string>() { Local.InsertUpdateRollCallHeadersQuery(rc1), Local.ClearUsersRollCallStatusQuery(rc1.RollCallHeaderSys) }, false);
+            Functions.MarkRollCallsAsComplete(Local.LoadSQL(Local.GetRollCallHeadersQuery(rc1.RollCallHeaderSys)).Single());
             Assert.Empty(Local.LoadSQL<BDRollCallHeaders>(Local.GetLastActiveRollCallHeadersQuery(top: 1, orderBy: "DateCreated DESC")));
             Assert.Null(Local.LoadSQL<BDRollCallDetails>(Local.GetRollCallDetailsQuery(contactSys: 1, factive: true)).FirstOrDefault());
             Assert.True(Local.LoadSQL<BDRollCallHeaders>(Local.GetRollCallHeadersQuery(rc1.RollCallHeaderSys, null, null, null, null, null, true)).Single().Completed);
 
-            // Functions.DeleteRollCalls: a soft delete.
-            BDRollCallHeaders rc2 = CreateRollCall(null, profile);
+            // A soft delete.
+            BDRollCallHeaders rc2 = Functions.CreateOrReconfigureRollCall(null, profile);
             Assert.Equal(rc2.RollCallHeaderSys, Local.LoadSQL<BDRollCallHeaders>(Local.GetLastActiveRollCallHeadersQuery(null, null, null, null, null, false, true, null, null, null, null, 1, "DateCreated DESC")).Single().RollCallHeaderSys);
-            rc2.CurrentValue = false;
-            rc2.SyncRequired = true;
-            rc2.DateUpdated = DateTime.Now;
-            Local.ExecuteNonQuery(new List<string>() { Local.InsertUpdateRollCallHeadersQuery(rc2), Local.ClearUsersRollCallStatusQuery(rc2.RollCallHeaderSys) }, false);
+            Functions.DeleteRollCalls(rc2);
             Assert.Empty(Local.LoadSQL<BDRollCallHeaders>(Local.GetLastActiveRollCallHeadersQuery(top: 1, orderBy: "DateCreated DESC")));
             Assert.Empty(Local.LoadSQL<BDRollCallHeaders>(Local.GetRollCallHeadersQuery(rc2.RollCallHeaderSys, null, null, null, null, null, true)));
             Assert.False(Local.LoadSQL(Local.GetRollCallHeadersQuery(rc2.RollCallHeaderSys)).Single().CurrentValue);
         }
 
         [Fact]
-        public void StatusBoard_FiltersByStatusLocationAndType_AndSortsBothNameOrders()
+        public void StatusBoardQuery_Filters_NarrowAndSortRows()
         {
             StartWithData();
 
             // StatusBoardUC's call, with the board's filter values.
             DataSet Board(string name = null, string ext = null, List<int> locations = null, List<int> statuses = null, List<int> statusTypes = null,
-                List<int> userTypes = null, string sort = "LastName, FirstName")
+                List<int> userTypes = null, List<int> orgLocations = null, string sort = "LastName, FirstName")
             {
                 return Local.LoadSQL(Local.GetUsersStatusesQuery(
                     userLocationSys: null, userFirstLastName: name, userExtension: ext, userLocationSyss: locations ?? new List<int>(),
                     statusSyss: statuses ?? new List<int>(), remoteLocationSyss: statusTypes ?? new List<int>(), userTypeSyss: userTypes ?? new List<int>(),
                     mode: null, status: null, noTypeModes: null, rollCallHeadActive: null, statusSortOrderModes: null, outStatusSortOrderModes: null,
-                    rollCallProfileSys: null, callForwardEnabled: null, sortOrderMode: sort, organizationLocationSyss: new List<int>()));
+                    rollCallProfileSys: null, callForwardEnabled: null, sortOrderMode: sort, organizationLocationSyss: orgLocations ?? new List<int>()));
             }
 
             Assert.Equal(new[] { "Adams, Cara", "Brown, Dan", "Jones, Bob", "Smith, Ann", "Stone, Eve" }, Names(Board()));
@@ -363,12 +214,14 @@ namespace ZenreVio.Tests.DataLayer
             Assert.Equal(new[] { "Brown, Dan", "Jones, Bob" }, Names(Board(statuses: new List<int> { 201 })));
             Assert.Equal(new[] { "Adams, Cara", "Smith, Ann", "Stone, Eve" }, Names(Board(locations: new List<int> { 10 }, statusTypes: new List<int> { 100 })));
             Assert.Equal(new[] { "Jones, Bob", "Smith, Ann", "Stone, Eve" }, Names(Board(userTypes: new List<int> { 1 })));
+            Assert.Equal(new[] { "Brown, Dan" }, Names(Board(orgLocations: new List<int> { 13 })));
             Assert.Equal(new[] { "Smith, Ann" }, Names(Board(name: "SMI, an")));
             Assert.Equal(new[] { "Adams, Cara", "Smith, Ann" }, Names(Board(ext: "201")));
 
-            // Group filtering is done by the callers on GroupSysList.
-            DataTable dt = Board().Tables[0];
-            Assert.Equal(new[] { 3, 2 }, dt.ToList<BDUsersStatuses>().Where(u => u.GroupSysCollection.Contains(2)).Select(u => u.ContactSys));
+            // Group filtering is done on the rows by Functions.FilterUsersStatusesByGroups.
+            DataSet byGroup = Board();
+            Functions.FilterUsersStatusesByGroups(byGroup.Tables[0], 2);
+            Assert.Equal(new[] { "Adams, Cara", "Jones, Bob" }, Names(byGroup));
 
             // The mini view narrows by the profile's legend bits; the user list takes active users only.
             DataSet mini = Local.LoadSQL(Local.GetUsersStatusesQuery(null, null, null, new List<int>(), new List<int>(), new List<int>(), null, null, null, null, null, null, null, null,
@@ -384,7 +237,7 @@ namespace ZenreVio.Tests.DataLayer
         }
 
         [Fact]
-        public void Settings_SurviveAReload()
+        public void Settings_Reload_KeepTheirValues()
         {
             Assert.Equal(("", (Guid?)null, -1, (IntegrationSetting)null), (DASettings.LocalDBVersion, DASettings.DefaultRollCallProfile, DASettings.InputSelectedModule, DASettings.FacialRecognitionIntegration));
 

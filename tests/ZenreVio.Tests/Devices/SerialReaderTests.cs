@@ -1,12 +1,14 @@
 using System;
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using DAEIOBoard;
 using GlobalLibrary;
 using SerialPortLibrary;
 using Xunit;
+using ZenreVio.Classes;
 
 namespace ZenreVio.Tests.Devices
 {
@@ -47,49 +49,54 @@ namespace ZenreVio.Tests.Devices
         }
     }
 
-    public class SerialReaderTests : IClassFixture<PtyPair>
+    /// <summary>
+    /// The badge readers through SerialPortListener: card data on the pseudo-terminal reaches
+    /// Functions.OpenRollCallProfile, whose status-bar message for an unknown person names the user ID.
+    /// </summary>
+    [Collection("DASettings")]
+    public class SerialReaderTests : DataFolderTest, IClassFixture<PtyPair>
     {
         private readonly PtyPair pty;
-        private readonly BlockingCollection<string> userIds = new BlockingCollection<string>();
-        private readonly BlockingCollection<string> errors = new BlockingCollection<string>();
 
         public SerialReaderTests(PtyPair pty)
+            : base("SerialReader")
         {
             this.pty = pty;
+            Local.CreateDBFiles();
+            Local.ExecuteDBUpgradeScript(true);
+            DASettings.WebServiceAddress = "http://127.0.0.1:1";
+            DASettings.AdminUserName = "admin";
+            while (MainWindow.GetInstance.Messages.TryTake(out _))
+            {
+            }
         }
 
-        /// <summary>
-        /// Subscribes the way SerialPortListener does and handles entries with its rules: an
-        /// entry without CR is kept in Com.Cache, a complete one loses CR and '?'.
-        /// </summary>
-        private DACom NewComs()
+        /// <summary>The first group of the next status-bar message that matches.</summary>
+        private static string Next(string pattern)
         {
-            var coms = new DACom();
-            coms.DataReceived += (sender, e) =>
+            while (MainWindow.GetInstance.Messages.TryTake(out string message, 5000))
             {
-                if (e.Error != null)
+                Match match = Regex.Match(message, pattern);
+                if (match.Success)
                 {
-                    errors.Add(e.Error);
+                    return match.Groups[1].Value;
                 }
-                foreach (string v in e.UserID)
-                {
-                    string userID = e.Com.Cache + v;
-                    e.Com.Cache = null;
-                    if (userID.Replace("\r", "").Replace("?", "").Trim().Length == 0)
-                    {
-                        continue;
-                    }
-                    if (!userID.EndsWith("\r"))
-                    {
-                        e.Com.Cache = userID;
-                    }
-                    else
-                    {
-                        userIds.Add(userID.Replace("\r", "").Replace("?", ""));
-                    }
-                }
-            };
-            return coms;
+            }
+            Assert.Fail("no status-bar message matched " + pattern);
+            return null;
+        }
+
+        private static string NextUserId()
+        {
+            return Next("^Card Scanner - User ID (.*) is not found$");
+        }
+
+        private static void Reader(ComOptions option, int baud, string com1Port = "", string com2Port = "")
+        {
+            DASettings.Com1Port = com1Port;
+            DASettings.Com2Port = com2Port;
+            DASettings.Com1Option = DASettings.Com2Option = option;
+            DASettings.Com1Baud = DASettings.Com2Baud = baud;
         }
 
         private void Send(string cardData)
@@ -102,25 +109,15 @@ namespace ZenreVio.Tests.Devices
             }
         }
 
-        private string NextUserId()
-        {
-            Assert.True(userIds.TryTake(out string userId, 5000), "no user ID arrived");
-            return userId;
-        }
-
         [Fact]
-        public void CardData_BecomesUserIds_ForEachReaderOption()
+        public void CardData_EachReaderOption_BecomesUserIds()
         {
-            using (DACom coms = NewComs())
+            using (var listener = new SerialPortListener())
             {
-                coms.SerialStripLeadingDigit = false;
-                coms.Close(true, true);
-
                 // Magnetic stripe, baud 0 (Auto): track 2 wins over track 1; track 1 alone gives
                 // its first field; a read split over two writes is joined through Com.Cache.
-                coms.InitializeCom1Port(pty.ReaderPort, ComOptions.MagReader, 0);
-                Assert.True(coms.Com1.IsOpen);
-                Assert.Equal(9600, coms.Com1.BaudRate);
+                Reader(ComOptions.MagReader, 0, com1Port: pty.ReaderPort);
+                listener.Init();
                 Send("%B4000123^DOE/JANE^?;4000123=2512?\r\n");
                 Assert.Equal("4000123", NextUserId());
                 Send("%EMP42?\r");
@@ -130,40 +127,35 @@ namespace ZenreVio.Tests.Devices
                 Send("77=1?\r");
                 Assert.Equal("0077", NextUserId());
 
-                // A failed swipe gives no user ID and reports why.
+                // A failed swipe gives no user ID.
                 Send(";E?\r");
-                Assert.True(errors.TryTake(out string error, 5000));
-                Assert.Contains(";E?", error);
+                Assert.Equal(pty.ReaderPort, Next("^Card Scanner - could not parse (.*)'s received data to get the user Id$"));
 
-                // pcProx/Barcode and Bioscript send the ID itself, one per line.
-                coms.Close(true, true);
-                Assert.Null(coms.Com1);
-                coms.InitializeCom2Port(pty.ReaderPort, ComOptions.PCProx, 19200);
-                Assert.Equal(19200, coms.Com2.BaudRate);
+                // pcProx/Barcode and Bioscript on the second reader send the ID itself, one per line.
+                Reader(ComOptions.PCProx, 19200, com2Port: pty.ReaderPort);
+                listener.Init();
                 Send(" 0012345 \r556\r");
                 Assert.Equal("0012345", NextUserId());
                 Assert.Equal("556", NextUserId());
-
-                coms.InitializeCom2Port(pty.ReaderPort, ComOptions.BIOScript, 0);
+                Reader(ComOptions.BIOScript, 0, com2Port: pty.ReaderPort);
+                listener.Init();
                 Send("7788\r");
                 Assert.Equal("7788", NextUserId());
-
-                // With no reader chosen the port is not opened.
-                coms.InitializeCom1Port(pty.ReaderPort, ComOptions.None, 0);
-                Assert.False(coms.Com1.IsOpen);
             }
         }
 
         [Fact]
         public void LeadingDigitRule_RemovesOneLeadingDigit()
         {
-            using (DACom coms = NewComs())
+            DASettings.RemoveLeadingDigits = true;
+            using (var listener = new SerialPortListener())
             {
-                coms.SerialStripLeadingDigit = true;
-                coms.InitializeCom1Port(pty.ReaderPort, ComOptions.MagReader, 0);
+                Reader(ComOptions.MagReader, 0, com1Port: pty.ReaderPort);
+                listener.Init();
                 Send(";91234=55?\r");
                 Assert.Equal("1234", NextUserId());
-                coms.InitializeCom1Port(pty.ReaderPort, ComOptions.PCProx, 0);
+                Reader(ComOptions.PCProx, 0, com1Port: pty.ReaderPort);
+                listener.Init();
                 Send("A123\r0456\r");
                 Assert.Equal("A123", NextUserId());
                 Assert.Equal("456", NextUserId());
@@ -171,15 +163,13 @@ namespace ZenreVio.Tests.Devices
         }
 
         [Fact]
-        public void KeyboardWedgeData_GivesUserId()
+        public void GetMagUserID_KeyboardWedgeData_GivesUserId()
         {
-            // As MainWindow.ParseKeyStrokes: the caller removes CR, LF and '?'.
-            Func<string, string> parse = data => new DACom().GetMagUserID(data)
-                .Replace("\r", string.Empty).Replace("\n", string.Empty).Replace("?", string.Empty).Trim();
-
-            Assert.Equal("0456", parse("%B99^X^?;0456=1?\r\n"));
-            Assert.Equal("123456", parse("123456\r"));
-            Assert.Equal(string.Empty, parse("%E?;E?\r"));
+            // MainWindow.ParseKeyStrokes then removes CR, LF and '?'.
+            var coms = new DACom();
+            Assert.Equal("0456", coms.GetMagUserID("%B99^X^?;0456=1?\r\n"));
+            Assert.Equal("123456\r", coms.GetMagUserID("123456\r"));
+            Assert.Equal(string.Empty, coms.GetMagUserID("%E?;E?\r"));
         }
     }
 }

@@ -7,7 +7,7 @@ namespace ZenreVio.Tests.Foundation
     public class ExceptionTextTests
     {
         [Fact]
-        public void ExceptionTextIncludesInnerExceptions()
+        public void ExceptionText_WithInnerExceptions_IncludesThem()
         {
             const string exMessage = "Sorry for the inconvenience. Please contact your administrator about this problem.";
             Exception thrown;
@@ -25,7 +25,7 @@ namespace ZenreVio.Tests.Foundation
             Assert.Contains(exMessage, text);
             Assert.Contains("System.InvalidOperationException", text);
             Assert.Contains("inner failure", text);
-            Assert.Contains(nameof(ExceptionTextIncludesInnerExceptions), text);
+            Assert.Contains(nameof(ExceptionText_WithInnerExceptions_IncludesThem), text);
             Assert.True(text.IndexOf(exMessage) < text.IndexOf("inner failure"));
 
             // A thrown object that is not an Exception is wrapped twice.

@@ -6,7 +6,7 @@ namespace ZenreVio.Tests.Foundation
     public class PVersionTests
     {
         [Fact]
-        public void CurrentVersionIsComparedWithTheRecommendedVersion()
+        public void CurrentVersion_ComparedWithRecommended_OrdersByNumber()
         {
             // As in MainWindow.IsUpdateRequired: CurrentVersion < VersionCheck?.RecommendedVersion.
             PVersion current = new PVersion("1.2.3.4+3f2c1a9");

@@ -10,7 +10,7 @@ namespace ZenreVio.Tests.Foundation
     public class SessionLogTests
     {
         [Fact]
-        public void SessionLogRollsOverAtItsSizeAndKeepsItsPieces()
+        public void SessionLog_PastItsSize_RollsOverAndKeepsPieces()
         {
             string folder = Path.Combine(Path.GetTempPath(), "zv-log-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
@@ -21,7 +20,7 @@ namespace ZenreVio.Tests.Settings
         }
 
         [Fact]
-        public void DevicesAreAddedEditedAndDeleted_AndTheActionsPageOffersTheRelayInputs()
+        public void Devices_AddEditDelete_ChangeOnlyTheirRow()
         {
             // Actions page: the inputs to listen to are there from the first start (input N is relay{N}State).
             Assert.Equal(new[] { 1, 2, 3, 4 }, Local.LoadSQL<BDInput>(Local.GetInputsQuery()).Select(i => i.Sys));
@@ -41,10 +40,6 @@ namespace ZenreVio.Tests.Settings
             devices = Local.LoadSQL<BDDevices>(Local.GetDevicesQuery(false));
             Assert.Equal(("Front Door", "127.0.0.3", 8080), devices.Where(d => d.DeviceSys == door.DeviceSys).Select(d => (d.DeviceName, d.IPAddress, d.Port)).Single());
             Assert.Equal(("Yard", "127.0.0.2", 80), devices.Where(d => d.DeviceSys == yard.DeviceSys).Select(d => (d.DeviceName, d.IPAddress, d.Port)).Single());
-
-            // The Actions page puts "None" first in the list it loads.
-            devices.Insert(0, new BDDevices { DeviceSys = -1, DeviceName = "None" });
-            Assert.Equal(new[] { -1, door.DeviceSys, yard.DeviceSys }, devices.Select(d => ((IBasicData)d).Sys));
 
             // Delete removes only that device.
             Local.ExecuteNonQuery(Local.GetDeviceDeleteQuery(door.DeviceSys), false);

@@ -11,7 +11,7 @@ using Xunit;
 namespace ZenreVio.Tests.Startup
 {
     /// <summary>
-    /// J01: the local database and first sync of App.OnStartup, in its order, for a kiosk whose
+    /// The local database and first sync of App.OnStartup, in its order, for a kiosk whose
     /// connection settings are already made, against the server stand-in on a loopback port.
     /// </summary>
     [Collection("DASettings")]
@@ -83,7 +83,7 @@ namespace ZenreVio.Tests.Startup
         }
 
         [Fact]
-        public void Start_MakesTheDatabase_SyncsIt_AndAfterAnUpgradeFillsTheNewColumns()
+        public void Start_NewThenOlderDatabase_MakesSyncsAndUpgradesIt()
         {
             // First start: no database version yet, so new files, the whole script and a first sync.
             var first = StartLikeApp("2.0.0.0");
@@ -95,6 +95,7 @@ namespace ZenreVio.Tests.Startup
             Assert.Equal("2.0.0.0", DASettings.LocalDBVersion);
             Assert.NotNull(DASettings.LastSynchDate);
             Assert.Equal("Chloe", FirstNameOf(3));
+            Assert.Equal(3, Local.LoadSQL<BDRollCallStatuses>(Local.GetRollCallStatusesQuery()).Count);
 
             // Same version, auto sync off: the files are kept, no script and no sync.
             var second = StartLikeApp("2.0.0.0");

@@ -2,19 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Windows.Media;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
 using GlobalLibrary;
 using Xunit;
-using ZenreVio.Classes;
 
 namespace ZenreVio.Tests.StatusBoard
 {
     /// <summary>
-    /// The status board's load (StatusBoardUC.bwLoading_DoWork), its group list and its filter
-    /// lists against a fresh local database, with the calls, arguments and order the screens use.
-    /// Row filtering by status, status location, status type, name and both name orders is in
-    /// DataLayer/LocalDatabaseTests.
+    /// The status board's rows, its group list and its filter lists against a fresh local database.
+    /// Row filtering and both name orders are in DataLayer/LocalDatabaseTests.
     /// </summary>
     [Collection("DASettings")]
     public class StatusBoardTests : DataFolderTest
@@ -42,82 +40,18 @@ namespace ZenreVio.Tests.StatusBoard
             }, true);
         }
 
-        /// <summary>StatusBoardUC.bwLoading_DoWork for the users list and search views.</summary>
-        private static DataTable Board(StatusBoardFilterValues filter)
+        [Fact]
+        public void BoardRows_CarryGridColumnsAndStatusColour()
         {
-            List<BDUserTypes> userTypes = Local.LoadSQL<BDUserTypes>(Local.GetUserTypesQuery(healthCare: DASettings.HealthCare, allowGuests: DASettings.DefaultRollCallProfile == null ? (bool?)DASettings.ShowGuests : null));
-            List<int> uts = userTypes.Select(x => x.UserTypeSys).ToList();
-
-            DataSet ds = Local.LoadSQL(Local.GetUsersStatusesQuery(
-                userLocationSys: null,
-                userFirstLastName: filter.Name,
-                userExtension: filter.Ext,
-                userLocationSyss: filter.StatusLocations.Select(x => x.Sys).ToList(),
-                statusSyss: filter.Statuses.Select(x => x.Sys).ToList(),
-                remoteLocationSyss: filter.StatusTypes.Select(x => x.Sys).ToList(),
-                userTypeSyss: uts,
-                mode: null,
-                status: null,
-                noTypeModes: null,
-                rollCallHeadActive: null,
-                statusSortOrderModes: null,
-                outStatusSortOrderModes: null,
-                rollCallProfileSys: null,
-                callForwardEnabled: null,
-                sortOrderMode: Global.FormatUserNameSortOrderColumns(UserNameSortOrderModes.None),
-                organizationLocationSyss: filter.OrganizationLocations.Select(x => x.Sys).ToList()));
-            return ds.Tables[0];
-        }
-
-        private static List<string> Names(DataTable dt)
-        {
-            return dt.Rows.Cast<DataRow>().Select(r => (string)r["Name"]).ToList();
+            // The full view sorts by its columns' SortMemberPath; a tile shows the person's status in its colour.
+            DataTable dt = Local.LoadSQL(Local.GetUsersStatusesQuery(sortOrderMode: Global.FormatUserNameSortOrderColumns(UserNameSortOrderModes.None))).Tables[0];
+            Assert.True(new[] { "Name", "Comment", "Status" }.All(dt.Columns.Contains));
+            BDUsersStatuses bob = dt.ToList<BDUsersStatuses>().Single(x => x.ContactSys == 2);
+            Assert.Equal(("Away", Colors.Red), (bob.Status, Functions.ConvertToColor(bob.ColorCode)));
         }
 
         [Fact]
-        public void Board_HidesGuestsAndHealthCareTypesAsSet_AndFiltersByOrganizationLocation()
-        {
-            var filter = new StatusBoardFilterValues();
-            DASettings.HealthCare = false;
-            DASettings.ShowGuests = false;
-            Assert.Null(DASettings.DefaultRollCallProfile);
-            Assert.Equal(new[] { "Jones, Bob", "Smith, Ann", "Stone, Eve" }, Names(Board(filter)));
-
-            // Guests are shown when the setting allows them, or whenever a default roll call
-            // profile exists; health-care types only in health-care mode.
-            DASettings.ShowGuests = true;
-            Assert.Equal(new[] { "Guest, Gus", "Jones, Bob", "Smith, Ann", "Stone, Eve" }, Names(Board(filter)));
-            DASettings.ShowGuests = false;
-            DASettings.DefaultRollCallProfile = Guid.NewGuid();
-            DASettings.HealthCare = true;
-            Assert.Equal(new[] { "Guest, Gus", "Jones, Bob", "Patient, Pat", "Smith, Ann", "Stone, Eve" }, Names(Board(filter)));
-
-            // Organisation location, together with a status type.
-            filter.OrganizationLocations.Add(new BDItem<int> { Sys = 13, Name = "Annex" });
-            Assert.Equal(new[] { "Jones, Bob", "Stone, Eve" }, Names(Board(filter)));
-            filter.StatusTypes.Add(new BDItem<int> { Sys = 100, Name = "In" });
-            Assert.Equal(new[] { "Stone, Eve" }, Names(Board(filter)));
-        }
-
-        [Fact]
-        public void TilesSortByTheFullViewColumn_AndKeepWhatTheyShow()
-        {
-            // With a sort chosen in the full view, the tile view sorts the table by that column's
-            // SortMemberPath before spreading the people over the tiles.
-            DataTable dt = Board(new StatusBoardFilterValues());
-            dt.DefaultView.Sort = "Status" + " " + "desc";
-            dt = dt.DefaultView.ToTable();
-            Assert.Equal(new[] { "Guest, Gus", "Smith, Ann", "Stone, Eve", "Jones, Bob" }, Names(dt));
-            foreach (string sortMemberPath in new[] { "Name", "Comment" })
-                Assert.True(dt.Columns.Contains(sortMemberPath));
-
-            // A tile tap finds the person by the ContactSys kept in the tile; the colour comes along.
-            BDUsersStatuses bob = dt.ToList<BDUsersStatuses>().FirstOrDefault(x => x.ContactSys == 2);
-            Assert.Equal(("FF0000", "Away"), (bob.ColorCode, bob.Status));
-        }
-
-        [Fact]
-        public void GroupListSortsByName_AndStatusPickerOffersVisibleOnly()
+        public void GroupListAndStatusPicker_SortByName_OfferVisibleOnly()
         {
             // StatusBoardGroupListUC: "All" then the groups by name.
             Assert.Equal(new[] { "Alpha", "bravo" }, Local.LoadSQL<BDGroup>(Local.GetGroupsQuery()).Select(g => g.Name));

@@ -9,7 +9,6 @@ using System.Text;
 using System.Threading.Tasks;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
-using GlobalLibrary;
 using Xunit;
 
 namespace ZenreVio.Tests.Sync
@@ -32,7 +31,7 @@ namespace ZenreVio.Tests.Sync
         }
 
         [Fact]
-        public void First_full_load_fills_the_local_tables_the_organisation_settings_and_the_server_versions()
+        public void FullLoad_FirstSync_FillsTablesSettingsAndVersions()
         {
             var progress = new List<int>();
             ProgressChangedEventHandler onProgress = (sender, e) => progress.Add(e.ProgressPercentage);
@@ -83,68 +82,44 @@ namespace ZenreVio.Tests.Sync
         [Theory]
         [InlineData(false, 25)]
         [InlineData(true, 2)]
-        public void Roll_call_made_and_marked_locally_reaches_the_server_and_a_second_fresh_database(bool enableBatchSync, int batchSize)
+        public void RollCall_MadeAndMarkedLocally_ReachesServerAndSecondKiosk(bool enableBatchSync, int batchSize)
         {
             DASettings.EnableBatchSync = enableBatchSync;
             DASettings.BatchSize = batchSize;
             Assert.Null(Sync(SyncEngineRunMode.FullLoadRequired));
 
-            // A new roll call of everyone with one filter, as Functions.CreateOrReconfigureRollCall writes it.
-            Guid headerSys = Guid.NewGuid();
-            List<BDUsersStatuses> users = Local.LoadSQL(Local.GetUsersStatusesQuery(userActive: new List<int> { 1 }));
-            var queries = new List<string>
-            {
-                Local.InsertUpdateRollCallHeadersQuery(DASettings.OrganizationSys, 123456, true, DASettings.ShowGuests,
-                    Global.FormatUserNameSortOrderColumns(UserNameSortOrderModes.FirstNameLastName), false, true, DateTime.Now, DASettings.UserSys,
-                    DateTime.Now, DASettings.UserSys, true, headerSys, null, null, true, null, false, Environment.MachineName, DefaultProfile, 3)
-            };
-            for (int i = 0; i < users.Count; i++)
-                queries.Add(Local.InsertUpdateRollCallDetailsQuery(headerSys, users[i].ContactSys, true, i + 1, DateTime.Now, DateTime.Now, Guid.NewGuid(), null, null, true, true, false));
-            queries.Add(Local.DeleteRollCallFiltersQuery(null, headerSys));
-            queries.Add(Local.InsertUpdateRollCallFiltersQuery(headerSys, (int)RollCallFilterTypes.StatusType, 1, Guid.NewGuid()));
-            Local.ExecuteNonQuery(queries, true);
-
-            // Anna is marked present (RollCallProfileUC) and moved to the mustered group and status location (Functions.UpdateUserGroupAccordingToDefaultRollCallView).
-            BDRollCallDetails anna = Local.LoadSQL(Local.GetRollCallDetailsQuery(rollCallHeaderSys: headerSys, contactSys: 1)).Single();
-            anna.RollCallValue = true;
-            anna.Timestamp = DateTime.Now;
-            anna.SyncRequired = true;
-            anna.DateUpdated = DateTime.Now;
-            Local.ExecuteNonQuery(Local.InsertUpdateRollCallDetailsQuery(anna), false);
-            Local.ExecuteNonQuery(Local.UpdateUserGroupQuery(1, 3, true, true), false);
-            Local.ExecuteNonQuery(Local.UpdateUserLocationQuery(1, 2, true, true), false);
+            // A new roll call of everyone; Anna is marked present and moved to the mustered group and status location.
+            EBOfflineData.CustomRollCallProfileValues.Clear();
+            BDRollCallHeaders header = Functions.CreateOrReconfigureRollCall();
+            Guid headerSys = header.RollCallHeaderSys;
+            DASettings.SetGroupTo = DASettings.SetLocationTo = true;
+            DASettings.SetGroupToGroupSys = 3;
+            DASettings.SetLocationToLocationSys = 2;
+            Functions.OpenRollCallProfile(1, null, true, true);
             Assert.Null(Sync(SyncEngineRunMode.LocalToServerOnly));
             Assert.DoesNotContain(Local.LoadSQL(Local.GetRollCallDetailsQuery(rollCallHeaderSys: headerSys)), x => x.SyncRequired);
 
-            // Reconfigured: the filters are deleted and rebuilt, and the header is flagged again.
-            BDRollCallHeaders header = Local.LoadSQL(Local.GetRollCallHeadersQuery(headerSys)).Single();
-            header.SyncRequired = true;
-            header.FilterSettingsChanged = true;
-            Guid newFilter = Guid.NewGuid();
-            Local.ExecuteNonQuery(new List<string>
-            {
-                Local.InsertUpdateRollCallHeadersQuery(header),
-                Local.DeleteRollCallFiltersQuery(null, headerSys),
-                Local.InsertUpdateRollCallFiltersQuery(headerSys, (int)RollCallFilterTypes.Group, 3, newFilter)
-            }, true);
+            // Reconfigured to the mustered group: the filters are deleted and rebuilt, and the header is flagged again.
+            EBOfflineData.CustomRollCallProfileValues.Groups.Add(new BDItem<int> { Sys = 3, Name = "Mustered" });
+            Functions.CreateOrReconfigureRollCall(headerSys);
             Assert.Null(Sync(SyncEngineRunMode.LocalToServerOnly));
 
             // A second kiosk with a fresh database receives it all.
             UseFreshLocalDatabase("kiosk2");
             Assert.Null(Sync(SyncEngineRunMode.FullLoadRequired));
-            Assert.Equal(123456, Local.LoadSQL(Local.GetRollCallHeadersQuery(headerSys)).Single().RollCallNumber);
+            Assert.Equal(header.RollCallNumber, Local.LoadSQL(Local.GetRollCallHeadersQuery(headerSys)).Single().RollCallNumber);
             List<BDRollCallDetails> details = Local.LoadSQL(Local.GetRollCallDetailsQuery(rollCallHeaderSys: headerSys));
             Assert.Equal(5, details.Count);
-            Assert.Equal(new bool?[] { true, null, null, null, null }, details.Select(x => x.RollCallValue));
+            Assert.Equal(new[] { (1, (bool?)true, true) }, details.Where(x => x.CurrentValue).Select(x => (x.ContactSys, x.RollCallValue, x.UpdateTimestampAndAttendance)));
             BDRollCallFilters filter = Local.LoadSQL(Local.GetRollCallFiltersQuery(rollCallHeaderSys: headerSys)).Single();
-            Assert.Equal((newFilter, RollCallFilterTypes.Group, 3), (filter.RollCallFilterSys, filter.RollCallFilterType, filter.EntitySys));
+            Assert.Equal((RollCallFilterTypes.Group, 3), (filter.RollCallFilterType, filter.EntitySys));
             BDUsersStatuses moved = Local.LoadSQL(Local.GetUsersStatusesQuery(contactSys: 1)).Single();
             Assert.Equal(("3", "Mustered", "In", 2, "Assembly Point A"), (moved.GroupSysList, moved.GroupList, moved.Status, moved.LocationSys, moved.LocationName));
             Assert.Equal(5, Local.LoadSQL(Local.GetUsersStatusesQuery(userActive: new List<int> { 1 })).Count);
         }
 
         [Fact]
-        public async Task Change_made_on_the_server_reaches_the_local_database_on_the_next_sync()
+        public async Task ServerChange_NextSync_ReachesLocalDatabase()
         {
             Assert.Null(Sync(SyncEngineRunMode.FullLoadRequired));
 
@@ -163,7 +138,7 @@ namespace ZenreVio.Tests.Sync
         }
 
         [Fact]
-        public void Wrong_password_is_refused_and_is_not_taken_for_a_lost_connection()
+        public void Sync_WrongPassword_IsRefusedNotTakenForLostConnection()
         {
             // The settings pages' "Test connection".
             Assert.True(DAServer.TestAuthentication(address, "admin", "admin", false));
@@ -176,7 +151,7 @@ namespace ZenreVio.Tests.Sync
         }
 
         [Fact]
-        public void Closed_port_is_detected_as_a_lost_connection()
+        public void Connection_ClosedPort_IsDetectedAsLost()
         {
             // MainWindow's connection check.
             Assert.True(DAServer.TestConnection(address));
