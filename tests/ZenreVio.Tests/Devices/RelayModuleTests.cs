@@ -1,90 +1,110 @@
-using System.Collections.Concurrent;
-using System.Collections.Generic;
+using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using SocketConnectors;
+using System.Threading;
+using DAEIOBoard;
+using ZenreVio.ConsumerConfiguration;
+using ZenreVio.ControlsEventArgs;
 using Xunit;
 
 namespace ZenreVio.Tests.Devices
 {
     /// <summary>
-    /// The relay module is played by a loopback client that connects in.
+    /// The input-relay module, played by a client that connects in to the address and port the
+    /// Inputs screen saves, through Configurator and WebInputModuleExecutor.
     /// </summary>
-    public class RelayModuleTests
+    [Collection("DASettings")]
+    public class RelayModuleTests : DataFolderTest
     {
-        private readonly BlockingCollection<bool> statuses = new BlockingCollection<bool>();
+        private readonly string ipAddress;
 
-        private static int FreePort()
+        public RelayModuleTests()
+            : base("Relay")
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
+            // A new device on the Inputs screen gets this PC's first IPv4 address; the port is a free one.
+            ipAddress = Dns.GetHostEntry(Dns.GetHostName()).AddressList.First(ip => ip.AddressFamily == AddressFamily.InterNetwork).ToString();
+            var probe = new TcpListener(IPAddress.Parse(ipAddress), 0);
             probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            DASettings.InputSelectedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            return port;
+            DASettings.InputSelectedModule = 1;
+            DASettings.InputSelectedDeviceName = "Door";
+            DASettings.InputSelectedDeviceIpAddress = ipAddress;
+            DASettings.InputModuleSelectedInput = 2;
+            MainWindow.CurrentControlEventArgs = new ControlEventArgs(Views.StatusBoard);
         }
 
-        private void NextStatus(bool expected)
+        private static void WaitFor(Func<bool> condition, string what)
         {
-            Assert.True(statuses.TryTake(out bool status, 5000), "No status came.");
-            Assert.Equal(expected, status);
+            Assert.True(SpinWait.SpinUntil(condition, 5000), what);
+        }
+
+        private static void WaitForStatus(string status)
+        {
+            WaitFor(() => MainWindow.GetInstance.InputDeviceStatus == status, "The status bar shows \"" + status + "\".");
         }
 
         [Fact]
-        public void ConnectedModule_StatesReachCallback_DropShowsStatus()
+        public void Module_ConnectsToSavedAddress_LocksAndUnlocksForSelectedInput()
         {
-            int port = FreePort();
-            var states = new BlockingCollection<Dictionary<string, int>>();
             try
             {
-                SocketServer.SetupServer("127.0.0.1", port, states.Add, statuses.Add);
-                NextStatus(true);
-                using (var module = new TcpClient("127.0.0.1", port))
+                Configurator.Configure();
+                WaitForStatus("| Door disconnected");
+                using (var module = new TcpClient(ipAddress, DASettings.InputSelectedPort))
                 {
-                    NextStatus(false);
+                    WaitForStatus("");
                     var writer = new StreamWriter(module.GetStream()) { AutoFlush = true };
-                    // A line that is not a state message is passed over, as are other keys.
-                    writer.Write("hello\n{\"relay1State\":0,\"relay2State\":1,\"temperature\":21}\n");
-                    Assert.True(states.TryTake(out Dictionary<string, int> state, 5000));
-                    Assert.Equal(new Dictionary<string, int> { ["relay1State"] = 0, ["relay2State"] = 1 }, state);
+
+                    // Only the selected input (relay2State) locks and unlocks; a line that is not a state message is passed over.
+                    writer.Write("hello\n{\"relay1State\":0,\"relay2State\":1}\n");
+                    WaitFor(() => LoadForm.Loaded?.View == Views.LockMustering, "The lock screen is loaded.");
+                    // What the lock screen does when it shows.
+                    MainWindow.GetInstance.IsLocked = DASettings.InputLocked = true;
+
+                    writer.Write("{\"relay1State\":1,\"relay2State\":0}\n");
+                    WaitFor(() => LoadForm.Loaded == MainWindow.CurrentControlEventArgs, "The view before the lock is loaded again.");
+                    Assert.False(DASettings.InputLocked);
                 }
-                NextStatus(true);
+                WaitForStatus("| Door disconnected");
             }
             finally
             {
-                SocketServer.CloseAllSockets();
+                Configurator.StopChecking();
+                MainWindow.GetInstance.IsLocked = DASettings.InputLocked = false;
             }
         }
 
         [Fact]
-        public void CloseAllSockets_ClosesModuleAndListener_SetupServerListensAgainOnSamePort()
+        public void ReConfigure_ClosesModule_ListensAgainOnSamePort_UntilStopChecking()
         {
-            int port = FreePort();
             try
             {
-                // As Configurator.Configure, then ReConfigure.
-                SocketServer.SetupServer("127.0.0.1", port, state => { }, statuses.Add);
-                NextStatus(true);
-                using (var module = new TcpClient("127.0.0.1", port))
+                Configurator.Configure();
+                using (var module = new TcpClient(ipAddress, DASettings.InputSelectedPort))
                 {
-                    NextStatus(false);
-                    SocketServer.CloseAllSockets();
+                    WaitForStatus("");
+                    // Saved on the Inputs screen: the module's connection is closed and the server set up again.
+                    Configurator.ReConfigure();
                     module.ReceiveTimeout = 5000;
                     Assert.Equal(0, module.GetStream().Read(new byte[1], 0, 1));
+                    WaitForStatus("| Door disconnected");
                 }
-                Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", port));
-
-                SocketServer.SetupServer("127.0.0.1", port, state => { }, statuses.Add);
-                // Only the new listener's status: the connection closed on purpose was not reported as lost.
-                NextStatus(true);
-                using (var module = new TcpClient("127.0.0.1", port))
+                using (var module = new TcpClient(ipAddress, DASettings.InputSelectedPort))
                 {
-                    NextStatus(false);
+                    WaitForStatus("");
                 }
+                WaitForStatus("| Door disconnected");
+
+                Configurator.StopChecking();
+                WaitForStatus("");
+                Assert.Throws<SocketException>(() => new TcpClient(ipAddress, DASettings.InputSelectedPort));
             }
             finally
             {
-                SocketServer.CloseAllSockets();
+                Configurator.StopChecking();
             }
         }
     }
