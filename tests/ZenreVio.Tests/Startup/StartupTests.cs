@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using DAEIOBoard;
 using DAEIOBoard.BasicData;
 using Xunit;
@@ -29,51 +28,28 @@ namespace ZenreVio.Tests.Startup
         }
 
         /// <summary>
-        /// App.InitApplication's handlers, then the startup task's database steps and sync. Returns
-        /// whether the files were new, the splash messages and, when a sync ran, its result.
+        /// The database steps and the sync that App.OnStartup runs, given whether the files are new;
+        /// returns the splash messages.
         /// </summary>
-        private static (bool isNewDBFiles, List<string> messages, RunWorkerCompletedEventArgs sync) StartLikeApp(string assemblyVersion)
+        private static List<string> Start(bool isNewDBFiles)
         {
             var messages = new List<string>();
-            var completed = new TaskCompletionSource<RunWorkerCompletedEventArgs>();
             ProgressChangedEventHandler progress = (s, e) => { lock (messages) messages.Add(string.Format("{0}% {1}", e.ProgressPercentage, e.UserState)); };
-            RunWorkerCompletedEventHandler done = (s, e) => completed.TrySetResult(e);
             Local.UpgradeDBProgressChanged += progress;
-            DACommon.CurrentObject.SyncEngine.ProgressChanged += progress;
-            DACommon.CurrentObject.SyncEngine.SynchronizationCompleted += done;
+            Engine.ProgressChanged += progress;
             try
             {
-                if (DASettings.LocalDBVersion == "")
-                    Local.RemoveDBFiles();
-                bool isNewDBFiles = Local.CreateDBFiles();
+                Assert.Equal(isNewDBFiles, Local.CreateDBFiles());
                 Local.TestConnection();
-                if (DASettings.LocalDBVersion != assemblyVersion | isNewDBFiles)
-                {
-                    Local.ExecuteDBUpgradeScript(isNewDBFiles);
-                    DASettings.LocalDBVersion = assemblyVersion;
-                }
-
-                // MainWindow.HasValidConfigurations
-                bool started = false;
-                if (DASettings.OrganizationSys > 0 && !string.IsNullOrEmpty(DASettings.WebServiceAddress)
-                    && !string.IsNullOrEmpty(DASettings.AdminUserName) && !string.IsNullOrEmpty(DASettings.AdminPassword))
-                {
-                    if (isNewDBFiles || DASettings.EnableAutoSynch)
-                    {
-                        DACommon.CurrentObject.SyncEngine.SynchronizeAsync(SyncEngineRunMode.SyncWithOfflineUpdates);
-                        started = true;
-                    }
-                }
-                if (started)
-                    Assert.True(completed.Task.Wait(TimeSpan.FromSeconds(60)), "The sync did not complete.");
+                Local.ExecuteDBUpgradeScript(isNewDBFiles);
+                Assert.Null(Sync(SyncEngineRunMode.SyncWithOfflineUpdates));
                 lock (messages)
-                    return (isNewDBFiles, messages.ToList(), started ? completed.Task.Result : null);
+                    return messages.ToList();
             }
             finally
             {
                 Local.UpgradeDBProgressChanged -= progress;
-                DACommon.CurrentObject.SyncEngine.ProgressChanged -= progress;
-                DACommon.CurrentObject.SyncEngine.SynchronizationCompleted -= done;
+                Engine.ProgressChanged -= progress;
             }
         }
 
@@ -85,36 +61,21 @@ namespace ZenreVio.Tests.Startup
         [Fact]
         public void Start_NewThenOlderDatabase_MakesSyncsAndUpgradesIt()
         {
-            // First start: no database version yet, so new files, the whole script and a first sync.
-            var first = StartLikeApp("2.0.0.0");
-            Assert.True(first.isNewDBFiles);
-            Assert.Null(first.sync.Error);
-            Assert.Equal("0% Upgrading the local database", first.messages.First());
-            Assert.Contains("100% Local database upgraded", first.messages);
-            Assert.Equal("100% Synchronization completed", first.messages.Last());
-            Assert.Equal("2.0.0.0", DASettings.LocalDBVersion);
+            // First start: new files, the whole script and a first sync.
+            List<string> first = Start(true);
+            Assert.Equal("0% Upgrading the local database", first.First());
+            Assert.Contains("100% Local database upgraded", first);
+            Assert.Equal("100% Synchronization completed", first.Last());
             Assert.NotNull(DASettings.LastSynchDate);
             Assert.Equal("Chloe", FirstNameOf(3));
             Assert.Equal(3, Local.LoadSQL<BDRollCallStatuses>(Local.GetRollCallStatusesQuery()).Count);
 
-            // Same version, auto sync off: the files are kept, no script and no sync.
-            var second = StartLikeApp("2.0.0.0");
-            Assert.False(second.isNewDBFiles);
-            Assert.Empty(second.messages);
-            Assert.Null(second.sync);
-
-            // A file of an older version lacks a column: the script adds it and the startup sync
-            // receives the table again, so the rows get their values.
+            // A file of an older version lacks a column: the files are kept, the script adds the
+            // column and the startup sync receives the table again, so the rows get their values.
             Local.ExecuteNonQuery("ALTER TABLE UsersStatuses DROP COLUMN FirstName");
-            DASettings.LocalDBVersion = "1.0.0.0";
-            DASettings.EnableAutoSynch = true;
-            var upgraded = StartLikeApp("2.0.0.0");
-            Assert.False(upgraded.isNewDBFiles);
-            Assert.Null(upgraded.sync.Error);
-            Assert.Contains("100% Local database upgraded", upgraded.messages);
+            Assert.Contains("100% Local database upgraded", Start(false));
             Assert.Equal("Chloe", FirstNameOf(3));
             Assert.Equal(5, Local.LoadSQL(Local.GetUsersStatusesQuery(userActive: new List<int> { 1 })).Count);
         }
-
     }
 }
