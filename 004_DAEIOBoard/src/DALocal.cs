@@ -120,6 +120,8 @@ namespace DAEIOBoard
             using (var cn = OpenConnection(SqliteOpenMode.ReadWriteCreate))
             using (var tr = cn.BeginTransaction())
             {
+                // The server version each table was last received up to (see GetSyncVersion).
+                RunSql(cn, tr, CreateSyncVersionsSql, null);
                 for (int i = 0; i < Tables.Length; i++)
                 {
                     DATable table = Tables[i];
@@ -153,10 +155,7 @@ namespace DAEIOBoard
                         // The rows received before lack the new columns, so the next sync
                         // receives this table again from the start.
                         if (columnsAdded)
-                        {
-                            RunSql(cn, tr, CreateSyncVersionsSql, null);
                             RunSql(cn, tr, "DELETE FROM SyncVersions WHERE TableName = @name", Value("name", table.Name));
-                        }
                     }
 
                     OnUpgradeDBProgressChanged((i + 1) * 100 / steps, "Upgrading table " + table.Name);

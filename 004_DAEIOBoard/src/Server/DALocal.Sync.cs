@@ -111,15 +111,12 @@ namespace DAEIOBoard
         internal long GetSyncVersion(DATable table)
         {
             using (var cn = OpenConnection())
+            using (var cmd = cn.CreateCommand())
             {
-                RunSql(cn, null, CreateSyncVersionsSql, null);
-                using (var cmd = cn.CreateCommand())
-                {
-                    cmd.CommandText = "SELECT Version FROM SyncVersions WHERE TableName = @name";
-                    cmd.Parameters.AddWithValue("@name", table.Name);
-                    object version = cmd.ExecuteScalar();
-                    return version == null ? 0 : Convert.ToInt64(version);
-                }
+                cmd.CommandText = "SELECT Version FROM SyncVersions WHERE TableName = @name";
+                cmd.Parameters.AddWithValue("@name", table.Name);
+                object version = cmd.ExecuteScalar();
+                return version == null ? 0 : Convert.ToInt64(version);
             }
         }
 
@@ -133,7 +130,6 @@ namespace DAEIOBoard
             using (var tr = cn.BeginTransaction(deferred: false))
             {
                 RunSql(cn, tr, "DELETE FROM " + table.Name + (IsFlagged(table) ? " WHERE IFNULL(SyncRequired, 0) = 0" : ""), null);
-                RunSql(cn, tr, CreateSyncVersionsSql, null);
                 RunSql(cn, tr, "DELETE FROM SyncVersions WHERE TableName = @name", Value("name", table.Name));
                 tr.Commit();
             }
@@ -162,7 +158,7 @@ namespace DAEIOBoard
                         if (SyncFlagColumns.Contains(column))
                             values[column] = 0L;
                         else if (row.TryGetValue(column, out JToken token))
-                            values[column] = ToDbValue(DataTableExtensions.ConvertValue((token as JValue)?.Value, table.Properties[i].PropertyType));
+                            values[column] = DbValue(token, table.Properties[i].PropertyType);
                     }
 
                     string sets = string.Join(", ", values.Keys.Where(c => !table.Keys.Contains(c) && c != "GroupChanged").Select(c => c + " = @" + c));
@@ -170,8 +166,7 @@ namespace DAEIOBoard
                     if (updated == 0)
                     {
                         // Not there yet, or kept because it still has to be sent.
-                        RunSql(cn, tr, "INSERT OR IGNORE INTO " + table.Name + " (" + string.Join(", ", values.Keys) + ") VALUES (" +
-                            string.Join(", ", values.Keys.Select(c => "@" + c)) + ")", values);
+                        RunSql(cn, tr, InsertSql("INSERT OR IGNORE", table, values.Keys), values);
                     }
                 }
 
@@ -179,11 +174,10 @@ namespace DAEIOBoard
                 {
                     var keys = new Dictionary<string, object>();
                     foreach (string key in table.Keys)
-                        keys[key] = ToDbValue(DataTableExtensions.ConvertValue((row[key] as JValue)?.Value, table.Properties[Array.IndexOf(table.Columns, key)].PropertyType));
+                        keys[key] = DbValue(row[key], table.Properties[Array.IndexOf(table.Columns, key)].PropertyType);
                     RunSql(cn, tr, "DELETE FROM " + table.Name + " WHERE " + keyWhere + notFlagged, keys);
                 }
 
-                RunSql(cn, tr, CreateSyncVersionsSql, null);
                 RunSql(cn, tr, "INSERT OR REPLACE INTO SyncVersions (TableName, Version) VALUES (@name, @version)",
                     new Dictionary<string, object> { ["name"] = table.Name, ["version"] = version });
                 tr.Commit();
@@ -203,13 +197,23 @@ namespace DAEIOBoard
                     for (int i = 0; i < table.Columns.Length; i++)
                     {
                         if (row.TryGetValue(table.Columns[i], out JToken token))
-                            values[table.Columns[i]] = ToDbValue(DataTableExtensions.ConvertValue((token as JValue)?.Value, table.Properties[i].PropertyType));
+                            values[table.Columns[i]] = DbValue(token, table.Properties[i].PropertyType);
                     }
-                    RunSql(cn, tr, "INSERT INTO " + table.Name + " (" + string.Join(", ", values.Keys) + ") VALUES (" +
-                        string.Join(", ", values.Keys.Select(c => "@" + c)) + ")", values);
+                    RunSql(cn, tr, InsertSql("INSERT", table, values.Keys), values);
                 }
                 tr.Commit();
             }
+        }
+
+        /// <summary>A value received from the server in the form the column stores it.</summary>
+        private static object DbValue(JToken token, Type type)
+        {
+            return ToDbValue(DataTableExtensions.ConvertValue((token as JValue)?.Value, type));
+        }
+
+        private static string InsertSql(string insert, DATable table, IEnumerable<string> columns)
+        {
+            return insert + " INTO " + table.Name + " (" + string.Join(", ", columns) + ") VALUES (" + string.Join(", ", columns.Select(c => "@" + c)) + ")";
         }
 
         private static Dictionary<string, object> Value(string name, object value)
