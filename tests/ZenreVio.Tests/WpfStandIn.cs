@@ -162,22 +162,27 @@ namespace System.Management
 
     public class EventArrivedEventArgs : EventArgs { }
 
-    /// <summary>No device event ever arrives.</summary>
+    /// <summary>A device event arrives only when a test calls Raise.</summary>
     public class ManagementEventWatcher
     {
-        public ManagementEventWatcher(WqlEventQuery query) { }
-        public event EventArrivedEventHandler EventArrived { add { } remove { } }
-        public void Start() { }
-        public void Stop() { }
+        public static List<ManagementEventWatcher> Created { get; } = new List<ManagementEventWatcher>();
+        public ManagementEventWatcher(WqlEventQuery query) => Created.Add(this);
+        public List<EventArrivedEventHandler> Handlers { get; } = new List<EventArrivedEventHandler>();
+        public event EventArrivedEventHandler EventArrived { add => Handlers.Add(value); remove => Handlers.Remove(value); }
+        public bool Started { get; private set; }
+        public void Start() => Started = true;
+        public void Stop() => Started = false;
+        public void Raise() => Array.ForEach(Handlers.ToArray(), handler => handler(this, new EventArrivedEventArgs()));
     }
 
     public class ManagementObject { }
 
-    public class ManagementObjectCollection : List<ManagementObject> { }
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable { public void Dispose() { } }
 
     /// <summary>Finds nothing.</summary>
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
+        public void Dispose() { }
         public ManagementObjectSearcher(string query) { }
         public ManagementObjectSearcher(string scope, string query) { }
         public ManagementObjectCollection Get() => new ManagementObjectCollection();

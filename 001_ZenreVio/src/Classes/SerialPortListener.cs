@@ -222,7 +222,7 @@ namespace ZenreVio.Classes
             var UserIDList = e.UserID.Where(x => !String.IsNullOrWhiteSpace(x)).Select(x => x.Trim()).ToList();
             if (UserIDList.Count == 0)
                MainWindow.GetInstance.SetTextMessage(String.Format("Card Scanner - could not parse {0}'s received data to get the user Id",
-                                                 (e.Com as System.IO.Ports.SerialPort).PortName), 
+                                                 (e.Com as System.IO.Ports.SerialPort)?.PortName), 
                                                  System.Windows.Media.Colors.Yellow, messageType: StatusBarMessageType.Other);
             else
                 MainWindow.GetInstance.SetTextMessage("Card Scanner - User ID: " + UserIDList.ToString(", "),
@@ -315,16 +315,17 @@ namespace ZenreVio.Classes
             (sender as ManagementEventWatcher).Stop();
 
             // Only Ports-class devices not in Error or Degraded status are counted.
-            ManagementObjectSearcher mObject = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity " +
+            using ManagementObjectSearcher mObject = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity " +
                 "WHERE PNPClass = 'Ports' " +
                 "AND Status <> 'Error' " +
                 "AND Status <> 'Degraded'");
             if (mObject != null)
             {
-                System.Management.ManagementObjectCollection commPorts = mObject.Get();
+                using System.Management.ManagementObjectCollection commPorts = mObject.Get();
                 if (commPorts.Count == 0)
                 {
                     Trace.WriteLine(string.Format("Device Count: 0 {0}", 0), commPorts.ToString());
+                    (sender as ManagementEventWatcher).Start();
                     return;
                 }
                 else
@@ -357,7 +358,7 @@ namespace ZenreVio.Classes
         }
 
         /// <summary>
-        /// Returns an empty string when no serial ports are present.
+        /// Returns an empty string when no present serial port has that name.
         /// </summary>
         private string GetHardwareID(string comPortName)
         {
@@ -367,6 +368,8 @@ namespace ZenreVio.Classes
                 return pnp;
             foreach (var port in SerialPortLibrary.EBSerialPort.SerialPortDetails.Get())
             {
+                // Cleared for each device so a value from the previous device never carries over.
+                cnt = pnp = "";
                 var nameVal = port["Name"].ToString();
                 if (!string.IsNullOrEmpty(nameVal))
                     cnt = GetComName(nameVal);
@@ -382,7 +385,7 @@ namespace ZenreVio.Classes
                     return pnp;
             }
 
-            return pnp;
+            return "";
         }
 
         /// <summary>
@@ -468,6 +471,8 @@ namespace ZenreVio.Classes
            
                 if (coms != null)
                     coms.Dispose();
+                deviceCreation.EventArrived -= Device_EventArrived;
+                devicePowerStateResumed.EventArrived -= Device_EventArrived;
                 deviceCreation.Stop();
                 devicePowerStateResumed.Stop();
             

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Management;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -159,6 +160,25 @@ namespace ZenreVio.Tests.Devices
                 Send("A123\r0456\r");
                 Assert.Equal("A123", NextUserId());
                 Assert.Equal("456", NextUserId());
+            }
+        }
+
+        [Fact]
+        public void DeviceEvents_OnlyTheLiveListenerKeepsWatching()
+        {
+            using (var disposed = new SerialPortListener())
+            {
+                Reader(ComOptions.PCProx, 0, com1Port: pty.ReaderPort);
+                disposed.Init();
+            }
+            ManagementEventWatcher deviceArrival = ManagementEventWatcher.Created[0];
+            using (var listener = new SerialPortListener())
+            {
+                listener.Init();
+                Assert.Single(deviceArrival.Handlers);
+                // The stand-in's port query finds no device; the watcher still waits for the next one.
+                deviceArrival.Raise();
+                Assert.True(deviceArrival.Started);
             }
         }
 
