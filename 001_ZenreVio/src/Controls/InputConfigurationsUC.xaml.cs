@@ -594,6 +594,8 @@ namespace ZenreVio.Controls
             txtName.Text = string.Empty;
             txtPort.Text = DefautPort;
             AssignSystemIpAddress();
+            // Stored too, so that a reload after using the keyboard still shows the system IP.
+            _ipaddressFromKeyboard = txtIpAddress.Text;
             btnSave.IsEnabled = true;
             btnEdit.IsEnabled = false;
             btnDelete.IsEnabled = false;

@@ -237,7 +237,7 @@ namespace ZenreVio.Controls
             if (stopServer)
             {
                 ConsumerConfiguration.Configurator.StopChecking();
-                cmbInputs.SelectedItem = -1;
+                cmbInputs.SelectedValue = -1;
                 DASettings.InputSelectedPort = -1;
             }
 

@@ -54,9 +54,15 @@ namespace ZenreVio.Controls
             // the first layout.
             SystemEvents_DisplaySettingsChanged(null, EventArgs.Empty);
 
-            // SystemEvents is static, so this subscription keeps the control alive and reachable
-            // for as long as the process runs.
+            // SystemEvents is static, so this subscription keeps the control alive until
+            // OnShowingNewUserControl removes it.
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
+        }
+
+        public override void OnShowingNewUserControl(ControlEventArgs newUserControlEventArgs)
+        {
+            base.OnShowingNewUserControl(newUserControlEventArgs);
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
         }
 
 
@@ -230,6 +236,10 @@ namespace ZenreVio.Controls
         {
             try
             {
+                // Return also lands here, so a save still running blocks a second one.
+                if (!btnAddRollCall.IsEnabled)
+                    return;
+
                 Trace.WriteLine("NewRollCall - AddRollCall button clicked");
                 Mouse.OverrideCursor = Cursors.Wait;
 
@@ -276,9 +286,10 @@ namespace ZenreVio.Controls
             }
             finally
             {
-                // Queued on the dispatcher because the wait cursor belongs to the UI thread. It
-                // runs on both success and failure, so the cursor never stays stuck on Wait.
-                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (Action)(() => { Mouse.OverrideCursor = null; }));
+                // Queued on the dispatcher because the wait cursor and the button belong to the UI
+                // thread. It runs on both success and failure, so the cursor never stays stuck on
+                // Wait and a failed save can be tried again.
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (Action)(() => { Mouse.OverrideCursor = null; btnAddRollCall.IsEnabled = true; }));
             }
         }
 

@@ -34,6 +34,13 @@ namespace ZenreVio.Controls
                 rollcallViewSys = ((FilterItemControlEventArgs)e).FilterItem.Sys;
         }
 
+        public override void OnShowingNewUserControl(ControlEventArgs newUserControlEventArgs)
+        {
+            base.OnShowingNewUserControl(newUserControlEventArgs);
+            // SystemEvents is static, so the handler would keep this page alive once replaced.
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
+        }
+
         private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
         {
             // Margins and button sizes come from MainWindow, so this page matches the other
@@ -64,7 +71,7 @@ namespace ZenreVio.Controls
 
                 // Write the text boxes back into the shared profile before checking HasChange, so
                 // edits still in the fields count as unsaved changes. A non-numeric font size or
-                // column count throws here and ends in the error box below.
+                // column count throws here and ends in the error box below, which cancels leaving.
                 SetValues();
 
                 // Prompt only when leaving for a view outside this page's chain. Opening a filter
@@ -89,6 +96,7 @@ namespace ZenreVio.Controls
             }
             catch (Exception ex)
             {
+                e.Cancel = true;
                 AdvMessageBox.Show(ex, "Error");
             }
         }

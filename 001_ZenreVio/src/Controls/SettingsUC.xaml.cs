@@ -901,7 +901,7 @@ namespace ZenreVio.Controls
 			if(string.IsNullOrWhiteSpace(webAddress))
 				return defaultServerName;
 
-			webAddress = webAddress.Trim().ToLower(CultureInfo.CurrentCulture).Replace("webservice/service.asmx", "");
+			webAddress = webAddress.Trim().ToLowerInvariant().Replace("webservice/service.asmx", "");
 			if(webAddress.EndsWith("/"))
 				webAddress = webAddress.Remove(webAddress.Length-1);
 

@@ -119,6 +119,13 @@ namespace ZenreVio.Controls.Settings
             }
         }
 
+        public override void OnShowingNewUserControl(ControlEventArgs newUserControlEventArgs)
+        {
+            base.OnShowingNewUserControl(newUserControlEventArgs);
+            // SystemEvents is static, so the handler would keep this page alive once replaced.
+            SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
+        }
+
         private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
         {
             try
@@ -309,9 +316,9 @@ namespace ZenreVio.Controls.Settings
                 return defaultServerName;
             }
 
-            // Lower-casing first makes the suffix removal case-insensitive. Current culture is
-            // used, so results can differ by locale.
-            webAddress = webAddress.Trim().ToLower(System.Globalization.CultureInfo.CurrentCulture).Replace("webservice/service.asmx", "");
+            // Lower-casing first makes the suffix removal case-insensitive. The invariant culture
+            // keeps host names the same on every locale.
+            webAddress = webAddress.Trim().ToLowerInvariant().Replace("webservice/service.asmx", "");
 
             if (webAddress.EndsWith("/"))
             {

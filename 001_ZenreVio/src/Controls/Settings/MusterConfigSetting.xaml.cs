@@ -71,6 +71,13 @@ namespace ZenreVio.Controls.Settings
             SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
         }
 
+        public override void OnShowingNewUserControl(ControlEventArgs newUserControlEventArgs)
+        {
+            base.OnShowingNewUserControl(newUserControlEventArgs);
+            // SystemEvents is static, so the handler would keep this page alive once replaced.
+            SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
+        }
+
         private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
         {
             try

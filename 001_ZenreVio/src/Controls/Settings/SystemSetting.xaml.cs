@@ -64,6 +64,13 @@ namespace ZenreVio.Controls.Settings
             }
         }
 
+        public override void OnShowingNewUserControl(ControlsEventArgs.ControlEventArgs newUserControlEventArgs)
+        {
+            base.OnShowingNewUserControl(newUserControlEventArgs);
+            // SystemEvents is static, so the handler would keep this page alive once replaced.
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
+        }
+
         private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
         {
             try
@@ -392,8 +399,9 @@ namespace ZenreVio.Controls.Settings
             DAEIOBoard.DASettings.NumOfColumnsInMiniView = int.TryParse(this.textBoxNumOfColumnsInMiniView.Text.Trim(), out numericValue) ? numericValue : DAEIOBoard.DASettings.NumOfColumnsInMiniView;
             DAEIOBoard.DASettings.ShowOpenKioskButton = this.btnShowOpenKioskButton.Value;
 
-            // With no integration selected, facial recognition is stored as off.
-            if (comboBoxFacialIntegration.SelectedIndex == -1)
+            // With the switch off, facial recognition is stored as off. An empty combo box, while
+            // the list is still loading or after it failed to load, keeps the stored integration.
+            if (!this.btnEnableFacialRecognition.Value)
             {
                 DAEIOBoard.DASettings.FacialRecognitionIntegration = null;
             }
