@@ -399,9 +399,9 @@ namespace ZenreVio.Controls.Settings
             DAEIOBoard.DASettings.NumOfColumnsInMiniView = int.TryParse(this.textBoxNumOfColumnsInMiniView.Text.Trim(), out numericValue) ? numericValue : DAEIOBoard.DASettings.NumOfColumnsInMiniView;
             DAEIOBoard.DASettings.ShowOpenKioskButton = this.btnShowOpenKioskButton.Value;
 
-            // With the switch off, facial recognition is stored as off. An empty combo box, while
-            // the list is still loading or after it failed to load, keeps the stored integration.
-            if (!this.btnEnableFacialRecognition.Value)
+            // With no integration selected from the loaded list, facial recognition is stored as
+            // off. An empty list, still loading or failed to load, keeps the stored integration.
+            if (comboBoxFacialIntegration.SelectedIndex == -1 && comboBoxFacialIntegration.Items.Count > 0)
             {
                 DAEIOBoard.DASettings.FacialRecognitionIntegration = null;
             }
