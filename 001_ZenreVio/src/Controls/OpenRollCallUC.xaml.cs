@@ -58,8 +58,9 @@ namespace ZenreVio.Controls
           // through the dispatcher.
           Dispatcher!.BeginInvoke(() =>
           {
-            // If a load is already running, this sync result is skipped rather than queued.
-            if (!bwLoading.IsBusy) bwLoading.RunWorkerAsync();
+            // If a load is already running, LoadRollCall sets loadAgain so the sync result is
+            // loaded after it.
+            LoadRollCall();
           });
         }
       }
@@ -141,6 +142,10 @@ namespace ZenreVio.Controls
       {
         AdvMessageBox.Show(ex, "Error");
       }
+
+      // A request made after DoWork last read loadAgain, but before the worker stopped being busy,
+      // only set the flag; it is started here, where IsBusy is already false.
+      if (loadAgain) LoadRollCall();
     }
 
     private void LoadRollCall()

@@ -133,23 +133,20 @@ namespace ZenreVio.Controls
                         }
                     }
 
-                    // The style is built before ItemsSource is set, so Items.Count inside it is
-                    // still the count from the earlier load (zero the first time).
-                    SetRollCallListStyle();
-
                     dgFilters.Dispatcher.Invoke(() =>
                     {
                         dgFilters.ItemsSource = filters;
+                        // The style is built after ItemsSource is set, so Items.Count inside it is
+                        // the count of this load.
+                        SetRollCallListStyle();
                         dgFilters.UpdateLayout();
 
                         var scrollbar = Functions.GetVisualChild<ScrollViewer>(dgFilters);
                         // Handling RequestBringIntoView stops the scroll viewer from jumping when
                         // a cell gets focus; scrolling happens only through the ScrollIntoView
                         // call below.
-                        scrollbar.RequestBringIntoView += (s, args) =>
-                        {
-                            args.Handled = true;
-                        };
+                        scrollbar.RequestBringIntoView -= scrollViewer_RequestBringIntoView;
+                        scrollbar.RequestBringIntoView += scrollViewer_RequestBringIntoView;
                         if (scrollbar.ComputedVerticalScrollBarVisibility == Visibility.Visible)
                         {
                             // 18 is taken off the column when the vertical scroll bar shows, so
@@ -196,6 +193,17 @@ namespace ZenreVio.Controls
                 AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
             }
 
+            // A request made after DoWork last read loadAgain, but before the worker stopped
+            // being busy, only set the flag; it is started here, where IsBusy is already false.
+            if (loadAgain)
+            {
+                LoadConfigs();
+            }
+        }
+
+        private void scrollViewer_RequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
+        {
+            e.Handled = true;
         }
 
         private void SetRollCallListStyle()

@@ -182,6 +182,7 @@ namespace ZenreVio.Controls
         {
             if (rcDetails == null || rcDetails.Count == 0)
             {
+                rcFilteredDetails = new List<BDRollCallDetails>();
                 return;
             }
 
@@ -203,7 +204,9 @@ namespace ZenreVio.Controls
                 Trace.WriteLine(ExceptionEx.ToStringRecursive(ex));
             }
 
-            rcFilteredDetails.Clear();
+            // A new list is built on each pass, so the list the grid is bound to is never changed
+            // from this worker thread.
+            rcFilteredDetails = new List<BDRollCallDetails>();
 
             foreach (BDRollCallDetails detail in rcDetails)
             {
@@ -295,7 +298,7 @@ namespace ZenreVio.Controls
                         // Only the last loaded form should be able to bump to home.
                         LoadForm.LoadContainAreaUC(new ControlEventArgs(Views.MainOptions));
                     }
-                    else
+                    else if (rcHeader != null)
                     {
                         if (rcFontSize != null)
                         {
@@ -313,8 +316,8 @@ namespace ZenreVio.Controls
                         // name order matches the sort order.
                         colName.Binding = new Binding(rcHeader.SortOrderMode == UserNameSortOrderModes.FirstNameLastName ? "UserStatus.FirstNameLastName" : "UserStatus.LastNameFirstName"); txtSummary.Text = Functions.GenerateRollCallSummary(rcHeader, rcDetails);
                         ControlEventArgs.HelperInfo = txtSummary.Text;
-                        // The same list instance is reused on each load, so ItemsSource is cleared
-                        // first to force the grid to rebind and show the new rows.
+                        // ItemsSource is cleared first to force the grid to rebind and show the new
+                        // rows.
                         dgRollCallList.ItemsSource = null;
                         dgRollCallList.ItemsSource = rcFilteredDetails;
                         dgRollCallList.UpdateLayout();
@@ -325,11 +328,8 @@ namespace ZenreVio.Controls
                             // Handling RequestBringIntoView stops the grid from scrolling on its
                             // own when a row gets selection or focus, which would jump the touch
                             // list.
-                            sv.RequestBringIntoView += (s, args) =>
-                            {
-                                // kill the event so wpf never get it.
-                                args.Handled = true;
-                            };
+                            sv.RequestBringIntoView -= scrollViewer_RequestBringIntoView;
+                            sv.RequestBringIntoView += scrollViewer_RequestBringIntoView;
                         }
                     }
                 }
@@ -342,6 +342,19 @@ namespace ZenreVio.Controls
             {
                 AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
             }
+
+            // A request made after DoWork last read loadAgain, but before the worker stopped
+            // being busy, only set the flag; it is started here, where IsBusy is already false.
+            if (loadAgain)
+            {
+                LoadRollCall();
+            }
+        }
+
+        private void scrollViewer_RequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
+        {
+            // kill the event so wpf never get it.
+            e.Handled = true;
         }
 
         private void SetRollCallListStyle()
@@ -383,9 +396,9 @@ namespace ZenreVio.Controls
             // The header is never shorter than a row's minimum height.
             dgRollCallList.ColumnHeaderHeight = Math.Max(dgRollCallList.MinRowHeight, dgRollCallList.RowHeight);
 
-            // This runs after the view font size was applied above, so the grid ends up with
-            // StatusBoardFontSize.
-            dgRollCallList.FontSize = DASettings.StatusBoardFontSize;
+            // This runs after the view font size was applied, so it keeps that size and falls back
+            // to StatusBoardFontSize only when none is set.
+            dgRollCallList.FontSize = rcFontSize ?? DASettings.StatusBoardFontSize;
 
             Style cellStyle = new Style()
             {
@@ -490,11 +503,8 @@ namespace ZenreVio.Controls
                 ScrollViewer sv = Functions.GetVisualChild<ScrollViewer>(dgRollCallList);
                 if (sv != null)
                 {
-                    sv.RequestBringIntoView += (s, args) =>
-                    {
-                        // kill the event so wpf never get it.
-                        args.Handled = true;
-                    };
+                    sv.RequestBringIntoView -= scrollViewer_RequestBringIntoView;
+                    sv.RequestBringIntoView += scrollViewer_RequestBringIntoView;
                 }
             }
             catch (Exception ex)

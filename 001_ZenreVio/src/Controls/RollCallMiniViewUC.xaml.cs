@@ -94,13 +94,17 @@ namespace ZenreVio.Controls
         public override void OnShowingNewUserControl(ControlEventArgs newUserControlEventArgs)
         {
             base.OnShowingNewUserControl(newUserControlEventArgs);
+            // SystemEvents is static and would keep this control alive and reloading after it is
+            // replaced, so the handler is removed here.
+            SystemEvents.DisplaySettingsChanged -= new EventHandler(SystemEvents_DisplaySettingsChanged);
             // The worker is disposed once the board is left.
             bwLoading.Dispose();
         }
 
         private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
         {
-            this.bwLoading.RunWorkerAsync();
+            // LoadData only sets loadAgain while a load is running, where RunWorkerAsync would throw.
+            this.LoadData();
         }
 
         private void bwLoading_DoWork(object sender, DoWorkEventArgs e)
@@ -195,6 +199,13 @@ namespace ZenreVio.Controls
             {
                 AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
             }
+
+            // A request made after DoWork last read loadAgain, but before the worker stopped
+            // being busy, only set the flag; it is started here, where IsBusy is already false.
+            if (this.loadAgain)
+            {
+                this.LoadData();
+            }
         }
 
         private void LoadViewData()
@@ -266,6 +277,9 @@ namespace ZenreVio.Controls
             try
             {
                 columnWidth = (int)(SystemParameters.PrimaryScreenWidth);
+                // A query that returned no table is drawn as an empty board with zero counters.
+                if (dt == null)
+                    dt = new DataTable();
 
                 bool switchMustered = DASettings.RollCallHideMustered;
                 bool switchGroupByMustered = DASettings.RollCallGroupByMustered;
@@ -352,7 +366,7 @@ namespace ZenreVio.Controls
                     dgStatusBaord.ItemsSource = null;
                     dgStatusBaord.Columns.Clear();
                     dgStatusBaord.HeadersVisibility = DataGridHeadersVisibility.None;
-                    dgStatusBaord.FontSize = (double)rcView.FontSize;
+                    dgStatusBaord.FontSize = rowFontSize;
                 }
 
                 // The side margin inside each cell shrinks as columns are added. For example, 1920
@@ -395,7 +409,10 @@ namespace ZenreVio.Controls
                 double userWidth = columnWidth - borderMargin;
                 userWidth = userWidth / nCols;
                 if (fitToHeight)
+                {
                     userWidth -= (borderMargin / 2);
+                    dgStatusBaord.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+                }
                 else
                     dgStatusBaord.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
 
@@ -526,7 +543,7 @@ namespace ZenreVio.Controls
             }
             catch (Exception ex)
             {
-                Trace.WriteLine(AdvMessageBox.PrintExceptionRec(ex));
+                AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
             }
         }
 

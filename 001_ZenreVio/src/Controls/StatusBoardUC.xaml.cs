@@ -72,6 +72,12 @@ namespace ZenreVio.Controls
 
         private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
         {
+            // Until the first load has finished there is nothing to redraw; that load lays out
+            // the grids itself.
+            if (dtUserStatus == null)
+            {
+                return;
+            }
 
             int statusBoardWidth = 510;
             // Portrait screens use 380, landscape screens 510.
@@ -80,12 +86,16 @@ namespace ZenreVio.Controls
                 statusBoardWidth = 380;
             }
 
-            if (MainWindow.ShowMiniView)
+            // Only the users list shows the tile grid; the other views always show the full list,
+            // as in LoadCollectionData.
+            if (ControlEventArgs.View == Views.StatusBoardUsersList && MainWindow.ShowMiniView)
             {
                 // Setting switchDGView forces the columns, sizes and visibility to be rebuilt for
-                // the new screen size.
+                // the new screen size. The previous flag is restored afterwards, as below.
+                bool isSwitchDGView = switchDGView;
                 switchDGView = true;
                 ShowMiniView(dtUserStatus, statusBoardWidth);
+                switchDGView = isSwitchDGView;
             }
             else
             {
@@ -253,11 +263,20 @@ namespace ZenreVio.Controls
             {
                 AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
             }
+
+            // A request made after DoWork last read loadAgain, but before the worker stopped
+            // being busy, only set the flag; it is started here, where IsBusy is already false.
+            if (loadAgain)
+            {
+                LoadData();
+            }
         }
 
         public void LoadData(bool switchView = false)
         {
-            switchDGView = switchView;
+            // A pending view switch is kept until LoadCollectionData has applied it, so a plain
+            // reload requested meanwhile does not cancel it.
+            switchDGView = switchDGView || switchView;
             // BackgroundWorker cannot be started while busy, so a request during a load only asks
             // the running DoWork loop to repeat.
             if (bwLoading.IsBusy)
@@ -272,8 +291,8 @@ namespace ZenreVio.Controls
         {
             try
             {
-                if (rcFontSize != null) dgStatusBaord.FontSize = rcFontSize.Value;
-                if (!string.IsNullOrWhiteSpace(rcForegroundColor)) dgStatusBaord.Foreground = new SolidColorBrush(Functions.ConvertToColor(rcForegroundColor));
+                if (rcFontSize != null) dgStatusBaord.FontSize = dgStatusBaordFullView.FontSize = rcFontSize.Value;
+                if (!string.IsNullOrWhiteSpace(rcForegroundColor)) dgStatusBaord.Foreground = dgStatusBaordFullView.Foreground = new SolidColorBrush(Functions.ConvertToColor(rcForegroundColor));
 
                 autoSizeColumns.Clear();
                 if (ControlEventArgs.View == Views.StatusBoardUsersList)
@@ -439,7 +458,7 @@ namespace ZenreVio.Controls
 
                 dgStatusBaordFullView.RowHeight = rowHeight;
                 dgStatusBaordFullView.ColumnHeaderHeight = Math.Max(dgStatusBaordFullView.MinRowHeight, dgStatusBaordFullView.RowHeight);
-                dgStatusBaordFullView.FontSize = DASettings.StatusBoardFontSize;
+                dgStatusBaordFullView.FontSize = rcFontSize ?? DASettings.StatusBoardFontSize;
 
 
                 Style cellStyle = new Style();
@@ -753,7 +772,7 @@ namespace ZenreVio.Controls
             }
             catch (Exception ex)
             {
-                Trace.WriteLine(AdvMessageBox.PrintExceptionRec(ex));
+                AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
             }
         }
 

@@ -81,10 +81,11 @@ namespace ZenreVio.Controls
                 if (e.Error == null)
                 {
                     List<BDUsersStatuses> users = e.Result as List<BDUsersStatuses>;
-                    SetGridStyle();
                     dgUsers.Dispatcher.Invoke(new Action(() =>
                     {
                         dgUsers.ItemsSource = users;
+                        // Built after ItemsSource is set, so the row-fit check counts these users.
+                        SetGridStyle();
                         // UpdateLayout generates the row containers before the loop below asks for
                         // them. Rows that are still not realized give null from ContainerFromIndex
                         // and are skipped.
@@ -93,10 +94,8 @@ namespace ZenreVio.Controls
                         var sv = Functions.GetVisualChild<ScrollViewer>(dgUsers);
                         if (sv != null)
                         {
-                            sv.RequestBringIntoView += (s, args) =>
-                            {
-                                args.Handled = true;
-                            };
+                            sv.RequestBringIntoView -= scrollViewer_RequestBringIntoView;
+                            sv.RequestBringIntoView += scrollViewer_RequestBringIntoView;
                         }
 
                         for (int currentRowIndex = 0; currentRowIndex < dgUsers.Items.Count; currentRowIndex++)
@@ -126,6 +125,18 @@ namespace ZenreVio.Controls
             {
                 AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
             }
+
+            // A request made after DoWork last read loadAgain, but before the worker stopped
+            // being busy, only set the flag; it is started here, where IsBusy is already false.
+            if (this.loadAgain)
+            {
+                LoadUsers();
+            }
+        }
+
+        private void scrollViewer_RequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)
+        {
+            e.Handled = true;
         }
 
         private void SetGridStyle()
