@@ -202,6 +202,10 @@ namespace ZenreVio
                                 // non-modally before falling back to the plain system message box.
                                 advMessageBox.Show();
                             }
+                            else
+                            {
+                                System.Windows.MessageBox.Show(Ex.Message, Title);
+                            }
                         }
                         catch
                         {
@@ -276,6 +280,10 @@ namespace ZenreVio
                         if (advMessageBox != null)
                         {
                             advMessageBox.Show();
+                        }
+                        else
+                        {
+                            System.Windows.MessageBox.Show(Message, Title);
                         }
                     }
                     catch

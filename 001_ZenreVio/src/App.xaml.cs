@@ -410,19 +410,21 @@ namespace ZenreVio
         {
             // The WMI query matches at most one process by ID.
             string query = "SELECT * FROM Win32_Process WHERE ProcessID = " + processId;
-            System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(query);
-            System.Management.ManagementObjectCollection processList = searcher.Get();
+            using System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(query);
+            using System.Management.ManagementObjectCollection processList = searcher.Get();
 
             foreach (System.Management.ManagementObject obj in processList)
             {
-                string[] owner = new string[] { string.Empty, string.Empty };
+                using (obj)
+                {
+                    string[] owner = new string[] { string.Empty, string.Empty };
 
-                // GetOwner returns 0 on success and writes the user and domain back into the
-                // array. The method returns the first user found, or null if the process is gone
-                // or the call fails.
-                if (Convert.ToInt32(obj.InvokeMethod("GetOwner", owner)) == 0)
-                    return owner[0];
-
+                    // GetOwner returns 0 on success and writes the user and domain back into the
+                    // array. The method returns the first user found, or null if the process is gone
+                    // or the call fails.
+                    if (Convert.ToInt32(obj.InvokeMethod("GetOwner", owner)) == 0)
+                        return owner[0];
+                }
             }
             return null;
         }

@@ -41,13 +41,23 @@ namespace ZenreVio
 
 			Color c;
 			
-            // The lookup does not take the write lock. A miss is checked again under the write
-            // lock below, so two threads that miss together still add the key only once.
-            int idx = mapColors.BinarySearch(colorKey);
-            if (idx >= 0)
-			{
-                return mapColors[idx].Value;
-			}
+            // The lookup holds the read lock across the search and the read, so an insert by
+            // another thread cannot shift the entry in between. A miss is checked again under the
+            // write lock below, so two threads that miss together still add the key only once.
+            int idx;
+            mapColors.ArrayLock.EnterReadLock();
+            try
+            {
+                idx = mapColors.BinarySearch(colorKey);
+                if (idx >= 0)
+                {
+                    return mapColors[idx].Value;
+                }
+            }
+            finally
+            {
+                mapColors.ArrayLock.ExitReadLock();
+            }
 
 			// Parsing happens before the lock is taken, which keeps the locked section short.
 			// ColorConverter throws on text it cannot parse, and that exception reaches the

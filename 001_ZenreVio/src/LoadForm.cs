@@ -307,7 +307,8 @@ namespace ZenreVio
         }
 
         /// <summary>
-        /// Nothing is shown when the contact has no roll call profile header.
+        /// Nothing is shown when the contact has no roll call profile header, no roll call details
+        /// row or no user status row.
         /// </summary>
         public static void OpenRollCallProfile(int contactSys, BaseControl baseControl)
         {
@@ -322,9 +323,8 @@ namespace ZenreVio
             var userStatus = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<BDUsersStatuses>(
                             DAEIOBoard.DACommon.CurrentObject.DALocal.GetUsersStatusesQuery(
                                 contactSys: contactSys)).FirstOrDefault();
-            // details and userStatus come from FirstOrDefault and may be null; only the header is
-            // checked above, so a contact with a header but no details or status row throws here
-            // or when the item name is built.
+            if (details == null || userStatus == null)
+                return;
             details.UserStatus = userStatus;
 
             // The profile opens with the caller's event args as its parent, so the breadcrumb

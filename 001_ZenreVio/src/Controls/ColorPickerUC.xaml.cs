@@ -78,12 +78,12 @@ namespace ZenreVio.Controls
                 for (int step2 = 0; step2 <= 12; step2++)
                 {
                     // The first 12 rows form a 6 step web-safe colour cube in 51 unit steps; the
-                    // blue offset of 102 for the lower six rows is capped at 255.
+                    // lower six rows add 153 to blue, giving 153, 204 and 255.
                     Red = 51 * (step % 6);
                     padd = (step / 6) * 51;
                     if (step2 >= 6)
                     {
-                        padd = padd + 102;
+                        padd = padd + 153;
                     }
                     if (padd > 255)
                     {

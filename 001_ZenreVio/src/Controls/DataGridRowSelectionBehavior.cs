@@ -27,6 +27,8 @@ namespace ZenreVio.Controls
             AssociatedObject.UnselectAll();
             AssociatedObject.SelectionChanged += AssociatedObject_SelectionChanged;
             List<Classes.FilterItem> items = args.AddedItems.OfType<Classes.FilterItem>().ToList();
+            // Nothing to toggle when no FilterItem was added, e.g. only removed items.
+            if (items.Count == 0) return;
             items[0].IsChecked = !items[0].IsChecked;
             DataGrid dataGrid = (sender as DataGrid);
             // Refresh makes rows redraw the changed IsChecked.

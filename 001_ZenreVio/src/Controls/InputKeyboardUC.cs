@@ -65,10 +65,10 @@ namespace ZenreVio.Controls
                 // respected.
                 if (e.Cancel == false && ControlEventArgs.HasParentViewOrMe(Views.RollCallConfigDetails) && e.NewControlEventArgs.HasParentViewOrMe(Views.RollCallConfigDetails) == false)
                 {
-                    // ValidateInput returns null for blank input, so a null initial value with an
-                    // empty box counts as unchanged. A non-null initial value cleared to blank
-                    // counts as a change.
-                    if (EBOfflineData.DefaultRollCallProfileValues.HasChange || (initialValue != ValidateInput(showErrors: false)))
+                    // ValidateInput returns null for blank input, so a blank initial value counts
+                    // as null and an unchanged blank box is not a change. A non-blank initial
+                    // value cleared to blank counts as a change.
+                    if (EBOfflineData.DefaultRollCallProfileValues.HasChange || ((string.IsNullOrWhiteSpace(initialValue) ? null : initialValue) != ValidateInput(showErrors: false)))
                     {
                         MessageWindow msg = new MessageWindow("Do you want to save roll call profile changes before you exit?");
                         if (msg.ShowDialog() == true)

@@ -227,22 +227,32 @@ namespace ZenreVio.Controls
                 this.btnSearch.Content = "Loading..";
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
                 {
-                    // Drop the cached board so the results view builds it again from the current
-                    // filters.
-                    EBOfflineData.StatusBoardByGroup = null;
-                    // Read again in case the text changed between the click and the queued run.
-                    SetName();
-                    EBOfflineData.StatusBoardFilterValues.Ext = "";
+                    // The queued work runs after this handler has returned, so it catches its own
+                    // errors and puts the label back.
+                    try
+                    {
+                        // Drop the cached board so the results view builds it again from the current
+                        // filters.
+                        EBOfflineData.StatusBoardByGroup = null;
+                        // Read again in case the text changed between the click and the queued run.
+                        SetName();
+                        EBOfflineData.StatusBoardFilterValues.Ext = "";
 
-                    // Searches started from the roll call mini view return results in the matching
-                    // mini view.
-                    if (baseView == Views.RollCallMiniView)
-                    {
-                        LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.ControlEventArgs(Views.StatusBoardByRollCallMiniViewSearch, this.ControlEventArgs));
+                        // Searches started from the roll call mini view return results in the matching
+                        // mini view.
+                        if (baseView == Views.RollCallMiniView)
+                        {
+                            LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.ControlEventArgs(Views.StatusBoardByRollCallMiniViewSearch, this.ControlEventArgs));
+                        }
+                        else
+                        {
+                            LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.ControlEventArgs(Views.StatusBoardBySearch, this.ControlEventArgs));
+                        }
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.ControlEventArgs(Views.StatusBoardBySearch, this.ControlEventArgs));
+                        this.btnSearch.Content = "Search";
+                        AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error);
                     }
                 }));
             }

@@ -67,6 +67,10 @@ namespace ZenreVio.Controls
                 // traced.
                 if (e.Error == null)
                 {
+                    // Loaded can run the load again after an earlier one completed, so the rows
+                    // of the earlier load are removed, keeping only the trailing "*" row.
+                    MainGrid.Children.Clear();
+                    MainGrid.RowDefinitions.RemoveRange(0, MainGrid.RowDefinitions.Count - 1);
                     // Tab order follows row order: "All" gets 0, groups get 1..n. Invoke is
                     // synchronous, so the increments inside the lambdas run in sequence.
                     int tabIndex = 0;

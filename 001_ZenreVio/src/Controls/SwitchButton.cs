@@ -162,8 +162,9 @@ namespace ZenreVio.Controls
         protected void LocalValueChanged(bool value)
         {
             // Writing the same value back is a no-op for the dependency property, so this does not
-            // recurse into ValueChangedCallback when called from it.
-            Value = value;
+            // recurse into ValueChangedCallback when called from it. SetCurrentValue keeps a
+            // binding on Value in place.
+            SetCurrentValue(ValueProperty, value);
             if (IsEnabled)
             {
                 Background = value ? OnBrush : OffBrush;
