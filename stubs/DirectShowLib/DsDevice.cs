@@ -10,9 +10,16 @@ namespace DirectShowLib
         public static readonly Guid VideoInputDevice = new Guid("860BB310-5D01-11d0-BD3B-00A0C911CE86");
     }
 
-    public class DsDevice
+    public class DsDevice : IDisposable
     {
         public string Name { get; }
+
+        /// <summary>
+        /// Releases the device's COM moniker; the stand-in holds none.
+        /// </summary>
+        public void Dispose()
+        {
+        }
 
         /// <summary>
         /// Lists the devices of a DirectShow filter category; the stand-in has none to list.

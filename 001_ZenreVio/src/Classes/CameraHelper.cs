@@ -17,6 +17,7 @@ namespace ZenreVio.Classes
             foreach (DsDevice device in videoInputDevices)
             {
                 cameraNames.Add(device.Name);
+                device.Dispose();
             }
 
             return cameraNames; ;
@@ -39,6 +40,10 @@ namespace ZenreVio.Classes
             DsDevice[] videoInputDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
             // Lists devices again, so an index past the current count throws.
             var cameraName = videoInputDevices[camera].Name.ToLowerInvariant();
+            foreach (DsDevice device in videoInputDevices)
+            {
+                device.Dispose();
+            }
             // Guesses rear facing only from keywords in the device name.
             return rearCameraKeywords.Any(keyword => cameraName.Contains(keyword));
         }

@@ -32,6 +32,9 @@ namespace ZenreVio.Controls
         private CascadeClassifier _cascadeClassifier;
         private BarcodeReader _barcodeReader;
         private VideoCapture _videoCapture;
+        // Held while a frame is grabbed and read and while the capture is disposed, so the preview,
+        // face and barcode loops never use the capture at once or after it is disposed.
+        private readonly object _captureLock = new object();
         private BackgroundWorker _bgWorkerCameraFeed;
         private CancellationTokenSource _cts;
         private int _camera;
@@ -64,7 +67,10 @@ namespace ZenreVio.Controls
                 MainWindow.UpdateCameraIcon(false);
                 _cts?.Cancel();
                 _bgWorkerCameraFeed?.CancelAsync();
-                _videoCapture?.Dispose();
+                lock (_captureLock)
+                {
+                    _videoCapture?.Dispose();
+                }
                 _cascadeClassifier?.Dispose();
             }
             catch
@@ -95,6 +101,8 @@ namespace ZenreVio.Controls
         private void BgWorkerCameraFeed_DoWork(object sender, DoWorkEventArgs e)
         {
             var sendingWorker = (BackgroundWorker)sender;
+            // The loop keeps the capture it was started with, so a camera flip ends it.
+            var videoCapture = (VideoCapture)e.Argument;
 
             while (!sendingWorker.CancellationPending)
             {
@@ -102,11 +110,23 @@ namespace ZenreVio.Controls
                 // leaves the roll call screens.
                 CloseIfUserMovedToOtherScreen();
 
+                Mat frameMat;
+                lock (_captureLock)
+                {
+                    if (videoCapture.IsDisposed || !videoCapture.Grab())
+                    {
+                        return;
+                    }
+
+                    frameMat = videoCapture.RetrieveMat();
+                }
+
                 // The front camera image is mirrored horizontally so it reads like a mirror; the
                 // rear camera frame is shown as captured.
-                using (var frameMat = _isRearCamera
-                           ? _videoCapture.RetrieveMat()
-                           : _videoCapture.RetrieveMat().Flip(FlipMode.Y))
+                if (!_isRearCamera)
+                    Cv2.Flip(frameMat, frameMat, FlipMode.Y);
+
+                using (frameMat)
                 {
                     // Invoke blocks until the UI thread has converted the frame, so the Mat is not
                     // disposed by the using block while still being read.
@@ -126,7 +146,10 @@ namespace ZenreVio.Controls
                 // Any previous feed, capture and recognition loops are stopped first, because
                 // flipping the camera calls this again on a live window.
                 _bgWorkerCameraFeed?.CancelAsync();
-                _videoCapture?.Dispose();
+                lock (_captureLock)
+                {
+                    _videoCapture?.Dispose();
+                }
                 _cts?.Cancel();
                 _cts?.Dispose();
             }
@@ -135,7 +158,7 @@ namespace ZenreVio.Controls
             }
 
             // The capture is replaced rather than reopened, so loops still holding the old one
-            // fail their Grab and end.
+            // find it disposed and end.
             _videoCapture = new VideoCapture();
 
             var cameraOpened = _videoCapture.Open(_camera, VideoCaptureAPIs.DSHOW);
@@ -154,44 +177,54 @@ namespace ZenreVio.Controls
 
             _bgWorkerCameraFeed = new BackgroundWorker { WorkerSupportsCancellation = true };
             _bgWorkerCameraFeed.DoWork += BgWorkerCameraFeed_DoWork;
-            _bgWorkerCameraFeed.RunWorkerAsync();
+            _bgWorkerCameraFeed.RunWorkerAsync(_videoCapture);
 
             // A fresh token is created after the old one is cancelled, so the new face and barcode
-            // loops are not born cancelled.
+            // loops are not born cancelled. Each loop keeps its own token and capture, so a flip
+            // ends the old loops.
             _cts = new CancellationTokenSource();
+            var token = _cts.Token;
+            var videoCapture = _videoCapture;
 
             // Face and barcode loops only run when their integration is configured; the preview
             // runs either way.
             if (_facialIntegration != null)
             {
                 _faceRecApi = new SafrApi();
-                Task.Run(DetectFaceAndMuster);
+                Task.Run(() => DetectFaceAndMuster(token, videoCapture));
             }
 
             if(_barcodeSetting != null)
             {
                 _barcodeReader = new BarcodeReader();
-                Task.Run(DetectBarcodeAndMuster);
+                Task.Run(() => DetectBarcodeAndMuster(token, videoCapture));
             }
                
         }
 
-        private async Task DetectFaceAndMuster()
+        private async Task DetectFaceAndMuster(CancellationToken token, VideoCapture videoCapture)
         {
             // Grab failing ends the loop for good; a camera flip starts new loops rather than
             // reviving this one.
-            while (!_cts.Token.IsCancellationRequested)
+            while (!token.IsCancellationRequested)
             {
                 try
                 {
-                    if (!_videoCapture.Grab())
+                    Mat frameMatIgnored;
+                    lock (_captureLock)
                     {
-                        return;
+                        if (videoCapture.IsDisposed || !videoCapture.Grab())
+                        {
+                            return;
+                        }
+
+                        frameMatIgnored = videoCapture.RetrieveMat();
                     }
 
-                    using (var frameMatIgnored = _isRearCamera
-                               ? _videoCapture.RetrieveMat()
-                               : _videoCapture.RetrieveMat().Flip(FlipMode.Y))
+                    if (!_isRearCamera)
+                        Cv2.Flip(frameMatIgnored, frameMatIgnored, FlipMode.Y);
+
+                    using (frameMatIgnored)
                     {
                         // The frame goes through a fixed temp file because the recognition call
                         // takes a file path; each pass overwrites it.
@@ -225,19 +258,27 @@ namespace ZenreVio.Controls
             }
         }
 
-        private async Task DetectBarcodeAndMuster()
+        private async Task DetectBarcodeAndMuster(CancellationToken token, VideoCapture videoCapture)
         {
-            while (!_cts.Token.IsCancellationRequested)
+            while (!token.IsCancellationRequested)
             {
                 try
                 {
-
-                    if (!_videoCapture.Grab())
+                    Mat frameMat;
+                    lock (_captureLock)
                     {
-                        return;
+                        if (videoCapture.IsDisposed || !videoCapture.Grab())
+                        {
+                            return;
+                        }
+
+                        frameMat = videoCapture.RetrieveMat();
                     }
 
-                    using (var frameMat = _isRearCamera ? _videoCapture.RetrieveMat() : _videoCapture.RetrieveMat().Flip(FlipMode.Y))
+                    if (!_isRearCamera)
+                        Cv2.Flip(frameMat, frameMat, FlipMode.Y);
+
+                    using (frameMat)
                     using (var memoryStream = frameMat.ToMemoryStream(".png"))
                     {
                         var results =
@@ -311,9 +352,9 @@ namespace ZenreVio.Controls
 
         private void MusterPeopleByFace(List<IdentifiedFace> identifiedFaces)
         {
-            // Faces from other organizations are never mustered here; they only raise the warning
-            // in ShowWarningIfExternalUser.
-            var relevantFaces = identifiedFaces.Where(x => x.OrganizationSys == DASettings.OrganizationSys);
+            // Unconfirmed faces and faces from other organizations are never mustered here; the
+            // latter only raise the warning in ShowWarningIfExternalUser.
+            var relevantFaces = identifiedFaces.Where(x => x.Attributes.FaceConfirmed && x.OrganizationSys == DASettings.OrganizationSys);
 
             foreach (var face in relevantFaces)
             {

@@ -447,23 +447,41 @@ namespace ZenreVio.Controls
                 return;
             }
 
+            // The previous person's face info is dropped, so it is never shown or passed on for
+            // this person.
+            this._personFaceInfo = null;
+            _hasFaceId = false;
+
             BackgroundWorker backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += new DoWorkEventHandler(delegate (object sender, DoWorkEventArgs e)
             {
                 // DoWork runs off the UI thread, so blocking on Result does not freeze the screen.
-                // An exception here skips both field assignments, and the completion handler still
-                // raises the notifications.
+                // An exception here reaches the completion handler as e.Error.
                 var result = Task.Run(async () =>
                 {
                     SafrApi safrApi = new SafrApi();
 
                     return await safrApi.GetPersonByContactSys(user.ContactSys);
                 });
-                this._personFaceInfo = result.Result;
-                _hasFaceId = _personFaceInfo?.HasFaceId ?? false;
+                e.Result = result.Result;
             });
             backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(delegate (object sender, RunWorkerCompletedEventArgs e)
             {
+                // A lookup for an earlier person can end after the next person is shown; its
+                // result is dropped.
+                if (user != _currentUser)
+                    return;
+
+                if (e.Error != null)
+                {
+                    MainWindow.GetInstance.SetTextMessage("Could not load Face ID status, please try again later.", System.Windows.Media.Colors.Yellow);
+                }
+                else
+                {
+                    this._personFaceInfo = (Person)e.Result;
+                    _hasFaceId = _personFaceInfo?.HasFaceId ?? false;
+                }
+
                 // The XAML binds these properties through DataContext = this, so these
                 // notifications are what refresh the Face ID text and icons.
                 NotifyPropertyChanged("FaceRegStatus");

@@ -1,4 +1,5 @@
 using ZenreVio.Services.Facial.Safr.Models;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -7,7 +8,7 @@ namespace ZenreVio.Controls.Facial
     /// <summary>
     /// Interaction logic for BoundingBox.xaml
     /// </summary>
-    public partial class BoundingBox : UserControl
+    public partial class BoundingBox : UserControl, INotifyPropertyChanged
     {
         /// <summary>
         /// Constructor
@@ -29,6 +30,7 @@ namespace ZenreVio.Controls.Facial
                 Visibility = Visibility.Hidden;
                 return;
             }
+            Visibility = Visibility.Visible;
 
             // A face counts as recognised only when it has a person id and belongs to this board's
             // organisation; any other face gets the black frame.
@@ -36,7 +38,7 @@ namespace ZenreVio.Controls.Facial
             PersonName = showName ? face.Name : null;
 
             // Determine the bounding box size, based on the long dimension of the face
-            BoundingBoxSize = face.RelativeHeight > face.RelativeWidth ? face.RelativeHeight * canvasWidth : face.RelativeWidth * canvasHeight;
+            BoundingBoxSize = face.RelativeHeight * canvasHeight > face.RelativeWidth * canvasWidth ? face.RelativeHeight * canvasHeight : face.RelativeWidth * canvasWidth;
             // The square is 90% of the long side of the face, scaled by the canvas.
             BoundingBoxSize = BoundingBoxSize * 0.9;
 
@@ -55,11 +57,15 @@ namespace ZenreVio.Controls.Facial
             } else if (NameLabelFontSize > 26) {
                 NameLabelFontSize = 26;
             }
+
+            // An empty name tells the bindings that every property may have changed.
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
         }
-        
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         /// <summary>
-        /// These are plain properties with no change notification, so values set by Show are read
-        /// only when the bindings are next evaluated.
+        /// Show sets these and then raises PropertyChanged, so the bindings read the new values.
         /// </summary>
         public bool FaceRecognized { get; set; }
 

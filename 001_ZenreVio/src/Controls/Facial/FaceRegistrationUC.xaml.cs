@@ -38,6 +38,12 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 	private readonly BitmapImage _qualityViolationNoIcon = new BitmapImage(new Uri("/Images/action-icon-dark.png", UriKind.Relative));
 	private CancellationTokenSource _cts;
 	private VideoCapture _videoCapture;
+	/// <summary>
+	/// Held while a frame is read and while the capture is disposed, so no read runs on a disposed
+	/// capture.
+	/// </summary>
+	private readonly object _captureLock = new object();
+	private Task _identifyTask = Task.CompletedTask;
 	private BackgroundWorker _bgWorkerCameraFeed;
 	private BitmapImage _faceIdImage = null;
 	private int _camera;
@@ -73,13 +79,21 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 
 	
 	/// <summary>
-	/// Runs until CancelAsync. Front cameras are mirrored on Y so the preview acts like a mirror.
+	/// Runs until CancelAsync on its own worker, or until its own capture is disposed. Front cameras
+	/// are mirrored on Y so the preview acts like a mirror.
 	/// Invoke blocks until the UI thread has copied the frame, so disposing it afterwards is safe.
 	/// The 30 ms sleep caps the preview at about 33 fps.
 	/// </summary>
 	private void BgWorkerCameraFeed_DoWork(object sender, DoWorkEventArgs e) {
-		while (!_bgWorkerCameraFeed.CancellationPending) {
-			var frameMat = _isRearCamera ?_videoCapture.RetrieveMat() : _videoCapture.RetrieveMat().Flip(FlipMode.Y);
+		var worker = (BackgroundWorker)sender;
+		var videoCapture = (VideoCapture)e.Argument;
+		while (!worker.CancellationPending) {
+			Mat frameMat;
+			lock (_captureLock) {
+				if (videoCapture.IsDisposed) break;
+				frameMat = videoCapture.RetrieveMat();
+			}
+			if (!_isRearCamera) Cv2.Flip(frameMat, frameMat, FlipMode.Y);
 			try {
 				Dispatcher.Invoke(() =>
 				{
@@ -113,9 +127,9 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 	}
 
 	/// <summary>
-	/// The token is cancelled before the file is rewritten, so the identify loop stops using the
-	/// shared image. The frame is flipped the same way as the preview, so the service gets what
-	/// staff saw.
+	/// The token is cancelled and the identify loop awaited before the file is rewritten, so that
+	/// loop no longer uses the shared image. The frame is flipped the same way as the preview, so
+	/// the service gets what staff saw.
 	/// </summary>
 	private async void BtnCapture_Click(object sender, RoutedEventArgs e)
 	{
@@ -124,9 +138,16 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 		_captureMode = false;
 		CaptureBtnEnabled = false;
 
-		_videoCapture.Grab();
-		var mat1 = _isRearCamera ?_videoCapture.RetrieveMat() : _videoCapture.RetrieveMat().Flip(FlipMode.Y);
-		mat1.SaveImage(_capturedImagePath);
+		Mat mat1;
+		lock (_captureLock) {
+			_videoCapture.Grab();
+			mat1 = _videoCapture.RetrieveMat();
+		}
+		using (mat1) {
+			if (!_isRearCamera) Cv2.Flip(mat1, mat1, FlipMode.Y);
+			await Task.WhenAny(_identifyTask);
+			mat1.SaveImage(_capturedImagePath);
+		}
 
 		//Registering face
 		string message;
@@ -257,13 +278,14 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 
 	/// <summary>
 	/// The previous worker, capture and token are released before reopening, so a camera switch
-	/// never leaves two feeds running. Cleanup errors are ignored.
+	/// never leaves two feeds running. The new identify loop starts only after the previous one has
+	/// ended. Cleanup errors are ignored.
 	/// </summary>
 	private void OpenCamera() {
 		//Clean up previous aquired resources
 		try {
 			_bgWorkerCameraFeed?.CancelAsync();
-			_videoCapture?.Dispose();
+			lock (_captureLock) { _videoCapture?.Dispose(); }
 			_cts?.Cancel();
 			_cts?.Dispose();
 		} catch { }
@@ -278,49 +300,58 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 
 		_bgWorkerCameraFeed = new BackgroundWorker { WorkerSupportsCancellation = true };
 		_bgWorkerCameraFeed.DoWork += BgWorkerCameraFeed_DoWork;
-		_bgWorkerCameraFeed.RunWorkerAsync();
+		_bgWorkerCameraFeed.RunWorkerAsync(_videoCapture);
 
-		// This token must exist before PrepareForRegistration starts, because the loop reads it on
-		// every pass.
+		// The loop gets its own token and capture, so replacing the fields never keeps an old
+		// loop running.
 		_cts = new CancellationTokenSource();
-		Task.Run(PrepareForRegistration);
+		var token = _cts.Token;
+		var videoCapture = _videoCapture;
+		var previousLoop = _identifyTask;
+		_identifyTask = Task.Run(() => PrepareForRegistration(token, videoCapture, previousLoop));
 	}
 
 	/// <summary>
 	/// The loop snapshots a frame and asks the service to identify it. With no confirmed face it
-	/// retries at once. After a handled face it waits 500 ms.
+	/// retries at once. After a handled face it waits 500 ms. It first waits for the previous loop,
+	/// which may still be sending the shared file.
 	/// </summary>
-	private async Task PrepareForRegistration() {
+	private async Task PrepareForRegistration(CancellationToken token, VideoCapture videoCapture, Task previousLoop) {
 		CaptureBtnEnabled = false;
+		await Task.WhenAny(previousLoop);
 
 		do {
-			_videoCapture.Grab();
-			var mat = _isRearCamera ?_videoCapture.RetrieveMat() : _videoCapture.RetrieveMat().Flip(FlipMode.Y);
-			mat.SaveImage(_capturedImagePath);
+			lock (_captureLock) {
+				if (videoCapture.IsDisposed) break;
+				videoCapture.Grab();
+				using var mat = videoCapture.RetrieveMat();
+				if (!_isRearCamera) Cv2.Flip(mat, mat, FlipMode.Y);
+				mat.SaveImage(_capturedImagePath);
+			}
 
 			var identifiedFaces = await _safrApi.IdentifyFaceFromImage(_capturedImagePath);
 			// The identify call can outlast a capture or reset, so cancellation is checked after
 			// it returns.
-			if (_cts.IsCancellationRequested) break;
+			if (token.IsCancellationRequested) break;
 
 			if (identifiedFaces == null || identifiedFaces.IdentifiedFaces.Count == 0 || !identifiedFaces.IdentifiedFaces.Exists(x => x.Attributes.FaceConfirmed)) {
-				ShowBoundingBoxes(null); //Clear bounding boxes
+				ShowBoundingBoxes(null, token); //Clear bounding boxes
 				continue;
 			}
-			var face = identifiedFaces.IdentifiedFaces.FirstOrDefault();
+			var face = identifiedFaces.IdentifiedFaces.FirstOrDefault(x => x.Attributes.FaceConfirmed);
 
 			// If staff decline, or unregistering the other user fails, the loop ends and the
 			// screen has already been reset.
 			if (!await HandleFaceRegisteredWithOtherUser(face)) break;
 
 			//Adding bounding box
-			ShowBoundingBoxes(face);
+			ShowBoundingBoxes(face, token);
 
 			//Checking QC
 			ShowQualityHints(face);
 			
 			await Task.Delay(500);
-		} while (!_cts.IsCancellationRequested);
+		} while (!token.IsCancellationRequested);
 	}
 
 	/// <summary>
@@ -354,13 +385,13 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 		}
 	}
 
-	private void ShowBoundingBoxes(IdentifiedFace face) {
+	private void ShowBoundingBoxes(IdentifiedFace face, CancellationToken token) {
 		Dispatcher.Invoke(() =>
 		{
 			BoundingBoxCanvas.Children.Clear();
 			// The canvas is cleared first. Nothing is drawn after cancellation, so a late result
 			// leaves no stale box.
-			if (face == null || _cts.IsCancellationRequested) return;
+			if (face == null || token.IsCancellationRequested) return;
 			var box = new BoundingBox();
 			BoundingBoxCanvas.Children.Add(box);
 			box.Show(face, ImageCameraFeed.ActualWidth, ImageCameraFeed.ActualHeight);
@@ -390,9 +421,10 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 			unregistered = await UnregisteredFace(face.PersonId);
 		});
 
+		// This runs on the identify loop's thread, and ResetState sets UI properties.
 		if (!unregistered)
 		{
-			ResetState();
+			Dispatcher.Invoke(() => ResetState());
 		}
 
 		return unregistered;
@@ -452,7 +484,7 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 			_bgWorkerCameraFeed?.Dispose();
 			_cts?.Cancel();
 			_cts?.Dispose();
-			_videoCapture?.Dispose();
+			lock (_captureLock) { _videoCapture?.Dispose(); }
 		} catch { }
 	}
 	#endregion OTHER METHODS

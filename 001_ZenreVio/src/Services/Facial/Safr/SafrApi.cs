@@ -157,7 +157,8 @@ namespace ZenreVio.Services.Facial.Safr
             string queryString = string.Join("&", queryParams.Select(x => $"{x.Key}={x.Value}")).ToLower();
 
             var url = new Uri(_apiBaseUrl + "/people?" + queryString);
-            var requestMessage = CreateRequestMessage(HttpMethod.Post, url);
+            // Disposing the request also disposes its content, which closes the image file.
+            using var requestMessage = CreateRequestMessage(HttpMethod.Post, url);
             // The image is sent as the raw request body.
             requestMessage.Content = new StreamContent(File.OpenRead(imageFilePath));
             var client = new HttpClient();
