@@ -110,21 +110,11 @@ namespace ZenreVio.Controls
                 // leaves the roll call screens.
                 CloseIfUserMovedToOtherScreen();
 
-                Mat frameMat;
-                lock (_captureLock)
+                var frameMat = ReadFrame(videoCapture);
+                if (frameMat == null)
                 {
-                    if (videoCapture.IsDisposed || !videoCapture.Grab())
-                    {
-                        return;
-                    }
-
-                    frameMat = videoCapture.RetrieveMat();
+                    return;
                 }
-
-                // The front camera image is mirrored horizontally so it reads like a mirror; the
-                // rear camera frame is shown as captured.
-                if (!_isRearCamera)
-                    Cv2.Flip(frameMat, frameMat, FlipMode.Y);
 
                 using (frameMat)
                 {
@@ -202,6 +192,29 @@ namespace ZenreVio.Controls
                
         }
 
+        /// <summary>
+        /// Grabs and reads the next frame under the capture lock; null once the capture is disposed
+        /// or Grab fails. The front camera image is mirrored horizontally so it reads like a
+        /// mirror; the rear camera frame is kept as captured.
+        /// </summary>
+        private Mat ReadFrame(VideoCapture videoCapture)
+        {
+            Mat frameMat;
+            lock (_captureLock)
+            {
+                if (videoCapture.IsDisposed || !videoCapture.Grab())
+                {
+                    return null;
+                }
+
+                frameMat = videoCapture.RetrieveMat();
+            }
+
+            if (!_isRearCamera)
+                Cv2.Flip(frameMat, frameMat, FlipMode.Y);
+            return frameMat;
+        }
+
         private async Task DetectFaceAndMuster(CancellationToken token, VideoCapture videoCapture)
         {
             // Grab failing ends the loop for good; a camera flip starts new loops rather than
@@ -210,19 +223,11 @@ namespace ZenreVio.Controls
             {
                 try
                 {
-                    Mat frameMatIgnored;
-                    lock (_captureLock)
+                    var frameMatIgnored = ReadFrame(videoCapture);
+                    if (frameMatIgnored == null)
                     {
-                        if (videoCapture.IsDisposed || !videoCapture.Grab())
-                        {
-                            return;
-                        }
-
-                        frameMatIgnored = videoCapture.RetrieveMat();
+                        return;
                     }
-
-                    if (!_isRearCamera)
-                        Cv2.Flip(frameMatIgnored, frameMatIgnored, FlipMode.Y);
 
                     using (frameMatIgnored)
                     {
@@ -264,19 +269,11 @@ namespace ZenreVio.Controls
             {
                 try
                 {
-                    Mat frameMat;
-                    lock (_captureLock)
+                    var frameMat = ReadFrame(videoCapture);
+                    if (frameMat == null)
                     {
-                        if (videoCapture.IsDisposed || !videoCapture.Grab())
-                        {
-                            return;
-                        }
-
-                        frameMat = videoCapture.RetrieveMat();
+                        return;
                     }
-
-                    if (!_isRearCamera)
-                        Cv2.Flip(frameMat, frameMat, FlipMode.Y);
 
                     using (frameMat)
                     using (var memoryStream = frameMat.ToMemoryStream(".png"))
