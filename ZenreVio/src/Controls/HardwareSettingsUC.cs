@@ -140,19 +140,19 @@ namespace ZenreVio.Controls
 
         private void LoadExpanderView()
         {
-            var view = ControlEventArgs.ParentControlEventArgs?.CurrentHardwareSeetingView;
+            var view = ControlEventArgs.ParentControlEventArgs?.CurrentHardwareSettingView;
             // A requested view opens exactly that one section and closes the rest. It is then
             // reset to None so it applies only once and later visits fall back to the remembered
             // state.
-            if (view != null && view != HardwareSeetingExpandedView.None)
+            if (view != null && view != HardwareSettingExpandedView.None)
             {
                 ExpanderPreviousStatus = new ExpanderStatus()
                 {
-                    CommunicationExpanderStatus = (view == HardwareSeetingExpandedView.Communication),
-                    InputsExpanderStatus = (view == HardwareSeetingExpandedView.InputConfiguration),
-                    CameraExpanderStatus = (view == HardwareSeetingExpandedView.CameraConfiguration)
+                    CommunicationExpanderStatus = (view == HardwareSettingExpandedView.Communication),
+                    InputsExpanderStatus = (view == HardwareSettingExpandedView.InputConfiguration),
+                    CameraExpanderStatus = (view == HardwareSettingExpandedView.CameraConfiguration)
                 };
-                ControlEventArgs.ParentControlEventArgs.CurrentHardwareSeetingView = HardwareSeetingExpandedView.None;
+                ControlEventArgs.ParentControlEventArgs.CurrentHardwareSettingView = HardwareSettingExpandedView.None;
             }
         }
 

@@ -1,6 +1,3 @@
-using System.Windows;
-using System.Timers;
-
 namespace ZenreVio
 {
     /// <summary>

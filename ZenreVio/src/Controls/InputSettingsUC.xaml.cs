@@ -312,7 +312,7 @@ namespace ZenreVio.Controls
             {
                 // Sets the expanded section before HardwareSettings loads, with this screen as its
                 // parent.
-                ControlEventArgs.CurrentHardwareSeetingView = HardwareSeetingExpandedView.InputConfiguration;
+                ControlEventArgs.CurrentHardwareSettingView = HardwareSettingExpandedView.InputConfiguration;
                 LoadForm.LoadContainAreaUC(new ControlEventArgs(Views.HardwareSettings, ControlEventArgs));
             }
             catch (Exception ex)

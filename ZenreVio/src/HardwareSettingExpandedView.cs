@@ -1,12 +1,9 @@
-using System.Runtime.CompilerServices;
-using System.Windows;
-
 namespace ZenreVio
 {
     /// <summary>
     /// Which hardware-settings section is expanded; None leaves every section collapsed.
     /// </summary>
-    public enum HardwareSeetingExpandedView
+    public enum HardwareSettingExpandedView
     {
         None,
         Communication,

@@ -45,7 +45,7 @@ namespace ZenreVio.ControlsEventArgs
         /// <summary>
         /// Section the hardware settings screen opened under this one should expand.
         /// </summary>
-        public HardwareSeetingExpandedView CurrentHardwareSeetingView { get; set; }
+        public HardwareSettingExpandedView CurrentHardwareSettingView { get; set; }
 
         public BreadCrumbSettings BreadCrumbSettings { get; } = new BreadCrumbSettings();
 
