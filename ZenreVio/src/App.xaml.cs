@@ -217,10 +217,10 @@ namespace ZenreVio
                                 splashScreen.SetTextMessage("Activation failed.", System.Windows.Media.Colors.Red);
                                 // Shutdown must run on the UI thread, so it is queued through the
                                 // dispatcher at Input priority.
-                                System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Input, (Action)(() =>
+                                System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Input, () =>
                                 {
                                     System.Windows.Application.Current.Shutdown();
-                                }));
+                                });
                                 return false;
                             }
 
@@ -249,11 +249,11 @@ namespace ZenreVio
                                 splashScreen.SetTextMessage("Failed to open the local database.", System.Windows.Media.Colors.Red);
                                 // The message box and Shutdown both run on the UI thread. Invoke
                                 // blocks this worker until the user closes the box.
-                                System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Input, (Action)(() =>
+                                System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Input, () =>
                                 {
                                     AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error, false);
                                     System.Windows.Application.Current.Shutdown();
-                                }));
+                                });
                                 return false;
                             }
 
@@ -274,11 +274,11 @@ namespace ZenreVio
                             catch (Exception ex)
                             {
                                 splashScreen.SetTextMessage("Failed to upgrade the local database.", System.Windows.Media.Colors.Red);
-                                System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Input, (Action)(() =>
+                                System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Input, () =>
                                 {
                                     AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error, false);
                                     System.Windows.Application.Current.Shutdown();
-                                }));
+                                });
                                 return false;
                             }
 
