@@ -188,9 +188,9 @@ namespace ZenreVio
         protected override void OnStartup(StartupEventArgs e)
         {
             //excludes multiple instances of the application
-            bool createdNew = false;
+            bool createdNew;
             bool isNewDBFiles = false;
-            string assemblyVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(4);
+            string assemblyVersion;
             // The named mutex is system-wide, and createdNew is false whenever another copy has
             // already created it. The field keeps the handle open for the life of the process, so
             // the name still exists after ReleaseMutex below.
