@@ -368,11 +368,11 @@ namespace ZenreVio
         }
         private void RemoveSQLLocalInstanceRegKey()
         {
-            string regKeyCuProtectedSettings = @"SOFTWARE\Microsoft\Microsoft SQL Server";
+            string sqlServerKeyPath = @"SOFTWARE\Microsoft\Microsoft SQL Server";
 
             // The key is opened writable so the subtree can be deleted. If the key is missing,
             // null is returned and nothing happens.
-            using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regKeyCuProtectedSettings, true))
+            using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sqlServerKeyPath, true))
             {
                 if (key != null && key.GetSubKeyNames().Contains("UserInstances"))
                     key.DeleteSubKeyTree("UserInstances");
@@ -413,16 +413,16 @@ namespace ZenreVio
             using System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(query);
             using System.Management.ManagementObjectCollection processList = searcher.Get();
 
-            foreach (System.Management.ManagementObject obj in processList)
+            foreach (System.Management.ManagementObject process in processList)
             {
-                using (obj)
+                using (process)
                 {
                     string[] owner = new string[] { string.Empty, string.Empty };
 
                     // GetOwner returns 0 on success and writes the user and domain back into the
                     // array. The method returns the first user found, or null if the process is gone
                     // or the call fails.
-                    if (Convert.ToInt32(obj.InvokeMethod("GetOwner", owner)) == 0)
+                    if (Convert.ToInt32(process.InvokeMethod("GetOwner", owner)) == 0)
                         return owner[0];
                 }
             }
