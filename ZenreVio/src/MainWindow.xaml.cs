@@ -280,7 +280,7 @@ namespace ZenreVio
         bool CheckKeyStrokes()
         {
             string data = sbKeyStrokes.ToString();
-            return string.IsNullOrWhiteSpace(data) == false && (data.EndsWith("\r") || data.EndsWith(Environment.NewLine));
+            return !string.IsNullOrWhiteSpace(data) && (data.EndsWith("\r") || data.EndsWith(Environment.NewLine));
         }
 
         #region Initialize Methods
@@ -331,7 +331,7 @@ namespace ZenreVio
             timerLastMessage.Start();
             LoadControlData();
             StartStopTimers();
-            if (DASettings.Disconnected == true)
+            if (DASettings.Disconnected)
             {
                 CounterDetectConnection = 0;
             }
@@ -514,7 +514,7 @@ namespace ZenreVio
         void ParseKeyStrokes()
         {
             string data = sbKeyStrokes.ToString();
-            if (string.IsNullOrWhiteSpace(data) == false && (data.EndsWith("\r") || data.EndsWith(Environment.NewLine)))
+            if (!string.IsNullOrWhiteSpace(data) && (data.EndsWith("\r") || data.EndsWith(Environment.NewLine)))
             {
                 Trace.WriteLine("[DataReceived]: Source: Key Strokes, Data: " + Hex.EncodeHexString(Encoding.Default.GetBytes(data)) + Environment.NewLine + data);
                 sbKeyStrokes.Clear();
@@ -525,7 +525,7 @@ namespace ZenreVio
                     .Replace("?", string.Empty)
                     .Trim();
 
-                if (string.IsNullOrEmpty(userID) == false)
+                if (!string.IsNullOrEmpty(userID))
                 {
                     if (DASettings.ValidateUserLoginAgainstUserPINOnly)
                     {
@@ -543,7 +543,7 @@ namespace ZenreVio
 
         void SetRefreshingInText()
         {
-            if (this.Dispatcher.CheckAccess() == false)
+            if (!this.Dispatcher.CheckAccess())
             {
                 this.Dispatcher.Invoke(new Action(SetRefreshingInText));
                 return;
@@ -565,7 +565,7 @@ namespace ZenreVio
             }
             else if (DASettings.EnableAutoSynch)
             {
-                refreshingInText = CounterSyncToServer > 0 && DACommon.CurrentObject.SyncEngine.IsBusy == false ? " | Refreshing in " + CounterSyncToServer : " Refreshing ...";
+                refreshingInText = CounterSyncToServer > 0 && !DACommon.CurrentObject.SyncEngine.IsBusy ? " | Refreshing in " + CounterSyncToServer : " Refreshing ...";
             }
 
             baseUserControl1.SetRefreshingInText(refreshingInText);
@@ -623,12 +623,12 @@ namespace ZenreVio
                         }
                         else
                         {
-                            if (DACommon.CurrentObject.SyncEngine.IsBusy == false)
+                            if (!DACommon.CurrentObject.SyncEngine.IsBusy)
                             {
                                 DACommon.CurrentObject.SyncEngine.SynchronizeAsync();
                             }
 
-                            if (DACommon.CurrentObject.SyncEngine.IsBusy == false)
+                            if (!DACommon.CurrentObject.SyncEngine.IsBusy)
                             {
                                 CounterSyncToServer = DASettings.AutoSynchPeriodInSeconds;
                             }
@@ -721,7 +721,7 @@ namespace ZenreVio
                         DetectConnection();
                     }
 
-                    if (bwDetectConnection.IsBusy == false)
+                    if (!bwDetectConnection.IsBusy)
                     {
                         CounterDetectConnection = DASettings.ConnectionCheckPeriod;
                     }
@@ -806,7 +806,7 @@ namespace ZenreVio
                 }
                 else
                 {
-                    DASettings.Disconnected = Convert.ToBoolean(e.Result) == false;
+                    DASettings.Disconnected = !Convert.ToBoolean(e.Result);
                 }
 
                 SetMessageForLastSync();
@@ -835,7 +835,7 @@ namespace ZenreVio
 
         void SetMessageForLastSync()
         {
-            if (HasValidConfigurations == false)
+            if (!HasValidConfigurations)
             {
                 SetTextMessage("Application settings are not configured yet.", Colors.Red, true);
             }
@@ -844,10 +844,10 @@ namespace ZenreVio
                 StringBuilder sb = new StringBuilder();
                 Exception error = lastSyncError;
                 var color = default(Color?);
-                if (error != null && error.Message.Length > 0 && DAServer.IsConnectionLostException(error) == false)
+                if (error != null && error.Message.Length > 0 && !DAServer.IsConnectionLostException(error))
                 {
                     color = Colors.Red;
-                    if (error.Message.StartsWith("Error", StringComparison.InvariantCultureIgnoreCase) == false)
+                    if (!error.Message.StartsWith("Error", StringComparison.InvariantCultureIgnoreCase))
                     {
                         sb.Append("Error: ");
                     }
@@ -875,7 +875,7 @@ namespace ZenreVio
         {
             try
             {
-                if (this.Dispatcher.CheckAccess() == false)
+                if (!this.Dispatcher.CheckAccess())
                 {
                     this.Dispatcher.Invoke(new RunWorkerCompletedEventHandler(SyncEngine_SynchronizationCompleted), sender, e);
                     return;
@@ -1027,15 +1027,15 @@ namespace ZenreVio
             try
             {
                 if (message == null) return;
-                if (this.Dispatcher.CheckAccess() == false)
+                if (!this.Dispatcher.CheckAccess())
                 {
                     this.Dispatcher.Invoke(new Action(() => SetTextMessage(message, color, isOverridable, messageType)));
                     return;
                 }
 
-                if (isOverridable.HasValue == false)
+                if (!isOverridable.HasValue)
                 {
-                    isOverridable = color.HasValue == false;
+                    isOverridable = !color.HasValue;
                 }
                 if ((lastStatusBarMessage == null || lastStatusBarMessage.Message != message))
                 {
@@ -1070,7 +1070,7 @@ namespace ZenreVio
                 return;
             }
 
-            if ((lastStatusBarMessage == null || lastStatusBarMessage.IsOverridable == true || (DateTime.Now.Subtract(lastStatusBarMessage.DisplayedTime).TotalSeconds >= 2) || (newestMessageType == StatusBarMessageType.Error)))
+            if ((lastStatusBarMessage == null || lastStatusBarMessage.IsOverridable || (DateTime.Now.Subtract(lastStatusBarMessage.DisplayedTime).TotalSeconds >= 2) || (newestMessageType == StatusBarMessageType.Error)))
             {
                 StatusBarMessage message;
 
@@ -1081,7 +1081,7 @@ namespace ZenreVio
 
                     lastStatusBarMessage = message;
 
-                    if (message.IsOverridable == false)
+                    if (!message.IsOverridable)
                     {
                         lastNoOverrideStatusBarMessage = message;
                     }
@@ -1136,7 +1136,7 @@ namespace ZenreVio
 
         private void StartStopTimers()
         {
-            if (DASettings.Disconnected == true)
+            if (DASettings.Disconnected)
             {
                 timerSyncToServer.Stop();
                 CounterDetectConnection = DASettings.ConnectionCheckPeriod;
