@@ -866,7 +866,6 @@ namespace ZenreVio
                     sb.Append(" | Data not Refreshed yet");
                 }
                 SetTextMessage(sb.ToString(), color, true);
-                sb = null;
             }
             SetRefreshingInText();
         }
