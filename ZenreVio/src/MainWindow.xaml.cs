@@ -112,10 +112,10 @@ namespace ZenreVio
         {
             if (level < 1)
                 level = 1;
-            var robj = BreadCrumbItems.Count - (level + 1);
-            if (robj >= 0 && robj < BreadCrumbItems.Count)
+            var targetIndex = BreadCrumbItems.Count - (level + 1);
+            if (targetIndex >= 0 && targetIndex < BreadCrumbItems.Count)
             {
-                var item = BreadCrumbItems[robj];
+                var item = BreadCrumbItems[targetIndex];
                 item.NavigatedFrom = BreadCrumbItems.Last().View;
                 LoadForm.LoadContainAreaUC(item);
             }
@@ -909,11 +909,11 @@ namespace ZenreVio
             }
         }
 
-        public static void AddControl(Controls.BaseControl Ctrl)
+        public static void AddControl(Controls.BaseControl control)
         {
             try
             {
-                GetInstance.LoadControl(Ctrl);
+                GetInstance.LoadControl(control);
             }
             catch (Exception ex)
             {
@@ -931,16 +931,16 @@ namespace ZenreVio
             }
         }
 
-        void LoadControl(Controls.BaseControl Ctrl)
+        void LoadControl(Controls.BaseControl control)
         {
             try
             {
-                if (GetInstance.baseUserControl1.SurfaceContent is Controls.BaseControl ctrl && ctrl != Ctrl)
+                if (GetInstance.baseUserControl1.SurfaceContent is Controls.BaseControl currentControl && currentControl != control)
                 {
-                    ctrl.OnShowingNewUserControl(Ctrl.ControlEventArgs);
+                    currentControl.OnShowingNewUserControl(control.ControlEventArgs);
                 }
 
-                GetInstance.baseUserControl1.SurfaceContent = Ctrl;
+                GetInstance.baseUserControl1.SurfaceContent = control;
             }
             catch (Exception ex)
             {
@@ -1235,10 +1235,10 @@ namespace ZenreVio
             {
                 string currentFilePath = Process.GetCurrentProcess().MainModule.FileName;
                 string exe = processName + ".exe";
-                string bkpPath = @"Sytaria\Sytaria Workplace Kiosk";
+                string kioskFolder = @"Sytaria\Sytaria Workplace Kiosk";
                 var pathsToCheck = new List<string>();
-                pathsToCheck.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), bkpPath, exe));
-                pathsToCheck.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), bkpPath, exe));
+                pathsToCheck.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), kioskFolder, exe));
+                pathsToCheck.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), kioskFolder, exe));
 
                 foreach (string path in pathsToCheck)
                 {
