@@ -370,7 +370,7 @@ namespace ZenreVio
         {
             // When the touch keyboard setting is off, all keypad and keyboard overloads end here
             // without a callback, so callers must keep normal text entry working.
-            if (DASettings.EnableTouchScreenKeyboard == false)
+            if (!DASettings.EnableTouchScreenKeyboard)
                 return;
 
             var eventArg = new InputKeypadControlEventArgs(Views.Keypad, currentControlEventArgs)
@@ -404,7 +404,7 @@ namespace ZenreVio
 
         public static void ShowKeyboard(ControlEventArgs currentControlEventArgs, string itemName, InputKeyboardControlCallback callback, string initialValue = "", bool required = false, bool password = false)
         {
-            if (DASettings.EnableTouchScreenKeyboard == false)
+            if (!DASettings.EnableTouchScreenKeyboard)
                 return;
 
             var eventArg = new InputKeyboardControlEventArgs(Views.Keyboard, currentControlEventArgs)
