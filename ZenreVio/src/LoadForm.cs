@@ -33,16 +33,16 @@ namespace ZenreVio
 
             var currentEventArg = MainWindow.CurrentControlEventArgs;
             var currentCtrl = MainWindow.GetInstance.CurrentBaseControl;
-            var beforeManager = new BeforeShowingNewControlEventArgs { NewControlEventArgs = e };
+            var beforeShowingArgs = new BeforeShowingNewControlEventArgs { NewControlEventArgs = e };
 
             if (currentCtrl != null)
             {
                 // The current screen may veto navigation by setting Cancel; when it does, nothing
                 // below runs, so the side menu stays hidden but the current content, filters and
                 // breadcrumb are left as they were.
-                currentCtrl.BeforeShowingNewUserControl(beforeManager);
+                currentCtrl.BeforeShowingNewUserControl(beforeShowingArgs);
 
-                if (beforeManager.Cancel)
+                if (beforeShowingArgs.Cancel)
                     return;
             }
 
