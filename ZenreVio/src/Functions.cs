@@ -256,17 +256,17 @@ namespace ZenreVio
                 // piece that is not an integer makes Convert.ToInt32 throw.
                 List<int> userGroups = Convert.ToString(dt.Rows[i][idx]).Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries)
                         .Select(x => Convert.ToInt32(x.Trim())).ToList();
-                bool gr = false;
+                bool inGroup = false;
 				foreach (int group in userGroups)
 				{
 					if (groups.BinarySearch(group) >= 0)
 					{
-						gr = true;
+						inGroup = true;
                         break;
                     }
 				}
 
-				if (!gr)
+				if (!inGroup)
 				{
                     dt.Rows.RemoveAt(i);
                 }
@@ -543,17 +543,17 @@ namespace ZenreVio
 					var groups = EBOfflineData.CustomRollCallProfileValues.Groups.Select(x => x.Sys).OrderBy(x => x).ToList();
                     for (int i = users.Count - 1; i >= 0; i--)
 					{
-						bool gr = false;
+						bool inGroup = false;
 						foreach(int group in users[i].GroupSysCollection)
 						{
 							if (groups.BinarySearch(group) >= 0)
 							{
-								gr = true;
+								inGroup = true;
 								break;
 							}
 						}
 
-						if (!gr)
+						if (!inGroup)
 						{
 							users.RemoveAt(i);
 						}
