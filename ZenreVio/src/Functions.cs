@@ -1091,11 +1091,11 @@ namespace ZenreVio
 				{
 					// Each user type id maps to one legend flag: 1 Staff, 2 Visitor, 3 Patient.
 					// Other ids add nothing. An empty selection means All.
-					if (u.Sys == 1)
+					if (u.Sys == (int)UserTypes.Staff)
 						userTypeBitLegendMode |= UserTypeBitLegendModes.Staff;
-					else if (u.Sys == 3)
+					else if (u.Sys == (int)UserTypes.Patient)
 						userTypeBitLegendMode |= UserTypeBitLegendModes.Patient;
-					else if (u.Sys == 2)
+					else if (u.Sys == (int)UserTypes.Visitor)
 						userTypeBitLegendMode |= UserTypeBitLegendModes.Visitor;
 				}
 			}
