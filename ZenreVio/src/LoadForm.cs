@@ -295,7 +295,7 @@ namespace ZenreVio
             var oldControlEventArgs = MainWindow.CurrentControlEventArgs;
             System.Diagnostics.Trace.WriteLine(string.Format("[LoadForm]: NEW: <{0}>, OLD: <{1}>", ctrl.ControlEventArgs, oldControlEventArgs));
 
-            MainWindow.ShowHideManuBar(ctrl.ControlEventArgs);
+            MainWindow.ShowHideMenuBar(ctrl.ControlEventArgs);
             MainWindow.AddControl(ctrl);
             MainWindow.AddBreadCrumbItems(ctrl.ControlEventArgs);
             MainWindow.RefeshBreadCrumb();

@@ -91,7 +91,7 @@ namespace ZenreVio
                 ShowHideBreadCrumbItems(BreadCrumbItems[BreadCrumbItems.Count - 1]);
         }
 
-        public static void ShowHideManuBar(ControlEventArgs item = null)
+        public static void ShowHideMenuBar(ControlEventArgs item = null)
         {
             GetInstance.baseUserControl1.ShowHideManuBar(item != null ? item.View : CurrentControlEventArgs.View);
         }
