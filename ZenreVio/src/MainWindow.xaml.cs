@@ -139,8 +139,8 @@ namespace ZenreVio
                 if (DASettings.MiniView != value)
                 {
                     DASettings.MiniView = value;
-                    if (GetInstance.baseUserControl1.SurfaceContent is StatusBoardUC sb)
-                        sb.LoadData(true);
+                    if (GetInstance.baseUserControl1.SurfaceContent is StatusBoardUC statusBoard)
+                        statusBoard.LoadData(true);
                 }
             }
         }
