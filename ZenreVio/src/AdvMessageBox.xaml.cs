@@ -30,7 +30,7 @@ namespace ZenreVio
             }
             set
             {
-                string strDetails = "";
+                string strDetails;
                 ex = value;
                 strDetails = PrintExceptionRec(ex);
 
@@ -315,7 +315,7 @@ namespace ZenreVio
         {
             try
             {
-                string strCopy = string.Empty;
+                string strCopy;
                 // The Details button's visibility decides what is copied: the full exception text
                 // when it is shown, otherwise only the message.
                 if (btnDetails.Visibility == Visibility.Visible)
