@@ -184,7 +184,7 @@ namespace ZenreVio
 		{
 			try
 			{
-				if (this.Dispatcher.CheckAccess() == true)
+				if (this.Dispatcher.CheckAccess())
 				{
 					MessageText = message;
 					if (color != null)
