@@ -50,9 +50,9 @@ namespace ZenreVio.Classes
         /// </summary>
         public static void ForceActivate(this Window window)
         {
-            keybd_event(VK_MENU, 0x45, (uint)KEYEVENTF_EXTENDEDKEY, 0);
+            keybd_event(VK_MENU, 0x45, KEYEVENTF_EXTENDEDKEY, 0);
             Thread.Sleep(2);
-            keybd_event(VK_MENU, 0x45, (uint)(KEYEVENTF_EXTENDEDKEY | KEYEVENTF_KEYUP), 0);
+            keybd_event(VK_MENU, 0x45, KEYEVENTF_EXTENDEDKEY | KEYEVENTF_KEYUP, 0);
             var nativeWindowHandle = new WindowInteropHelper(window).Handle;
             SetForegroundWindow(nativeWindowHandle);
         }
