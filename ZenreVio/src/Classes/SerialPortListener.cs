@@ -44,8 +44,8 @@ namespace ZenreVio.Classes
             coms.Close(true, true); // close every time to reset device
             if (!(string.IsNullOrWhiteSpace(DASettings.Com1HID)) && ports.Count > 0)
             {
-                var comName = "";
-                var pnp = "";
+                string comName;
+                string pnp;
                 foreach (var device in ports)
                 {
                     // Cleared for each device so values from the previous device never carry over.
@@ -91,8 +91,8 @@ namespace ZenreVio.Classes
 
             if (!string.IsNullOrWhiteSpace(DASettings.Com2HID) && ports.Count > 0)
             {
-                var comName = "";
-                var pnp = "";
+                string comName;
+                string pnp;
                 foreach (var device in ports)
                 {
                     comName = pnp = "";
@@ -229,13 +229,13 @@ namespace ZenreVio.Classes
                                                 messageType: StatusBarMessageType.Other);
 
 
-            foreach (var v in e.UserID)
+            foreach (var rawUserID in e.UserID)
             {
-                var userID = v;
+                var userID = rawUserID;
                 var strMsg = string.Empty;
                 try
                 {
-                    Trace.WriteLine(String.Format("[{0}/{1}] Raw UserID= '{2}'", cnt, e.UserID.Length, v));
+                    Trace.WriteLine(String.Format("[{0}/{1}] Raw UserID= '{2}'", cnt, e.UserID.Length, rawUserID));
                    
                     if (e.UserID.Length > 1)
                         strMsg += String.Format("UserID {0}/{1}, multiple UserIDs are found\r\n\r\n", cnt, e.UserID.Length);
@@ -315,13 +315,13 @@ namespace ZenreVio.Classes
             (sender as ManagementEventWatcher).Stop();
 
             // Only Ports-class devices not in Error or Degraded status are counted.
-            using ManagementObjectSearcher mObject = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity " +
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity " +
                 "WHERE PNPClass = 'Ports' " +
                 "AND Status <> 'Error' " +
                 "AND Status <> 'Degraded'");
-            if (mObject != null)
+            if (searcher != null)
             {
-                using System.Management.ManagementObjectCollection commPorts = mObject.Get();
+                using System.Management.ManagementObjectCollection commPorts = searcher.Get();
                 if (commPorts.Count == 0)
                 {
                     Trace.WriteLine(string.Format("Device Count: 0 {0}", 0), commPorts.ToString());
@@ -362,17 +362,17 @@ namespace ZenreVio.Classes
         /// </summary>
         private string GetHardwareID(string comPortName)
         {
-            var cnt = ""; 
+            string comName;
             string pnp = "";
             if (SerialPortLibrary.EBSerialPort.SerialPortDetails.Get().Count == 0)
                 return pnp;
             foreach (var port in SerialPortLibrary.EBSerialPort.SerialPortDetails.Get())
             {
                 // Cleared for each device so a value from the previous device never carries over.
-                cnt = pnp = "";
+                comName = pnp = "";
                 var nameVal = port["Name"].ToString();
                 if (!string.IsNullOrEmpty(nameVal))
-                    cnt = GetComName(nameVal);
+                    comName = GetComName(nameVal);
                 var pnpVal = port["PNPDeviceID"].ToString();
                 if (!string.IsNullOrEmpty(pnpVal))
                 {
@@ -380,8 +380,8 @@ namespace ZenreVio.Classes
                     Trace.WriteLine("Device ID: " + pnp.ToString());
                 }
                 var descVal = port["Description"].ToString();
-                Trace.WriteLine("Device: " + cnt + "; " + pnp + "; " + descVal);
-                if (comPortName == cnt)
+                Trace.WriteLine("Device: " + comName + "; " + pnp + "; " + descVal);
+                if (comPortName == comName)
                     return pnp;
             }
 
@@ -408,7 +408,7 @@ namespace ZenreVio.Classes
             {
                 try
                 {
-                    System.Management.ManagementObjectSearcher searcher = null;
+                    System.Management.ManagementObjectSearcher searcher;
 
                     var selectClause = "SELECT * FROM Win32_PnPEntity WHERE ";
                     
