@@ -133,7 +133,7 @@ namespace ZenreVio.ConsumerConfiguration
             {
                 lock (_lock)
                 {
-                    var isLocked = false;
+                    bool isLocked;
                     // For example, a selected input of 2 reads the key "relay2State"; a missing
                     // key counts as unlocked.
                     var key = $"relay{DASettings.InputModuleSelectedInput}State";
