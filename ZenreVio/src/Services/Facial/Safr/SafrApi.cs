@@ -38,15 +38,15 @@ namespace ZenreVio.Services.Facial.Safr
         {
             // Construction fails unless the configured integration is this service's settings
             // type.
-            var f = DASettings.FacialRecognitionIntegration as IntegrationSettingSafr;
-            if (f == null)
+            var safrSettings = DASettings.FacialRecognitionIntegration as IntegrationSettingSafr;
+            if (safrSettings == null)
             {
                 throw new Exception("No Facial Recognition Integration found. Please specify the integration to use in Settings -> System.");
             }
 
-            _userName = f.UserName;
-            _password = f.Password;
-            _directory = f.Directory;
+            _userName = safrSettings.UserName;
+            _password = safrSettings.Password;
+            _directory = safrSettings.Directory;
         }
 
         public async Task<IdentifiedFaceResponse> IdentifyFaceFromImage(string imageFilePath)
@@ -130,15 +130,15 @@ namespace ZenreVio.Services.Facial.Safr
 
             using (var stream = await response.Content.ReadAsStreamAsync())
             {
-                var bi3 = new BitmapImage();
-                bi3.BeginInit();
-                bi3.StreamSource = stream;
+                var image = new BitmapImage();
+                image.BeginInit();
+                image.StreamSource = stream;
                 // OnLoad reads the whole image before the stream is disposed. Freeze lets the
                 // image be used from other threads.
-                bi3.CacheOption = BitmapCacheOption.OnLoad;
-                bi3.EndInit();
-                bi3.Freeze();
-                return bi3;
+                image.CacheOption = BitmapCacheOption.OnLoad;
+                image.EndInit();
+                image.Freeze();
+                return image;
             }
         }
 
@@ -172,8 +172,7 @@ namespace ZenreVio.Services.Facial.Safr
             }
 
             string json = await response.Content.ReadAsStringAsync();
-            var faceResponse = JsonConvert.DeserializeObject<IdentifiedFaceResponse>(json);
-            return faceResponse;
+            return JsonConvert.DeserializeObject<IdentifiedFaceResponse>(json);
         }
 
         public async Task<bool> UpdatePersonDetails(string personId, UpdatePersonRequest person)
