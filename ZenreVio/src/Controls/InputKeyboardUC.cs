@@ -33,7 +33,7 @@ namespace ZenreVio.Controls
                 // Keeps the raw initial value, possibly null, for change detection when leaving
                 // the page.
                 initialValue = keyboardEventArgs.InitialValue;
-                if (keyboardEventArgs.Password == true)
+                if (keyboardEventArgs.Password)
                 {
                     passwordBoxInput.Password = keyboardEventArgs.InitialValue ?? "";
                     textBoxInput.Visibility = Visibility.Hidden;
@@ -52,7 +52,7 @@ namespace ZenreVio.Controls
         {
             try
             {
-                if (this.Dispatcher.CheckAccess() == false)
+                if (!this.Dispatcher.CheckAccess())
                 {
                     this.Dispatcher.Invoke(() => { BeforeShowingNewUserControl(e); });
                     return;
@@ -63,7 +63,7 @@ namespace ZenreVio.Controls
                 // Prompts only when navigating from inside the roll-call config details flow to a
                 // view outside it. Moves within the flow pass silently, and an earlier cancel is
                 // respected.
-                if (e.Cancel == false && ControlEventArgs.HasParentViewOrMe(Views.RollCallConfigDetails) && e.NewControlEventArgs.HasParentViewOrMe(Views.RollCallConfigDetails) == false)
+                if (!e.Cancel && ControlEventArgs.HasParentViewOrMe(Views.RollCallConfigDetails) && !e.NewControlEventArgs.HasParentViewOrMe(Views.RollCallConfigDetails))
                 {
                     // ValidateInput returns null for blank input, so a blank initial value counts
                     // as null and an unchanged blank box is not a change. A non-blank initial
@@ -103,7 +103,7 @@ namespace ZenreVio.Controls
         {
             try
             {
-                UIElement element = null;
+                UIElement element;
                 if (passwordBoxInput.Visibility == Visibility.Visible)
                 {
                     element = passwordBoxInput;
@@ -129,7 +129,7 @@ namespace ZenreVio.Controls
                     case KeyboardCustomKeys.Backspace:
                         // Focus is moved to the box first so the simulated key goes to the input
                         // and not to the keyboard button.
-                        if (element.IsFocused == false)
+                        if (!element.IsFocused)
                         {
                             element.Focus();
                         }
@@ -139,9 +139,9 @@ namespace ZenreVio.Controls
                         btnDone_Click(this, new RoutedEventArgs());
                         break;
                     default:
-                        if (string.IsNullOrEmpty(e.Text) == false)
+                        if (!string.IsNullOrEmpty(e.Text))
                         {
-                            if (element.IsFocused == false)
+                            if (!element.IsFocused)
                             {
                                 element.Focus();
                             }
@@ -152,7 +152,7 @@ namespace ZenreVio.Controls
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Trace.WriteLine(((Exception)ex).ToStringRecursive());
+                System.Diagnostics.Trace.WriteLine(ex.ToStringRecursive());
             }
         }
 
@@ -168,7 +168,7 @@ namespace ZenreVio.Controls
             {
                 if (string.IsNullOrWhiteSpace(keyboardEventArgs.Password ? passwordBoxInput.Password : textBoxInput.Text))
                 {
-                    if (showErrors == true)
+                    if (showErrors)
                     {
                         textBlockError.Text = "Field is required.";
                     }
@@ -208,7 +208,7 @@ namespace ZenreVio.Controls
             var value = ValidateInput();
             // Blank input blocks saving only when Required is set. Otherwise the callback gets
             // null.
-            if (string.IsNullOrWhiteSpace(value) && keyboardEventArgs != null && keyboardEventArgs.Required == true)
+            if (string.IsNullOrWhiteSpace(value) && keyboardEventArgs != null && keyboardEventArgs.Required)
             {
                 return false;
             }
@@ -264,7 +264,7 @@ namespace ZenreVio.Controls
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Trace.WriteLine(((Exception)ex).ToStringRecursive());
+                System.Diagnostics.Trace.WriteLine(ex.ToStringRecursive());
             }
         }
     }

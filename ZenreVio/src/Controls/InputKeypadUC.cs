@@ -44,7 +44,7 @@ namespace ZenreVio.Controls
         {
             try
             {
-                if (this.Dispatcher.CheckAccess() == false)
+                if (!this.Dispatcher.CheckAccess())
                 {
                     this.Dispatcher.Invoke(() => { BeforeShowingNewUserControl(e); });
                     return;
@@ -52,7 +52,7 @@ namespace ZenreVio.Controls
 
                 base.BeforeShowingNewUserControl(e);
 
-                if (e.Cancel == false && ControlEventArgs.HasParentViewOrMe(Views.RollCallConfigDetails) && e.NewControlEventArgs.HasParentViewOrMe(Views.RollCallConfigDetails) == false)
+                if (!e.Cancel && ControlEventArgs.HasParentViewOrMe(Views.RollCallConfigDetails) && !e.NewControlEventArgs.HasParentViewOrMe(Views.RollCallConfigDetails))
                 {
                     // The int? comparison is lifted, so invalid, out-of-range or blank input (all
                     // null) differs from any non-null initial value and triggers the prompt.
@@ -85,7 +85,7 @@ namespace ZenreVio.Controls
                         textBoxInput.Clear();
                         break;
                     case KeyboardCustomKeys.Backspace:
-                        if (textBoxInput.IsFocused == false)
+                        if (!textBoxInput.IsFocused)
                         {
                             textBoxInput.Focus();
                         }
@@ -95,9 +95,9 @@ namespace ZenreVio.Controls
                         btnDone_Click(this, new RoutedEventArgs());
                         break;
                     default:
-                        if (string.IsNullOrEmpty(e.Text) == false)
+                        if (!string.IsNullOrEmpty(e.Text))
                         {
-                            if (textBoxInput.IsFocused == false)
+                            if (!textBoxInput.IsFocused)
                             {
                                 textBoxInput.Focus();
                             }
@@ -108,7 +108,7 @@ namespace ZenreVio.Controls
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Trace.WriteLine(((Exception)ex).ToStringRecursive());
+                System.Diagnostics.Trace.WriteLine(ex.ToStringRecursive());
             }
         }
 
@@ -121,7 +121,7 @@ namespace ZenreVio.Controls
                 // fails and reports an invalid value.
                 if (string.IsNullOrWhiteSpace(textBoxInput.Text))
                 {
-                    if (showErrors == true)
+                    if (showErrors)
                     {
                         textBlockError.Text = "Value is required.";
                     }
@@ -132,9 +132,9 @@ namespace ZenreVio.Controls
             int value;
             // The null fallback never applies, because TextBox.Text is not null. Values outside
             // the Int32 range fail TryParse, and a leading sign or spaces are accepted.
-            if (int.TryParse(textBoxInput.Text ?? "0", out value) == false)
+            if (!int.TryParse(textBoxInput.Text ?? "0", out value))
             {
-                if (showErrors == true)
+                if (showErrors)
                 {
                     textBlockError.Text = "Invalid value.";
                 }
@@ -145,7 +145,7 @@ namespace ZenreVio.Controls
             // while 1 and 10 are accepted.
             if (keypadEventArgs != null && keypadEventArgs.MinValue.HasValue && value < keypadEventArgs.MinValue)
             {
-                if (showErrors == true)
+                if (showErrors)
                 {
                     textBlockError.Text = string.Format("Value must be greater than or equal to {0}.", keypadEventArgs.MinValue);
                 }
@@ -154,7 +154,7 @@ namespace ZenreVio.Controls
 
             if (keypadEventArgs != null && keypadEventArgs.MaxValue.HasValue && value > keypadEventArgs.MaxValue)
             {
-                if (showErrors == true)
+                if (showErrors)
                 {
                     textBlockError.Text = string.Format("Value must be less than or equal to {0}.", keypadEventArgs.MaxValue);
                 }
@@ -239,7 +239,7 @@ namespace ZenreVio.Controls
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Trace.WriteLine(((Exception)ex).ToStringRecursive());
+                System.Diagnostics.Trace.WriteLine(ex.ToStringRecursive());
             }
         }
     }
