@@ -62,48 +62,46 @@ namespace ZenreVio.Controls
             #region Enhanced Code Snippet including Grayscale
             // The palette cells depend on ActualWidth and ActualHeight, so it can only be drawn
             // after layout, on Loaded.
-            double xDrawlineheight = MainGrid.ActualWidth - 18.6;
-            double xDrawlinewidth = MainGrid.ActualHeight - 14;
+            double drawWidth = MainGrid.ActualWidth - 18.6;
+            double drawHeight = MainGrid.ActualHeight - 14;
             // The area is split into 18 columns by 13 rows; each cell is one pixel oversize to
             // hide gaps between them.
-            double HorRect = xDrawlineheight / 18.0;
-            double VerRect = xDrawlinewidth / 13.0;
+            double cellWidth = drawWidth / 18.0;
+            double cellHeight = drawHeight / 13.0;
             int Red = 0;
             int Green = 0;
             int Blue = 0;
-            int padd = 0;
-            int padr = 0;
-            for (int step = 0; step <= 17; step++)
+            for (int column = 0; column <= 17; column++)
             {
-                for (int step2 = 0; step2 <= 12; step2++)
+                for (int row = 0; row <= 12; row++)
                 {
                     // The first 12 rows form a 6 step web-safe colour cube in 51 unit steps; the
                     // lower six rows add 153 to blue, giving 153, 204 and 255.
-                    Red = 51 * (step % 6);
-                    padd = (step / 6) * 51;
-                    if (step2 >= 6)
+                    Red = 51 * (column % 6);
+                    Blue = (column / 6) * 51;
+                    if (row >= 6)
                     {
-                        padd = padd + 153;
+                        Blue = Blue + 153;
                     }
-                    if (padd > 255)
+                    if (Blue > 255)
                     {
-                        padd = 255;
+                        Blue = 255;
                     }
-                    padr = 51 * (step2 % 6);
+                    Green = 51 * (row % 6);
                     // The last row is a grey ramp from 0 to 255 in steps of 15 across the 18
                     // columns.
-                    if (step2 == 12)
+                    if (row == 12)
                     {
-                        Red = 15 * step;
-                        padd = 15 * step;
-                        padr = 15 * step;
+                        Red = 15 * column;
+                        Blue = 15 * column;
+                        Green = 15 * column;
                     }
-                    Brush CountBrush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, (byte)Red, (byte)padr, (byte)padd));
+                    Brush cellBrush = new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, (byte)Red, (byte)Green, (byte)Blue));
                     wrapPanel = new WrapPanel()
                     {
-                        Width = HorRect + 1,
-                        Height = VerRect + 1,
-                        Background = CountBrush
+                        Width = cellWidth + 1,
+                        Height = cellHeight + 1,
+                        Background = cellBrush
                     };
                     wrapPanel.MouseLeftButtonUp += panel_MouseUp;
                     MainGrid.Children.Add(wrapPanel);

@@ -46,7 +46,7 @@ namespace ZenreVio.Controls
                 // unparsable name save 0, which the settings page shows as "Auto".
                 int runTimeBaudRate = 0;
                 string name = ((Button)sender).Name.Replace("btn", "");
-                if (int.TryParse(name, out baudRate) == true)
+                if (int.TryParse(name, out baudRate))
                 {
                     if (baudRate > 0)
                     {
