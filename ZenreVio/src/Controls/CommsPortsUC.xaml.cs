@@ -98,7 +98,7 @@ namespace ZenreVio.Controls
             button.SetValue(Grid.RowProperty, row);
             button.Content = textBlock;
             // Each call creates a new Button, so this check never finds it already present.
-            if (MainGrid.Children.Contains(button) == false)
+            if (!MainGrid.Children.Contains(button))
             {
                 MainGrid.Children.Add(button);
             }

@@ -49,7 +49,7 @@ namespace ZenreVio.Controls
             SystemEvents_DisplaySettingsChanged(null, EventArgs.Empty);
             SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
             LoadExpanderView();
-            AddControlls();
+            AddControls();
         }
 
         public override void OnShowingNewUserControl(ControlEventArgs newUserControlEventArgs)
@@ -96,7 +96,7 @@ namespace ZenreVio.Controls
             }
         }
 
-        private void AddControlls()
+        private void AddControls()
         {
             CommunicationGrid.Children.Add(new CommsSettingsUC(ControlEventArgs));
             InputsGrid.Children.Add(new InputConfigurationsUC(ControlEventArgs));
@@ -120,7 +120,7 @@ namespace ZenreVio.Controls
             if (AllowOpenAll)
                 return;
 
-            if (sender is Grid == false)
+            if (!(sender is Grid))
                 return;
 
             var allOtherGrids = _expanders.Where(g => g.Name != ((Grid)sender).Name);
