@@ -42,11 +42,11 @@ namespace ZenreVio.Controls
                 Point point = e.ManipulationOrigin;
                 Vector vector = e.DeltaManipulation.Translation;
                 Vector vector1 = e.DeltaManipulation.Scale;
-                Rectangle frameworkElement = e.OriginalSource as Rectangle;
+                Rectangle rectangle = e.OriginalSource as Rectangle;
                 // Once the element's transformed bounds leave the container, inertial motion is
                 // stopped outright while a direct drag only reports the overshoot so the window
                 // can give boundary feedback.
-                if (CalculateOvershoot(frameworkElement, e.ManipulationContainer, out Vector overshoot))
+                if (CalculateOvershoot(rectangle, e.ManipulationContainer, out Vector overshoot))
                 {
                     if (e.IsInertial)
                     {
@@ -57,28 +57,28 @@ namespace ZenreVio.Controls
                     e.ReportBoundaryFeedback(new ManipulationDelta(overshoot, 0, new Vector(), new Vector()));
                 }
 
-                if (frameworkElement == null)
+                if (rectangle == null)
                 {
                     return;
                 }
 
                 // The cast assumes the rectangle's RenderTransform is a MatrixTransform; any other
                 // transform type throws and ends up in the error box below.
-                Matrix matrix = ((MatrixTransform) frameworkElement.RenderTransform).Matrix;
+                Matrix matrix = ((MatrixTransform) rectangle.RenderTransform).Matrix;
                 // Rotation, scale and translation are applied in this order around the
                 // manipulation origin; changing the order changes where the element ends up.
                 matrix.RotateAt(e.DeltaManipulation.Rotation, point.X, point.Y);
                 Vector scale = e.DeltaManipulation.Scale;
-                double x = scale.X;
+                double scaleX = scale.X;
                 scale = e.DeltaManipulation.Scale;
                 // The X scale factor is used for both axes, so zooming stays proportional even if
                 // the gesture reports unequal X and Y scale.
-                matrix.ScaleAt(x, scale.X, point.X, point.Y);
+                matrix.ScaleAt(scaleX, scale.X, point.X, point.Y);
                 scale = e.DeltaManipulation.Translation;
-                double x1 = scale.X;
+                double translationX = scale.X;
                 scale = e.DeltaManipulation.Translation;
-                matrix.Translate(x1, scale.Y);
-                frameworkElement.RenderTransform = new MatrixTransform(matrix);
+                matrix.Translate(translationX, scale.Y);
+                rectangle.RenderTransform = new MatrixTransform(matrix);
                 e.Handled = true;
             }
             catch (Exception exception)

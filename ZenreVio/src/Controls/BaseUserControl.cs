@@ -84,17 +84,17 @@ namespace ZenreVio.Controls
         public void SetMessageText(string message, Color? color)
         {
             int spaceIndex = message.IndexOf(' ');
-            string str = spaceIndex < 0 ? string.Empty : message.Substring(0, spaceIndex);
-            if (str == "Connected")
+            string firstWord = spaceIndex < 0 ? string.Empty : message.Substring(0, spaceIndex);
+            if (firstWord == "Connected")
             {
-                lblConnect.Text = str;
+                lblConnect.Text = firstWord;
                 lblConnect.Foreground = new SolidColorBrush(GlobalData.PresentColor);
                 connectionSwatch.Fill = new SolidColorBrush(GlobalData.PresentColor);
                 lblMessage.Text = message.Substring(message.IndexOf(' '));
             }
-            else if (str == "Disconnected")
+            else if (firstWord == "Disconnected")
             {
-                lblConnect.Text = str;
+                lblConnect.Text = firstWord;
                 lblConnect.Foreground = new SolidColorBrush(GlobalData.NotPresentColor);
                 connectionSwatch.Fill = new SolidColorBrush(GlobalData.NotPresentColor);
                 lblMessage.Text = message.Substring(message.IndexOf(' '));
