@@ -500,15 +500,15 @@ namespace ZenreVio.Controls
                         // view row the mode stays null and every type is listed.
                         if (ControlEventArgs.HasParentView(Views.RollCallMiniView))
                         {
-                            var rollCallViews = DASettings.DefaultRollCallProfile != null ?
+                            var rollCallView = DASettings.DefaultRollCallProfile != null ?
                                 DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallViews>(DACommon.CurrentObject.DALocal.GetRollCallViewsQuery(DASettings.DefaultRollCallProfile, null, null, true)).FirstOrDefault() : null;
-                            if (rollCallViews != null)
+                            if (rollCallView != null)
                             {
-                                mode = rollCallViews.UserTypeBitLegendMode;
+                                mode = rollCallView.UserTypeBitLegendMode;
                             }
                         }
 
-                        List<FilterItem<int>> sys = DACommon.CurrentObject.DALocal
+                        List<FilterItem<int>> userTypeItems = DACommon.CurrentObject.DALocal
                         .LoadSQL<BDUserTypes>(DACommon.CurrentObject.DALocal.GetUserTypesQuery(null, DASettings.HealthCare))
                         .Select(x => new FilterItem<int>()
                         {
@@ -519,7 +519,7 @@ namespace ZenreVio.Controls
                         .ToList();
 
                         this.listItems = new List<FilterItem>();
-                        foreach (var item in sys)
+                        foreach (var item in userTypeItems)
                         {
                             // On the board filter, the user type with Sys 2 is only offered when
                             // guests are shown.
@@ -574,7 +574,7 @@ namespace ZenreVio.Controls
                     // Completion runs on the thread that started the worker; the Invoke makes sure
                     // the grid is updated on its own dispatcher.
                     this.dgFilters.Dispatcher.Invoke(
-                    (Action)(
+                    (
                         () =>
                         {
                             this.dgFilters.ItemsSource = this.listItems;
@@ -664,16 +664,16 @@ namespace ZenreVio.Controls
         {
             List<BDItem<TSys>> list = new List<BDItem<TSys>>();
 
-            var list2 = this.dgFilters.Items.OfType<FilterItem>().Where(x => x.IsChecked).ToList();
+            var checkedItems = this.dgFilters.Items.OfType<FilterItem>().Where(x => x.IsChecked).ToList();
             // An all-checked list is stored as empty, so "every item" and "no restriction" share
             // one representation; the count compares against all grid rows, so with 5 rows and 5
             // ticked the result is an empty list.
-            if (list2.Count == this.dgFilters.Items.Count)
+            if (checkedItems.Count == this.dgFilters.Items.Count)
             {
-                list2 = new List<FilterItem>();
+                checkedItems = new List<FilterItem>();
             }
 
-            foreach (var item in list2)
+            foreach (var item in checkedItems)
             {
                 // The cast unboxes the stored Sys, so TSys has to match the type placed in
                 // FilterItem.Sys for this filter: int for ids, bool? for roll-call states.
