@@ -25,7 +25,7 @@ namespace ZenreVio.Controls
     public partial class InputConfigurationsUC : BaseControl
     {
         protected bool IsDataLoaded { get; set; }
-        private const string DefautPort = "80";
+        private const string DefaultPort = "80";
         private const string CloseName = "Close";
         private const string CancelName = "Cancel";
         private static IList<BDDevices> _devices;
@@ -174,7 +174,7 @@ namespace ZenreVio.Controls
             }
         }
 
-        private void EnableDisableControlls()
+        private void EnableDisableControls()
         {
             btnEdit.IsEnabled = !this.IsNoneSelected;
             btnDelete.IsEnabled = !this.IsNoneSelected;
@@ -210,8 +210,8 @@ namespace ZenreVio.Controls
         private void LoadComboBoxes(int deviceSys)
         {
             // Load the item sources for comboboxes:
-            Func<IBasicData, ComboItem> predicate = data => new ComboItem { Id = data.Sys, Name = data.Name };
-            cmbInputInputModule.ItemsSource = _devices.Select(predicate);
+            Func<IBasicData, ComboItem> mapper = data => new ComboItem { Id = data.Sys, Name = data.Name };
+            cmbInputInputModule.ItemsSource = _devices.Select(mapper);
             // When there are no devices, -1 is selected. It matches no item, so the combo shows
             // nothing.
             cmbInputInputModule.SelectedValue = _devices.Count > 0 ? deviceSys : -1;
@@ -225,7 +225,7 @@ namespace ZenreVio.Controls
                 return;
             }
 
-            EnableDisableControlls();
+            EnableDisableControls();
 
             if (!this.IsNoneSelected)
             {
@@ -267,10 +267,10 @@ namespace ZenreVio.Controls
         private void BaseControl_Unloaded(object sender, RoutedEventArgs e)
         {
             SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
-            DeattacheEvents();
+            DetachEvents();
         }
 
-        private void DeattacheEvents()
+        private void DetachEvents()
         {
             cmbInputInputModule.SelectionChanged -= CmbInputInput_SelectionChanged;
         }
@@ -509,17 +509,17 @@ namespace ZenreVio.Controls
 
         private void txtPort_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            e.Handled = IsTextNumeric(e.Text);
+            e.Handled = ContainsNonDigit(e.Text);
         }
 
         /// <summary>
         /// Returns true when the text has any character other than 0-9, for example "8a" gives true
         /// and "80" gives false. A true result is used as Handled, so the input is dropped.
         /// </summary>
-        private static bool IsTextNumeric(string str)
+        private static bool ContainsNonDigit(string text)
         {
             var reg = new Regex("[^0-9]");
-            return reg.IsMatch(str);
+            return reg.IsMatch(text);
         }
 
         private void btnEdit_Click(object sender, RoutedEventArgs e)
@@ -571,7 +571,7 @@ namespace ZenreVio.Controls
             txtPort.IsEnabled = false;
             txtIpAddress.IsEnabled = false;
             cmbInputInputModule.IsEnabled = true;
-            this.EnableDisableControlls();
+            this.EnableDisableControls();
         }
 
         private void btnNew_Click(object sender, RoutedEventArgs e)
@@ -582,7 +582,7 @@ namespace ZenreVio.Controls
             _isNewModeEnabled = true;
 
             // Stored so that a reload after using the keyboard still shows the default port.
-            _portNumberFromKeyboard = DefautPort;
+            _portNumberFromKeyboard = DefaultPort;
 
             cmbInputInputModule.SelectedValue = -1;
             cmbInputInputModule.IsEnabled = false;
@@ -592,7 +592,7 @@ namespace ZenreVio.Controls
             txtIpAddress.IsEnabled = true;
 
             txtName.Text = string.Empty;
-            txtPort.Text = DefautPort;
+            txtPort.Text = DefaultPort;
             AssignSystemIpAddress();
             // Stored too, so that a reload after using the keyboard still shows the system IP.
             _ipaddressFromKeyboard = txtIpAddress.Text;

@@ -186,7 +186,7 @@ namespace ZenreVio.Controls
             // With no module (-1), the input selection is cleared and its combo box is disabled.
             cmbInputs.SelectedValue = DASettings.InputSelectedModule == -1 ? -1 : DASettings.InputModuleSelectedInput;
             cmbInputs.IsEnabled = DASettings.InputSelectedModule != -1;
-            // Paired with DeattacheEvents in Unloaded.
+            // Paired with DetachEvents in Unloaded.
             AttachEvents();
         }
 
@@ -268,11 +268,11 @@ namespace ZenreVio.Controls
             // Keeps typed text even if the keyboard callback never ran.
             DASettings.InputLockMessage = this.textBoxMessage.Text;
             SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
-            this.DeattacheEvents();
+            this.DetachEvents();
         }
 
 
-        private void DeattacheEvents()
+        private void DetachEvents()
         {
             this.cmbInputInputModule.SelectionChanged -= CmbInputInput_SelectionChanged;
             this.cmbInputs.SelectionChanged -= CmbInputInput_SelectionChanged;
@@ -295,15 +295,15 @@ namespace ZenreVio.Controls
 
         private void txtPort_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // IsTextNumeric is true when the text holds any character outside 0-9, so non-digits
+            // ContainsNonDigit is true when the text holds any character outside 0-9, so non-digits
             // are rejected. An empty string is let through.
-            e.Handled = IsTextNumeric(e.Text);
+            e.Handled = ContainsNonDigit(e.Text);
         }
 
-        private static bool IsTextNumeric(string str)
+        private static bool ContainsNonDigit(string text)
         {
             Regex reg = new Regex("[^0-9]");
-            return reg.IsMatch(str);
+            return reg.IsMatch(text);
         }
 
         private void btnConfigure_Click_1(object sender, RoutedEventArgs e)
