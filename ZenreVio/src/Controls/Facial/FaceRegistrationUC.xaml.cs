@@ -120,7 +120,7 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 		if (_args.FaceInfo == null || !_args.FaceInfo.HasFaceId) return;
 		bool? res = new MessageWindow("Facial data will be deleted permanently. Continue?").ShowDialog();
 		if (res.GetValueOrDefault()) {
-			if (await UnregisteredFace(_args.FaceInfo.PersonId)) {
+			if (await UnregisterFace(_args.FaceInfo.PersonId)) {
 				ResetState(true);
 			}
 		}
@@ -138,15 +138,15 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 		_captureMode = false;
 		CaptureBtnEnabled = false;
 
-		Mat mat1;
+		Mat capturedFrame;
 		lock (_captureLock) {
 			_videoCapture.Grab();
-			mat1 = _videoCapture.RetrieveMat();
+			capturedFrame = _videoCapture.RetrieveMat();
 		}
-		using (mat1) {
-			if (!_isRearCamera) Cv2.Flip(mat1, mat1, FlipMode.Y);
+		using (capturedFrame) {
+			if (!_isRearCamera) Cv2.Flip(capturedFrame, capturedFrame, FlipMode.Y);
 			await Task.WhenAny(_identifyTask);
-			mat1.SaveImage(_capturedImagePath);
+			capturedFrame.SaveImage(_capturedImagePath);
 		}
 
 		//Registering face
@@ -418,7 +418,7 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 			bool? res = new MessageWindow(message).ShowDialog();
 			if (!res.GetValueOrDefault()) return;
 
-			unregistered = await UnregisteredFace(face.PersonId);
+			unregistered = await UnregisterFace(face.PersonId);
 		});
 
 		// This runs on the identify loop's thread, and ResetState sets UI properties.
@@ -430,7 +430,7 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 		return unregistered;
 	}
 
-	private async Task<bool> UnregisteredFace(string personId) {
+	private async Task<bool> UnregisterFace(string personId) {
 		var success = await _safrApi.Unregister(personId);
 		MainWindow.GetInstance.SetTextMessage(success ? "Successfully unregistered face!" : "Failed to unregister face...", success ? Colors.Yellow : Colors.Red);
 
