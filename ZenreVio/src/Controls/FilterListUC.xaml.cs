@@ -523,7 +523,7 @@ namespace ZenreVio.Controls
                         {
                             // On the board filter, the user type with Sys 2 is only offered when
                             // guests are shown.
-                            if (!ControlEventArgs.HasParentView(Views.StatusBoardFilter) || (DASettings.ShowGuests || item.Sys != 2))
+                            if (!ControlEventArgs.HasParentView(Views.StatusBoardFilter) || (DASettings.ShowGuests || item.Sys != (int)UserTypes.Visitor))
                             {
                                 // A null, UNKNOWN or All mode lists every type; otherwise types 1, 2
                                 // and 3 are listed only when the matching Staff, Visitor or
@@ -533,9 +533,9 @@ namespace ZenreVio.Controls
                                     !mode.HasValue ||
                                     mode.Value == UserTypeBitLegendModes.UNKNOWN ||
                                      mode.Value == UserTypeBitLegendModes.All ||
-                                    ((((mode.Value & UserTypeBitLegendModes.Staff) == UserTypeBitLegendModes.Staff) || item.Sys != 1) &&
-                                   (((mode.Value & UserTypeBitLegendModes.Visitor) == UserTypeBitLegendModes.Visitor) || item.Sys != 2) &&
-                                    (((mode.Value & UserTypeBitLegendModes.Patient) == UserTypeBitLegendModes.Patient) || item.Sys != 3)))
+                                    ((((mode.Value & UserTypeBitLegendModes.Staff) == UserTypeBitLegendModes.Staff) || item.Sys != (int)UserTypes.Staff) &&
+                                   (((mode.Value & UserTypeBitLegendModes.Visitor) == UserTypeBitLegendModes.Visitor) || item.Sys != (int)UserTypes.Visitor) &&
+                                    (((mode.Value & UserTypeBitLegendModes.Patient) == UserTypeBitLegendModes.Patient) || item.Sys != (int)UserTypes.Patient)))
                                 {
                                     this.listItems.Add(new FilterItem()
                                     {
