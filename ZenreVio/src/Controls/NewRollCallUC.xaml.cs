@@ -264,20 +264,20 @@ namespace ZenreVio.Controls
                 // that one. The field is replaced with the result so the summary opened next shows
                 // the saved header.
                 this.rollCallHeader = Functions.CreateOrReconfigureRollCall(this.rollCallHeader?.RollCallHeaderSys);
-                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (Action)(() =>
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, () =>
                 {
                     ControlEventArgs ev = this.ControlEventArgs.ParentControlEventArgs;
                     // Walks up the chain of parent event args to the nearest roll call list view,
                     // so the summary opens as its child and going back returns there rather than
                     // to this form. If no such ancestor exists, this form's own args become the
                     // parent.
-                    while (ev != null && (ev as ZenreVio.ControlsEventArgs.ControlEventArgs).View != Views.RollCall)
+                    while (ev != null && ev.View != Views.RollCall)
                     {
-                        ev = (ev as ZenreVio.ControlsEventArgs.ControlEventArgs).ParentControlEventArgs;
+                        ev = ev.ParentControlEventArgs;
                     }
                     LoadForm.LoadContainAreaUC(new RollCallHeaderControlEventArgs(Views.OpenRollCall, (ev ?? this.ControlEventArgs)) { RollCallHeaderSys = rollCallHeader.RollCallHeaderSys, ItemName = string.Format("SUMMARY ({0})", rollCallHeader.RollCallNumber) });
                     btnAddRollCall.IsEnabled = true;
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -289,7 +289,7 @@ namespace ZenreVio.Controls
                 // Queued on the dispatcher because the wait cursor and the button belong to the UI
                 // thread. It runs on both success and failure, so the cursor never stays stuck on
                 // Wait and a failed save can be tried again.
-                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (Action)(() => { Mouse.OverrideCursor = null; btnAddRollCall.IsEnabled = true; }));
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, () => { Mouse.OverrideCursor = null; btnAddRollCall.IsEnabled = true; });
             }
         }
 

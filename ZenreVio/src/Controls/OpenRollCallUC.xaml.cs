@@ -211,7 +211,7 @@ namespace ZenreVio.Controls
         }
         // On a first start with the prompt setting on, the user list is shown first and the start
         // date is not stamped here.
-        if (!rcHeader!.StartDate.HasValue && DASettings.PromptUserOnRollCallStartUp == true)
+        if (!rcHeader!.StartDate.HasValue && DASettings.PromptUserOnRollCallStartUp)
         {
           LoadForm.LoadContainAreaUC(new RollCallDataControlEventArgs(Views.UserList, ControlEventArgs) { Header = rcHeader, Details = rcDetails });
           return;

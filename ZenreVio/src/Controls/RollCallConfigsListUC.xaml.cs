@@ -49,12 +49,12 @@ namespace ZenreVio.Controls
 
             // Only these two argument types carry the header or profile to preselect; any other
             // type leaves both null.
-            if ((e as RollCallHeaderControlEventArgs) is RollCallHeaderControlEventArgs rce)
+            if (e is RollCallHeaderControlEventArgs rce)
             {
                 this.rollCallHeaderSys = rce.RollCallHeaderSys;
                 this.selectRollCallProfile = rce.RollCallProfileSys;
             }
-            else if ((e as RollCallProfileControlEventArgs) is RollCallProfileControlEventArgs rpc)
+            else if (e is RollCallProfileControlEventArgs rpc)
             {
                 this.selectRollCallProfile = rpc.RollCallProfileSys;
             }

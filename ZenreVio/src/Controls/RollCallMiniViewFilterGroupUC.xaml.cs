@@ -107,7 +107,7 @@ namespace ZenreVio.Controls
             try
             {
                 int sys = Convert.ToInt32(((Button)sender).Tag);
-                EBOfflineData.DefaultRollCallProfileValues.GroupSys = sys > 0 ? sys : (int?)null;
+                EBOfflineData.DefaultRollCallProfileValues.GroupSys = sys > 0 ? sys : null;
                 MainWindow.BackBreadCrumb();
             }
             catch (Exception ex)

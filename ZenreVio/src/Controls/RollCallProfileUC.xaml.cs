@@ -41,7 +41,7 @@ namespace ZenreVio.Controls
         private string _iconPathPrefix = @"/ZenreVio;component/Images/Facial/face-id-icon-";
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public string FaceRegStatus => _hasFaceId == false ? "Unregsitered" : "Registered";
+        public string FaceRegStatus => !_hasFaceId ? "Unregsitered" : "Registered";
 
         public string FaceRegStatusIconBlack => _iconPathPrefix + (_hasFaceId ? "black-check.png" : "black.png");
 
@@ -331,7 +331,7 @@ namespace ZenreVio.Controls
                 currentDetail.RollCallValue = rollCallValue;
                 // Skipping (null) clears the Timestamp, so the entry counts as unmarked again
                 // wherever LoadRollCallDetails tests Timestamp.
-                currentDetail.Timestamp = rollCallValue == null ? (DateTime?)null : DateTime.Now;
+                currentDetail.Timestamp = rollCallValue == null ? null : DateTime.Now;
                 // SyncRequired marks the row for the sync engine to send. DateUpdated records the
                 // local change time.
                 currentDetail.SyncRequired = true;
@@ -340,7 +340,7 @@ namespace ZenreVio.Controls
                  DACommon.CurrentObject.DALocal.InsertUpdateRollCallDetailsQuery(currentDetail), false);
                 // Only a PRESENT mark changes the person's group. NOT PRESENT and skip leave it as
                 // it is.
-                if (rollCallValue.HasValue && rollCallValue.Value == true)
+                if (rollCallValue.HasValue && rollCallValue.Value)
                 {
                     Functions.UpdateUserGroupAccordingToDefaultRollCallView(currentDetail.ContactSys);
                 }

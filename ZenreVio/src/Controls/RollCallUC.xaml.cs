@@ -69,13 +69,13 @@ namespace ZenreVio.Controls
                     // The event can arrive on another thread. Marshalling puts the IsBusy check
                     // and the start on the dispatcher, since RunWorkerAsync throws if the worker
                     // is already busy.
-                    this.Dispatcher.BeginInvoke((Action)(() =>
+                    this.Dispatcher.BeginInvoke(() =>
                     {
                         if (!bwLoading.IsBusy)
                         {
                             bwLoading.RunWorkerAsync();
                         }
-                    }));
+                    });
                 }
             }
             catch (Exception ex)
