@@ -175,7 +175,7 @@ namespace ZenreVio.Controls
             get
             {
                 int fontSize;
-                int noOfColumns = 1;
+                int noOfColumns;
 
                 // TryParse gives false for empty or non-numeric text and for values outside the
                 // int range. The user sees the first failing rule and nothing else is checked. For
@@ -240,8 +240,7 @@ namespace ZenreVio.Controls
 
                 SetValues();
 
-                var x = new ControlEventArgs(Views.RollCallMiniViewFontColor, this.ControlEventArgs);
-                LoadForm.LoadContainAreaUC(x);
+                LoadForm.LoadContainAreaUC(new ControlEventArgs(Views.RollCallMiniViewFontColor, this.ControlEventArgs));
             }
             catch (Exception ex)
             {
@@ -261,8 +260,7 @@ namespace ZenreVio.Controls
 
                 SetValues();
 
-                var x = new ControlEventArgs(Views.RollCallMiniViewFilterGroup, this.ControlEventArgs);
-                LoadForm.LoadContainAreaUC(x);
+                LoadForm.LoadContainAreaUC(new ControlEventArgs(Views.RollCallMiniViewFilterGroup, this.ControlEventArgs));
             }
             catch (Exception ex)
             {
@@ -281,8 +279,7 @@ namespace ZenreVio.Controls
 
                 // Every filter button opens the same FilterList view. Only FilterField says which
                 // profile collection the list edits.
-                var x = new FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = FilterFields.StatusType };
-                LoadForm.LoadContainAreaUC(x);
+                LoadForm.LoadContainAreaUC(new FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = FilterFields.StatusType });
             }
             catch (Exception ex)
             {
@@ -299,8 +296,7 @@ namespace ZenreVio.Controls
 
                 SetValues();
 
-                var x = new FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = FilterFields.Status };
-                LoadForm.LoadContainAreaUC(x);
+                LoadForm.LoadContainAreaUC(new FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = FilterFields.Status });
             }
             catch (Exception ex)
             {
@@ -317,8 +313,7 @@ namespace ZenreVio.Controls
 
                 SetValues();
 
-                var x = new FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = FilterFields.StatusLocation };
-                LoadForm.LoadContainAreaUC(x);
+                LoadForm.LoadContainAreaUC(new FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = FilterFields.StatusLocation });
             }
             catch (Exception ex)
             {
@@ -335,8 +330,7 @@ namespace ZenreVio.Controls
 
                 SetValues();
 
-                var x = new FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = FilterFields.OrganizationLocation };
-                LoadForm.LoadContainAreaUC(x);
+                LoadForm.LoadContainAreaUC(new FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = FilterFields.OrganizationLocation });
             }
             catch (Exception ex)
             {
@@ -353,8 +347,7 @@ namespace ZenreVio.Controls
 
                 SetValues();
 
-                var x = new FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = FilterFields.UserType };
-                LoadForm.LoadContainAreaUC(x);
+                LoadForm.LoadContainAreaUC(new FilterFieldControlEventArgs(Views.FilterList, this.ControlEventArgs) { FilterField = FilterFields.UserType });
             }
             catch (Exception ex)
             {
