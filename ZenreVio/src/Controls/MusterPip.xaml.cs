@@ -223,17 +223,17 @@ namespace ZenreVio.Controls
             {
                 try
                 {
-                    var frameMatIgnored = ReadFrame(videoCapture);
-                    if (frameMatIgnored == null)
+                    var frameMat = ReadFrame(videoCapture);
+                    if (frameMat == null)
                     {
                         return;
                     }
 
-                    using (frameMatIgnored)
+                    using (frameMat)
                     {
                         // The frame goes through a fixed temp file because the recognition call
                         // takes a file path; each pass overwrites it.
-                        frameMatIgnored.SaveImage(_capturedImagePath);
+                        frameMat.SaveImage(_capturedImagePath);
 
                         var identifiedFacesResponse = await _faceRecApi.IdentifyFaceFromImage(_capturedImagePath);
                         // Without at least one confirmed face the old boxes are cleared and the

@@ -397,7 +397,7 @@ namespace ZenreVio.Controls
                 AdvMessageBox.Show(ex, "Error", AdvMessageBoxIcon.Error, null);
             }
         }
-        private void btnSortOrder_Click(object seder, RoutedEventArgs e)
+        private void btnSortOrder_Click(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -239,8 +239,8 @@ namespace ZenreVio.Controls
           Trace.WriteLine("OpenRollCall - Roll Call " + rcHeader.RollCallNumber + " (" + rollcallHeaderSys + ") started");
         }
 
-        var roleName = rcDetails[startIndex].UserStatus.FormatFullName(rcHeader.SortOrderMode);
-        LoadForm.LoadContainAreaUC(new RollCallDataControlEventArgs(Views.ContactInfo, ControlEventArgs) { Header = rcHeader, Details = rcDetails, CurrentDetailsIndex = startIndex, ItemName = roleName });
+        var fullName = rcDetails[startIndex].UserStatus.FormatFullName(rcHeader.SortOrderMode);
+        LoadForm.LoadContainAreaUC(new RollCallDataControlEventArgs(Views.ContactInfo, ControlEventArgs) { Header = rcHeader, Details = rcDetails, CurrentDetailsIndex = startIndex, ItemName = fullName });
       }
       catch (Exception ex)
       {

@@ -141,13 +141,13 @@ namespace ZenreVio.Controls
                         SetRollCallListStyle();
                         dgFilters.UpdateLayout();
 
-                        var scrollbar = Functions.GetVisualChild<ScrollViewer>(dgFilters);
+                        var scrollViewer = Functions.GetVisualChild<ScrollViewer>(dgFilters);
                         // Handling RequestBringIntoView stops the scroll viewer from jumping when
                         // a cell gets focus; scrolling happens only through the ScrollIntoView
                         // call below.
-                        scrollbar.RequestBringIntoView -= scrollViewer_RequestBringIntoView;
-                        scrollbar.RequestBringIntoView += scrollViewer_RequestBringIntoView;
-                        if (scrollbar.ComputedVerticalScrollBarVisibility == Visibility.Visible)
+                        scrollViewer.RequestBringIntoView -= scrollViewer_RequestBringIntoView;
+                        scrollViewer.RequestBringIntoView += scrollViewer_RequestBringIntoView;
+                        if (scrollViewer.ComputedVerticalScrollBarVisibility == Visibility.Visible)
                         {
                             // 18 is taken off the column when the vertical scroll bar shows, so
                             // the star-width column does not run under the bar and bring up a

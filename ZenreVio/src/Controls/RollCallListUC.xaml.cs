@@ -518,7 +518,7 @@ namespace ZenreVio.Controls
             // Headers carry a ▴ or ▾ suffix after padding to 5 characters. A header that already
             // shows ▴ switches to ▾, and any other header gets ▴.
             string ascending = "\u25b4";
-            string decending = "\u25be";
+            string descending = "\u25be";
 
             if (!string.IsNullOrWhiteSpace(e.Column.Header.ToString()))
             {
@@ -528,14 +528,14 @@ namespace ZenreVio.Controls
                 if (header.Contains("\u25b4"))
                 {
                     header = header.Replace(ascending, "");
-                    header = header.Replace(decending, "");
-                    e.Column.Header = header.PadRight(5) + decending;
+                    header = header.Replace(descending, "");
+                    e.Column.Header = header.PadRight(5) + descending;
                 }
                 // if already down arrow set it up
                 else
                 {
                     header = header.Replace(ascending, "");
-                    header = header.Replace(decending, "");
+                    header = header.Replace(descending, "");
                     e.Column.Header = e.Column.Header = header.PadRight(5) + ascending;
                 }
             }
@@ -549,14 +549,14 @@ namespace ZenreVio.Controls
         private void clearSortIdentifiers()
         {
             string ascending = "\u25b4";
-            string decending = "\u25be";
+            string descending = "\u25be";
 
             foreach (DataGridColumn col in dgRollCallList.Columns)
             {
                 if (!string.IsNullOrWhiteSpace(col.Header.ToString()))
                 {
                     string header = col.Header.ToString();
-                    col.Header = header.Replace(ascending, "").Replace(decending, "").TrimEnd();
+                    col.Header = header.Replace(ascending, "").Replace(descending, "").TrimEnd();
                 }
             }
         }
@@ -566,7 +566,7 @@ namespace ZenreVio.Controls
         private void clearSortIdentifiers(string column = "")
         {
             string ascending = "\u25b4";
-            string decending = "\u25be";
+            string descending = "\u25be";
 
             foreach (DataGridColumn col in dgRollCallList.Columns)
             {
@@ -579,7 +579,7 @@ namespace ZenreVio.Controls
                     // old arrow do not match and are cleared.
                     if (column == null || !column.Contains(header))
                     {
-                        col.Header = header.Replace(ascending, "").Replace(decending, "").TrimEnd();
+                        col.Header = header.Replace(ascending, "").Replace(descending, "").TrimEnd();
                     }
                 }
             }

@@ -117,12 +117,12 @@ namespace ZenreVio.Controls
 
                 // Takes the newest active roll call header by DateCreated. If there is none, one
                 // is created from the default profile, which the sort order below needs.
-                var rh = (from x in DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallHeaders>(
+                var rollCallHeader = (from x in DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallHeaders>(
                                     DACommon.CurrentObject.DALocal.GetLastActiveRollCallHeadersQuery(null, null, null, null, null, false, true, null, null, null, null, 1, "DateCreated DESC")) select x).FirstOrDefault();
-                if (rh == null)
+                if (rollCallHeader == null)
                 {
                     var profileSys = DASettings.DefaultRollCallProfile;
-                    rh = Functions.CreateOrReconfigureRollCall(null, profileSys);
+                    rollCallHeader = Functions.CreateOrReconfigureRollCall(null, profileSys);
                 }
 
                 // The view and its filters are loaded only once and then reused on every reload.
@@ -151,19 +151,19 @@ namespace ZenreVio.Controls
                      userTypeBitLegend = rcView.UserTypeBitLegendMode;
                  }
 
-                var lstUserStatusFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.StatusLocation select x.EntitySys).ToList();
-                var lstContactClassFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.Status select x.EntitySys).ToList();
-                var lstDeviceFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.StatusType select x.EntitySys).ToList();
-                var sortOrder = Global.FormatUserNameSortOrderColumns(rh.SortOrderMode);
+                var statusLocationSyss = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.StatusLocation select x.EntitySys).ToList();
+                var statusSyss = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.Status select x.EntitySys).ToList();
+                var statusTypeSyss = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.StatusType select x.EntitySys).ToList();
+                var sortOrder = Global.FormatUserNameSortOrderColumns(rollCallHeader.SortOrderMode);
 
                 int userTypeBitLegendValue = (int)userTypeBitLegend;
-                var lstContactTypeFilteredSys = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.UserLocation select x.EntitySys).ToList();
+                var userLocationSyss = (from x in rcViewFilters where x.RollCallFilterType == RollCallFilterTypes.UserLocation select x.EntitySys).ToList();
 
                 var ds = DACommon.CurrentObject.DALocal.LoadSQL(
                     DACommon.CurrentObject.DALocal.GetUsersStatusesQuery(null, null, null,
-                                                                            lstUserStatusFilteredSys, lstContactClassFilteredSys, lstDeviceFilteredSys,
+                                                                            statusLocationSyss, statusSyss, statusTypeSyss,
                                                                             null, null, null, null, null, null, null, null,
-                                                                            sortOrder, null, userTypeBitLegendValue, lstContactTypeFilteredSys, null)
+                                                                            sortOrder, null, userTypeBitLegendValue, userLocationSyss, null)
                     );
                 // Stays null when the query returns no table.
                 dtUserStatus = ds != null && ds.Tables.Count > 0 ? ds.Tables[0] : null;
@@ -506,14 +506,14 @@ namespace ZenreVio.Controls
                     }
 
                     // Load Data
-                    int r = dt.Rows.Count / nCols;
-                    if (dt.Rows.Count % nCols > 0) r++;
+                    int viewRowCount = dt.Rows.Count / nCols;
+                    if (dt.Rows.Count % nCols > 0) viewRowCount++;
 
                     int i = 0;
                     DataRow dr = null;
                     // Users are placed row by row, left to right. For example, 10 users in 3
-                    // columns give r = 4, and the last row holds only user 10.
-                    for (int row = 0; i < dt.Rows.Count && row < r; row++)
+                    // columns give viewRowCount = 4, and the last row holds only user 10.
+                    for (int row = 0; i < dt.Rows.Count && row < viewRowCount; row++)
                     {
                         for (int col = 0; i < dt.Rows.Count && col < nCols; i++, col++)
                         {

@@ -152,13 +152,13 @@ namespace ZenreVio.Controls
                     this.btnNew.Visibility = System.Windows.Visibility.Hidden;
                     this.btnLast.Visibility = System.Windows.Visibility.Visible;
 
-                    string sd = "Not Started";
+                    string startText = "Not Started";
                     if (this.rcHeader.StartDate.HasValue)
                     {
-                        sd = "Started " + this.rcHeader.StartDate.Value.ToString(GlobalLibrary.Global.DateTimeEBFormat);
+                        startText = "Started " + this.rcHeader.StartDate.Value.ToString(GlobalLibrary.Global.DateTimeEBFormat);
                     }
 
-                    this.btnLastText.Text = string.Format("LAST — {0}", sd);
+                    this.btnLastText.Text = string.Format("LAST — {0}", startText);
                     // Skipped with no details so the label never shows "0/0". With 12 details, 5
                     // of them having RollCallValue, the label reads "LAST — Started …, 5/12".
                     if (rcDetails.Count > 0)
