@@ -49,12 +49,12 @@ namespace ZenreVio.Controls
 
             // Only these two argument types carry the header or profile to preselect; any other
             // type leaves both null.
-            if ((e as RollCallHeaderControlEventArgs) is RollCallHeaderControlEventArgs rce)
+            if (e is RollCallHeaderControlEventArgs rce)
             {
                 this.rollCallHeaderSys = rce.RollCallHeaderSys;
                 this.selectRollCallProfile = rce.RollCallProfileSys;
             }
-            else if ((e as RollCallProfileControlEventArgs) is RollCallProfileControlEventArgs rpc)
+            else if (e is RollCallProfileControlEventArgs rpc)
             {
                 this.selectRollCallProfile = rpc.RollCallProfileSys;
             }
@@ -141,13 +141,13 @@ namespace ZenreVio.Controls
                         SetRollCallListStyle();
                         dgFilters.UpdateLayout();
 
-                        var scrollbar = Functions.GetVisualChild<ScrollViewer>(dgFilters);
+                        var scrollViewer = Functions.GetVisualChild<ScrollViewer>(dgFilters);
                         // Handling RequestBringIntoView stops the scroll viewer from jumping when
                         // a cell gets focus; scrolling happens only through the ScrollIntoView
                         // call below.
-                        scrollbar.RequestBringIntoView -= scrollViewer_RequestBringIntoView;
-                        scrollbar.RequestBringIntoView += scrollViewer_RequestBringIntoView;
-                        if (scrollbar.ComputedVerticalScrollBarVisibility == Visibility.Visible)
+                        scrollViewer.RequestBringIntoView -= scrollViewer_RequestBringIntoView;
+                        scrollViewer.RequestBringIntoView += scrollViewer_RequestBringIntoView;
+                        if (scrollViewer.ComputedVerticalScrollBarVisibility == Visibility.Visible)
                         {
                             // 18 is taken off the column when the vertical scroll bar shows, so
                             // the star-width column does not run under the bar and bring up a
