@@ -62,30 +62,30 @@ namespace ZenreVio.Controls
         /// </summary>
         private void LoadFilters()
         {
-            string value = null;
+            string value;
 
-            var valuesS = EBOfflineData.StatusBoardFilterValues.StatusTypes;
-            value = Functions.FormatLabelFilter(valuesS, 3, "All");
+            var statusTypes = EBOfflineData.StatusBoardFilterValues.StatusTypes;
+            value = Functions.FormatLabelFilter(statusTypes, 3, "All");
             this.txtStatusType.Text = value != "All" ? value : "All Status Types";
 
-            var valuesSo = EBOfflineData.StatusBoardFilterValues.Statuses;
-            value = Functions.FormatLabelFilter(valuesSo, 3, "All");
+            var statuses = EBOfflineData.StatusBoardFilterValues.Statuses;
+            value = Functions.FormatLabelFilter(statuses, 3, "All");
             this.txtStatus.Text = value != "All" ? value : "All Statuses";
 
-            var valuesG = EBOfflineData.StatusBoardFilterValues.Groups;
-            value = Functions.FormatLabelFilter(valuesG, 3, "All");
+            var groups = EBOfflineData.StatusBoardFilterValues.Groups;
+            value = Functions.FormatLabelFilter(groups, 3, "All");
             this.txtGroup.Text = value != "All" ? value : "All Groups";
 
-            var valuesD = EBOfflineData.StatusBoardFilterValues.StatusLocations;
-            value = Functions.FormatLabelFilter(valuesD, 3, "All");
+            var statusLocations = EBOfflineData.StatusBoardFilterValues.StatusLocations;
+            value = Functions.FormatLabelFilter(statusLocations, 3, "All");
             this.txtLocation.Text = value != "All" ? value : "All Status Locations";
 
-            var valuesRo = EBOfflineData.StatusBoardFilterValues.OrganizationLocations;
-            value = Functions.FormatLabelFilter(valuesRo, 3, "All");
+            var organizationLocations = EBOfflineData.StatusBoardFilterValues.OrganizationLocations;
+            value = Functions.FormatLabelFilter(organizationLocations, 3, "All");
             this.txtOrganizationLocation.Text = value != "All" ? value : "All Organization Locations";
 
-            var valuesRl = EBOfflineData.StatusBoardFilterValues.UserTypes;
-            value = Functions.FormatLabelFilter(valuesRl, 3, "All");
+            var userTypes = EBOfflineData.StatusBoardFilterValues.UserTypes;
+            value = Functions.FormatLabelFilter(userTypes, 3, "All");
             this.txtUserType.Text = value != "All" ? value : "All User Types";
 
             this.txtName.Text = EBOfflineData.StatusBoardFilterValues.Name;
