@@ -389,7 +389,7 @@ namespace ZenreVio.Controls.Settings
             DAEIOBoard.DASettings.EnableTouchScreenKeyboard = this.btnEnableTouchScreenKeyboard.Value;
             DAEIOBoard.DASettings.RequireSettingsAdminPassword = this.btnRequireSettingsPassword.Value;
 
-            int numericValue = 0;
+            int numericValue;
 
             // Text that does not parse as a number keeps the stored value instead of writing 0.
             DAEIOBoard.DASettings.AutoSynchPeriodInSeconds = int.TryParse(this.textBoxSyncPeriod.Text.Trim(), out numericValue) ? numericValue : DAEIOBoard.DASettings.AutoSynchPeriodInSeconds;
@@ -422,7 +422,7 @@ namespace ZenreVio.Controls.Settings
         /// </summary>
         private bool ValidateSettings(bool checkRequiredFields = true)
         {
-            int numericValue = 0;
+            int numericValue;
 
             if (!int.TryParse(this.textBoxSyncPeriod.Text.Trim(), out numericValue))
             {
@@ -650,7 +650,7 @@ namespace ZenreVio.Controls.Settings
         {
             comboBoxFacialIntegration.IsEnabled = btnEnableFacialRecognition.Value;
 
-            if (btnEnableFacialRecognition.Value == false)
+            if (!btnEnableFacialRecognition.Value)
             {
                 // Clearing the selection raises SelectionChanged with no selected item. That
                 // handler ignores it, so the setting stays null.
@@ -714,7 +714,7 @@ namespace ZenreVio.Controls.Settings
         {
             BarcodeTypeTypes.IsEnabled = btnEnableBarcodeRecognition.Value;
 
-            if (btnEnableBarcodeRecognition.Value == false)
+            if (!btnEnableBarcodeRecognition.Value)
             {
                 DAEIOBoard.DASettings.BarcodeSetting = null;
             }
