@@ -259,7 +259,7 @@ namespace ZenreVio.Controls
 		/// </summary>
 		bool ValidateSettings(bool checkRequiredFields = true)
 		{
-			int intValue = 0;
+			int intValue;
 			if(!int.TryParse(textBoxSyncPeriod.Text.Trim(), out intValue))
 				textBoxSyncPeriod.Text = DASettings.AutoSynchPeriodInSeconds.ToString();
 			else if(intValue < 10)
@@ -376,7 +376,7 @@ namespace ZenreVio.Controls
 			DASettings.EnableTouchScreenKeyboard = btnEnableTouchScreenKeyboard.Value;
 			DASettings.RequireSettingsAdminPassword = btnRequireSettingsPassword.Value;
 
-			int intValue = 0;
+			int intValue;
 			DASettings.AutoSynchPeriodInSeconds = (int.TryParse(textBoxSyncPeriod.Text.Trim(), out intValue) ? intValue : DASettings.AutoSynchPeriodInSeconds);
 			// The box holds seconds, e.g. 45 is stored as 45000.
 			DASettings.AutoUpdateInactivityTimeInMilliseconds = (int.TryParse(textBoxInactivityTimeBeforeUpdateSeconds.Text.Trim(), out intValue) ? intValue * 1000 : DASettings.AutoUpdateInactivityTimeInMilliseconds);
