@@ -122,12 +122,12 @@ namespace ZenreVio.Controls
             MainGrid.RowDefinitions.Insert(MainGrid.RowDefinitions.Count - 1, rd);
             int row = MainGrid.RowDefinitions.Count - 2;
 
-            UIElement nameEdit = CreateEditControl(group, tabIndex);
-            Grid.SetRow(nameEdit, row);
-            MainGrid.Children.Add(nameEdit);
+            UIElement groupButton = CreateGroupButton(group, tabIndex);
+            Grid.SetRow(groupButton, row);
+            MainGrid.Children.Add(groupButton);
         }
 
-        private UIElement CreateEditControl(BDGroup group, int tabIndex)
+        private UIElement CreateGroupButton(BDGroup group, int tabIndex)
         {
             Button btn = new Button
             {
