@@ -65,23 +65,23 @@ namespace ZenreVio.Controls
                 // The helper returns the fallback "All" when nothing is chosen, and each label
                 // swaps that for its own wording. The compared text must stay equal to the
                 // fallback passed in.
-                string stype = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.StatusTypes, 3, "All");
-                txtStatusType.Text = stype != "All" ? stype : "All Status Types";
+                string statusTypeLabel = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.StatusTypes, 3, "All");
+                txtStatusType.Text = statusTypeLabel != "All" ? statusTypeLabel : "All Status Types";
 
-                string s = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.Statuses, 3, "All");
-                txtStatus.Text = s != "All" ? s : "All Statuses";
+                string statusLabel = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.Statuses, 3, "All");
+                txtStatus.Text = statusLabel != "All" ? statusLabel : "All Statuses";
 
-                string g = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.Groups, 3, "All");
-                txtGroup.Text = g != "All" ? g : "All Groups";
+                string groupLabel = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.Groups, 3, "All");
+                txtGroup.Text = groupLabel != "All" ? groupLabel : "All Groups";
 
-                string l = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.StatusLocations, 3, "All");
-                txtLocation.Text = l != "All" ? l : "All Status Locations";
+                string locationLabel = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.StatusLocations, 3, "All");
+                txtLocation.Text = locationLabel != "All" ? locationLabel : "All Status Locations";
 
-                string orgl = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.OrganizationLocations, 3, "All");
-                txtOrganizationLocation.Text = orgl != "All" ? orgl : "All Organization Locations";
+                string organizationLocationLabel = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.OrganizationLocations, 3, "All");
+                txtOrganizationLocation.Text = organizationLocationLabel != "All" ? organizationLocationLabel : "All Organization Locations";
 
-                string ut = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.UserTypes, 3, "All");
-                txtUserType.Text = ut != "All" ? ut : "All User Types";
+                string userTypeLabel = Functions.FormatLabelFilter(EBOfflineData.StatusBoardFilterValues.UserTypes, 3, "All");
+                txtUserType.Text = userTypeLabel != "All" ? userTypeLabel : "All User Types";
 
                 // The name is shown as stored, so text saved by SetName before leaving is shown
                 // again whenever LoadFilters runs.
