@@ -136,7 +136,7 @@ namespace ZenreVio.Controls
                 List<int> uts;
                 // ShowGuests is passed only when no default roll-call profile is set; otherwise
                 // null is passed.
-                List<BDUserTypes> userTypes = DACommon.CurrentObject.DALocal.LoadSQL<BDUserTypes>(DACommon.CurrentObject.DALocal.GetUserTypesQuery(healthCare: DASettings.HealthCare, allowGuests: DASettings.DefaultRollCallProfile == null ? (bool?)DASettings.ShowGuests : null));
+                List<BDUserTypes> userTypes = DACommon.CurrentObject.DALocal.LoadSQL<BDUserTypes>(DACommon.CurrentObject.DALocal.GetUserTypesQuery(healthCare: DASettings.HealthCare, allowGuests: DASettings.DefaultRollCallProfile == null ? DASettings.ShowGuests : null));
                 if (ControlEventArgs.View == Views.StatusBoardByRollCallMiniViewSearch)
                 {
                     if (DASettings.DefaultRollCallProfile != null)
@@ -427,9 +427,9 @@ namespace ZenreVio.Controls
                 int numColumns = 4;
                 // Padding and border scale with screen width over four columns. At 1920 px the
                 // padding is 24 and the border is 6.
-                double padx = SystemParameters.PrimaryScreenWidth / (20d * (double)numColumns);
+                double padx = SystemParameters.PrimaryScreenWidth / (20d * numColumns);
                 Thickness padding = new Thickness(padx, 0d, padx, 0d);
-                double borderSize = padx / (double)4;
+                double borderSize = padx / 4;
                 Thickness borderPadding = new Thickness(0d, borderSize, borderSize, 0d);
 
                 dgStatusBaordFullView.Margin = new Thickness(borderSize, 0, 0, borderSize);
@@ -607,7 +607,7 @@ namespace ZenreVio.Controls
                 // Tile text margin and border scale with screen width. At 1920 px and 4 columns
                 // the margin is 48 px each side, the border is 6.4 and each column is (1920 - 6.4)
                 // / 4 ≈ 478.4.
-                double colwidthpad = columnWidth / (10d * (double)numColumns);
+                double colwidthpad = columnWidth / (10d * numColumns);
                 double borderSize = columnWidth / 300d;
                 var maxHeight = MainWindow.UserControlHeight - borderSize;
                 double rowHeight = (1 / 6d) * maxHeight;
@@ -616,7 +616,7 @@ namespace ZenreVio.Controls
                 dgStatusBaord.MinRowHeight = minrowHeight;
                 // Row count is the number of tile rows, not the number of users: 25 users in 4
                 // columns need 7 rows.
-                int numrows = (int)Math.Ceiling((double)dt.Rows.Count / (double)numColumns);
+                int numrows = (int)Math.Ceiling((double)dt.Rows.Count / numColumns);
                 bool showvscroll = false;
                 // Row height starts at a sixth of the usable height, with 60% of that as the
                 // floor. With maxHeight 600 and border 4: 7 rows fit at the floor (7 * 64 - 4 =
@@ -630,7 +630,7 @@ namespace ZenreVio.Controls
                 }
                 else if (numrows * rowHeight > maxHeight)
                 {
-                    rowHeight = maxHeight / (double)numrows;
+                    rowHeight = maxHeight / numrows;
                 }
                 dgStatusBaord.RowHeight = rowHeight;
 
