@@ -22,7 +22,7 @@ namespace ZenreVio.Controls
     {
         private DataTable dtUserStatus;
         private bool switchDGView;
-        private SortDescription? sd;
+        private SortDescription? sortDescription;
         private readonly BackgroundWorker bwLoading;
         private bool loadAgain;
         private List<DataGridTextColumn> autoSizeColumns = new List<DataGridTextColumn>();
@@ -133,7 +133,7 @@ namespace ZenreVio.Controls
                 loadAgain = false;
                 BDRollCallViews rollCallView = null;
                 BDRollCallHeaders rollCallhead = null;
-                List<int> uts;
+                List<int> userTypeSyss;
                 // ShowGuests is passed only when no default roll-call profile is set; otherwise
                 // null is passed.
                 List<BDUserTypes> userTypes = DACommon.CurrentObject.DALocal.LoadSQL<BDUserTypes>(DACommon.CurrentObject.DALocal.GetUserTypesQuery(healthCare: DASettings.HealthCare, allowGuests: DASettings.DefaultRollCallProfile == null ? DASettings.ShowGuests : null));
@@ -159,20 +159,20 @@ namespace ZenreVio.Controls
                     }
 
 
-                    uts = userTypes.Select(x => x.UserTypeSys).ToList();
+                    userTypeSyss = userTypes.Select(x => x.UserTypeSys).ToList();
                 }
                 else
                 {
-                    uts = userTypes.Select(x => x.UserTypeSys).ToList();
+                    userTypeSyss = userTypes.Select(x => x.UserTypeSys).ToList();
                     if (EBOfflineData.StatusBoardFilterValues.UserTypes.Count > 0)
                     {
                         // The chosen user types are narrowed to those still allowed. When none
                         // remain, the stored filter is cleared, every allowed type is shown, and
                         // the breadcrumb is refreshed on the UI thread.
-                        uts = EBOfflineData.StatusBoardFilterValues.UserTypes.Select(x => x.Sys).Intersect(uts).ToList();
-                        if (uts.Count == 0)
+                        userTypeSyss = EBOfflineData.StatusBoardFilterValues.UserTypes.Select(x => x.Sys).Intersect(userTypeSyss).ToList();
+                        if (userTypeSyss.Count == 0)
                         {
-                            uts = userTypes.Select(x => x.UserTypeSys).ToList();
+                            userTypeSyss = userTypes.Select(x => x.UserTypeSys).ToList();
                             EBOfflineData.StatusBoardFilterValues.UserTypes.Clear();
                             Dispatcher.Invoke(MainWindow.RefeshBreadCrumb);
                         }
@@ -192,7 +192,7 @@ namespace ZenreVio.Controls
                     userLocationSyss: EBOfflineData.StatusBoardFilterValues.StatusLocations.Select(x => x.Sys).ToList(),
                     statusSyss: EBOfflineData.StatusBoardFilterValues.Statuses.Select(x => x.Sys).ToList(),
                     remoteLocationSyss: EBOfflineData.StatusBoardFilterValues.StatusTypes.Select(x => x.Sys).ToList(),
-                    userTypeSyss: uts,
+                    userTypeSyss: userTypeSyss,
                     mode: null,
                     status: null,
                     noTypeModes: null,
@@ -230,13 +230,13 @@ namespace ZenreVio.Controls
                 // stored sort is therefore applied to the source table before tiling. ToTable
                 // copies the rows in sorted order, because ShowMiniView reads Rows by index, and
                 // that ignores DefaultView.Sort.
-                if (MainWindow.ShowMiniView && sd != null)
+                if (MainWindow.ShowMiniView && sortDescription != null)
                 {
                     // A sort on DateReturning is not applied here; it is only applied
                     // through the full view's collection view.
-                    if (sd.Value.PropertyName != "DateReturning")
+                    if (sortDescription.Value.PropertyName != "DateReturning")
                     {
-                        dtUserStatus.DefaultView.Sort = sd.Value.PropertyName + " " + (sd.Value.Direction == ListSortDirection.Ascending ? "asc" : "desc");
+                        dtUserStatus.DefaultView.Sort = sortDescription.Value.PropertyName + " " + (sortDescription.Value.Direction == ListSortDirection.Ascending ? "asc" : "desc");
                         dtUserStatus = dtUserStatus.DefaultView.ToTable();
                     }
                 }
@@ -356,11 +356,11 @@ namespace ZenreVio.Controls
 
                 // The full view gets a new list on every load, so the stored sort has to be
                 // reapplied to its default view each time.
-                if (!MainWindow.ShowMiniView && sd != null)
+                if (!MainWindow.ShowMiniView && sortDescription != null)
                 {
                     ICollectionView view = CollectionViewSource.GetDefaultView(dgStatusBaordFullView.ItemsSource);
                     view.SortDescriptions.Clear();
-                    view.SortDescriptions.Add((SortDescription)sd);
+                    view.SortDescriptions.Add((SortDescription)sortDescription);
                     view.Refresh();
                 }
 
@@ -681,22 +681,22 @@ namespace ZenreVio.Controls
                         // dtNew's columns must stay identical to the ones bound here.
                         if (switchDGView)
                         {
-                            DataGridTextColumn column_map = new DataGridTextColumn();
-                            column_map.Binding = new Binding(nameColumnName);
+                            DataGridTextColumn nameColumn = new DataGridTextColumn();
+                            nameColumn.Binding = new Binding(nameColumnName);
 
-                            Style cellStyleTech = new Style();
-                            cellStyleTech.TargetType = typeof(DataGridCell);
+                            Style nameCellStyle = new Style();
+                            nameCellStyle.TargetType = typeof(DataGridCell);
                             Setter setter = new Setter();
                             setter.Property = DataGridCell.BackgroundProperty;
-                            Binding settingValue = new Binding(colorColumnName);
-                            settingValue.Converter = new StatusCodeConverter();
-                            setter.Value = settingValue;
-                            cellStyleTech.Setters.Add(setter);
+                            Binding colorBinding = new Binding(colorColumnName);
+                            colorBinding.Converter = new StatusCodeConverter();
+                            setter.Value = colorBinding;
+                            nameCellStyle.Setters.Add(setter);
                             setter = new Setter();
                             setter.Property = DataGridCell.BorderThicknessProperty;
                             setter.Value = padding;
-                            cellStyleTech.Setters.Add(setter);
-                            column_map.CellStyle = cellStyleTech;
+                            nameCellStyle.Setters.Add(setter);
+                            nameColumn.CellStyle = nameCellStyle;
 
                             Style columnStyle = new Style();
 
@@ -710,26 +710,26 @@ namespace ZenreVio.Controls
                             setter.Property = DataGridCell.MarginProperty;
                             setter.Value = colmargin;
                             columnStyle.Setters.Add(setter);
-                            column_map.ElementStyle = columnStyle;
+                            nameColumn.ElementStyle = columnStyle;
 
-                            column_map.Width = colwidth;
+                            nameColumn.Width = colwidth;
 
-                            autoSizeColumns.Add(column_map);
+                            autoSizeColumns.Add(nameColumn);
 
-                            dgStatusBaord.Columns.Add(column_map);
+                            dgStatusBaord.Columns.Add(nameColumn);
 
                             //column for value
-                            DataGridTextColumn columnVal = new DataGridTextColumn();
-                            columnVal.Binding = new Binding(colorColumnName);
-                            columnVal.Width = 0;
-                            columnVal.Visibility = Visibility.Hidden;
-                            dgStatusBaord.Columns.Add(columnVal);
+                            DataGridTextColumn colorColumn = new DataGridTextColumn();
+                            colorColumn.Binding = new Binding(colorColumnName);
+                            colorColumn.Width = 0;
+                            colorColumn.Visibility = Visibility.Hidden;
+                            dgStatusBaord.Columns.Add(colorColumn);
                             //column for value
-                            DataGridTextColumn columnVal2 = new DataGridTextColumn();
-                            columnVal2.Binding = new Binding(contactSysColumnName);
-                            columnVal2.Width = 0;
-                            columnVal2.Visibility = Visibility.Hidden;
-                            dgStatusBaord.Columns.Add(columnVal2);
+                            DataGridTextColumn contactSysColumn = new DataGridTextColumn();
+                            contactSysColumn.Binding = new Binding(contactSysColumnName);
+                            contactSysColumn.Width = 0;
+                            contactSysColumn.Visibility = Visibility.Hidden;
+                            dgStatusBaord.Columns.Add(contactSysColumn);
 
                         }
 
@@ -878,7 +878,7 @@ namespace ZenreVio.Controls
                             break;
                     }
                 }
-                sd = new SortDescription(propertyName, dir);
+                sortDescription = new SortDescription(propertyName, dir);
             }
             catch (Exception ex)
             {
@@ -904,7 +904,7 @@ namespace ZenreVio.Controls
                             break;
                     }
                 }
-                sd = new SortDescription(propertyName, dir);
+                sortDescription = new SortDescription(propertyName, dir);
             }
             catch (Exception ex)
             {
