@@ -166,9 +166,8 @@ namespace DAEIOBoard
                 ? "TRIM(IFNULL(u.FirstName, '') || ' ' || IFNULL(u.LastName, ''))"
                 : "CASE WHEN IFNULL(u.FirstName, '') = '' THEN IFNULL(u.LastName, '') WHEN IFNULL(u.LastName, '') = '' THEN u.FirstName ELSE u.LastName || ', ' || u.FirstName END";
 
-            string select = "SELECT " + table.SelectList("u") + ", d.RollCallValue AS RollCallValue, CAST(d.RollCallValue AS INTEGER) AS RollCallStatus, " + name + " AS Name" +
-                " FROM UsersStatuses u" + join + Where(where) + OrderBy(sortOrderMode, "u");
-            sql.Append(select);
+            sql.Append("SELECT " + table.SelectList("u") + ", d.RollCallValue AS RollCallValue, CAST(d.RollCallValue AS INTEGER) AS RollCallStatus, " + name + " AS Name" +
+                " FROM UsersStatuses u" + join + Where(where) + OrderBy(sortOrderMode, "u"));
             return RegisterQuery<BDUsersStatuses>(sql);
         }
 

@@ -122,8 +122,7 @@ namespace DAEIOBoard
             var cols = new List<string>();
             for (int i = 0; i < table.Columns.Length; i++)
             {
-                string col = table.Columns[i] + " " + DATable.SqlType(table.Properties[i].PropertyType);
-                cols.Add(col);
+                cols.Add(table.Columns[i] + " " + DATable.SqlType(table.Properties[i].PropertyType));
             }
             cols.Add("PRIMARY KEY (" + string.Join(", ", table.Keys) + ")");
             return "CREATE TABLE IF NOT EXISTS " + table.Name + " (" + string.Join(", ", cols) + ")";
