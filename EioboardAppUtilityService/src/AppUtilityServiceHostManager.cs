@@ -24,8 +24,7 @@ namespace EioboardAppUtilityService
         public void Open()
         {
             NamedPipeServerStream server = AppUtilityServiceChannel.CreateServer(HostName);
-            var listener = new Thread(() => Listen(server)) { IsBackground = true, Name = "AppUtilityService " + HostName };
-            listener.Start();
+            new Thread(() => Listen(server)) { IsBackground = true, Name = "AppUtilityService " + HostName }.Start();
         }
 
         private void Listen(NamedPipeServerStream server)
