@@ -32,7 +32,7 @@ namespace SocketConnectors
         /// </summary>
         public static void SetupServer(string ipAddress, int port, Action<Dictionary<string, int>> onInputStates, Action<bool> onShowStatus)
         {
-            TcpListener newListener = null;
+            TcpListener newListener;
             lock (_lock)
             {
                 inputStatesCallback = onInputStates;
