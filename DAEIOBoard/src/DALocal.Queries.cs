@@ -106,7 +106,7 @@ namespace DAEIOBoard
             string userExtension = null,
             List<int> userLocationSyss = null,
             List<int> statusSyss = null,
-            List<int> remoteLocationSyss = null,
+            List<int> statusTypeSyss = null,
             int? mode = null,
             int? status = null,
             int? noTypeModes = null,
@@ -148,7 +148,7 @@ namespace DAEIOBoard
                 where.Add("instr(u.Ext, " + sql.Param(userExtension) + ") > 0");
             In(where, sql, "u.LocationSys", userLocationSyss);
             In(where, sql, "u.StatusSys", statusSyss);
-            In(where, sql, "u.StatusTypeSys", remoteLocationSyss);
+            In(where, sql, "u.StatusTypeSys", statusTypeSyss);
             In(where, sql, "u.UserTypeSys", userTypeSyss);
             if (userTypeBitLegendMode.HasValue && userTypeBitLegendMode.Value != 0)
             {
@@ -307,12 +307,12 @@ namespace DAEIOBoard
 
         /// <summary>
         /// The people of roll calls. currentValue true keeps only those still in their roll call.
-        /// factive keeps only details still in a roll call that is neither deleted nor completed,
+        /// activeRollCallOnly keeps only details still in a roll call that is neither deleted nor completed,
         /// newest roll call first. sortClause is a column list such as "DisplayOrder"; without it
         /// the rows follow DisplayOrder.
         /// </summary>
         public DAQuery<BDRollCallDetails> GetRollCallDetailsQuery(Guid? rollCallDetailSys = null, Guid? rollCallHeaderSys = null, int? contactSys = null,
-            bool? currentValue = null, string sortClause = null, bool? factive = null)
+            bool? currentValue = null, string sortClause = null, bool? activeRollCallOnly = null)
         {
             var sql = new SqlText();
             var where = new List<string>();
@@ -323,7 +323,7 @@ namespace DAEIOBoard
 
             DATable table = GetTable(typeof(BDRollCallDetails));
             string order = OrderBy(string.IsNullOrWhiteSpace(sortClause) ? "DisplayOrder" : sortClause, "t");
-            if (factive == true)
+            if (activeRollCallOnly == true)
             {
                 where.Add("t.CurrentValue = 1");
                 sql.Append("SELECT " + table.SelectList("t") + " FROM RollCallDetails t" +
@@ -544,24 +544,24 @@ namespace DAEIOBoard
             return Select<BDLocation>(sql, where, " ORDER BY t.LocationName COLLATE NOCASE");
         }
 
-        /// <summary>The statuses sorted by name. EntityVisibilityMode 1 keeps only the visible ones.</summary>
-        public DAQuery<BDStatus> GetStatusesQuery(int? statusSys = null, int? EntityVisibilityMode = null)
+        /// <summary>The statuses sorted by name. entityVisibilityMode 1 keeps only the visible ones.</summary>
+        public DAQuery<BDStatus> GetStatusesQuery(int? statusSys = null, int? entityVisibilityMode = null)
         {
             var sql = new SqlText();
             var where = new List<string>();
             Equal(where, sql, "t.StatusSys", statusSys);
-            if (EntityVisibilityMode == 1)
+            if (entityVisibilityMode == 1)
                 where.Add("t.Visible = 1");
             return Select<BDStatus>(sql, where, " ORDER BY t.Status COLLATE NOCASE");
         }
 
-        /// <summary>The status types sorted by name. EntityVisibilityMode 1 keeps only the visible ones.</summary>
-        public DAQuery<BDStatusTypes> GetStatusTypesQuery(int? statusTypeSys = null, int? EntityVisibilityMode = null)
+        /// <summary>The status types sorted by name. entityVisibilityMode 1 keeps only the visible ones.</summary>
+        public DAQuery<BDStatusTypes> GetStatusTypesQuery(int? statusTypeSys = null, int? entityVisibilityMode = null)
         {
             var sql = new SqlText();
             var where = new List<string>();
             Equal(where, sql, "t.StatusTypeSys", statusTypeSys);
-            if (EntityVisibilityMode == 1)
+            if (entityVisibilityMode == 1)
                 where.Add("t.Visible = 1");
             return Select<BDStatusTypes>(sql, where, " ORDER BY t.StatusTypeName COLLATE NOCASE");
         }
@@ -609,14 +609,14 @@ namespace DAEIOBoard
         }
 
         /// <summary>A new device; the database makes its DeviceSys.</summary>
-        public string GeteDeviceInsertQuery(string deviceName, string ipAddress, int port)
+        public string GetDeviceInsertQuery(string deviceName, string ipAddress, int port)
         {
             var sql = new SqlText();
             return Statement(sql, "INSERT INTO Devices (DeviceName, IPAddress, Port) VALUES (" +
                 sql.Param(deviceName) + ", " + sql.Param(ipAddress) + ", " + sql.Param(port) + ")");
         }
 
-        public string GeteDeviceUpdateQuery(int deviceSys, string deviceName, string ipAddress, int port)
+        public string GetDeviceUpdateQuery(int deviceSys, string deviceName, string ipAddress, int port)
         {
             var sql = new SqlText();
             return Statement(sql, "UPDATE Devices SET DeviceName = " + sql.Param(deviceName) + ", IPAddress = " + sql.Param(ipAddress) +

@@ -63,7 +63,7 @@ namespace SocketConnectors
         {
             lock (_lock)
             {
-                StopTimmer();
+                StopListening();
                 clients.ForEach(client => client.Close());
                 clients.Clear();
             }
@@ -72,7 +72,7 @@ namespace SocketConnectors
         /// <summary>
         /// Stops accepting the module's connections.
         /// </summary>
-        public static void StopTimmer()
+        public static void StopListening()
         {
             lock (_lock)
             {

@@ -953,8 +953,8 @@ namespace ZenreVio
             queries.Add(DACommon.CurrentObject.DALocal.GetRollCallViewFiltersQuery(null, rollCallViewSys));
             queries.Add(DACommon.CurrentObject.DALocal.GetUserTypesQuery(healthCare: DASettings.HealthCare));
 			queries.Add(DACommon.CurrentObject.DALocal.GetLocationsQuery());
-            queries.Add(DACommon.CurrentObject.DALocal.GetStatusTypesQuery(EntityVisibilityMode: 1));
-            queries.Add(DACommon.CurrentObject.DALocal.GetStatusesQuery(EntityVisibilityMode: 1));
+            queries.Add(DACommon.CurrentObject.DALocal.GetStatusTypesQuery(entityVisibilityMode: 1));
+            queries.Add(DACommon.CurrentObject.DALocal.GetStatusesQuery(entityVisibilityMode: 1));
 
             var ds = DACommon.CurrentObject.DALocal.LoadSQL(queries, true);
             try

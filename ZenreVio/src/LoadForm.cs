@@ -318,7 +318,7 @@ namespace ZenreVio
 
             var details = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallDetails>(
                             DAEIOBoard.DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(
-                                contactSys: contactSys, factive: true)).FirstOrDefault();
+                                contactSys: contactSys, activeRollCallOnly: true)).FirstOrDefault();
 
             var userStatus = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<BDUsersStatuses>(
                             DAEIOBoard.DACommon.CurrentObject.DALocal.GetUsersStatusesQuery(

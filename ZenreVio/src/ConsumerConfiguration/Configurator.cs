@@ -83,7 +83,7 @@ namespace ZenreVio.ConsumerConfiguration
         public static void StopChecking()
         {
             SocketServer.CloseAllSockets();
-            SocketServer.StopTimmer();
+            SocketServer.StopListening();
             WebInputModuleExecutor.ShowHideStatus(false);
         }
     }

@@ -295,7 +295,7 @@ namespace ZenreVio.Controls
             if (SelectedDeviceSys > 0)
             {
                 // MODIFY DEVICE into database
-                DACommon.CurrentObject.DALocal.ExecuteNonQuery(DACommon.CurrentObject.DALocal.GeteDeviceUpdateQuery(SelectedDeviceSys, deviceNameTrimmed, ipAddressTrimmed, port), false);
+                DACommon.CurrentObject.DALocal.ExecuteNonQuery(DACommon.CurrentObject.DALocal.GetDeviceUpdateQuery(SelectedDeviceSys, deviceNameTrimmed, ipAddressTrimmed, port), false);
 
                 this.LoadDevices();
                 // SelectedDeviceSys is read before the item source is replaced. SaveSettings below
@@ -313,7 +313,7 @@ namespace ZenreVio.Controls
             }
 
             // SAVE NEW DEVICE into database
-            DACommon.CurrentObject.DALocal.ExecuteNonQuery(DACommon.CurrentObject.DALocal.GeteDeviceInsertQuery(deviceNameTrimmed, ipAddressTrimmed, port), false);
+            DACommon.CurrentObject.DALocal.ExecuteNonQuery(DACommon.CurrentObject.DALocal.GetDeviceInsertQuery(deviceNameTrimmed, ipAddressTrimmed, port), false);
 
             txtName.IsEnabled = false;
             txtPort.IsEnabled = false;

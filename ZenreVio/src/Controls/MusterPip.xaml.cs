@@ -360,7 +360,7 @@ namespace ZenreVio.Controls
                 if (Functions.OpenRollCallProfile(face.ContactSys) != null)
                 {
                     // Get user roll call info
-                    var sqlDetails = DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(contactSys: face.ContactSys, factive: true);
+                    var sqlDetails = DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(contactSys: face.ContactSys, activeRollCallOnly: true);
                     var details = DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDRollCallDetails>(sqlDetails).FirstOrDefault();
 
                     if (details != null)

@@ -71,7 +71,7 @@ namespace ZenreVio.Controls
                 // FirstOrDefault adds null when the person has no active roll call detail. The
                 // profile then shows "NOT IN ROLL CALL", and SetRollCallValue saves nothing.
                 rcDetails.Add(DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallDetails>
-                    (DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(contactSys: upce.User.ContactSys, factive: true)).FirstOrDefault());
+                    (DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(contactSys: upce.User.ContactSys, activeRollCallOnly: true)).FirstOrDefault());
                 this.LoadRollCallDetails(upce.User, rcDetails[currentDetailsIndex]);
             }
             else if (e is RollCallDataControlEventArgs data)

@@ -191,7 +191,7 @@ namespace ZenreVio.Controls
                     userExtension: EBOfflineData.StatusBoardFilterValues.Ext,
                     userLocationSyss: EBOfflineData.StatusBoardFilterValues.StatusLocations.Select(x => x.Sys).ToList(),
                     statusSyss: EBOfflineData.StatusBoardFilterValues.Statuses.Select(x => x.Sys).ToList(),
-                    remoteLocationSyss: EBOfflineData.StatusBoardFilterValues.StatusTypes.Select(x => x.Sys).ToList(),
+                    statusTypeSyss: EBOfflineData.StatusBoardFilterValues.StatusTypes.Select(x => x.Sys).ToList(),
                     userTypeSyss: userTypeSyss,
                     mode: null,
                     status: null,

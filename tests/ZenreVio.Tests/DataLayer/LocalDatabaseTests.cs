@@ -181,7 +181,7 @@ namespace ZenreVio.Tests.DataLayer
 
             Functions.MarkRollCallsAsComplete(Local.LoadSQL(Local.GetRollCallHeadersQuery(rc1.RollCallHeaderSys)).Single());
             Assert.Empty(Local.LoadSQL<BDRollCallHeaders>(Local.GetLastActiveRollCallHeadersQuery(top: 1, orderBy: "DateCreated DESC")));
-            Assert.Null(Local.LoadSQL<BDRollCallDetails>(Local.GetRollCallDetailsQuery(contactSys: 1, factive: true)).FirstOrDefault());
+            Assert.Null(Local.LoadSQL<BDRollCallDetails>(Local.GetRollCallDetailsQuery(contactSys: 1, activeRollCallOnly: true)).FirstOrDefault());
             Assert.True(Local.LoadSQL<BDRollCallHeaders>(Local.GetRollCallHeadersQuery(rc1.RollCallHeaderSys, null, null, null, null, null, true)).Single().Completed);
 
             // A soft delete.
@@ -204,7 +204,7 @@ namespace ZenreVio.Tests.DataLayer
             {
                 return Local.LoadSQL(Local.GetUsersStatusesQuery(
                     userLocationSys: null, userFirstLastName: name, userExtension: ext, userLocationSyss: locations ?? new List<int>(),
-                    statusSyss: statuses ?? new List<int>(), remoteLocationSyss: statusTypes ?? new List<int>(), userTypeSyss: userTypes ?? new List<int>(),
+                    statusSyss: statuses ?? new List<int>(), statusTypeSyss: statusTypes ?? new List<int>(), userTypeSyss: userTypes ?? new List<int>(),
                     mode: null, status: null, noTypeModes: null, rollCallHeadActive: null, statusSortOrderModes: null, outStatusSortOrderModes: null,
                     rollCallProfileSys: null, callForwardEnabled: null, sortOrderMode: sort, organizationLocationSyss: orgLocations ?? new List<int>()));
             }

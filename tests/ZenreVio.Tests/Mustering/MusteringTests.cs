@@ -38,7 +38,7 @@ namespace ZenreVio.Tests.Mustering
             // profile and starts it, unmarked.
             BDRollCallHeaders header = Functions.OpenRollCallProfile(contactSys: 1);
             Assert.NotNull(header.StartDate);
-            Assert.Equal((header.RollCallHeaderSys, (bool?)null), Local.LoadSQL<BDRollCallDetails>(Local.GetRollCallDetailsQuery(contactSys: 1, factive: true))
+            Assert.Equal((header.RollCallHeaderSys, (bool?)null), Local.LoadSQL<BDRollCallDetails>(Local.GetRollCallDetailsQuery(contactSys: 1, activeRollCallOnly: true))
                 .Select(d => (d.RollCallHeaderSys, d.RollCallValue)).Single());
 
             // Face, badge / wedge / kiosk / barcode by user ID, and PIN: Ann present, Bob not present,

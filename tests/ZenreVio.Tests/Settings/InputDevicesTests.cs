@@ -27,8 +27,8 @@ namespace ZenreVio.Tests.Settings
             Assert.Empty(Local.LoadSQL<BDDevices>(Local.GetDevicesQuery(false)));
 
             // New + Save: insert, reload, find the new row by name and port (the last one wins).
-            Local.ExecuteNonQuery(Local.GeteDeviceInsertQuery("Joe's Door", "127.0.0.1", 80), false);
-            Local.ExecuteNonQuery(Local.GeteDeviceInsertQuery("Yard", "127.0.0.2", 80), false);
+            Local.ExecuteNonQuery(Local.GetDeviceInsertQuery("Joe's Door", "127.0.0.1", 80), false);
+            Local.ExecuteNonQuery(Local.GetDeviceInsertQuery("Yard", "127.0.0.2", 80), false);
             var devices = Local.LoadSQL<BDDevices>(Local.GetDevicesQuery(false));
             BDDevices door = devices.LastOrDefault(d => d.DeviceName == "Joe's Door" && d.Port == 80);
             BDDevices yard = devices.LastOrDefault(d => d.DeviceName == "Yard" && d.Port == 80);
@@ -36,7 +36,7 @@ namespace ZenreVio.Tests.Settings
             Assert.Equal("127.0.0.1", door.IPAddress);
 
             // Edit + Save changes only the selected device.
-            Local.ExecuteNonQuery(Local.GeteDeviceUpdateQuery(door.DeviceSys, "Front Door", "127.0.0.3", 8080), false);
+            Local.ExecuteNonQuery(Local.GetDeviceUpdateQuery(door.DeviceSys, "Front Door", "127.0.0.3", 8080), false);
             devices = Local.LoadSQL<BDDevices>(Local.GetDevicesQuery(false));
             Assert.Equal(("Front Door", "127.0.0.3", 8080), devices.Where(d => d.DeviceSys == door.DeviceSys).Select(d => (d.DeviceName, d.IPAddress, d.Port)).Single());
             Assert.Equal(("Yard", "127.0.0.2", 80), devices.Where(d => d.DeviceSys == yard.DeviceSys).Select(d => (d.DeviceName, d.IPAddress, d.Port)).Single());
