@@ -225,7 +225,7 @@ namespace ZenreVio
                     ctrl = new HardwareSettingsUC(e);
                     break;
                 case Views.ConnectionSettings:
-                    ctrl = new Controls.Settings.ConnectionSettting(e);
+                    ctrl = new Controls.Settings.ConnectionSetting(e);
                     break;
                 case Views.SystemSettings:
                     ctrl = new Controls.Settings.SystemSetting(e);
@@ -298,7 +298,7 @@ namespace ZenreVio
             MainWindow.ShowHideMenuBar(ctrl.ControlEventArgs);
             MainWindow.AddControl(ctrl);
             MainWindow.AddBreadCrumbItems(ctrl.ControlEventArgs);
-            MainWindow.RefeshBreadCrumb();
+            MainWindow.RefreshBreadCrumb();
         }
 
         private static BaseControl ShowLockScreen()

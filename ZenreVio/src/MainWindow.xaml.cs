@@ -84,7 +84,7 @@ namespace ZenreVio
             }
         }
 
-        public static void RefeshBreadCrumb()
+        public static void RefreshBreadCrumb()
         {
             GetInstance.baseUserControl1.LoadBreadCrumb(BreadCrumbItems);
             if (BreadCrumbItems.Count > 0)
@@ -93,7 +93,7 @@ namespace ZenreVio
 
         public static void ShowHideMenuBar(ControlEventArgs item = null)
         {
-            GetInstance.baseUserControl1.ShowHideManuBar(item != null ? item.View : CurrentControlEventArgs.View);
+            GetInstance.baseUserControl1.ShowHideMenuBar(item != null ? item.View : CurrentControlEventArgs.View);
         }
 
         public static void UpdateCameraIcon(bool isCameraWindowOpen)

@@ -187,7 +187,7 @@ namespace ZenreVio.Controls
                 : Visibility.Collapsed;
         }
 
-        public void ShowHideManuBar(Views view)
+        public void ShowHideMenuBar(Views view)
         {
             breadCrumbControl.ShowHideMenuBar(ConsumerConfiguration.WebInputModuleExecutor.IsAdminViewActive(view));
         }

@@ -186,7 +186,7 @@ namespace ZenreVio.Controls
             // The breadcrumb takes its label from ItemName, so the formatted name is stored before
             // the refresh.
             this.ControlEventArgs.ItemName = txtName.Text ?? "";
-            MainWindow.RefeshBreadCrumb();
+            MainWindow.RefreshBreadCrumb();
 
             System.Windows.Media.SolidColorBrush color;
             if (rcDetail == null)
@@ -498,7 +498,7 @@ namespace ZenreVio.Controls
                 ItemName = "Face Registration",
                 User = this._currentUser,
                 FaceInfo = this._personFaceInfo,
-                CurrrentUserIndexInList = currentDetailsIndex
+                CurrentUserIndexInList = currentDetailsIndex
             });
         }
 

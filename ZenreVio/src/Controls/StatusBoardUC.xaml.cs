@@ -174,7 +174,7 @@ namespace ZenreVio.Controls
                         {
                             userTypeSyss = userTypes.Select(x => x.UserTypeSys).ToList();
                             EBOfflineData.StatusBoardFilterValues.UserTypes.Clear();
-                            Dispatcher.Invoke(MainWindow.RefeshBreadCrumb);
+                            Dispatcher.Invoke(MainWindow.RefreshBreadCrumb);
                         }
                     }
                 }

@@ -18,5 +18,5 @@ public class UserFaceRegControlEventArgs : ControlEventArgs
 	/// <summary>
 	/// Written back to the parent roll-call view on Cancel, so it reopens on the same user.
 	/// </summary>
-	public int CurrrentUserIndexInList { get; set; }
+	public int CurrentUserIndexInList { get; set; }
 }

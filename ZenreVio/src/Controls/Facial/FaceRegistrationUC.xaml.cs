@@ -205,7 +205,7 @@ public partial class FaceRegistrationUC : BaseControl, INotifyPropertyChanged {
 		if (idx >= 0) {
 			//go back to same user details (so its "context" will be remembered)
 			if (MainWindow.BreadCrumbItems[idx] is RollCallDataControlEventArgs parentView) {
-				parentView.CurrentDetailsIndex = _args.CurrrentUserIndexInList;
+				parentView.CurrentDetailsIndex = _args.CurrentUserIndexInList;
 			}
 		}
 

@@ -14,9 +14,9 @@ using System.Windows.Threading;
 namespace ZenreVio.Controls.Settings
 {
     /// <summary>
-    /// Interaction logic for ConnectionSettting.xaml
+    /// Interaction logic for ConnectionSetting.xaml
     /// </summary>
-    public partial class ConnectionSettting : BaseControl
+    public partial class ConnectionSetting : BaseControl
     {
         /// <summary>
         /// Stops a second test from starting while one is running. It is cleared only on the
@@ -39,15 +39,15 @@ namespace ZenreVio.Controls.Settings
             }
         }
 
-        public ConnectionSettting()
+        public ConnectionSetting()
         {
             InitializeComponent();
 
-            this.Loaded += ConnectionSettting_Loaded;
-            this.Unloaded += ConnectionSettting_Unloaded;
+            this.Loaded += ConnectionSetting_Loaded;
+            this.Unloaded += ConnectionSetting_Unloaded;
         }
 
-        public ConnectionSettting(ControlEventArgs e) : this()
+        public ConnectionSetting(ControlEventArgs e) : this()
         {
             ControlEventArgs = e;
 
@@ -61,7 +61,7 @@ namespace ZenreVio.Controls.Settings
         /// </summary>
         protected bool IsDataLoaded { get; set; }
 
-        private void ConnectionSettting_Loaded(object sender, RoutedEventArgs e)
+        private void ConnectionSetting_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -86,7 +86,7 @@ namespace ZenreVio.Controls.Settings
         /// Saves without requiring fields, so leaving the page still stores what was typed. Blank
         /// boxes are saved as empty values.
         /// </summary>
-        private void ConnectionSettting_Unloaded(object sender, RoutedEventArgs e)
+        private void ConnectionSetting_Unloaded(object sender, RoutedEventArgs e)
         {
             ValidateAndSaveSettings(false);
         }
