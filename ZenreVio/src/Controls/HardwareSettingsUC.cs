@@ -115,7 +115,7 @@ namespace ZenreVio.Controls
         /// Accordion mode. When AllowOpenAll is false, clicking one section closes every other one.
         /// Sections are matched by Grid Name, so each wrapper grid needs a unique name.
         /// </summary>
-        private void two_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void Section_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (AllowOpenAll)
                 return;
