@@ -20,7 +20,7 @@ namespace ZenreVio.Classes
                 device.Dispose();
             }
 
-            return cameraNames; ;
+            return cameraNames;
         }
 
         public static  int GetNextCameraIndex(int currentCamera)

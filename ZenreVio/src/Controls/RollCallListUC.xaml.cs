@@ -536,7 +536,7 @@ namespace ZenreVio.Controls
                 {
                     header = header.Replace(ascending, "");
                     header = header.Replace(descending, "");
-                    e.Column.Header = e.Column.Header = header.PadRight(5) + ascending;
+                    e.Column.Header = header.PadRight(5) + ascending;
                 }
             }
 

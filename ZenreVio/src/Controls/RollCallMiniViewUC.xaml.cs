@@ -70,7 +70,7 @@ namespace ZenreVio.Controls
             SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
 
             EBOfflineData.StatusBoardFilterValues.Clear();
-            dgStatusBaord.MinRowHeight = 0.17 * MainWindow.UserControlHeight;
+            dgStatusBoard.MinRowHeight = 0.17 * MainWindow.UserControlHeight;
             // Stats borders are 1/120 of the screen width. For example, 1920 gives 16 px.
             var borderWidth = new GridLength(SystemParameters.PrimaryScreenWidth / 120, GridUnitType.Pixel);
             StatsBorderRow0.Height = StatsBorderRow1.Height = borderWidth;
@@ -189,7 +189,7 @@ namespace ZenreVio.Controls
                     this.LoadViewData();
                     // Row heights are adjusted once below, not inside the redraw.
                     this.LoadCollectionData(false);
-                    dgStatusBaord.AdjustGridRowsHeight(GridRowsHeightOptions.RowHeightAndFont);
+                    dgStatusBoard.AdjustGridRowsHeight(GridRowsHeightOptions.RowHeightAndFont);
                     firstRefresh = false;
                 }
                 else
@@ -242,14 +242,14 @@ namespace ZenreVio.Controls
                 ShowMiniView(dtUserStatus, width, adjustGridRowsHeight);
 
                 // Removing before adding leaves exactly one handler after repeated reloads.
-                dgStatusBaord.CurrentCellChanged -= new EventHandler<EventArgs>(dgStatusBaord_CurrentCellChanged);
-                dgStatusBaord.CurrentCellChanged += new EventHandler<EventArgs>(dgStatusBaord_CurrentCellChanged);
+                dgStatusBoard.CurrentCellChanged -= new EventHandler<EventArgs>(dgStatusBoard_CurrentCellChanged);
+                dgStatusBoard.CurrentCellChanged += new EventHandler<EventArgs>(dgStatusBoard_CurrentCellChanged);
 
-                dgStatusBaord.SelectionChanged -= new SelectionChangedEventHandler(dgStatusBaord_SelectionChanged);
+                dgStatusBoard.SelectionChanged -= new SelectionChangedEventHandler(dgStatusBoard_SelectionChanged);
                 // Forces layout so the ScrollViewer exists in the visual tree before it is looked
                 // up.
-                dgStatusBaord.UpdateLayout();
-                var sv = Functions.GetVisualChild<ScrollViewer>(dgStatusBaord);
+                dgStatusBoard.UpdateLayout();
+                var sv = Functions.GetVisualChild<ScrollViewer>(dgStatusBoard);
                 sv.RequestBringIntoView -= scrollViewer_RequestBringIntoView;
                 sv.RequestBringIntoView += scrollViewer_RequestBringIntoView;
                 if (firstRefresh && sv != null)
@@ -363,10 +363,10 @@ namespace ZenreVio.Controls
                 // shows after a rebuild.
                 if (switchDGView)
                 {
-                    dgStatusBaord.ItemsSource = null;
-                    dgStatusBaord.Columns.Clear();
-                    dgStatusBaord.HeadersVisibility = DataGridHeadersVisibility.None;
-                    dgStatusBaord.FontSize = rowFontSize;
+                    dgStatusBoard.ItemsSource = null;
+                    dgStatusBoard.Columns.Clear();
+                    dgStatusBoard.HeadersVisibility = DataGridHeadersVisibility.None;
+                    dgStatusBoard.FontSize = rowFontSize;
                 }
 
                 // The side margin inside each cell shrinks as columns are added. For example, 1920
@@ -384,9 +384,9 @@ namespace ZenreVio.Controls
                 double fullRowHeight = gridHeight / 6;
                 double rowHeight = 0.6 * fullRowHeight;
 
-                dgStatusBaord.MinRowHeight = rowHeight;
+                dgStatusBoard.MinRowHeight = rowHeight;
 
-                dgStatusBaord.SelectionUnit = DataGridSelectionUnit.Cell;
+                dgStatusBoard.SelectionUnit = DataGridSelectionUnit.Cell;
                 // Ceiling division, so a partial last row still counts. For example, 7 users in 3
                 // columns give 3 rows.
                 var nRows = (int)Math.Ceiling((double)dt.Rows.Count / nCols);
@@ -404,19 +404,19 @@ namespace ZenreVio.Controls
                 else if ((nRows * fullRowHeight) > gridHeight)
                     fullRowHeight = gridHeight / nRows;
 
-                dgStatusBaord.RowHeight = fullRowHeight;
+                dgStatusBoard.RowHeight = fullRowHeight;
 
                 double userWidth = columnWidth - borderMargin;
                 userWidth = userWidth / nCols;
                 if (fitToHeight)
                 {
                     userWidth -= (borderMargin / 2);
-                    dgStatusBaord.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+                    dgStatusBoard.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
                 }
                 else
-                    dgStatusBaord.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
+                    dgStatusBoard.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
 
-                dgStatusBaord.Margin = new Thickness(borderMargin, 0, 0, borderMargin);
+                dgStatusBoard.Margin = new Thickness(borderMargin, 0, 0, borderMargin);
 
                 if (dt != null && dt.Rows.Count > 0)
                 {
@@ -479,28 +479,28 @@ namespace ZenreVio.Controls
                             col.ElementStyle = cellStyle;
                             col.Width = userWidth;
                             autoSizeColumns.Add(col);
-                            dgStatusBaord.Columns.Add(col);
+                            dgStatusBoard.Columns.Add(col);
 
                             // Hidden zero-width columns keep grid column order identical to dtView
                             // column order. The index arithmetic in
-                            // dgStatusBaord_CurrentCellChanged depends on this.
+                            // dgStatusBoard_CurrentCellChanged depends on this.
                             var userColorCol = new DataGridTextColumn();
                             userColorCol.Binding = new Binding(userColorColName);
                             userColorCol.Width = 0;
                             userColorCol.Visibility = Visibility.Hidden;
-                            dgStatusBaord.Columns.Add(userColorCol);
+                            dgStatusBoard.Columns.Add(userColorCol);
 
                             var userContactSysCol = new DataGridTextColumn();
                             userContactSysCol.Binding = new Binding(contactSysColName);
                             userContactSysCol.Width = 0;
                             userContactSysCol.Visibility = Visibility.Hidden;
-                            dgStatusBaord.Columns.Add(userContactSysCol);
+                            dgStatusBoard.Columns.Add(userContactSysCol);
 
                             var userGroupChangedCol = new DataGridTextColumn();
                             userGroupChangedCol.Binding = new Binding(userGroupChangedColName);
                             userGroupChangedCol.Width = 0;
                             userGroupChangedCol.Visibility = Visibility.Hidden;
-                            dgStatusBaord.Columns.Add(userGroupChangedCol);
+                            dgStatusBoard.Columns.Add(userGroupChangedCol);
                         }
 
                     }
@@ -531,9 +531,9 @@ namespace ZenreVio.Controls
                     dtView.EndLoadData();
                     dtView.EndInit();
 
-                    dgStatusBaord.ItemsSource = dtView.AsDataView();
+                    dgStatusBoard.ItemsSource = dtView.AsDataView();
                     if (adjustGridRowsHeight)
-                        dgStatusBaord.AdjustGridRowsHeight(GridRowsHeightOptions.RowHeightAndFont);
+                        dgStatusBoard.AdjustGridRowsHeight(GridRowsHeightOptions.RowHeightAndFont);
 
                 } // end if dt.Rows.Count > 0
                 
@@ -583,20 +583,20 @@ namespace ZenreVio.Controls
             newRow[(colIndex * 4) + 3] = Convert.ToBoolean(userGroupChanged) ? rowGroupChangedFontColor : rowFontColor;
         }
 
-        private void dgStatusBaord_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void dgStatusBoard_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             try
             {
                 if (e.AddedItems.Count > 0 && e.AddedItems[0] is BDUsersStatuses)
                 {
-                    this.dgStatusBaord.SelectionChanged -= new SelectionChangedEventHandler(dgStatusBaord_SelectionChanged);
+                    this.dgStatusBoard.SelectionChanged -= new SelectionChangedEventHandler(dgStatusBoard_SelectionChanged);
                     try
                     {
-                        this.dgStatusBaord.UnselectAll();
+                        this.dgStatusBoard.UnselectAll();
                     }
                     finally
                     {
-                        this.dgStatusBaord.SelectionChanged += new SelectionChangedEventHandler(dgStatusBaord_SelectionChanged);
+                        this.dgStatusBoard.SelectionChanged += new SelectionChangedEventHandler(dgStatusBoard_SelectionChanged);
                     }
 
                     this.ControlEventArgs.BreadCrumbSettings.ResetStatusBoardItems(false);
@@ -608,20 +608,20 @@ namespace ZenreVio.Controls
             }
         }
 
-        private void dgStatusBaord_Unloaded(object sender, RoutedEventArgs e)
+        private void dgStatusBoard_Unloaded(object sender, RoutedEventArgs e)
         {
-            var sv = Functions.GetVisualChild<ScrollViewer>(dgStatusBaord);
+            var sv = Functions.GetVisualChild<ScrollViewer>(dgStatusBoard);
             // The offset is saved here for the next instance, which restores it in
             // LoadCollectionData.
             if (sv != null)
                 gridLastVerticalOffset = sv.VerticalOffset;
         }
 
-        private void dgStatusBaord_LoadingRow(object sender, DataGridRowEventArgs e)
+        private void dgStatusBoard_LoadingRow(object sender, DataGridRowEventArgs e)
         {
             // This replaces the ElementStyle built in ShowMiniView. Ellipsis trimming and a fixed
             // 20/10 margin take the place of wrapping and cellMargin.
-            foreach (DataGridColumn col in dgStatusBaord.Columns)
+            foreach (DataGridColumn col in dgStatusBoard.Columns)
             {
                 var textCol = col as DataGridTextColumn;
                 if (textCol != null)
@@ -635,18 +635,18 @@ namespace ZenreVio.Controls
             }
         }
 
-        private void dgStatusBaord_CurrentCellChanged(object sender, EventArgs e)
+        private void dgStatusBoard_CurrentCellChanged(object sender, EventArgs e)
         {
             try
             {
-                var rowView = dgStatusBaord.CurrentCell.Item as DataRowView;
+                var rowView = dgStatusBoard.CurrentCell.Item as DataRowView;
                 if (rowView != null)
                 {
                     // Columns are added four per user in the same order as dtView's columns, so a
                     // name column's DisplayIndex equals its DataTable index and +2 reaches
                     // ContactSys. For example, the third user in a row has its name at 8 and
                     // ContactSys at 10.
-                    int colIndex = dgStatusBaord.CurrentCell.Column.DisplayIndex;
+                    int colIndex = dgStatusBoard.CurrentCell.Column.DisplayIndex;
                     // Cells in a partly filled last row hold DBNull, so touching them opens
                     // nothing.
                     if (rowView[colIndex + 2] != DBNull.Value && rowView[colIndex] != DBNull.Value)

@@ -40,18 +40,18 @@ namespace ZenreVio.Controls
 
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
 
-            dgStatusBaordFullView.Width = dgStatusBaord.Width = SystemParameters.PrimaryScreenWidth;
+            dgStatusBoardFullView.Width = dgStatusBoard.Width = SystemParameters.PrimaryScreenWidth;
             // Tile rows start at 10.2% of the control height, for example 102 for a height of
             // 1000. Full-view rows start at half that.
-            dgStatusBaord.MinRowHeight = 0.17 * MainWindow.UserControlHeight * 0.6;
-            dgStatusBaordFullView.MinRowHeight = .5 * dgStatusBaord.MinRowHeight;
+            dgStatusBoard.MinRowHeight = 0.17 * MainWindow.UserControlHeight * 0.6;
+            dgStatusBoardFullView.MinRowHeight = .5 * dgStatusBoard.MinRowHeight;
 
             // Both grids start hidden. The first load runs with switchDGView set and shows the
             // grid that fits the current mode.
             this.Dispatcher.Invoke(() =>
             {
-                dgStatusBaord.Visibility = Visibility.Hidden;
-                dgStatusBaordFullView.Visibility = Visibility.Hidden;
+                dgStatusBoard.Visibility = Visibility.Hidden;
+                dgStatusBoardFullView.Visibility = Visibility.Hidden;
             });
         }
 
@@ -103,18 +103,18 @@ namespace ZenreVio.Controls
                 // switch is not lost.
                 bool isSwitchDGView = switchDGView;
                 switchDGView = true;
-                dgStatusBaordFullView.ItemsSource = ShowFullView(dtUserStatus);
+                dgStatusBoardFullView.ItemsSource = ShowFullView(dtUserStatus);
                 try
                 {
-                    dgStatusBaordFullView.SelectionChanged -= dgStatusBaordFullView_SelectionChanged;
+                    dgStatusBoardFullView.SelectionChanged -= dgStatusBoardFullView_SelectionChanged;
                 }
                 catch
                 {
                 }
-                dgStatusBaordFullView.SelectionChanged += dgStatusBaordFullView_SelectionChanged;
+                dgStatusBoardFullView.SelectionChanged += dgStatusBoardFullView_SelectionChanged;
                 try
                 {
-                    dgStatusBaordFullView.CurrentCellChanged -= dgStatusBaordFullView_CurrentCellChanged;
+                    dgStatusBoardFullView.CurrentCellChanged -= dgStatusBoardFullView_CurrentCellChanged;
                 }
                 catch
                 {
@@ -252,7 +252,7 @@ namespace ZenreVio.Controls
                     // Row heights are adjusted once here, after the data is bound, so
                     // LoadCollectionData is told not to do it again.
                     LoadCollectionData(false);
-                    dgStatusBaord.AdjustGridRowsHeight(MainWindow.ShowMiniView ? GridRowsHeightOptions.MiniView : GridRowsHeightOptions.FullView, false);
+                    dgStatusBoard.AdjustGridRowsHeight(MainWindow.ShowMiniView ? GridRowsHeightOptions.MiniView : GridRowsHeightOptions.FullView, false);
                 }
                 else
                 {
@@ -291,8 +291,8 @@ namespace ZenreVio.Controls
         {
             try
             {
-                if (rcFontSize != null) dgStatusBaord.FontSize = dgStatusBaordFullView.FontSize = rcFontSize.Value;
-                if (!string.IsNullOrWhiteSpace(rcForegroundColor)) dgStatusBaord.Foreground = dgStatusBaordFullView.Foreground = new SolidColorBrush(Functions.ConvertToColor(rcForegroundColor));
+                if (rcFontSize != null) dgStatusBoard.FontSize = dgStatusBoardFullView.FontSize = rcFontSize.Value;
+                if (!string.IsNullOrWhiteSpace(rcForegroundColor)) dgStatusBoard.Foreground = dgStatusBoardFullView.Foreground = new SolidColorBrush(Functions.ConvertToColor(rcForegroundColor));
 
                 autoSizeColumns.Clear();
                 if (ControlEventArgs.View == Views.StatusBoardUsersList)
@@ -307,30 +307,30 @@ namespace ZenreVio.Controls
                         ShowMiniView(dtUserStatus, statusBoardWidth, adjustGridRowsHeight);
                         try
                         {
-                            dgStatusBaord.CurrentCellChanged -= dgStatusBaord_CurrentCellChanged;
+                            dgStatusBoard.CurrentCellChanged -= dgStatusBoard_CurrentCellChanged;
                         }
                         catch { };
                         // Detaching before attaching keeps exactly one subscription however often
                         // the data reloads.
-                        dgStatusBaord.CurrentCellChanged += dgStatusBaord_CurrentCellChanged;
+                        dgStatusBoard.CurrentCellChanged += dgStatusBoard_CurrentCellChanged;
                         try
                         {
-                            dgStatusBaord.SelectionChanged -= dgStatusBaord_SelectionChanged;
+                            dgStatusBoard.SelectionChanged -= dgStatusBoard_SelectionChanged;
                         }
                         catch { }
                     }
                     else
                     {
-                        dgStatusBaordFullView.ItemsSource = ShowFullView(dtUserStatus);
+                        dgStatusBoardFullView.ItemsSource = ShowFullView(dtUserStatus);
                         try
                         {
-                            dgStatusBaordFullView.SelectionChanged -= dgStatusBaordFullView_SelectionChanged;
+                            dgStatusBoardFullView.SelectionChanged -= dgStatusBoardFullView_SelectionChanged;
                         }
                         catch { };
-                        dgStatusBaordFullView.SelectionChanged += dgStatusBaordFullView_SelectionChanged;
+                        dgStatusBoardFullView.SelectionChanged += dgStatusBoardFullView_SelectionChanged;
                         try
                         {
-                            dgStatusBaordFullView.CurrentCellChanged -= dgStatusBaordFullView_CurrentCellChanged;
+                            dgStatusBoardFullView.CurrentCellChanged -= dgStatusBoardFullView_CurrentCellChanged;
                         }
                         catch { };
                     }
@@ -338,16 +338,16 @@ namespace ZenreVio.Controls
                 }
                 else
                 {
-                    dgStatusBaordFullView.ItemsSource = ShowFullView(dtUserStatus);
+                    dgStatusBoardFullView.ItemsSource = ShowFullView(dtUserStatus);
                     try
                     {
-                        dgStatusBaordFullView.SelectionChanged -= dgStatusBaordFullView_SelectionChanged;
+                        dgStatusBoardFullView.SelectionChanged -= dgStatusBoardFullView_SelectionChanged;
                     }
                     catch { };
-                    dgStatusBaordFullView.SelectionChanged += dgStatusBaordFullView_SelectionChanged;
+                    dgStatusBoardFullView.SelectionChanged += dgStatusBoardFullView_SelectionChanged;
                     try
                     {
-                        dgStatusBaordFullView.CurrentCellChanged -= dgStatusBaordFullView_CurrentCellChanged;
+                        dgStatusBoardFullView.CurrentCellChanged -= dgStatusBoardFullView_CurrentCellChanged;
                     }
                     catch { };
                 }
@@ -358,7 +358,7 @@ namespace ZenreVio.Controls
                 // reapplied to its default view each time.
                 if (!MainWindow.ShowMiniView && sortDescription != null)
                 {
-                    ICollectionView view = CollectionViewSource.GetDefaultView(dgStatusBaordFullView.ItemsSource);
+                    ICollectionView view = CollectionViewSource.GetDefaultView(dgStatusBoardFullView.ItemsSource);
                     view.SortDescriptions.Clear();
                     view.SortDescriptions.Add((SortDescription)sortDescription);
                     view.Refresh();
@@ -368,8 +368,8 @@ namespace ZenreVio.Controls
                 ScrollViewer scrollViewer;
                 if (MainWindow.ShowMiniView)
                 {
-                    dgStatusBaord.UpdateLayout();
-                    scrollViewer = Functions.GetVisualChild<ScrollViewer>(dgStatusBaord);
+                    dgStatusBoard.UpdateLayout();
+                    scrollViewer = Functions.GetVisualChild<ScrollViewer>(dgStatusBoard);
                     if (scrollViewer != null)
                     {
                         // Removing before adding keeps a single handler on the scroll viewer
@@ -380,8 +380,8 @@ namespace ZenreVio.Controls
                 }
                 else
                 {
-                    dgStatusBaordFullView.UpdateLayout();
-                    scrollViewer = Functions.GetVisualChild<ScrollViewer>(dgStatusBaordFullView);
+                    dgStatusBoardFullView.UpdateLayout();
+                    scrollViewer = Functions.GetVisualChild<ScrollViewer>(dgStatusBoardFullView);
                     if (scrollViewer != null)
                     {
                         scrollViewer.RequestBringIntoView -= scrollViewer_RequestBringIntoView;
@@ -399,7 +399,7 @@ namespace ZenreVio.Controls
                 switchDGView = false;
                 if (adjustGridRowsHeight)
                 {
-                    dgStatusBaord.AdjustGridRowsHeight(MainWindow.ShowMiniView ? GridRowsHeightOptions.MiniView : GridRowsHeightOptions.FullView, false);
+                    dgStatusBoard.AdjustGridRowsHeight(MainWindow.ShowMiniView ? GridRowsHeightOptions.MiniView : GridRowsHeightOptions.FullView, false);
                 }
             }
             catch (Exception ex)
@@ -419,10 +419,10 @@ namespace ZenreVio.Controls
         {
             if (switchDGView)
             {
-                dgStatusBaord.Visibility = Visibility.Hidden;
-                dgStatusBaordFullView.Visibility = Visibility.Visible;
-                dgStatusBaord.HeadersVisibility = DataGridHeadersVisibility.Column;
-                dgStatusBaord.SelectionUnit = DataGridSelectionUnit.FullRow;
+                dgStatusBoard.Visibility = Visibility.Hidden;
+                dgStatusBoardFullView.Visibility = Visibility.Visible;
+                dgStatusBoard.HeadersVisibility = DataGridHeadersVisibility.Column;
+                dgStatusBoard.SelectionUnit = DataGridSelectionUnit.FullRow;
 
                 int numColumns = 4;
                 // Padding and border scale with screen width over four columns. At 1920 px the
@@ -432,14 +432,14 @@ namespace ZenreVio.Controls
                 double borderSize = padx / 4;
                 Thickness borderPadding = new Thickness(0d, borderSize, borderSize, 0d);
 
-                dgStatusBaordFullView.Margin = new Thickness(borderSize, 0, 0, borderSize);
-                dgStatusBaordFullView.Width = SystemParameters.PrimaryScreenWidth - borderSize;
+                dgStatusBoardFullView.Margin = new Thickness(borderSize, 0, 0, borderSize);
+                dgStatusBoardFullView.Width = SystemParameters.PrimaryScreenWidth - borderSize;
 
                 var maxHeight = MainWindow.UserControlHeight - borderSize;
                 double rowHeight = (1 / 6d) * maxHeight;
                 double minrowHeight = .6 * rowHeight;
 
-                dgStatusBaordFullView.MinRowHeight = minrowHeight;
+                dgStatusBoardFullView.MinRowHeight = minrowHeight;
                 // The extra row is the column header, which is sized like a data row.
                 int numrows = dt.Rows.Count + 1;
                 // The same fitting rule as the mini view applies. With maxHeight 600, a row height
@@ -456,9 +456,9 @@ namespace ZenreVio.Controls
                     rowHeight = maxHeight / numrows;
                 }
 
-                dgStatusBaordFullView.RowHeight = rowHeight;
-                dgStatusBaordFullView.ColumnHeaderHeight = Math.Max(dgStatusBaordFullView.MinRowHeight, dgStatusBaordFullView.RowHeight);
-                dgStatusBaordFullView.FontSize = rcFontSize ?? DASettings.StatusBoardFontSize;
+                dgStatusBoardFullView.RowHeight = rowHeight;
+                dgStatusBoardFullView.ColumnHeaderHeight = Math.Max(dgStatusBoardFullView.MinRowHeight, dgStatusBoardFullView.RowHeight);
+                dgStatusBoardFullView.FontSize = rcFontSize ?? DASettings.StatusBoardFontSize;
 
 
                 Style cellStyle = new Style();
@@ -490,7 +490,7 @@ namespace ZenreVio.Controls
                     columnHeaderStyle.Setters.Add(new Setter(Control.BorderBrushProperty, Brushes.White));
                     columnHeaderStyle.Setters.Add(new Setter(Control.ForegroundProperty, Brushes.White));
                     columnHeaderStyle.Setters.Add(new Setter(Control.BackgroundProperty, new SolidColorBrush((Color)ColorConverter.ConvertFromString("#184377"))));
-                    dgStatusBaordFullView.ColumnHeaderStyle = columnHeaderStyle;
+                    dgStatusBoardFullView.ColumnHeaderStyle = columnHeaderStyle;
 
                     StatusCol.CellStyle.Setters.Add(setter);
                     Setter columnCell = new Setter(TextBlock.FontFamilyProperty, new FontFamily(new Uri("pack://application:,,,/"), @"../Fonts/#Open Sans Semibold"));
@@ -521,7 +521,7 @@ namespace ZenreVio.Controls
 
 
 
-        private void dgStatusBaord_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void dgStatusBoard_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             try
             {
@@ -534,14 +534,14 @@ namespace ZenreVio.Controls
                         // UnselectAll's own SelectionChanged is not handled. Clearing it lets the
                         // same person be tapped again. The finally block reattaches the handler
                         // even if clearing throws.
-                        dgStatusBaord.SelectionChanged -= dgStatusBaord_SelectionChanged;
+                        dgStatusBoard.SelectionChanged -= dgStatusBoard_SelectionChanged;
                         try
                         {
-                            dgStatusBaord.UnselectAll();
+                            dgStatusBoard.UnselectAll();
                         }
                         finally
                         {
-                            dgStatusBaord.SelectionChanged += dgStatusBaord_SelectionChanged;
+                            dgStatusBoard.SelectionChanged += dgStatusBoard_SelectionChanged;
                         }
                         // In the roll-call search view a tap opens the person's roll-call profile;
                         // elsewhere it opens their contact details.
@@ -563,7 +563,7 @@ namespace ZenreVio.Controls
             }
         }
 
-        private void dgStatusBaordFullView_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void dgStatusBoardFullView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             try
             {
@@ -572,14 +572,14 @@ namespace ZenreVio.Controls
                     BDUsersStatuses user = e.AddedItems[0] as BDUsersStatuses;
                     if (user != null)
                     {
-                        dgStatusBaordFullView.SelectionChanged -= dgStatusBaordFullView_SelectionChanged;
+                        dgStatusBoardFullView.SelectionChanged -= dgStatusBoardFullView_SelectionChanged;
                         try
                         {
-                            dgStatusBaordFullView.UnselectAll();
+                            dgStatusBoardFullView.UnselectAll();
                         }
                         finally
                         {
-                            dgStatusBaordFullView.SelectionChanged += dgStatusBaordFullView_SelectionChanged;
+                            dgStatusBoardFullView.SelectionChanged += dgStatusBoardFullView_SelectionChanged;
                         }
                         if (ControlEventArgs.View == Views.StatusBoardByRollCallMiniViewSearch)
                         {
@@ -613,7 +613,7 @@ namespace ZenreVio.Controls
                 double rowHeight = (1 / 6d) * maxHeight;
                 double minrowHeight = .6 * rowHeight;
 
-                dgStatusBaord.MinRowHeight = minrowHeight;
+                dgStatusBoard.MinRowHeight = minrowHeight;
                 // Row count is the number of tile rows, not the number of users: 25 users in 4
                 // columns need 7 rows.
                 int numrows = (int)Math.Ceiling((double)dt.Rows.Count / numColumns);
@@ -632,19 +632,19 @@ namespace ZenreVio.Controls
                 {
                     rowHeight = maxHeight / numrows;
                 }
-                dgStatusBaord.RowHeight = rowHeight;
+                dgStatusBoard.RowHeight = rowHeight;
 
                 if (switchDGView)
                 {
-                    dgStatusBaord.Visibility = Visibility.Visible;
-                    dgStatusBaordFullView.Visibility = Visibility.Hidden;
+                    dgStatusBoard.Visibility = Visibility.Visible;
+                    dgStatusBoardFullView.Visibility = Visibility.Hidden;
 
-                    dgStatusBaord.Width = SystemParameters.PrimaryScreenWidth;
-                    dgStatusBaord.ItemsSource = null;
-                    dgStatusBaord.Columns.Clear();
-                    dgStatusBaord.HeadersVisibility = DataGridHeadersVisibility.None;
-                    dgStatusBaord.FontSize = DASettings.StatusBoardFontSize;
-                    dgStatusBaord.SelectionUnit = DataGridSelectionUnit.Cell;
+                    dgStatusBoard.Width = SystemParameters.PrimaryScreenWidth;
+                    dgStatusBoard.ItemsSource = null;
+                    dgStatusBoard.Columns.Clear();
+                    dgStatusBoard.HeadersVisibility = DataGridHeadersVisibility.None;
+                    dgStatusBoard.FontSize = DASettings.StatusBoardFontSize;
+                    dgStatusBoard.SelectionUnit = DataGridSelectionUnit.Cell;
 
                 }
 
@@ -659,8 +659,8 @@ namespace ZenreVio.Controls
                 {
                     colwidth -= borderSize / 2;
                 }
-                dgStatusBaord.Margin = new Thickness(borderSize, 0, 0, borderSize);
-                dgStatusBaord.Width = SystemParameters.PrimaryScreenWidth - borderSize;
+                dgStatusBoard.Margin = new Thickness(borderSize, 0, 0, borderSize);
+                dgStatusBoard.Width = SystemParameters.PrimaryScreenWidth - borderSize;
 
                 if (dt != null && dt.Rows.Count > 0)
                 {
@@ -716,20 +716,20 @@ namespace ZenreVio.Controls
 
                             autoSizeColumns.Add(nameColumn);
 
-                            dgStatusBaord.Columns.Add(nameColumn);
+                            dgStatusBoard.Columns.Add(nameColumn);
 
                             //column for value
                             DataGridTextColumn colorColumn = new DataGridTextColumn();
                             colorColumn.Binding = new Binding(colorColumnName);
                             colorColumn.Width = 0;
                             colorColumn.Visibility = Visibility.Hidden;
-                            dgStatusBaord.Columns.Add(colorColumn);
+                            dgStatusBoard.Columns.Add(colorColumn);
                             //column for value
                             DataGridTextColumn contactSysColumn = new DataGridTextColumn();
                             contactSysColumn.Binding = new Binding(contactSysColumnName);
                             contactSysColumn.Width = 0;
                             contactSysColumn.Visibility = Visibility.Hidden;
-                            dgStatusBaord.Columns.Add(contactSysColumn);
+                            dgStatusBoard.Columns.Add(contactSysColumn);
 
                         }
 
@@ -762,11 +762,11 @@ namespace ZenreVio.Controls
                     }
                     dtNew.EndLoadData();
                     dtNew.EndInit();
-                    dgStatusBaord.ItemsSource = dtNew.AsDataView();
-                    dgStatusBaord.RowBackground = Brushes.White;
+                    dgStatusBoard.ItemsSource = dtNew.AsDataView();
+                    dgStatusBoard.RowBackground = Brushes.White;
                     if (adjustGridRowsHeight)
                     {
-                        dgStatusBaord.AdjustGridRowsHeight(MainWindow.ShowMiniView ? GridRowsHeightOptions.MiniView : GridRowsHeightOptions.FullView, false);
+                        dgStatusBoard.AdjustGridRowsHeight(MainWindow.ShowMiniView ? GridRowsHeightOptions.MiniView : GridRowsHeightOptions.FullView, false);
                     }
                 }
             }
@@ -792,14 +792,14 @@ namespace ZenreVio.Controls
             newRow[(colIndex * 3) + 2] = contactSys;
         }
 
-        private void dgStatusBaord_CurrentCellChanged(object sender, EventArgs e)
+        private void dgStatusBoard_CurrentCellChanged(object sender, EventArgs e)
         {
             try
             {
-                DataRowView drv = dgStatusBaord.CurrentCell.Item as DataRowView;
+                DataRowView drv = dgStatusBoard.CurrentCell.Item as DataRowView;
                 if (drv != null)
                 {
-                    int displayIndex = dgStatusBaord.CurrentCell.Column.DisplayIndex;
+                    int displayIndex = dgStatusBoard.CurrentCell.Column.DisplayIndex;
                     // Mini-view rows hold one Name, Color and ContactSys triplet per tile column,
                     // so a visible name column sits at display index 0, 3, 6… and its ContactSys
                     // is two further on. A tap on the second tile column (index 3) reads the id
@@ -822,14 +822,14 @@ namespace ZenreVio.Controls
             }
         }
 
-        private void dgStatusBaordFullView_CurrentCellChanged(object sender, EventArgs e)
+        private void dgStatusBoardFullView_CurrentCellChanged(object sender, EventArgs e)
         {
             try
             {
-                DataRowView drv = dgStatusBaordFullView.CurrentCell.Item as DataRowView;
+                DataRowView drv = dgStatusBoardFullView.CurrentCell.Item as DataRowView;
                 if (drv != null)
                 {
-                    int displayIndex = dgStatusBaordFullView.CurrentCell.Column.DisplayIndex;
+                    int displayIndex = dgStatusBoardFullView.CurrentCell.Column.DisplayIndex;
                     if (drv[displayIndex + 2] != DBNull.Value)
                     {
                         var user = dtUserStatus.ToList<BDUsersStatuses>().FirstOrDefault(x => x.ContactSys == Convert.ToInt32(drv[displayIndex + 2]));
@@ -856,7 +856,7 @@ namespace ZenreVio.Controls
             e.Handled = true;
         }
 
-        private void dgStatusBaord_Sorting(object sender, DataGridSortingEventArgs e)
+        private void dgStatusBoard_Sorting(object sender, DataGridSortingEventArgs e)
         {
             try
             {
@@ -886,7 +886,7 @@ namespace ZenreVio.Controls
             }
         }
 
-        private void dgStatusBaordFullView_Sorting(object sender, DataGridSortingEventArgs e)
+        private void dgStatusBoardFullView_Sorting(object sender, DataGridSortingEventArgs e)
         {
             try
             {

@@ -21,7 +21,7 @@ namespace ZenreVio.Controls.Settings
         public SystemSetting()
         {
             InitializeComponent();
-            this.Loaded += SystemSetting_Loaded; ;
+            this.Loaded += SystemSetting_Loaded;
             // Leaving the page writes the control values back to DASettings. If validation fails,
             // for example when a password is required but blank, nothing is written.
             this.Unloaded += SystemSetting_Unloaded; 
@@ -577,7 +577,7 @@ namespace ZenreVio.Controls.Settings
                     // Only the first word is parsed, e.g. "25 (poor internet)" gives 25.
                     if (int.TryParse(comboBoxBatchSize.SelectedItem.ToString().Split()[0], out batchSize))
                     {
-                        DAEIOBoard.DASettings.BatchSize = batchSize; ;
+                        DAEIOBoard.DASettings.BatchSize = batchSize;
                     }
                 }
             }
@@ -607,7 +607,7 @@ namespace ZenreVio.Controls.Settings
         {
             if (comboBoxBatchSize.Items.Count == 0)
             {
-                AddBatchSizeCombobxItem();
+                AddBatchSizeComboboxItem();
             }
 
             // -1 shows no batch size while batching is off.
@@ -633,7 +633,7 @@ namespace ZenreVio.Controls.Settings
             return -1;
         }
 
-        private void AddBatchSizeCombobxItem()
+        private void AddBatchSizeComboboxItem()
         {
             comboBoxBatchSize.Items.Add("25 (poor internet)");
             comboBoxBatchSize.Items.Add("50");
