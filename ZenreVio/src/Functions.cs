@@ -672,34 +672,34 @@ namespace ZenreVio
             }
 			else
 			{
-                foreach (var i in EBOfflineData.CustomRollCallProfileValues.StatusTypes)
+                foreach (var statusType in EBOfflineData.CustomRollCallProfileValues.StatusTypes)
                 {
-                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.StatusType, i.Sys, Guid.NewGuid()));
+                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.StatusType, statusType.Sys, Guid.NewGuid()));
                 }
 
-                foreach (var i in EBOfflineData.CustomRollCallProfileValues.Statuses)
+                foreach (var status in EBOfflineData.CustomRollCallProfileValues.Statuses)
                 {
-                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.Status, i.Sys, Guid.NewGuid()));
+                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.Status, status.Sys, Guid.NewGuid()));
                 }
 
-                foreach (var i in EBOfflineData.CustomRollCallProfileValues.Groups)
+                foreach (var group in EBOfflineData.CustomRollCallProfileValues.Groups)
                 {
-                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.Group, i.Sys, Guid.NewGuid()));
+                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.Group, group.Sys, Guid.NewGuid()));
                 }
 
-                foreach (var i in EBOfflineData.CustomRollCallProfileValues.StatusLocations)
+                foreach (var statusLocation in EBOfflineData.CustomRollCallProfileValues.StatusLocations)
                 {
-                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.StatusLocation, i.Sys, Guid.NewGuid()));
+                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.StatusLocation, statusLocation.Sys, Guid.NewGuid()));
                 }
 
-                foreach (var i in EBOfflineData.CustomRollCallProfileValues.OrganizationLocations)
+                foreach (var orgLocation in EBOfflineData.CustomRollCallProfileValues.OrganizationLocations)
                 {
-                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.UserLocation, i.Sys, Guid.NewGuid()));
+                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.UserLocation, orgLocation.Sys, Guid.NewGuid()));
                 }
 
-                foreach (var i in EBOfflineData.CustomRollCallProfileValues.UserTypes)
+                foreach (var userType in EBOfflineData.CustomRollCallProfileValues.UserTypes)
                 {
-                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.UserType, i.Sys, Guid.NewGuid()));
+                    queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallFiltersQuery(rollCallHeaderSys.Value, (int)RollCallFilterTypes.UserType, userType.Sys, Guid.NewGuid()));
                 }
             }
 
@@ -1164,24 +1164,24 @@ namespace ZenreVio
 			// itself, not as view filters.
 			queries.Add(DACommon.CurrentObject.DALocal.DeleteRollCallViewFiltersQuery(null, EBOfflineData.DefaultRollCallProfileValues.RollCallViewSys));
 
-			foreach (var i in EBOfflineData.DefaultRollCallProfileValues.StatusTypes)
+			foreach (var statusType in EBOfflineData.DefaultRollCallProfileValues.StatusTypes)
 			{
-                queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallViewFiltersQuery(EBOfflineData.DefaultRollCallProfileValues.RollCallViewSys.Value, (int)RollCallFilterTypes.StatusType, i.Sys, Guid.NewGuid()));
+                queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallViewFiltersQuery(EBOfflineData.DefaultRollCallProfileValues.RollCallViewSys.Value, (int)RollCallFilterTypes.StatusType, statusType.Sys, Guid.NewGuid()));
             }
 
-            foreach (var i in EBOfflineData.DefaultRollCallProfileValues.Statuses)
+            foreach (var status in EBOfflineData.DefaultRollCallProfileValues.Statuses)
             {
-				queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallViewFiltersQuery(EBOfflineData.DefaultRollCallProfileValues.RollCallViewSys.Value, (int)RollCallFilterTypes.Status, i.Sys, Guid.NewGuid()));
+				queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallViewFiltersQuery(EBOfflineData.DefaultRollCallProfileValues.RollCallViewSys.Value, (int)RollCallFilterTypes.Status, status.Sys, Guid.NewGuid()));
             }
 
-            foreach (var i in EBOfflineData.DefaultRollCallProfileValues.StatusLocations)
+            foreach (var statusLocation in EBOfflineData.DefaultRollCallProfileValues.StatusLocations)
             {
-                queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallViewFiltersQuery(EBOfflineData.DefaultRollCallProfileValues.RollCallViewSys.Value, (int)RollCallFilterTypes.StatusLocation, i.Sys, Guid.NewGuid()));
+                queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallViewFiltersQuery(EBOfflineData.DefaultRollCallProfileValues.RollCallViewSys.Value, (int)RollCallFilterTypes.StatusLocation, statusLocation.Sys, Guid.NewGuid()));
             }
 
-            foreach (var i in EBOfflineData.DefaultRollCallProfileValues.OrganizationLocations)
+            foreach (var orgLocation in EBOfflineData.DefaultRollCallProfileValues.OrganizationLocations)
             {
-                queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallViewFiltersQuery(EBOfflineData.DefaultRollCallProfileValues.RollCallViewSys.Value, (int)RollCallFilterTypes.UserLocation, i.Sys, Guid.NewGuid()));
+                queries.Add(DACommon.CurrentObject.DALocal.InsertUpdateRollCallViewFiltersQuery(EBOfflineData.DefaultRollCallProfileValues.RollCallViewSys.Value, (int)RollCallFilterTypes.UserLocation, orgLocation.Sys, Guid.NewGuid()));
             }
 
             DACommon.CurrentObject.DALocal.ExecuteNonQuery(queries, true);
