@@ -161,13 +161,13 @@ namespace ZenreVio
         {
             get
             {
-                var latestVersion = DACommon.CurrentObject.SyncEngine.ServerVersions.Where(x => { return x.InterfaceSys == musteringInterfaceSys; }).ToList();
-                if (latestVersion.Count != 1)
+                var musteringVersions = DACommon.CurrentObject.SyncEngine.ServerVersions.Where(x => { return x.InterfaceSys == musteringInterfaceSys; }).ToList();
+                if (musteringVersions.Count != 1)
                 {
                     throw new Exception("[Auto Update]: Unable to check latest version of Emergency Mustering.");
                 }
 
-                return latestVersion.First();
+                return musteringVersions.First();
             }
         }
 
