@@ -316,16 +316,16 @@ namespace ZenreVio
             if (header == null)
                 return;
 
-            var details = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallDetails>(
+            var detail = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallDetails>(
                             DAEIOBoard.DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(
                                 contactSys: contactSys, activeRollCallOnly: true)).FirstOrDefault();
 
             var userStatus = DAEIOBoard.DACommon.CurrentObject.DALocal.LoadSQL<BDUsersStatuses>(
                             DAEIOBoard.DACommon.CurrentObject.DALocal.GetUsersStatusesQuery(
                                 contactSys: contactSys)).FirstOrDefault();
-            if (details == null || userStatus == null)
+            if (detail == null || userStatus == null)
                 return;
-            details.UserStatus = userStatus;
+            detail.UserStatus = userStatus;
 
             // The profile opens with the caller's event args as its parent, so the breadcrumb
             // leads back to the calling screen.
@@ -333,7 +333,7 @@ namespace ZenreVio
             {
                 Header = header,
                 ItemName = userStatus.FormatFullName(header.SortOrderMode),
-                Details = { details }
+                Details = { detail }
             });
         }
 

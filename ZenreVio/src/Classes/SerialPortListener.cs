@@ -205,7 +205,7 @@ namespace ZenreVio.Classes
 
             if (e.UserID == null) return;
 
-            int cnt = 1;
+            int entryNumber = 1;
             Trace.WriteLine(String.Format("[DataReceived]: UserId List Count= {0}, StatusSys= {1}", e.UserID.Length, e.StatusSys));
             // if it's com , just output the log.
             if (e.Com != null)
@@ -235,10 +235,10 @@ namespace ZenreVio.Classes
                 var strMsg = string.Empty;
                 try
                 {
-                    Trace.WriteLine(String.Format("[{0}/{1}] Raw UserID= '{2}'", cnt, e.UserID.Length, rawUserID));
+                    Trace.WriteLine(String.Format("[{0}/{1}] Raw UserID= '{2}'", entryNumber, e.UserID.Length, rawUserID));
                    
                     if (e.UserID.Length > 1)
-                        strMsg += String.Format("UserID {0}/{1}, multiple UserIDs are found\r\n\r\n", cnt, e.UserID.Length);
+                        strMsg += String.Format("UserID {0}/{1}, multiple UserIDs are found\r\n\r\n", entryNumber, e.UserID.Length);
                     if (e.Com != null)
                     {
                         // A fragment kept from the previous read is prefixed to this entry. The
@@ -261,7 +261,7 @@ namespace ZenreVio.Classes
                             // Only CR and '?' are removed here. Other surrounding whitespace is
                             // kept.
                             userID = userID.Replace("\r", String.Empty).Replace("?", String.Empty);
-                            Trace.WriteLine(String.Format("[{0}/{1}] UserID= '{2}'", cnt, e.UserID.Length, userID));
+                            Trace.WriteLine(String.Format("[{0}/{1}] UserID= '{2}'", entryNumber, e.UserID.Length, userID));
 
                             // Opening a profile touches the UI, so it runs on the dispatcher
                             // thread. Invoke blocks this serial thread until it finishes.
@@ -288,7 +288,7 @@ namespace ZenreVio.Classes
 
 
                 Trace.WriteLine(strMsg);
-                cnt++;
+                entryNumber++;
             }
 
 
