@@ -93,7 +93,7 @@ namespace ZenreVio.Keyboards
          /// </summary>
          protected void UpdateButtons()
         {
-            UpdateButton(btnBackComma, IsShiftPressed ? "~" : "`");
+            UpdateButton(btnBackQuote, IsShiftPressed ? "~" : "`");
             UpdateButton(btn1, IsShiftPressed ? "!" : "1");
             UpdateButton(btn2, IsShiftPressed ? "@" : "2");
             UpdateButton(btn3, IsShiftPressed ? "#" : "3");
