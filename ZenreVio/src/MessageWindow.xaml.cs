@@ -34,9 +34,9 @@ namespace ZenreVio
                 if (e.Handled)
                     return;
                 if (e.Key == Key.Escape)
-                    lblNo_Click(this, new RoutedEventArgs());
+                    btnNo_Click(this, new RoutedEventArgs());
                 else if (e.Key == Key.Return)
-                lblYes_Click(this, new RoutedEventArgs());
+                btnYes_Click(this, new RoutedEventArgs());
                 else
                     return;
                 // Only Escape and Return get here. Other keys return earlier and stay unhandled.
@@ -49,7 +49,7 @@ namespace ZenreVio
 
         }
 
-        private void lblYes_Click(object sender, RoutedEventArgs e)
+        private void btnYes_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -63,7 +63,7 @@ namespace ZenreVio
             }
         }
 
-        private void lblNo_Click(object sender, RoutedEventArgs e)
+        private void btnNo_Click(object sender, RoutedEventArgs e)
         {
             try
             {
