@@ -40,8 +40,6 @@ namespace ZenreVio.Controls
                 }
 
                 Point point = e.ManipulationOrigin;
-                Vector vector = e.DeltaManipulation.Translation;
-                Vector vector1 = e.DeltaManipulation.Scale;
                 Rectangle rectangle = e.OriginalSource as Rectangle;
                 // Once the element's transformed bounds leave the container, inertial motion is
                 // stopped outright while a direct drag only reports the overshoot so the window
@@ -69,15 +67,11 @@ namespace ZenreVio.Controls
                 // manipulation origin; changing the order changes where the element ends up.
                 matrix.RotateAt(e.DeltaManipulation.Rotation, point.X, point.Y);
                 Vector scale = e.DeltaManipulation.Scale;
-                double scaleX = scale.X;
-                scale = e.DeltaManipulation.Scale;
                 // The X scale factor is used for both axes, so zooming stays proportional even if
                 // the gesture reports unequal X and Y scale.
-                matrix.ScaleAt(scaleX, scale.X, point.X, point.Y);
-                scale = e.DeltaManipulation.Translation;
-                double translationX = scale.X;
-                scale = e.DeltaManipulation.Translation;
-                matrix.Translate(translationX, scale.Y);
+                matrix.ScaleAt(scale.X, scale.X, point.X, point.Y);
+                Vector translation = e.DeltaManipulation.Translation;
+                matrix.Translate(translation.X, translation.Y);
                 rectangle.RenderTransform = new MatrixTransform(matrix);
                 e.Handled = true;
             }
