@@ -65,8 +65,8 @@ namespace ZenreVio.Controls
             // Header and footer heights follow the work area: on a 1000-pixel-high area the header
             // is 80 and the footer 60 pixels.
             double height = SystemParameters.WorkArea.Height;
-            Row0.Height = new GridLength(height*.08);
-            Row2.Height = new GridLength(height*.06);
+            HeaderRow.Height = new GridLength(height*.08);
+            FooterRow.Height = new GridLength(height*.06);
         }
 
         public void LoadBreadCrumb(System.Collections.Generic.List<ControlEventArgs> BreadCrumbItems)
