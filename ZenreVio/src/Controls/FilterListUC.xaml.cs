@@ -104,7 +104,7 @@ namespace ZenreVio.Controls
                                 // The ticks are copied into the profile before saving so the save
                                 // includes them; if the save reports failure, navigation is
                                 // cancelled and the user stays on this screen.
-                                this.SetCheckedItemsInDefaultRollCallProfile();
+                                this.SetCheckedItemsInSourceList();
                                 if (!Functions.SaveDefaultRollCallProfile(this.ControlEventArgs))
                                     e.Cancel = true;
                             }
@@ -691,9 +691,9 @@ namespace ZenreVio.Controls
         {
             try
             {
-                // Despite its name this writes to whichever selection list the parent view
+                // Writes to whichever selection list the parent view
                 // selects, not only the default roll-call profile.
-                SetCheckedItemsInDefaultRollCallProfile();
+                SetCheckedItemsInSourceList();
 
                 MainWindow.BackBreadCrumb(1);
             }
@@ -703,7 +703,7 @@ namespace ZenreVio.Controls
             }
         }
 
-        private void SetCheckedItemsInDefaultRollCallProfile()
+        private void SetCheckedItemsInSourceList()
         {
             switch (this.filterBy)
             {
