@@ -21,7 +21,7 @@ namespace ZenreVio.Controls
         /// Wrapper grids whose first child is an Expander, collected once after InitializeComponent
         /// so the accordion handler can close the others.
         /// </summary>
-        private IList<Grid> _expanders = new List<Grid>();
+        private IList<Grid> _expanderSections = new List<Grid>();
         public HardwareSettingsUC()
         {
             InitializeComponent();
@@ -67,7 +67,7 @@ namespace ZenreVio.Controls
                 // on a 1920x1080 screen the viewbox is 1826 wide and the container 960.
                 if (SystemParameters.PrimaryScreenWidth > SystemParameters.PrimaryScreenHeight)
                 {
-                    HardwareExpander.Width = SystemParameters.PrimaryScreenWidth - 94;
+                    HardwareViewbox.Width = SystemParameters.PrimaryScreenWidth - 94;
                     expanderContainer.Width = (SystemParameters.PrimaryScreenWidth) * 0.5;
                 }
             }
@@ -90,7 +90,7 @@ namespace ZenreVio.Controls
                 {
                     if (grid.Children[0] is Expander)
                     {
-                        _expanders.Add(grid);
+                        _expanderSections.Add(grid);
                     }
                 }
             }
@@ -123,7 +123,7 @@ namespace ZenreVio.Controls
             if (!(sender is Grid))
                 return;
 
-            var allOtherGrids = _expanders.Where(g => g.Name != ((Grid)sender).Name);
+            var allOtherGrids = _expanderSections.Where(g => g.Name != ((Grid)sender).Name);
             foreach (var grid in allOtherGrids)
             {
                 if (grid.Children.Count > 0)
