@@ -105,7 +105,7 @@ namespace ZenreVio.Controls
             DASettings.InputSelectedDeviceIpAddress = ipAddress;
         }
 
-        private void InputSettingsUC_Loaded(object sender, RoutedEventArgs e)
+        private void InputConfigurationsUC_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -229,7 +229,7 @@ namespace ZenreVio.Controls
 
             if (!this.IsNoneSelected)
             {
-                this.RestartSocketServer();
+                this.ShowSelectedDevice();
             }
 
             if (this.IsNoneSelected)
@@ -245,7 +245,7 @@ namespace ZenreVio.Controls
             closeButtonText.Text = CloseName;
         }
 
-        private void RestartSocketServer()
+        private void ShowSelectedDevice()
         {
             // A value of zero or less means no device is chosen, so the remembered device is
             // cleared.
