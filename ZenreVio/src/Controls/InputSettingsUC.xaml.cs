@@ -306,7 +306,7 @@ namespace ZenreVio.Controls
             return reg.IsMatch(text);
         }
 
-        private void btnConfigure_Click_1(object sender, RoutedEventArgs e)
+        private void btnConfigure_Click(object sender, RoutedEventArgs e)
         {
             try
             {
