@@ -99,7 +99,7 @@ namespace ZenreVio.Controls
             passwordBox.GetType().GetMethod("Select", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(passwordBox, new object[] { start, length });
         }
 
-        private void keyboardUC1_ButtonClick(object sender, KeyboardKeyEventArgs e)
+        private void keyboardUC_ButtonClick(object sender, KeyboardKeyEventArgs e)
         {
             try
             {

@@ -75,7 +75,7 @@ namespace ZenreVio.Controls
             }
         }
 
-        private void keypadUC1_ButtonClick(object sender, KeyboardKeyEventArgs e)
+        private void keypadUC_ButtonClick(object sender, KeyboardKeyEventArgs e)
         {
             try
             {
