@@ -54,13 +54,13 @@ namespace ZenreVio.Controls
 
         #region Event Handlers
 
-        private void FaceMuster_ContentRendered(object sender, EventArgs e)
+        private void MusterPip_ContentRendered(object sender, EventArgs e)
         {
             OpenCamera();
             Loader.Visibility = Visibility.Collapsed;
         }
 
-        private void FaceMuster_Unloaded(object sender, RoutedEventArgs e)
+        private void MusterPip_Unloaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -434,10 +434,10 @@ namespace ZenreVio.Controls
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                var mainWindow = Application.Current.MainWindow.Content;
+                var mainWindowContent = Application.Current.MainWindow.Content;
                 // SurfaceContent is read by reflection, so renaming that property breaks this
                 // check at run time.
-                var surfaceContent = mainWindow.GetType().GetProperty("SurfaceContent").GetValue(mainWindow);
+                var surfaceContent = mainWindowContent.GetType().GetProperty("SurfaceContent").GetValue(mainWindowContent);
                 string name = surfaceContent.GetType().Name;
 
 
