@@ -72,15 +72,15 @@ namespace ZenreVio.Controls
     public OpenRollCallUC(ControlsEventArgs.ControlEventArgs e) : this()
     {
       ControlEventArgs = e;
-      var rcheEventArgs = e as RollCallHeaderControlEventArgs;
-      if (rcheEventArgs != null)
+      var headerEventArgs = e as RollCallHeaderControlEventArgs;
+      if (headerEventArgs != null)
       {
-        rollcallHeaderSys = rcheEventArgs.RollCallHeaderSys;
+        rollcallHeaderSys = headerEventArgs.RollCallHeaderSys;
         LoadRollCall();
       }
       // Text scales with the content area height, at 5% of it.
       txtSummary.FontSize = btnRollCall.FontSize = btnListPeople.FontSize = btnClear.FontSize = btnReConfigure.FontSize = btnDelete.FontSize =
-        btnMakeComplete.FontSize = 0.05 * MainWindow.UserControlHeight;
+        btnMarkComplete.FontSize = 0.05 * MainWindow.UserControlHeight;
     }
 
     /// <inheritdoc />
@@ -161,14 +161,14 @@ namespace ZenreVio.Controls
       {
         // Counts people not yet marked, preferring the mark on the user status when one is linked.
         // For example 10 people with 4 marked gives 6.
-        var activeCount = rcDetails.Count(x => (x.UserStatus is null ? !x.RollCallValue.HasValue : !x.UserStatus.RollCallValue.HasValue));
+        var unmarkedCount = rcDetails.Count(x => (x.UserStatus is null ? !x.RollCallValue.HasValue : !x.UserStatus.RollCallValue.HasValue));
         rollcallHeaderSys = rcHeader.RollCallHeaderSys;
         Trace.WriteLine("Loading Roll Call Summary - #" + rcHeader.RollCallNumber + " HeaderSys: " + rollcallHeaderSys);
         btnRollCall.Content = rcHeader.StartDate.HasValue ? "Resume Roll Call" : "Start Roll Call";
         txtSummary.Text = Functions.GenerateRollCallSummary(rcHeader, rcDetails);
         // Hides the start/resume button row once everyone is marked, since there is no one left to
         // step through.
-        RollCallRow.Height = activeCount == 0 ? new(0) : new(1, GridUnitType.Star);
+        RollCallRow.Height = unmarkedCount == 0 ? new(0) : new(1, GridUnitType.Star);
       }
       else
       {
@@ -335,19 +335,19 @@ namespace ZenreVio.Controls
       }
     }
 
-    private void btnMakeComplete_Click(object sender, RoutedEventArgs e)
+    private void btnMarkComplete_Click(object sender, RoutedEventArgs e)
     {
       try
       {
         int allCount = 0;
-        int activeCount = 0;
+        int unmarkedCount = 0;
         if (rcDetails != null)
         {
           allCount = rcDetails.Count;
-          activeCount = rcDetails.Count(x => (x.UserStatus is null ? !x.RollCallValue.HasValue : !x.UserStatus.RollCallValue.HasValue));
+          unmarkedCount = rcDetails.Count(x => (x.UserStatus is null ? !x.RollCallValue.HasValue : !x.UserStatus.RollCallValue.HasValue));
         }
         // The extra warning appears only when there are people and none of them is marked.
-        var msgWin = new MessageWindow((allCount > 0 && allCount == activeCount ? "You did not mark any user to present or not present. " : "") +
+        var msgWin = new MessageWindow((allCount > 0 && allCount == unmarkedCount ? "You did not mark any user to present or not present. " : "") +
           "Are you sure you want to mark this roll call as complete?\n(This action cannot be undone)");
         if (msgWin.ShowDialog() == true)
         {
