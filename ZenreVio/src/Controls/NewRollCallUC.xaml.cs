@@ -26,7 +26,7 @@ namespace ZenreVio.Controls
         {
             InitializeComponent();
         }
-        bool sortOrderValue;
+        bool firstNameFirst;
 
         public NewRollCallUC(ControlEventArgs e)
             :  this()
@@ -227,8 +227,8 @@ namespace ZenreVio.Controls
             // Read from the custom values that Init fills from the header and that
             // CreateOrReconfigureRollCall sorts the roll call by; btnSortOrder_Click writes back
             // to them.
-            sortOrderValue = EBOfflineData.CustomRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstNameLastName;
-            txtSortOrder.Text = sortOrderValue ? "First Name, Last Name" : "Last Name, First Name";
+            firstNameFirst = EBOfflineData.CustomRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstNameLastName;
+            txtSortOrder.Text = firstNameFirst ? "First Name, Last Name" : "Last Name, First Name";
 
 
         }
@@ -403,8 +403,8 @@ namespace ZenreVio.Controls
             {
                 // A two-state toggle. Each tap flips the label and the custom sort order
                 // together, so the two stay in step.
-                sortOrderValue = !sortOrderValue;
-                if (sortOrderValue)
+                firstNameFirst = !firstNameFirst;
+                if (firstNameFirst)
                 {
                     txtSortOrder.Text = "First Name, Last Name";
                     EBOfflineData.CustomRollCallProfileValues.SortOrder = UserNameSortOrderModes.FirstNameLastName;

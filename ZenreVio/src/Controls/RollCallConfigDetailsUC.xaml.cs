@@ -17,7 +17,7 @@ namespace ZenreVio.Controls
     public partial class RollCallConfigDetailsUC : BaseControl
     {
         private Guid? rollcallViewSys = null;
-        private bool sortOrderValue;
+        private bool firstNameFirst;
         public RollCallConfigDetailsUC()
         {
             InitializeComponent();
@@ -142,8 +142,8 @@ namespace ZenreVio.Controls
 
                 // Any sort mode other than FirstNameLastName shows as, and is saved as, last
                 // name first.
-                sortOrderValue = EBOfflineData.DefaultRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstNameLastName;
-                txtSortOrder.Text = sortOrderValue ? "First Name, Last Name" : "Last Name, First Name";
+                firstNameFirst = EBOfflineData.DefaultRollCallProfileValues.SortOrder == UserNameSortOrderModes.FirstNameLastName;
+                txtSortOrder.Text = firstNameFirst ? "First Name, Last Name" : "Last Name, First Name";
             }
             catch (Exception ex)
             {
@@ -216,7 +216,7 @@ namespace ZenreVio.Controls
             EBOfflineData.DefaultRollCallProfileValues.NumOfColumns = Convert.ToInt32(txtNoOfColumns.Text);
             // The name is trimmed, and a null Text is treated as empty.
             EBOfflineData.DefaultRollCallProfileValues.ViewName = (txtName.Text ?? "").Trim();
-            EBOfflineData.DefaultRollCallProfileValues.SortOrder = sortOrderValue ? UserNameSortOrderModes.FirstNameLastName : UserNameSortOrderModes.LastNameFirstName;
+            EBOfflineData.DefaultRollCallProfileValues.SortOrder = firstNameFirst ? UserNameSortOrderModes.FirstNameLastName : UserNameSortOrderModes.LastNameFirstName;
         }
 
         private void ScrollViewer_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
@@ -449,8 +449,8 @@ namespace ZenreVio.Controls
             {
                 // The sort order changes the shared profile at once rather than at save. It counts
                 // as a pending change for the leave prompt.
-                sortOrderValue = !sortOrderValue;
-                if (sortOrderValue)
+                firstNameFirst = !firstNameFirst;
+                if (firstNameFirst)
                 {
                     txtSortOrder.Text = "First Name, Last Name";
                     EBOfflineData.DefaultRollCallProfileValues.SortOrder = UserNameSortOrderModes.FirstNameLastName;
