@@ -21,7 +21,7 @@ namespace ZenreVio.Controls
     /// </summary>
     public partial class RollCallConfigsListUC : BaseControl
     {
-        List<FilterItem<Guid>> filters;
+        List<FilterItem<Guid>> profileItems;
 
         bool loadAgain = false;
         readonly BackgroundWorker bwLoading;
@@ -103,11 +103,11 @@ namespace ZenreVio.Controls
         {
             try
             {
-                FilterItem<Guid> selectedFilterItem = null;
+                FilterItem<Guid> selectedProfileItem = null;
 
-                dgFilters.Columns[0].Header = "   Roll Call Profiles";
+                dgProfiles.Columns[0].Header = "   Roll Call Profiles";
 
-                filters = new List<FilterItem<Guid>>();
+                profileItems = new List<FilterItem<Guid>>();
                 // When the query fails the list is left empty and only the error is shown;
                 // ItemsSource is not changed in that case.
                 if (e.Error == null)
@@ -116,7 +116,7 @@ namespace ZenreVio.Controls
                     {
                         foreach (BDRollCallViews rollcallView in rollcallViews)
                         {
-                            FilterItem<Guid> f = new FilterItem<Guid>
+                            FilterItem<Guid> profileItem = new FilterItem<Guid>
                             {
                                 Sys = rollcallView.RollCallViewSys,
                                 Name = rollcallView.RollCallViewName,
@@ -125,23 +125,23 @@ namespace ZenreVio.Controls
                             // The profile passed in by the caller is selected again after every
                             // load; when it is null or no longer active, the first row is selected
                             // instead.
-                            if (f.Sys == selectRollCallProfile)
+                            if (profileItem.Sys == selectRollCallProfile)
                             {
-                                selectedFilterItem = f;
+                                selectedProfileItem = profileItem;
                             }
-                            filters.Add(f);
+                            profileItems.Add(profileItem);
                         }
                     }
 
-                    dgFilters.Dispatcher.Invoke(() =>
+                    dgProfiles.Dispatcher.Invoke(() =>
                     {
-                        dgFilters.ItemsSource = filters;
+                        dgProfiles.ItemsSource = profileItems;
                         // The style is built after ItemsSource is set, so Items.Count inside it is
                         // the count of this load.
                         SetRollCallListStyle();
-                        dgFilters.UpdateLayout();
+                        dgProfiles.UpdateLayout();
 
-                        var scrollViewer = Functions.GetVisualChild<ScrollViewer>(dgFilters);
+                        var scrollViewer = Functions.GetVisualChild<ScrollViewer>(dgProfiles);
                         // Handling RequestBringIntoView stops the scroll viewer from jumping when
                         // a cell gets focus; scrolling happens only through the ScrollIntoView
                         // call below.
@@ -152,27 +152,27 @@ namespace ZenreVio.Controls
                             // 18 is taken off the column when the vertical scroll bar shows, so
                             // the star-width column does not run under the bar and bring up a
                             // horizontal scroll.
-                            dgFilters.Columns[0].Width = dgFilters.Columns[0].Width.DisplayValue - 18;
+                            dgProfiles.Columns[0].Width = dgProfiles.Columns[0].Width.DisplayValue - 18;
                         }
 
-                        if (selectedFilterItem is object)
+                        if (selectedProfileItem is object)
                         {
-                            dgFilters.SelectedItem = selectedFilterItem;
+                            dgProfiles.SelectedItem = selectedProfileItem;
                         }
                         else
                         {
-                            if (dgFilters.Items.Count > 0)
+                            if (dgProfiles.Items.Count > 0)
                             {
-                                dgFilters.SelectedItem = dgFilters.Items[0];
+                                dgProfiles.SelectedItem = dgProfiles.Items[0];
                             }
                         }
 
-                        if (dgFilters.SelectedIndex >= 0)
+                        if (dgProfiles.SelectedIndex >= 0)
                         {
                             // scroll to the specific item
-                            dgFilters.ScrollIntoView(dgFilters.SelectedItem);
+                            dgProfiles.ScrollIntoView(dgProfiles.SelectedItem);
                             //requesting focus on the row
-                            if (dgFilters.ItemContainerGenerator.ContainerFromIndex(dgFilters.SelectedIndex) is DataGridRow row)
+                            if (dgProfiles.ItemContainerGenerator.ContainerFromIndex(dgProfiles.SelectedIndex) is DataGridRow row)
                             {
                                 // Moving focus onto the row lets touch and keyboard input start
                                 // from the selected profile, so Return goes to Done right away.
@@ -217,8 +217,8 @@ namespace ZenreVio.Controls
             double borderThickness = vMargin / 4;
             Thickness rowBorder = new Thickness(0, borderThickness, borderThickness, 0);
 
-            dgFilters.Margin = new Thickness(borderThickness, 0, 0, borderThickness);
-            dgFilters.Width = SystemParameters.PrimaryScreenWidth - borderThickness;
+            dgProfiles.Margin = new Thickness(borderThickness, 0, 0, borderThickness);
+            dgProfiles.Width = SystemParameters.PrimaryScreenWidth - borderThickness;
 
             double dgHeight = 0.82 * SystemParameters.PrimaryScreenHeight - borderThickness;
             double minRowHeight = 0.1394 * SystemParameters.PrimaryScreenHeight * 0.5;
@@ -227,7 +227,7 @@ namespace ZenreVio.Controls
             // minimum height; the rows then share the grid height evenly. On a 1080-pixel-high,
             // 1920-pixel-wide screen: hMargin 24, border 6, dgHeight about 880, minRowHeight about
             // 75, so about 10 rows fit at minimum height.
-            if ((dgFilters.Items.Count + 1) * (minRowHeight + borderThickness) > dgHeight)
+            if ((dgProfiles.Items.Count + 1) * (minRowHeight + borderThickness) > dgHeight)
             {
                 double numOfRows = Math.Floor(dgHeight / (minRowHeight + borderThickness));
                 // The 3.5 borders are held back from the height before it is split, so the divided
@@ -236,10 +236,10 @@ namespace ZenreVio.Controls
                 minRowHeight = minRowHeight / numOfRows;
             }
 
-            dgFilters.MinRowHeight = minRowHeight;
-            dgFilters.ColumnHeaderHeight = dgFilters.MinRowHeight;
-            dgFilters.FontSize = DASettings.StatusBoardFontSize;
-            dgFilters.ColumnHeaderHeight = dgFilters.MinRowHeight;
+            dgProfiles.MinRowHeight = minRowHeight;
+            dgProfiles.ColumnHeaderHeight = dgProfiles.MinRowHeight;
+            dgProfiles.FontSize = DASettings.StatusBoardFontSize;
+            dgProfiles.ColumnHeaderHeight = dgProfiles.MinRowHeight;
 
             var cellStyle = new Style();
             cellStyle.TargetType = typeof(DataGridCell);
@@ -289,19 +289,19 @@ namespace ZenreVio.Controls
         /// Handling this stops the whole window from bouncing when a touch pan goes past the end of
         /// the list.
         /// </summary>
-        private void dgFilters_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
+        private void dgProfiles_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
         {
             e.Handled = true;
         }
 
-        private void dgFilters_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
+        private void dgProfiles_ManipulationDelta(object sender, ManipulationDeltaEventArgs e)
         {
             Control_ManipulationDelta(sender, e);
         }
 
 
 
-        private void dgFilters_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void dgProfiles_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -316,7 +316,7 @@ namespace ZenreVio.Controls
 
         private void LoadConfig()
         {
-            if (dgFilters.SelectedItem is FilterItem<Guid> filterItem)
+            if (dgProfiles.SelectedItem is FilterItem<Guid> filterItem)
             {
                 // Builds a new roll call, or reconfigures the header passed in, from the chosen
                 // profile before the summary opens.
@@ -345,7 +345,7 @@ namespace ZenreVio.Controls
         {
             try
             {
-                if (dgFilters.SelectedItem is FilterItem<Guid> filterItem)
+                if (dgProfiles.SelectedItem is FilterItem<Guid> filterItem)
                 {
                     // The profile's default values are filled in before its details page opens, so
                     // that page starts with them.
@@ -388,7 +388,7 @@ namespace ZenreVio.Controls
                 if (ControlEventArgs.View == Views.RollCallProfiles) return;
                 // Both Done and Return go through here, so a missing selection gives a message;
                 // double-click calls LoadConfig directly and does nothing without a selection.
-                if (dgFilters.SelectedItem is FilterItem<Guid> filterItem)
+                if (dgProfiles.SelectedItem is FilterItem<Guid> filterItem)
                 {
                     LoadConfig();
                 }
