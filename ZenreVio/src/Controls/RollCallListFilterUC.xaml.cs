@@ -26,9 +26,9 @@ namespace ZenreVio.Controls
 
             // Only summary arguments carry a heading; otherwise txtSummary stays empty unless the
             // mini view sets it.
-            if (e is RollCallSummaryControlEventArgs rcsce)
+            if (e is RollCallSummaryControlEventArgs summaryEventArgs)
             {
-                txtSummary.Text = rcsce.Summary;
+                txtSummary.Text = summaryEventArgs.Summary;
                 if (e.ParentControlEventArgs.View == Views.RollCallList)
                 {
                     // Row 0 is 60 pixels in the layout, so under the roll call list it becomes 90
