@@ -371,9 +371,9 @@ namespace ZenreVio.Controls
 
             // For example, a UserControlHeight of 800 gives 700 - 6 = 694 of usable height. A row
             // is then 694 / 6 ≈ 115.7 and the minimum row is ≈ 69.4.
-            double rowHeight = MainWindow.UserControlHeight * 0.875;
-            rowHeight -= dgMargin;
-            double dgUserRcNameRowHeight = (1d / 6) * rowHeight;
+            double gridHeight = MainWindow.UserControlHeight * 0.875;
+            gridHeight -= dgMargin;
+            double dgUserRcNameRowHeight = (1d / 6) * gridHeight;
             double dgUserRcNameMinRowHeight = 0.6 * dgUserRcNameRowHeight;
             dgRollCallList.MinRowHeight = dgUserRcNameMinRowHeight;
 
@@ -383,14 +383,14 @@ namespace ZenreVio.Controls
             // fit a whole number of rows instead. With the numbers above, floor(694 / 75.4) = 9,
             // giving rows of ≈ 77.1. If only the default height overflows, the rows shrink to fill
             // the height exactly.
-            if ((rowCount * (dgUserRcNameMinRowHeight + dgMargin)) - dgMargin > rowHeight)
+            if ((rowCount * (dgUserRcNameMinRowHeight + dgMargin)) - dgMargin > gridHeight)
             {
-                int tweakedRowCount = (int)Math.Floor(rowHeight / (dgUserRcNameMinRowHeight + dgMargin));
-                dgUserRcNameRowHeight = rowHeight / tweakedRowCount;
+                int tweakedRowCount = (int)Math.Floor(gridHeight / (dgUserRcNameMinRowHeight + dgMargin));
+                dgUserRcNameRowHeight = gridHeight / tweakedRowCount;
             }
-            else if ((rowCount * dgUserRcNameRowHeight) > rowHeight)
+            else if ((rowCount * dgUserRcNameRowHeight) > gridHeight)
             {
-                dgUserRcNameRowHeight = rowHeight / rowCount;
+                dgUserRcNameRowHeight = gridHeight / rowCount;
             }
             dgRollCallList.RowHeight = dgUserRcNameRowHeight;
             // The header is never shorter than a row's minimum height.
@@ -525,7 +525,7 @@ namespace ZenreVio.Controls
                 string header = e.Column.Header.ToString();
 
                 // if already an up arrow set it down
-                if (header.Contains("\u25b4"))
+                if (header.Contains(ascending))
                 {
                     header = header.Replace(ascending, "");
                     header = header.Replace(descending, "");
@@ -563,7 +563,7 @@ namespace ZenreVio.Controls
 
         // Overloaded
         // Clear sort direction arrow from column headers.
-        private void clearSortIdentifiers(string column = "")
+        private void clearSortIdentifiers(string sortedColumnHeader = "")
         {
             string ascending = "\u25b4";
             string descending = "\u25be";
@@ -577,7 +577,7 @@ namespace ZenreVio.Controls
                     // A header is kept only when its text appears within the passed column text.
                     // The sorted column matches itself, while other headers that still carry an
                     // old arrow do not match and are cleared.
-                    if (column == null || !column.Contains(header))
+                    if (sortedColumnHeader == null || !sortedColumnHeader.Contains(header))
                     {
                         col.Header = header.Replace(ascending, "").Replace(descending, "").TrimEnd();
                     }
