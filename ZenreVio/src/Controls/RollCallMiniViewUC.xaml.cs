@@ -238,8 +238,7 @@ namespace ZenreVio.Controls
             {
                 autoSizeColumns.Clear();
 
-                int width = 518;
-                ShowMiniView(dtUserStatus, width, adjustGridRowsHeight);
+                ShowMiniView(dtUserStatus, 518, adjustGridRowsHeight);
 
                 // Removing before adding leaves exactly one handler after repeated reloads.
                 dgStatusBoard.CurrentCellChanged -= new EventHandler<EventArgs>(dgStatusBoard_CurrentCellChanged);
@@ -281,8 +280,8 @@ namespace ZenreVio.Controls
                 if (dt == null)
                     dt = new DataTable();
 
-                bool switchMustered = DASettings.RollCallHideMustered;
-                bool switchGroupByMustered = DASettings.RollCallGroupByMustered;
+                bool hideMustered = DASettings.RollCallHideMustered;
+                bool groupByMustered = DASettings.RollCallGroupByMustered;
 
                 // Both the hide branch and CopyUserValues add to these counters, so they must
                 // start at zero on every redraw.
@@ -291,7 +290,7 @@ namespace ZenreVio.Controls
                 // and removed, so only unknown rows reach the view. CopyUserValues then adds only
                 // to numUnknown. dt is dtUserStatus itself, so the loaded table loses these rows
                 // until the next reload.
-                if (switchMustered)
+                if (hideMustered)
                 {
                     foreach (DataRow row in dt.Rows)
                     {
@@ -311,7 +310,7 @@ namespace ZenreVio.Controls
                     dt.AcceptChanges();
                     stateChangedHideMustered = true;
                 }
-                else if (switchGroupByMustered)
+                else if (groupByMustered)
                 {
                     var dtGrouped = dt.Clone();
 
@@ -346,7 +345,7 @@ namespace ZenreVio.Controls
                     }
                     dt = dtGrouped;
                 }
-                else if (stateChangedHideMustered && !switchMustered && dtUserStatus != null)
+                else if (stateChangedHideMustered && !hideMustered && dtUserStatus != null)
                 {
                     stateChangedHideMustered = false;
                     switchDGView = true;
@@ -371,8 +370,8 @@ namespace ZenreVio.Controls
 
                 // The side margin inside each cell shrinks as columns are added. For example, 1920
                 // / (10 * 3) = 64 px on each side.
-                double dgMargin = columnWidth / (10.0 * nCols);
-                Thickness cellMargin = new Thickness(dgMargin, 0, dgMargin, 0);
+                double cellSideMargin = columnWidth / (10.0 * nCols);
+                Thickness cellMargin = new Thickness(cellSideMargin, 0, cellSideMargin, 0);
 
                 // For example, 1920 / 300 = 6.4 px. This spacing is used between cells, around the
                 // grid and in the row-fit maths.
@@ -382,9 +381,9 @@ namespace ZenreVio.Controls
                 double gridHeight = MainWindow.UserControlHeight * 0.92 - borderMargin;
 
                 double fullRowHeight = gridHeight / 6;
-                double rowHeight = 0.6 * fullRowHeight;
+                double minRowHeight = 0.6 * fullRowHeight;
 
-                dgStatusBoard.MinRowHeight = rowHeight;
+                dgStatusBoard.MinRowHeight = minRowHeight;
 
                 dgStatusBoard.SelectionUnit = DataGridSelectionUnit.Cell;
                 // Ceiling division, so a partial last row still counts. For example, 7 users in 3
@@ -395,10 +394,10 @@ namespace ZenreVio.Controls
                 // on screen. With a control height of 1000 and a width of 1920, gridHeight is
                 // 913.6 and rows are 91.36 plus a 6.4 border. Ten or more rows overflow,
                 // floor(913.6 / 97.76) = 9 fit, and each row becomes 101.5.
-                if ((nRows * (rowHeight + borderMargin) - borderMargin) > gridHeight)
+                if ((nRows * (minRowHeight + borderMargin) - borderMargin) > gridHeight)
                 {
                     fitToHeight = true;
-                    double howManyRecordsInTheScreen = Math.Floor(gridHeight / (rowHeight + borderMargin));
+                    double howManyRecordsInTheScreen = Math.Floor(gridHeight / (minRowHeight + borderMargin));
                     fullRowHeight = gridHeight / howManyRecordsInTheScreen;
                 }
                 else if ((nRows * fullRowHeight) > gridHeight)
