@@ -65,14 +65,14 @@ namespace ZenreVio.Controls
             SystemEvents_DisplaySettingsChanged(null, EventArgs.Empty);
             SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
          
-            if (e is UserStatusControlEventArgs upce)
+            if (e is UserStatusControlEventArgs userStatusEventArgs)
             {
-                txtName.Text = upce.ItemName;
+                txtName.Text = userStatusEventArgs.ItemName;
                 // FirstOrDefault adds null when the person has no active roll call detail. The
                 // profile then shows "NOT IN ROLL CALL", and SetRollCallValue saves nothing.
                 rcDetails.Add(DACommon.CurrentObject.DALocal.LoadSQL<BDRollCallDetails>
-                    (DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(contactSys: upce.User.ContactSys, activeRollCallOnly: true)).FirstOrDefault());
-                this.LoadRollCallDetails(upce.User, rcDetails[currentDetailsIndex]);
+                    (DACommon.CurrentObject.DALocal.GetRollCallDetailsQuery(contactSys: userStatusEventArgs.User.ContactSys, activeRollCallOnly: true)).FirstOrDefault());
+                this.LoadRollCallDetails(userStatusEventArgs.User, rcDetails[currentDetailsIndex]);
             }
             else if (e is RollCallDataControlEventArgs data)
             {
