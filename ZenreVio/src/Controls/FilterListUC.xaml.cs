@@ -595,7 +595,7 @@ namespace ZenreVio.Controls
                             {
                                 // When the vertical scrollbar is shown, the name column gets a
                                 // fixed width so the rows fit beside the bar.
-                                this.dgFilters.Columns[1].Width = (DataGridLength)462;
+                                this.dgFilters.Columns[1].Width = 462;
                             }
 
                             // Called with no sender so it takes the per-row branch and sets the
