@@ -36,7 +36,7 @@ namespace ZenreVio.Controls
                 // portrait the width is left as it is.
                 if (SystemParameters.PrimaryScreenWidth > SystemParameters.PrimaryScreenHeight)
                 {
-                    MainOptionsView.Width = SystemParameters.PrimaryScreenWidth;
+                    SettingsTilesView.Width = SystemParameters.PrimaryScreenWidth;
                 }
             }
             catch (Exception ex)

@@ -357,7 +357,7 @@ namespace ZenreVio.Controls.Settings
             DAEIOBoard.BarcodeSetting barcodeSetting = DAEIOBoard.DASettings.BarcodeSetting;
             // The barcode switch and the type check boxes follow whether a BarcodeSetting exists:
             // a null setting turns both off.
-            btnEnableBarcodeRecognition.Value = this.BarcodeTypeTypes.IsEnabled = barcodeSetting != null;
+            btnEnableBarcodeRecognition.Value = this.BarcodeTypes.IsEnabled = barcodeSetting != null;
             // "== true" makes a missing setting show as unchecked.
             CBBarcodePDF417.IsChecked = barcodeSetting?.RecognizePdf417 == true;
             CBBarcodeQR.IsChecked = barcodeSetting?.RecognizeQR == true;
@@ -712,7 +712,7 @@ namespace ZenreVio.Controls.Settings
 
         private void btnEnableBarcodeRecognition_ValueChanged(object sender, EventArgs e)
         {
-            BarcodeTypeTypes.IsEnabled = btnEnableBarcodeRecognition.Value;
+            BarcodeTypes.IsEnabled = btnEnableBarcodeRecognition.Value;
 
             if (!btnEnableBarcodeRecognition.Value)
             {
