@@ -178,7 +178,7 @@ namespace ZenreVio.Controls
 				textBoxInactivityTimeBeforeUpdateSeconds.Text = (DASettings.AutoUpdateInactivityTimeInMilliseconds / 1000).ToString();
 				textBoxConnectionCheckPeriod.Text = DASettings.ConnectionCheckPeriod.ToString();
 				textBoxNumOfColumnsInMiniView.Text = DASettings.NumOfColumnsInMiniView.ToString();
-				textBoxRowSize.Text = DASettings.StatusBoardFontSize.ToString();
+				textBoxStatusBoardFontSize.Text = DASettings.StatusBoardFontSize.ToString();
 				textBoxSettingsAdminPassword.Password = DASettings.SettingsAdminPassword;
 				
 				btnEnableAutoSync.Value = DASettings.EnableAutoSynch;
@@ -279,12 +279,12 @@ namespace ZenreVio.Controls
 			else if(intValue > 10)
 				textBoxNumOfColumnsInMiniView.Text = "10";
 
-			if(!int.TryParse(textBoxRowSize.Text.Trim(), out intValue))
-				textBoxRowSize.Text = DASettings.StatusBoardFontSize.ToString();
+			if(!int.TryParse(textBoxStatusBoardFontSize.Text.Trim(), out intValue))
+				textBoxStatusBoardFontSize.Text = DASettings.StatusBoardFontSize.ToString();
 			else if(intValue < 1)
-				textBoxRowSize.Text = "1";
+				textBoxStatusBoardFontSize.Text = "1";
 			else if(intValue > 72)
-				textBoxRowSize.Text = "72";
+				textBoxStatusBoardFontSize.Text = "72";
 
 			if(!int.TryParse(textBoxConnectionCheckPeriod.Text.Trim(), out intValue))
 				textBoxConnectionCheckPeriod.Text = DASettings.ConnectionCheckPeriod.ToString();
@@ -382,7 +382,7 @@ namespace ZenreVio.Controls
 			DASettings.AutoUpdateInactivityTimeInMilliseconds = (int.TryParse(textBoxInactivityTimeBeforeUpdateSeconds.Text.Trim(), out intValue) ? intValue * 1000 : DASettings.AutoUpdateInactivityTimeInMilliseconds);
 			DASettings.ConnectionCheckPeriod = (int.TryParse(textBoxConnectionCheckPeriod.Text.Trim(), out intValue) ? intValue : DASettings.ConnectionCheckPeriod);
 			DASettings.NumOfColumnsInMiniView = (int.TryParse(textBoxNumOfColumnsInMiniView.Text.Trim(), out intValue) ? intValue : DASettings.NumOfColumnsInMiniView);
-			DASettings.StatusBoardFontSize = (int.TryParse(textBoxRowSize.Text.Trim(), out intValue) ? intValue : DASettings.StatusBoardFontSize);
+			DASettings.StatusBoardFontSize = (int.TryParse(textBoxStatusBoardFontSize.Text.Trim(), out intValue) ? intValue : DASettings.StatusBoardFontSize);
 			DASettings.ShowStatusColor = btnShowStatusColor.Value;
 			DASettings.ValidateUserLoginAgainstUserPINOnly = btnValidateUserLoginAgainstUserPINOnly.Value;
 
@@ -812,7 +812,7 @@ namespace ZenreVio.Controls
 			}
 		}
 		
-		private void textBoxRowSize_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+		private void textBoxStatusBoardFontSize_PreviewMouseDown(object sender, MouseButtonEventArgs e)
 		{
 			try
 			{

@@ -50,7 +50,7 @@ namespace ZenreVio.Controls.Settings
 
             try
             {
-                textBoxRowSize.Text = DASettings.StatusBoardFontSize.ToString();
+                textBoxStatusBoardFontSize.Text = DASettings.StatusBoardFontSize.ToString();
                 btnIncludeGuests.Value = DASettings.ShowGuests;
 
                 btnShowStatusColor.Value = DASettings.ShowStatusColor;
@@ -100,7 +100,7 @@ namespace ZenreVio.Controls.Settings
             }
         }
 
-        private void textBoxRowSize_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        private void textBoxStatusBoardFontSize_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             try
             {
@@ -209,19 +209,19 @@ namespace ZenreVio.Controls.Settings
             // Unparsable text reverts to the stored size, and out-of-range values are clamped.
             // Examples: "0" becomes 1, "100" becomes 72, "abc" keeps the stored size.
             int statusBoardFontSize;
-            if (!int.TryParse(textBoxRowSize.Text.Trim(), out statusBoardFontSize))
+            if (!int.TryParse(textBoxStatusBoardFontSize.Text.Trim(), out statusBoardFontSize))
             {
-                textBoxRowSize.Text = DASettings.StatusBoardFontSize.ToString();
+                textBoxStatusBoardFontSize.Text = DASettings.StatusBoardFontSize.ToString();
             }
             else if (statusBoardFontSize < 1)
             {
-                textBoxRowSize.Text = "1";
+                textBoxStatusBoardFontSize.Text = "1";
             }
             else if (statusBoardFontSize > 72)
             {
-                textBoxRowSize.Text = "72";
+                textBoxStatusBoardFontSize.Text = "72";
             }
-            DASettings.StatusBoardFontSize = int.TryParse(textBoxRowSize.Text.Trim(), out statusBoardFontSize) ? statusBoardFontSize : DASettings.StatusBoardFontSize;
+            DASettings.StatusBoardFontSize = int.TryParse(textBoxStatusBoardFontSize.Text.Trim(), out statusBoardFontSize) ? statusBoardFontSize : DASettings.StatusBoardFontSize;
 
             // Stored as on only when the switch is on and an item is chosen. Otherwise the flag is
             // cleared but the stored id is kept.
