@@ -941,10 +941,10 @@ namespace ZenreVio.Controls
 
 		private void LoadGroups()
 		{
-			var response = DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDGroup>(DACommon.CurrentObject.DALocal.GetGroupsQuery());
-			if(response != null)
+			var groups = DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDGroup>(DACommon.CurrentObject.DALocal.GetGroupsQuery());
+			if(groups != null)
 			{
-				cmbGroupList.ItemsSource = response;
+				cmbGroupList.ItemsSource = groups;
 				// Preselects the stored GroupSys. If it is not in the list, the selection stays
 				// null and validation blocks saving while the switch is on.
 				cmbGroupList.SelectedValue = DASettings.SetGroupToGroupSys;
@@ -953,10 +953,10 @@ namespace ZenreVio.Controls
 
 		private void LoadLocations()
 		{
-			var response = DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDLocation>(DACommon.CurrentObject.DALocal.GetLocationsQuery());
-			if(response != null)
+			var locations = DACommon.CurrentObject.DALocal.LoadSQL<DAEIOBoard.BasicData.BDLocation>(DACommon.CurrentObject.DALocal.GetLocationsQuery());
+			if(locations != null)
 			{
-				cmbLocationList.ItemsSource = response;
+				cmbLocationList.ItemsSource = locations;
 				// Preselects the stored LocationSys. If it is not in the list, validation blocks
 				// saving while the switch is on.
 				cmbLocationList.SelectedValue = DASettings.SetLocationToLocationSys;

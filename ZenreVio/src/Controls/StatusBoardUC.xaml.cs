@@ -493,8 +493,8 @@ namespace ZenreVio.Controls
                     dgStatusBoardFullView.ColumnHeaderStyle = columnHeaderStyle;
 
                     StatusCol.CellStyle.Setters.Add(setter);
-                    Setter columnCell = new Setter(TextBlock.FontFamilyProperty, new FontFamily(new Uri("pack://application:,,,/"), @"../Fonts/#Open Sans Semibold"));
-                    StatusCol.ElementStyle.Setters.Add(columnCell);
+                    Setter fontFamilySetter = new Setter(TextBlock.FontFamilyProperty, new FontFamily(new Uri("pack://application:,,,/"), @"../Fonts/#Open Sans Semibold"));
+                    StatusCol.ElementStyle.Setters.Add(fontFamilySetter);
 
                     firstLoadOfFull = false;
 
@@ -649,7 +649,7 @@ namespace ZenreVio.Controls
                 }
 
                 Thickness colmargin = new Thickness(colwidthpad, 0d, colwidthpad, 0d);
-                Thickness padding = new Thickness(0d, borderSize, borderSize, 0d);
+                Thickness borderPadding = new Thickness(0d, borderSize, borderSize, 0d);
 
                 double colwidth = columnWidth - borderSize;
                 colwidth = colwidth / numColumns;
@@ -694,7 +694,7 @@ namespace ZenreVio.Controls
                             nameCellStyle.Setters.Add(setter);
                             setter = new Setter();
                             setter.Property = DataGridCell.BorderThicknessProperty;
-                            setter.Value = padding;
+                            setter.Value = borderPadding;
                             nameCellStyle.Setters.Add(setter);
                             nameColumn.CellStyle = nameCellStyle;
 

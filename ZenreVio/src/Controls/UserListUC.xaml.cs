@@ -30,11 +30,11 @@ namespace ZenreVio.Controls
         public UserListUC(ZenreVio.ControlsEventArgs.ControlEventArgs e) : this()
         {
             this.ControlEventArgs = e;
-            if (e is ZenreVio.ControlsEventArgs.RollCallDataControlEventArgs rcDataControl)
+            if (e is ZenreVio.ControlsEventArgs.RollCallDataControlEventArgs rcDataArgs)
             {
-                this.rcHeader = rcDataControl.Header;
-                this.rcDetails = rcDataControl.Details;
-                this.currentDetailsIndex = rcDataControl.CurrentDetailsIndex;
+                this.rcHeader = rcDataArgs.Header;
+                this.rcDetails = rcDataArgs.Details;
+                this.currentDetailsIndex = rcDataArgs.CurrentDetailsIndex;
             }
         }
 
@@ -154,16 +154,16 @@ namespace ZenreVio.Controls
             dgUsers.Width = SystemParameters.PrimaryScreenWidth - thickness;
             // On 1080 pixels, the grid height is 82% (885.6) minus the header border of 6, giving
             // 879.6. The row height is 13.94% / 2, giving 75.276.
-            double tempGridHeight = 82 * SystemParameters.PrimaryScreenHeight / 100 - (thickness /* for header */);
+            double gridHeight = 82 * SystemParameters.PrimaryScreenHeight / 100 - (thickness /* for header */);
             double rowHeight = 13.94 * SystemParameters.PrimaryScreenHeight / 100 / 2;
 
             // Fix the start of the row which doesn't have a thickness margin at the top 
-            if ((dgUsers.Items.Count + 1) * (rowHeight + thickness) > tempGridHeight)
+            if ((dgUsers.Items.Count + 1) * (rowHeight + thickness) > gridHeight)
             { // +1 date view has a bug adding one more than actual count of items
                 // Using the 1080 numbers, floor(879.6 / 81.276) = 10 full rows. The rows are then
                 // stretched so that exactly 10 fill the height: (879.6 - 21) / 10 = 85.86.
-                var howManyFullRows = Math.Floor(tempGridHeight / (rowHeight + thickness));
-                rowHeight = tempGridHeight - ((thickness * 3.5));
+                var howManyFullRows = Math.Floor(gridHeight / (rowHeight + thickness));
+                rowHeight = gridHeight - ((thickness * 3.5));
                 rowHeight /= howManyFullRows;
             }
 
@@ -171,7 +171,6 @@ namespace ZenreVio.Controls
             // The header is kept the same height as a row.
             dgUsers.ColumnHeaderHeight = dgUsers.MinRowHeight;
             dgUsers.FontSize = DASettings.StatusBoardFontSize;
-            dgUsers.ColumnHeaderHeight = dgUsers.MinRowHeight;
 
             Style cellStyle = new Style();
             cellStyle.TargetType = typeof(DataGridCell);
