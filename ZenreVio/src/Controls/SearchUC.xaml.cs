@@ -11,7 +11,7 @@ namespace ZenreVio.Controls
         /// View of the parent screen, or None when there is no parent. It selects which results
         /// view Search opens.
         /// </summary>
-        Views baseView;
+        Views parentView;
 
         public SearchUC()
         {
@@ -27,7 +27,7 @@ namespace ZenreVio.Controls
         {
             this.ControlEventArgs = e;
             // Either the args or their parent may be null.
-            this.baseView = e?.ParentControlEventArgs?.View ?? Views.None;
+            this.parentView = e?.ParentControlEventArgs?.View ?? Views.None;
 
             // Apply the layout now, then again whenever the display changes. Only this constructor
             // subscribes.
@@ -240,7 +240,7 @@ namespace ZenreVio.Controls
 
                         // Searches started from the roll call mini view return results in the matching
                         // mini view.
-                        if (baseView == Views.RollCallMiniView)
+                        if (parentView == Views.RollCallMiniView)
                         {
                             LoadForm.LoadContainAreaUC(new ZenreVio.ControlsEventArgs.ControlEventArgs(Views.StatusBoardByRollCallMiniViewSearch, this.ControlEventArgs));
                         }
