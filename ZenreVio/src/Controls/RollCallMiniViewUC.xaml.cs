@@ -238,7 +238,8 @@ namespace ZenreVio.Controls
             {
                 autoSizeColumns.Clear();
 
-                ShowMiniView(dtUserStatus, 518, adjustGridRowsHeight);
+                int width = 518;
+                ShowMiniView(dtUserStatus, width, adjustGridRowsHeight);
 
                 // Removing before adding leaves exactly one handler after repeated reloads.
                 dgStatusBoard.CurrentCellChanged -= new EventHandler<EventArgs>(dgStatusBoard_CurrentCellChanged);
